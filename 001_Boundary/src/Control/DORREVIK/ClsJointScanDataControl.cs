@@ -1,0 +1,61 @@
+using System;
+
+namespace Control.DORREVIK
+{
+    public class ClsJointScanDataControl 
+    {
+
+        public static  string getTypeName(int nOrginType)
+        {
+            String sVal = string.Empty;
+            switch (nOrginType)
+            {
+                case 0:
+                    sVal = BRATENO.Properties.CommResource.rsInputName;
+                    break;
+                case 1:
+                    sVal = BRATENO.Properties.CommResource.rsOutputName;
+                    break;
+                case 2:
+                    sVal = BRATENO.Properties.CommResource.rsTakeStockName;
+                    break;
+                case 3:
+                    sVal = BRATENO.Properties.CommResource.rsOtherName;
+                    break;
+
+            }
+            return sVal;
+        }
+        public static string getBillName(int nOrginType)
+        {
+            String sVal = string.Empty;
+            switch (nOrginType)
+            {
+                case 3:
+                    sVal = "SCAN";
+                    break;
+                case 0:
+                    sVal = BRATENO.Properties.Settings.Default.ssINBillType;
+                    break;
+                case 1:
+                    sVal = BRATENO.Properties.Settings.Default.ssOUTBillType;
+                    break;
+                case 2:
+                    sVal = BRATENO.Properties.Settings.Default.ssTSBillType;
+                    break;
+
+            }
+            return sVal;
+        }
+        public static void update(Entity.STK.ClsScanInfo Aobj)
+        {
+            Aobj.nType = getTypeName(Aobj.nOrginType);
+            Aobj.nSubType = getBillName(Aobj.nOrginType);
+            if (Aobj.cBarcode.Length > 100)
+            {
+                Aobj.cRemark3 = Aobj.cBarcode;
+                Aobj.cBarcode = Aobj.cBarcode.Substring(0, 100);
+            }
+        }
+    }
+}

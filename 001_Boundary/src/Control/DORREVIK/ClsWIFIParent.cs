@@ -1,0 +1,422 @@
+using DBAccess;
+using DBAccess.EAI;
+using System;
+using System.Data;
+using System.IO;
+using System.IO.Ports;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using BRATENO.Properties;
+
+namespace Control.DORREVIK
+{
+    /// <summary>
+    /// Base for the scanner handlers: keeps per-scanner state and writes received scans to storage
+    /// and the on-screen log.
+    /// </summary>
+    public class ClsWIFIParent
+    {
+        /// <summary>
+        /// 0=数据库资料传出格式--例如上传,datatype,fiename, fieldlist, wherescence;
+        /// 1=从外挂端接收数据格式--例如 datatype,filename
+        /// </summary>
+        public string[][] sendfiletypes;
+        /// <summary>
+        /// 接收--datatype, filename
+        /// datatype=0 Master
+        /// datatype=1 bills
+        /// datatype=2 trace
+        /// datatype=3 detail
+        /// datatype=4 index
+        /// datatype=5 lots
+        /// datatype=6 user
+        /// datatype=7 branch
+        /// datatype=8 vendor
+        /// datatype=9 customer
+        /// </summary>
+        public string[][] acceptfiletypes;
+
+        protected string select_branch_no;
+
+        protected ListView listView2;
+        protected UdpClient c = null;
+        protected string[] BillTypes = null;
+        protected ClsDataControl objdataControl = new ClsDataControl();
+        protected ClsDataOPJointControl objOPJointControl = new ClsDataOPJointControl();
+        protected byte[] SendData = new byte[10];
+
+        /// <summary>
+        /// 256 slots, one for each value a one-byte scanner id can take.
+        /// </summary>
+        protected SocketInfo[] UDPSocketInfos = null;
+        protected struct SocketInfo
+        {
+            public int nPACKCOUNT;
+            public int nPACKSERIAL;
+            public int nPACKREMAINER;
+            public FileStream fs;
+            public int nSERIAL;
+            public int nREPEATCOUNT;
+            public int insertcount;
+            public byte[] SendData;
+            public byte[] QueryDatas;
+            public int packageindex;
+            public int returnlen;
+            public int querylen;
+            public byte Command;
+            public byte[] wifivalues;
+        }
+        protected delegate bool ShowCallback(Entity.STK.ClsScanInfo Aobj);
+        protected delegate bool ShowFreshCallback(int count, int totalcount, int nPackSerial);
+        protected delegate bool ShowThreadInfoCallback(string info);
+
+        protected Encoding encoding = System.Text.Encoding.UTF8;
+        protected bool m_bSAVEDBFlag = false;
+        protected bool m_Process_Flag = false;
+        public static bool threadrunflag = false;
+
+        public ClsWIFIParent()
+        {
+            // Structs in the array start zeroed; setData must run to set nSERIAL to -1 before
+            // traffic starts.
+            UDPSocketInfos = new SocketInfo[256];
+            m_bSAVEDBFlag = false;
+        }
+        /// <summary>
+        /// 基类产品线方法。通过save例子名查找文件名例如------3=IDX===成为GOODS_INDEX.dbf--配置文件name=CSVFILENAMES
+        /// </summary>
+        public string getSaveFileName(int datatype)
+        {
+            // With no configuration a fixed default name is returned; otherwise datatype is not
+            // range checked.
+            if (acceptfiletypes == null)
+                return "TESTDATA.DBF";
+            else
+                return acceptfiletypes[datatype][0];
+        }
+        /// <summary>
+        /// 通过已经收到的文件名找到月type
+        /// </summary>
+        public int getSavedatatype(string FileName)
+        {
+            if (acceptfiletypes == null)
+                return -1;
+            // Starts at 1, so row 0 is never matched. The file name is uppercased but the table
+            // entries are not, so entries must be stored in upper case to match. The first
+            // substring hit wins, so order matters when one name contains another.
+            for (int i = 1; i < acceptfiletypes.GetLength(0); i++)
+            {
+                if (FileName.ToUpper().IndexOf(acceptfiletypes[i][0]) >= 0)
+                    return i;
+            }
+            return -1;
+        }
+
+        public virtual void setMessagebox(ListView lv)
+        {
+            listView2 = lv;
+        }
+        /// <summary>
+        /// 客户端调用——设置状态。然后正式开始登陆----通讯模块初始化时调用。
+        /// </summary>
+        public void setData(string branch_no)
+        {
+            select_branch_no = branch_no;
+            for (int i = 0; i < this.UDPSocketInfos.Length; i++)
+            {
+                UDPSocketInfos[i].insertcount = 0;
+                UDPSocketInfos[i].nSERIAL = -1;
+            }
+        }
+        /// <summary>
+        /// Skips the combo's first item. The combo needs at least one item, or the array size is
+        /// negative and throws.
+        /// </summary>
+        public void setBillStrings(ComboBox cmbBill)
+        {
+            BillTypes = new string[cmbBill.Items.Count - 1];
+            for (int i = 0; i < cmbBill.Items.Count - 1; i++)
+            {
+                BillTypes[i] = cmbBill.Items[i + 1].ToString();
+            }
+        }
+        #region virtual public methods
+
+        /// <summary>
+        /// Closes and clears every open stream so no file handle outlives a session.
+        /// </summary>
+        protected void CrearData()
+        {
+            for (int i = 0; i < UDPSocketInfos.Length; i++)
+            {
+                if (UDPSocketInfos[i].fs != null)
+                {
+                    UDPSocketInfos[i].fs.Close();
+                    UDPSocketInfos[i].fs = null;
+                }
+            }
+        }
+        /// <summary>
+        /// Adds one log row; called from worker threads, so it marshals itself to the UI thread.
+        /// Returns false with no list view or on any error.
+        /// </summary>
+        public bool ShowThreadInfo(string info)
+        {
+            if (listView2 == null)
+                return false;
+            try
+            {
+                // 检查是否必须实施Invole.
+                if (listView2.InvokeRequired)
+                {
+                    // 它являетсяthreads的调函数.Marshal it to the UI thread.
+                    ShowThreadInfoCallback d = new ShowThreadInfoCallback(ShowThreadInfo);
+                    listView2.Invoke(d, new object[] { info });
+                }
+                else
+                {
+                    // 它являетсяthreads的调函数.
+                    // чтобы gui是从UI更新.
+                    int idx = listView2.Items.Count;
+                    ListViewItem newItem = new ListViewItem(
+                          new string[] { idx.ToString(), string.Empty, string.Empty, info, string.Empty, string.Empty, string.Empty, DateTime.Now.ToString("HH:mm:ss.ffff") });
+                    listView2.Items.Add(newItem);
+                    // DoEvents and the 10 ms sleep run on the UI thread for every line, so heavy
+                    // logging slows the interface.
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// Shows a packet subtotal row and scrolls to it. It has no null check on listView2; the
+        /// catch turns that case into false.
+        /// </summary>
+        protected bool Freshdata(int count, int totalcount, int nPackSerial)
+        {
+            try
+            {
+                // 检查是否必须实施Invole.
+                if (listView2.InvokeRequired)
+                {
+                    // 它являетсяthreads的调函数.Marshal it to the UI thread.
+                    ShowFreshCallback d = new ShowFreshCallback(Freshdata);
+                    listView2.Invoke(d, new object[] { count, totalcount, nPackSerial });
+                }
+                else
+                {
+                    // 它являетсяthreads的调函数.
+                    // чтобы gui是从UI更新.
+                    int idx = listView2.Items.Count;
+                    ListViewItem newItem = null;
+                    newItem = new ListViewItem(
+                        new string[] {idx.ToString(),"包小计" , string.Empty,
+                        count.ToString(),string.Empty,totalcount.ToString(),nPackSerial.ToString(),
+                         DateTime.Now.ToString("HH:mm:ss.ffff"),string.Empty,string.Empty });
+                    listView2.Items.Add(newItem);
+                    listView2.Items[listView2.Items.Count - 1].EnsureVisible();
+                    listView2.Items[listView2.Items.Count - 1].Selected = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// Cleans one scan, saves it to the database or local storage, and lists it. Runs on the UI
+        /// thread through Invoke, so saves happen one at a time. Returns false when the record is
+        /// rejected or an exception is shown.
+        /// </summary>
+        protected virtual bool insertdata(Entity.STK.ClsScanInfo Aobj)
+        {
+            try
+            {
+                if (listView2.InvokeRequired)
+                {
+                    // 它位于threads的调函数.Marshal it to the UI thread.
+                    object o = (object)Aobj;
+                    ShowCallback d = new ShowCallback(insertdata);
+                    listView2.Invoke(d, new object[] { o });
+                }
+                else
+                {
+                    // Only origin types 0 to 10 are accepted; in develop mode the record is logged
+                    // and still processed.
+                    if (Aobj.nOrginType < 0 || Aobj.nOrginType > 10)
+                    {
+                        if (ClsGlobal.isDevelop)
+                            ShowThreadInfo(Resources.rsIncompleteInfo + Aobj.cBarcode);
+                        else
+                            return false;
+                    }
+                    // A barcode with quantity 1 may carry its count in its last defaultNumber
+                    // characters. Example: "6901234005" with defaultNumber 3 becomes barcode
+                    // "6901234" and amount 5. If the suffix does not parse as Int16, the barcode
+                    // stays whole and the amount stays 1.
+                    if (Aobj.nAmount == 1 && ClsGlobal.defaultNumber > 0 &&
+                        Aobj.cBarcode.Length > ClsGlobal.defaultNumber)
+                    {
+                        string barcode = Aobj.cBarcode.Replace("\r", "");
+                        string strbarcode = barcode.Substring(0, barcode.Length - ClsGlobal.defaultNumber);
+                        string stramount = barcode.Substring(barcode.Length - ClsGlobal.defaultNumber, ClsGlobal.defaultNumber);
+                        try
+                        {
+                            Aobj.nAmount = Int16.Parse(stramount);
+                            Aobj.cBarcode = strbarcode;
+                        }
+                        catch
+                        {
+                            Aobj.nAmount = 1;
+                        }
+                    }
+                    string remark1 = Aobj.cRemark1;
+                    // Zero bytes left from fixed-width device fields are removed before saving and
+                    // display.
+                    if (Aobj.cBarcode != null) Aobj.cBarcode = Aobj.cBarcode.Replace("\0", "");
+                    if (Aobj.cBatch != null) Aobj.cBatch = Aobj.cBatch.Replace("\0", "");
+                    if (Aobj.cSelfID != null) Aobj.cSelfID = Aobj.cSelfID.Replace("\0", "");
+                    if (Aobj.cProductDate != null) Aobj.cProductDate = Aobj.cProductDate.Replace("\0", "");
+                    if (Aobj.cExpireDate != null) Aobj.cExpireDate = Aobj.cExpireDate.Replace("\0", "");
+                    if (Aobj.cMachineNo != null) Aobj.cMachineNo = Aobj.cMachineNo.Replace("\0", "");
+                    if (Aobj.cBill != null) Aobj.cBill = Aobj.cBill.Replace("\0", "");
+
+                    // cMachineNo must not be null here. The value is cut to at most 40 bytes in
+                    // Encoding.Default.
+                    if (Aobj.cMachineNo.Length > 0)
+                    {
+                        byte[] b2 = Encoding.Default.GetBytes(Aobj.cMachineNo);
+                        if (b2[0] < 32 && b2[0] > 127)
+                        {
+                            Aobj.cMachineNo = string.Empty;
+                        }
+                        else
+                        {
+                            Aobj.cMachineNo = Encoding.Default.GetString(b2, 0, Math.Min(40, b2.Length));
+                        }
+                    }
+
+                    // For the WIFI system, device origin codes are remapped: 0 to 3, 1 to 0, 3 to
+                    // 1; 2 and all others stay unchanged.
+                    if (ClsGlobal.defaultSystemNo.Equals("WIFI"))
+                    {
+                        switch (Aobj.nOrginType)
+                        {
+                            case 0:
+                                Aobj.nOrginType = 3;
+                                break;
+                            case 1:
+                                Aobj.nOrginType = 0;
+                                break;
+                            case 2:
+                                Aobj.nOrginType = 2;
+                                break;
+                            case 3:
+                                Aobj.nOrginType = 1;
+                                break;
+                        }
+                    }
+                    string strInfo = string.Empty;
+                    bool bsucess = false;
+                    int nret = -1;
+                    // Starts as "N" so a record no save marks as successful is never flagged "Y".
+                    Aobj.bUseFlag = "N";
+                    if (ClsGlobal.isInsertDB)
+                    {
+                        // Database mode writes both the holding table and the main table. bsucess
+                        // ends up as the last result that returned 0 or 2, and any other return
+                        // code leaves it unchanged.
+                        nret = objOPJointControl.insertScanInfo(Aobj, false);
+                        switch (nret)
+                        {
+                            case 0:
+                                strInfo += "保存到临时表 ";
+                                bsucess = true;
+                                break;
+                            case 2:
+                                strInfo += "保存到临时表失败　";
+                                bsucess = false;
+                                break;
+                        }
+
+                        nret = objOPJointControl.insertDB(Aobj, select_branch_no);
+                        switch (nret)
+                        {
+                            case 0:
+                                strInfo += CommResource.rsSaveDBSuccess;
+                                bsucess = true;
+                                break;
+                            case 2:
+                                strInfo += CommResource.rsSaveDBFail;
+                                bsucess = false;
+                                break;
+                        }
+                    }
+                    else
+                    {
+                        nret = objOPJointControl.insertScanInfo(Aobj, true);
+                        switch (nret)
+                        {
+                            case 0:
+                                strInfo += "保存到本地 ";
+                                bsucess = true;
+                                break;
+                            case 2:
+                                strInfo += "保存到本地失败　";
+                                bsucess = false;
+                                break;
+                        }
+                    }
+                    if (bsucess)
+                    {
+                        Aobj.bUseFlag = "Y";
+                    }
+                    else
+                    {
+                        Aobj.bUseFlag = "N";
+                    }
+                    if (strInfo.Length == 0)
+                        strInfo = Resources.rsNoProcess;
+
+                    // Develop mode replaces the save status with the receive time and cRemark1 as
+                    // it was before cleaning. dtReceive must be set, or the cast throws.
+                    if (ClsGlobal.isDevelop)
+                        strInfo = ((DateTime)Aobj.dtReceive).ToString(ClsGlobal.dtFormat + ".ffff") + "," + remark1;
+                    else
+                        strInfo = ((DateTime)Aobj.dtReceive).ToString(ClsGlobal.dtFormat + ".ffff") + strInfo;
+                    int idx = listView2.Items.Count;
+                    ListViewItem newItem = null;
+                    newItem = new ListViewItem(
+                        new string[] {idx.ToString(),Aobj.nType , Aobj.cSelfID ,Aobj.cBarcode,Aobj.cBatch,
+                        Aobj.nAmount.ToString(),Aobj.nPrice.ToString(), strInfo,Aobj.cBill,Aobj.nChannel.ToString() });
+                    listView2.Items.Add(newItem);
+
+                    if (ClsGlobal.isDevelop)
+                    {
+                        string info = Aobj.nType + ":" + Aobj.cBill + ":" + Aobj.cSelfID + ":" + Aobj.cBarcode + ":"
+                             + Aobj.nAmount.ToString() + ":" + Aobj.nPrice.ToString() + ":" + Aobj.nChannel.ToString()
+                             + ":" + strInfo;
+                        Boundary.EAI.ClsFormInfo.LogInfo(info);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any failure, including in the Invoke path, is shown to the user and reported as
+                // false, never rethrown.
+                Boundary.EAI.ClsFormInfo.ShowSaveFail(null, ex);
+                return false;
+            }
+            return true;
+        }
+        #endregion
+    }
+}
