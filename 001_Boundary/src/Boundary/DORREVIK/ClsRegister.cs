@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.IO;
-using DBAccess.MELTARAJiont;
 using Boundary.EAI;
 using System.Windows.Forms;
 using Control.DORREVIK;
@@ -58,7 +57,7 @@ namespace Boundary.DORREVIK
                     return false;
                 }
                 string str = arr[0] + arr[1] + arr[2] + "belmemex";
-                string md5value = DBAccess.MELTARAJiont.ClsEncryptionFile.StringToMD5Hash16(str);
+                string md5value = DBAccess.EAI.ClsEncryptionFile.StringToMD5Hash16(str);
 
                 if (mactr.Equals(arr[0]) && md5value.Equals(arr[3])) return true;
                 return false;

@@ -119,7 +119,7 @@ namespace Boundary.DORREVIK
 			// transaction and returns true.
 			if(wholetxt.Length>0)
 			{
-				DBAccess.OBMJiont.ClsEncryptionFile encyptFile = new DBAccess.OBMJiont.ClsEncryptionFile();
+				DBAccess.EAI.ClsEncryptionFile encyptFile = new DBAccess.EAI.ClsEncryptionFile();
 				deWholetxt = encyptFile.Decrypt(wholetxt);
 			}
 

@@ -14,8 +14,6 @@ using Boundary.EAI;
 using Boundary.DORREVIK;
 using DBAccess.EAI;
 using Control;
-using Control.DORREVIK.STK1;
-using Control.DORREVIK.STK2;
 
 namespace Boundary.DORREVIK
 {

@@ -13,7 +13,6 @@ using System.Diagnostics;
 using Control.DORREVIK;
 using DBAccess.EAI;
 using Boundary.EAI;
-using Control.EAI;
 
 namespace Boundary.DORREVIK
 {

@@ -3,10 +3,8 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using System.IO;
-using BRATENO.EAI;
 using DBAccess;
 using DBAccess.EAI;
-using DBAccess.OBMJiont;
 using Boundary.EAI;
 using Control.DORREVIK;
 

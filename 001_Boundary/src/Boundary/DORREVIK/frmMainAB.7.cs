@@ -1,19 +1,9 @@
 using System.Windows.Forms;
 using System;
 using System.Net.Sockets;
-using Entity.Packing;
-using BusinessLogic.Packing;
-using Entity.Basic;
-using BusinessLogic.Basic;
-using Common;
 using Entity.STK;
 using Entity;
-using BusinessLogic;
-using BusinessLogic.STK;
-using BusinessLogic.InfoManagements;
 using System.Linq.Expressions;
-using Entity.STK.OutStockPlan;
-using BusinessLogic.STK.OutStockPlan;
 using ZXing.QrCode;
 
 namespace Boundary.DORREVIK

@@ -5,27 +5,19 @@ using System.Data;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
-using RRClient;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using DBAccess.EAI;
-using TOTA.Properties;
+using BRATENO.Properties;
 using Boundary.EAI;
-using MyXML;
-using STK_Control;
-using CommClass.EAI;
 using System.Resources;
-using RegRight;
 using Control.DORREVIK;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Management;
-using RC_Control;
-using WIFIPDASoft;
 using System.Data.SQLite;
 using System.Data.OleDb;
-using RC_Class;
 
 namespace Boundary.DORREVIK
 {
@@ -497,10 +489,10 @@ namespace Boundary.DORREVIK
                     cmbPDType.Items.Add("ab-8800WIFI超强版");
 
                     tabControl1.ImageList = imageListTabAB;
-                    btnDown.Image = global::TOTA.Properties.Resources.AB3;
-                    btnUp.Image = global::TOTA.Properties.Resources.AB4;
-                    btnStart.Image = global::TOTA.Properties.Resources.AB1;
-                    btnStop.Image = global::TOTA.Properties.Resources.AB2;
+                    btnDown.Image = global::BRATENO.Properties.Resources.AB3;
+                    btnUp.Image = global::BRATENO.Properties.Resources.AB4;
+                    btnStart.Image = global::BRATENO.Properties.Resources.AB1;
+                    btnStop.Image = global::BRATENO.Properties.Resources.AB2;
                     rbnSAAS.Visible = false;
                     pnlshow.Visible = false;
                 }

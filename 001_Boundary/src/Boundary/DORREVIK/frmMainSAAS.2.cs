@@ -2,7 +2,7 @@ using System;
 using System.Timers;
 using System.Windows.Forms;
 using Control.DORREVIK;
-using Entity.DORREVIK;
+using Entity.STK;
 using Boundary.EAI;
 using DBAccess.EAI;
 using BRATENO.Properties;
@@ -155,7 +155,7 @@ namespace Boundary.DORREVIK
                 //扫描数据
                 case 0x01:
                     byte[] bResponse = new byte [4]; //四个应答字节
-                    ClsScanInfo psRealTimeData = new Entity.DORREVIK.ClsScanInfo();
+                    ClsScanInfo psRealTimeData = new Entity.STK.ClsScanInfo();
                     psRealTimeData.nPort = ClsGlobal.defaultComPort;
                     bool bRet = false;
                     if (ClsGlobal.defaultSystemNo.Equals("9800"))

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using ZXing;
-using DBAccess.BLL;
 
 
 namespace Boundary.DORREVIK

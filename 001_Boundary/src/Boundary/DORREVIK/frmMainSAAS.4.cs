@@ -13,18 +13,11 @@ using System.Net.Sockets;
 
 using Boundary;
 using Boundary.EAI;
-using Boundary.EAI.Data;
 using DBAccess;
 using DBAccess.EAI;
 using Control.DORREVIK;
-using Control.Xml;
-using GarriRel.USBCOMControl;
 using BRATENO.Properties;
 
-using BoundaryXML;
-using ALExport;
-using Boundary.USB;
-using RegRight.USB;
 
 namespace Boundary.DORREVIK
 {

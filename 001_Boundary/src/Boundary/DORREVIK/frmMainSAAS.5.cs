@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
 using DBAccess.EAI;
-using DBAccess.MELTARAJiont;
-using DBAccess.DORREVIK;
-using Entity.DORREVIK;
+using Entity.STK;
 using BRATENO.Properties;
 namespace Boundary.DORREVIK
 {
@@ -12,8 +10,6 @@ namespace Boundary.DORREVIK
 		private delegate bool ShowCallback(ClsScanInfo Aobj);
 		private delegate void textBoxCallback(byte[] data);
 		private delegate void listViewCallback(byte[] data);
-		private delegate bool ShowInfoCallback(string msg);
-		private delegate bool ShowTestInfoCallback(string msg);
 		private struct sLastSerial
 		{
 			public byte cPosID;

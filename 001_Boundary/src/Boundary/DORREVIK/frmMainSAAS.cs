@@ -11,7 +11,6 @@ using System.Drawing;
 
 using System.ComponentModel;
 using DBAccess.EAI;
-using Common.DORREVIK;
 
 namespace Boundary.DORREVIK
 {
@@ -352,9 +351,9 @@ namespace Boundary.DORREVIK
         private void frmMain_Load(object sender, System.EventArgs e)
         {
             Control.DORREVIK.ClsWEIXINRunURL.wechat_accessurl = "http://203.0.113.10:8080/invoice/";
-            DBAccess.EAI.ClsGlobal.defaultSystemNo = TOTA.Properties.ImgResources.rsSystemNo;
-            DBAccess.EAI.ClsGlobal.defaultCustomer = TOTA.Properties.ImgResources.rsSystemCustomer;
-            DBAccess.EAI.ClsGlobal.isFreeVer = TOTA.Properties.ImgResources.isFreeVer.ToUpper().Equals("Y");
+            DBAccess.EAI.ClsGlobal.defaultSystemNo = BRATENO.Properties.ImgResources.rsSystemNo;
+            DBAccess.EAI.ClsGlobal.defaultCustomer = BRATENO.Properties.ImgResources.rsSystemCustomer;
+            DBAccess.EAI.ClsGlobal.isFreeVer = BRATENO.Properties.ImgResources.isFreeVer.ToUpper().Equals("Y");
 
             // Map the build to a soft type. Free AB gives 4, free ABCF1 gives 0, any other free
             // customer gives 1, and a full build gives 2. This value goes to both registration
@@ -380,7 +379,7 @@ namespace Boundary.DORREVIK
                 btnupdateProgram.Visible = false;
             }
             lblShowNewProgram.Visible = false;
-            DBAccess.EAI.ClsGlobal.appicon = TOTA.Properties.ImgResources.form_Icon;
+            DBAccess.EAI.ClsGlobal.appicon = BRATENO.Properties.ImgResources.form_Icon;
             this.notifyIcon1.Icon = DBAccess.EAI.ClsGlobal.appicon;
             if (this.pClsFormProcess == null)
             {
@@ -410,7 +409,7 @@ namespace Boundary.DORREVIK
                 i = num + 1;
             }
             // Set the resource culture before parameters are loaded and text is filled in below.
-            TOTA.Properties.Resources.Culture = DBAccess.EAI.ClsGlobal.AppCultureInfo;
+            BRATENO.Properties.Resources.Culture = DBAccess.EAI.ClsGlobal.AppCultureInfo;
             this.timerReset.Enabled = false;
             Control.DORREVIK.ClsParameterControl.Freshvalues();
             Control.DORREVIK.ClsParameterControl.FreshGlobalValues();
@@ -476,7 +475,7 @@ namespace Boundary.DORREVIK
             }
             // The SAAS radio ends up hidden whatever the branches above set.
             this.rbnSAAS.Visible = false;
-       if (!TOTA.Properties.ImgResources.isNeedReg)
+       if (!BRATENO.Properties.ImgResources.isNeedReg)
 
              flag = true;
 

@@ -7,17 +7,6 @@ namespace Boundary.DORREVIK
 		private Control.DORREVIK.ClsDataOPJointControl objOPJointControl = new Control.DORREVIK.ClsDataOPJointControl();
 		private int m_nIdle;
 		private int m_nFlag;
-		private struct sLastSerial
-		{
-			public byte cPosID;
-			public int returnlen; //³¤¶È
-			public int querylen; //³¤¶È
-			public int nLaseSerial;
-			public int nLaseQuerySerial;
-			public int recordcount;
-			public int recordno;
-			public byte packageType;
-		}
 		private sLastSerial[] psLastSerial = new sLastSerial[100];
         private int m_nStartFlag = 0;
         private int m_nEndFlag = 0;

@@ -8,8 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 
 using Control.DORREVIK;
-using TOTA;
-using TOTA.Properties;
+using BRATENO.Properties;
 using Control;
 using DBAccess.EAI;
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Windows.Forms;
 using DBAccess.EAI;
 using Boundary.EAI;
-using BRATENO.Model;
 namespace Control.DORREVIK
 {
     /// <summary>

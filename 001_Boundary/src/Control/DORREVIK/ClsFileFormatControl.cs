@@ -4,7 +4,6 @@ using System.Data;
 using Entity.STK;
 using System.Globalization;
 
-using Report.STK;
 
 
 namespace Control.DORREVIK

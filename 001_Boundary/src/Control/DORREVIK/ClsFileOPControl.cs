@@ -11,7 +11,6 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using Boundary.EAI;
 using DBAccess.EAI;
-using Utility.EAI;
 using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;

@@ -3,7 +3,6 @@ using System.Data;
 using System.Net.Sockets;
 using System.Text;
 using DBAccess.EAI;
-using Control.BIL;
 
 
 namespace Control.DORREVIK

@@ -62,8 +62,8 @@ namespace Boundary.DORREVIK {
                 ClsFormInfo.ShowError(this, "云端应答有误，请查看日志文件！");
                 return;
             }
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.DORREVIK.ClsMsg"));
-            Entity.DORREVIK.ClsMsg pMsg = (Entity.DORREVIK.ClsMsg)result;
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.STK.ClsMsg"));
+            Entity.STK.ClsMsg pMsg = (Entity.STK.ClsMsg)result;
             // The reply's data field is Base64 of UTF-8 text. A null or empty field becomes an
             // empty string, so both the key file and the error message get a non-null value.
             if (pMsg.data != null && pMsg.data.Length > 0) {
@@ -239,7 +239,7 @@ namespace Boundary.DORREVIK {
             // 
             this.button2.FlatAppearance.BorderSize = 0;
             this.button2.FlatStyle = FlatStyle.Flat;
-            this.button2.Image = global::RegRight.Properties.Resources._6_03;
+            this.button2.Image = global::BRATENO.Properties.Resources._6_03;
             this.button2.Location = new Point(232, 238);
             this.button2.Name = "button2";
             this.button2.Size = new Size(45, 23);
@@ -260,7 +260,7 @@ namespace Boundary.DORREVIK {
             // 
             this.button1.FlatAppearance.BorderSize = 0;
             this.button1.FlatStyle = FlatStyle.Flat;
-            this.button1.Image = global::RegRight.Properties.Resources._6_09;
+            this.button1.Image = global::BRATENO.Properties.Resources._6_09;
             this.button1.Location = new Point(232, 261);
             this.button1.Name = "button1";
             this.button1.Size = new Size(45, 29);
@@ -271,7 +271,7 @@ namespace Boundary.DORREVIK {
             // button4
             // 
             this.button4.FlatAppearance.BorderSize = 0;
-            this.button4.Image = global::RegRight.Properties.Resources._6_07;
+            this.button4.Image = global::BRATENO.Properties.Resources._6_07;
             this.button4.Location = new Point(251, 342);
             this.button4.Name = "button4";
             this.button4.Size = new Size(45, 23);

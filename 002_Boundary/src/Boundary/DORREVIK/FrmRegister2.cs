@@ -56,8 +56,8 @@ namespace Boundary.DORREVIK {
             }
             // Same reply handling as the activation in FrmRegister: the ref argument comes back as
             // JSON, and data is Base64 text.
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.DORREVIK.ClsMsg"));
-            Entity.DORREVIK.ClsMsg pMsg = (Entity.DORREVIK.ClsMsg)result;
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.STK.ClsMsg"));
+            Entity.STK.ClsMsg pMsg = (Entity.STK.ClsMsg)result;
             if (pMsg.data != null && pMsg.data.Length > 0) {
                 bytes = Convert.FromBase64String(pMsg.data);
                 pMsg.data = Encoding.UTF8.GetString(bytes);
@@ -131,8 +131,8 @@ namespace Boundary.DORREVIK {
                 ClsFormInfo.ShowError(this, "云端应答有误，请查看日志文件！");
                 return;
             }
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.DORREVIK.ClsMsg"));
-            Entity.DORREVIK.ClsMsg pMsg = (Entity.DORREVIK.ClsMsg)result;
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject(machineid, Type.GetType("Entity.STK.ClsMsg"));
+            Entity.STK.ClsMsg pMsg = (Entity.STK.ClsMsg)result;
             // "success" means a key already exists for this machine, so the user is sent to the
             // activate button. Data is not decoded here because it is never shown.
             if (pMsg.msg.Equals("success")) {
@@ -266,7 +266,7 @@ namespace Boundary.DORREVIK {
             // button2
             // 
             this.button2.FlatAppearance.BorderSize = 0;
-            this.button2.Image = global::RegRight.Properties.Resources._6_03;
+            this.button2.Image = global::BRATENO.Properties.Resources._6_03;
             this.button2.Location = new Point(232, 76);
             this.button2.Name = "button2";
             this.button2.Size = new Size(45, 23);
@@ -276,7 +276,7 @@ namespace Boundary.DORREVIK {
             // button1
             // 
             this.button1.FlatAppearance.BorderSize = 0;
-            this.button1.Image = global::RegRight.Properties.Resources._6_09;
+            this.button1.Image = global::BRATENO.Properties.Resources._6_09;
             this.button1.Location = new Point(232, 98);
             this.button1.Name = "button1";
             this.button1.Size = new Size(45, 29);
@@ -287,7 +287,7 @@ namespace Boundary.DORREVIK {
             // button4
             // 
             this.button4.FlatAppearance.BorderSize = 0;
-            this.button4.Image = global::RegRight.Properties.Resources._6_07;
+            this.button4.Image = global::BRATENO.Properties.Resources._6_07;
             this.button4.Location = new Point(268, 29);
             this.button4.Name = "button4";
             this.button4.Size = new Size(45, 23);

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Control.DORREVIK;
 using DBAccess.EAI;
 using Newtonsoft.Json;
-using Entity.DORREVIK;
+using Entity.STK;
 
 namespace Boundary.DORREVIK
 {
@@ -645,7 +645,7 @@ namespace Boundary.DORREVIK
                 ClsFormInfo.ShowError(this, "云端应答有误，请查看日志文件！");
                 return;
             }
-            object obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.DORREVIK.ClsMsg"));
+            object obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.STK.ClsMsg"));
             ClsMsg cms = (ClsMsg)obj;
             if (cms.msg.Equals("success"))
             {
@@ -742,7 +742,7 @@ namespace Boundary.DORREVIK
                 ClsFormInfo.ShowError(this, "云端应答有误，请查看日志文件！");
                 return;
             }
-            obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.DORREVIK.ClsMsg"));
+            obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.STK.ClsMsg"));
             cms = (ClsMsg)obj;
             if (cms.data != null && cms.data.Length > 0)
             {
@@ -795,7 +795,7 @@ namespace Boundary.DORREVIK
                 ClsFormInfo.ShowError(this, "云端应答有误，请查看日志文件！");
                 return;
             }
-            object obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.DORREVIK.ClsMsg"));
+            object obj = JsonConvert.DeserializeObject(js, Type.GetType("Entity.STK.ClsMsg"));
             ClsMsg cms = (ClsMsg)obj;
             if (cms.data != null && cms.data.Length > 0)
             {

@@ -1,0 +1,13 @@
+namespace DBAccess.EAI
+{
+    public static class ClsCommon
+    {
+        /// <summary>
+        /// SQL字符串常量：两边加单引号，内部单引号加倍
+        /// </summary>
+        public static string GetSqlString(string value)
+        {
+            return "'" + (value ?? string.Empty).Replace("'", "''") + "'";
+        }
+    }
+}
