@@ -913,6 +913,11 @@ namespace Boundary.DORREVIK
             threadrunflag = false;
             return true;
         }
+        private bool insertdata(ClsScanInfo Aobj)
+        {
+            ShowCallback callback = new ShowCallback(this.insertdata);
+            return ClsMainTransfer.insertdata(this, callback, Aobj, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
+        }
         private delegate bool ShowInfoCallback(string msg);
         /// <summary>
         /// Adds a row to listView2 with the message in the fourth column and a timestamp in the

@@ -63,13 +63,13 @@ namespace Boundary.DORREVIK
                 ShowInfo("连接数据库失败,请检查数据库连接设置!");
                 return;
             }
-            if (!checkBinVer(true))
+            if (!ClsMainTransfer.checkBinVer(true, hasConnected, ref threadrunflag, ShowInfo, ShowTestInfo))
             {
                 return;
             }
 
 
-            get_select_branch_no();
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
             bool downgoods = true;
             bool downvender = true;
             bool downcustomer = true;
@@ -89,7 +89,7 @@ namespace Boundary.DORREVIK
                 downuser = frmSelect.ckbUser.Checked;
             }
             if (downgoods)
-                DownloadGoods(!DBAccess.EAI.ClsGlobal.isInsertDB, true, true);
+                ClsMainTransfer.DownloadGoods(this, objDataQueryControl, select_branch_no, hasConnected, ShowInfo, !DBAccess.EAI.ClsGlobal.isInsertDB, true, true);
             if (!DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("9800")
                 && !DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI"))
             {
@@ -176,7 +176,7 @@ namespace Boundary.DORREVIK
             System.Threading.Thread.Sleep(1000);
             ShowInfo(BRATENO.Properties.Resources.rsDownloadStart);
 
-            if (!AttemptConnection())
+            if (!ClsMainTransfer.AttemptConnection(hasConnected, ShowInfo))
                 return;
 
 
@@ -195,7 +195,7 @@ namespace Boundary.DORREVIK
                 //下载
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(500);
-                downloadfile(ssfile);
+                ClsMainTransfer.downloadfile(ssfile, ShowInfo);
             }
             else
             {
@@ -213,7 +213,7 @@ namespace Boundary.DORREVIK
             }
 
             string formattype = cmbFileTypeParams.Items[cmbFormatType.SelectedIndex].ToString();
-            get_select_branch_no();
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
             try
             {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
@@ -245,7 +245,7 @@ namespace Boundary.DORREVIK
         private void button4_Click(object sender, EventArgs e)
         {
             //网口连接
-            downloadprogramnadlib(0);
+            ClsMainTransfer.downloadprogramnadlib(ofdProgram, hasConnected, ShowInfo, 0);
         }
 
         private void cmbPDType_SelectedIndexChanged(object sender, EventArgs e)
@@ -432,7 +432,7 @@ namespace Boundary.DORREVIK
                 Control.DORREVIK.ClsParameterControl.Freshvalues();
                 Control.DORREVIK.ClsParameterControl.FreshGlobalValues();
 
-                if (cmbPDTypeValue.Items.IndexOf(Control.DORREVIK.ClsParameterControl.defaultSystemNo) < 0)
+                if (cmbPDTypeValue.Items.IndexOf(Control.DORREVIK.ClsParameterControl.defaultSystemNo) < 0 || cmbPDTypeValue.Items.IndexOf(Control.DORREVIK.ClsParameterControl.defaultSystemNo) >= cmbPDType.Items.Count)
                     cmbPDType.SelectedIndex = 0;
                 else
                     cmbPDType.SelectedIndex = cmbPDTypeValue.Items.IndexOf(Control.DORREVIK.ClsParameterControl.defaultSystemNo);
@@ -777,7 +777,7 @@ namespace Boundary.DORREVIK
 
         private void ProcessData(int optype)
         {
-            get_select_branch_no();
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
             string dtffrom = "";
             string dtfto = "";
 

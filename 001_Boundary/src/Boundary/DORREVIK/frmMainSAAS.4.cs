@@ -394,7 +394,7 @@ namespace Boundary.DORREVIK
         private void btnStart_Click(object sender, EventArgs e)
         {
             openconnect();
-            get_select_branch_no();
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
 
             receivetype = 1;
             savecount = 0;

@@ -26,5 +26,27 @@ namespace Boundary.DORREVIK
 		}
 
 		private delegate bool CloseonErrorCallback(Exception ex);
+
+		private static class BAGTYPE_USB
+		{
+			public const int RFID_ELECINF = 1;
+			public const int RFID_ELECDIRBESTINF = 2;
+			public const int RFID_ELECDIRINF = 3;
+			public const int STAU_REQUEST_EXCDATA = 4;
+			public const int RFID_ELEC = 17;
+			public const int RFID_BAGREADINF = 18;
+			public const int RFID_SINGLEDRUGREQEST = 19;
+			public const int STAU_EXCDATA = 20;
+		}
+
+		private static class BAGTYPE_XDF
+		{
+			public const int RFID_DEFAULT = 0;
+			public const int RFID_ELEC = 17;
+			public const int RFID_BAGREADINF = 18;
+			public const int RFID_SINGLEDRUGREQEST = 19;
+			public const int STAU_EXCDATA = 20;
+			public const int RFID_SINGLEDRUG = 41;
+		}
 	}
 }

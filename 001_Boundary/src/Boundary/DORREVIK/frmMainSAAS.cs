@@ -537,7 +537,6 @@ namespace Boundary.DORREVIK
             this.cmbFormatType.SelectedIndex = 0;
             this.cmbBillType.SelectedIndex = 0;
             this.cmbUseFlag.SelectedIndex = 0;
-            this.cmbPDType.SelectedIndex = 4;
             this.showPDAType();
             this.btnSaveWrite.Enabled = DBAccess.EAI.ClsGlobal.isInsertDB;
             // Both handlers are called with null arguments to apply the current selections at
