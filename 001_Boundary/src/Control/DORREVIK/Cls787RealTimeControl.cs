@@ -540,12 +540,13 @@ namespace Control.DORREVIK
             ref uint nSerial,ref string bill, ref string barcode, ref string selfID)
         {
             int nD2 = 0;//0 USB,1是串口
+            int nPostion = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
-                byte btType; int nPostion;
+                byte btType;
                 nPostion = 6+nD2;
                 int recordindex = 6 + nD2;
                 barcode = string.Empty;selfID = string.Empty;
@@ -622,12 +623,13 @@ namespace Control.DORREVIK
          ref uint nSerial, ref int recordno, ref string strparam1, ref string strparam2, ref string strparam3, ref string strparam4)
         {
             int nD2 = 0;//0 USB,1是串口
+            int nPostion = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
-                byte btType; int nPostion;
+                byte btType;
                 nPostion = 6 + nD2;
                 int recordindex = 6 + nD2;
                 btType = data[5 + nD2];

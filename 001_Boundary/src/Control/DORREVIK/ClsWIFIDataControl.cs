@@ -231,20 +231,7 @@ namespace Control.DORREVIK
         /// </summary>
         public static string FillString(string inputstr, int len)
         {
-            // Runs before measuring, so the shortened text is what gets padded.
-            inputstr = inputstr.Replace(".0000", ".00");
-
-            System.Text.Encoding Asciiencoding = System.Text.Encoding.Default;
-            byte[] Asciibytes = Asciiencoding.GetBytes(inputstr);
-
-            int nLen = Asciibytes.Length;
-            if (nLen >= len)
-                return Asciiencoding.GetString(Asciibytes, 0, nLen);
-
-            string stringRtn = Asciiencoding.GetString(Asciibytes, 0, nLen);
-            string temp = "                                                    ";
-            stringRtn += temp.Substring(0, len - nLen);
-            return stringRtn;
+            return ClsBitDataControl.FillString(inputstr, len);
         }
 
         private static byte readbyte(SerialPort serialPort1)
@@ -292,12 +279,7 @@ namespace Control.DORREVIK
 
         private static string GetAsciiString(byte[] b2, int length)
         {
-            string s = string.Empty;
-            for (int i = 0; i < length; i++)
-            {
-                s += " 0x" + Convert.ToString(b2[i], 16);
-            }
-            return s;
+            return ClsBitDataControl.GetAsciiString(b2, length);
         }
         /// <summary>
         /// 初始化和数据块的收到确认时发送数据使用
