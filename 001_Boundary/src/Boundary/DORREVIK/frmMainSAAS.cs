@@ -516,6 +516,8 @@ namespace Boundary.DORREVIK
                 {
                     flag = false;
                 }
+                // Mono 下窗体在 Load 中隐藏后要再显示一次，列表的标题栏才会重画
+                this.Show();
             }
             this.tabControl1.Enabled = true;
             // Unregistered runs carry on in test mode rather than exiting, and the status line
