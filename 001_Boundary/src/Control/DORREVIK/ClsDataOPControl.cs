@@ -99,6 +99,9 @@ namespace Control.DORREVIK
                 strSQL = strSQL + " and branch_no=" + ClsCommon.GetSqlString(stock);
                 if (barcode.Length > 0)
                     strSQL = strSQL + "and (Barcode=" + ClsCommon.GetSqlString(barcode) + " or cast (item_no as varchar)=" + ClsCommon.GetSqlString(barcode) + ") ";
+                // 下载商品的筛选：类别、品牌或供应商
+                if (selectfield.Length > 0 && selectvalue.Length > 0)
+                    strSQL = strSQL + " and " + selectfield + "=? ";
             }
             else
             {
@@ -137,6 +140,8 @@ namespace Control.DORREVIK
 
             }
             else strSQL = getDBSQL(filetype, barcode, selectfield, selectvalue, stock, isLocal);
+            if (!isLocal && filetype.Equals(ClsFileFormatControl.FILEGOODS) && selectfield.Length > 0 && selectvalue.Length > 0)
+                return getTABLE(isLocal, strSQL, selectvalue);
 
             return getTABLE(isLocal, strSQL);
         }
@@ -144,9 +149,9 @@ namespace Control.DORREVIK
         /// Runs a query and returns its first table. It returns null when the SQL is empty, when
         /// the central connection is missing, when the central query gives no table, or when the
         /// query throws. The error and the SQL are logged in that last case, so callers must check
-        /// for null.
+        /// for null. values are bound to the "?" marks of the SQL in order.
         /// </summary>
-        public DataTable getTABLE(bool isLocal, string strSQL)
+        public DataTable getTABLE(bool isLocal, string strSQL, params object[] values)
         {
 
             if (strSQL.Length == 0)
@@ -156,7 +161,7 @@ namespace Control.DORREVIK
                 DataTable dt;
                 if (isLocal)
                 {
-                    dt = ClsGlobal.objTempDataConnect.DataQuery(strSQL);
+                    dt = ClsGlobal.objTempDataConnect.DataQuery(strSQL, values);
                     return dt;
                 }
                 // The local cache is used first. Only the central path needs an open connection
@@ -166,7 +171,7 @@ namespace Control.DORREVIK
 
                 DataSet dts = null;
 
-                dts = ClsGlobal.objDataConnect.DataQuery(strSQL);
+                dts = ClsGlobal.objDataConnect.DataQuery(strSQL, values);
                 if (dts == null || dts.Tables.Count == 0)
                     return null;
                 return dts.Tables[0];
@@ -249,15 +254,15 @@ namespace Control.DORREVIK
             int uploadnum = 0;//已经上传的笔数
             // The column list must match both the target table and the downloaded DataTable. Any
             // type other than goods, bills or users falls back to code, cname, zjf.
-            if (filetype.Equals(ClsWIFIDataControl.FILEGOODS))
+            if (filetype.Equals(ClsFileFormatControl.FILEGOODS))
             {
                 arrstr = "barcode,item_no,goodsname,spec,unit,inprice,outprice,outprice2,productDate,branch_no,lotno,expirDate,remark,stock_qty";
             }
-            else if (filetype.Equals(ClsWIFIDataControl.FILEBILLS))
+            else if (filetype.Equals(ClsFileFormatControl.FILEBILLS))
             {
                 arrstr = "BillType,BillNo,item_no,barcode,goodsname,spec,unit,inprice,stock_qty,branch_no";
             }
-            else if (filetype.Equals(ClsWIFIDataControl.FILEUSERS))
+            else if (filetype.Equals(ClsFileFormatControl.FILEUSERS))
             {
                 arrstr = "code,cname,password,zjf";
             }

@@ -377,7 +377,7 @@ namespace Control.DORREVIK
         /// <returns>记录数：返回大于等于0表示成功，否则失败。</returns>
         public int getGoodsFileIndex3(bool isLocal, string stock, string filepathname, string filePathNameIndex, string filepathnameLot)
         {
-            DataTable dtbl = getDatas(ClsFileFormatControl.FILEGOODS, string.Empty, string.Empty, string.Empty, stock, isLocal);
+            DataTable dtbl = getDatas(ClsFileFormatControl.FILEGOODS, string.Empty, getSelectField(), DBAccess.EAI.ClsGlobal.SelectDataTypeValue, stock, isLocal);
             if (dtbl == null)
                 return -1;
             // Barcode, item number, index and batch files always use the system default code page.
@@ -577,7 +577,7 @@ namespace Control.DORREVIK
         /// <returns>记录数：返回大于等于0表示成功，否则失败。</returns>
         public int getGoodsFileIndex4X7(bool isLocal, string stock, string filepathname, string filePathNameIndex, string shopcode)
         {
-            DataTable dtbl = getDatas(ClsFileFormatControl.FILEGOODS, string.Empty, string.Empty, string.Empty, stock, isLocal);
+            DataTable dtbl = getDatas(ClsFileFormatControl.FILEGOODS, string.Empty, getSelectField(), DBAccess.EAI.ClsGlobal.SelectDataTypeValue, stock, isLocal);
             if (dtbl == null)
                 return -1;
             Encoding fileEncoding = Encoding.Default;

@@ -1256,7 +1256,7 @@ namespace Control.DORREVIK
 
             if (barcode.Length > 0)
             {
-                condition = condition + " and (" + strordervalue1 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(barcode) + " or " + strordervalue2 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(barcode) + ") ";
+                condition = condition + " and (" + strordervalue1 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(barcode) + (strordervalue2.Length > 0 ? " or " + strordervalue2 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(barcode) : "") + ") ";
             }
 
             if (tempr.Length != 0)

@@ -369,8 +369,7 @@ namespace Control.DORREVIK
         }
         /// <summary>
         /// Writes either delimited text or fixed-width text. Fixed-width is chosen when speratechar
-        /// equals SEPARATERFASTENChar. Any encoding choice not listed below falls back to
-        /// Encoding.Default, the system ANSI code page.
+        /// equals SEPARATERFASTENChar.
         /// </summary>
         public bool ExportText(string filename, bool hastitle, char speratechar, DataTable dtData, string filetype, EncodingType selectEncodingType)
         {
@@ -380,6 +379,7 @@ namespace Control.DORREVIK
                 case EncodingType.UNICODE: enc = Encoding.Unicode; break;
                 case EncodingType.UTF8: enc = Encoding.UTF8; break;
                 case EncodingType.UTF32: enc = Encoding.UTF32; break;
+                case EncodingType.GB2312: enc = Encoding.GetEncoding("gb2312"); break;
             }
             // The writer is created before the try block, so a failure to open the file throws to
             // the caller instead of returning false. Once it is open, the finally block always
@@ -692,16 +692,8 @@ namespace Control.DORREVIK
                     }
                     strValue += "\r\n";                   
                     strHeadvalue += strValue;
-                    // Text is handed to the clipboard in chunks. Each call happens once the buffer
-                    // exceeds 4096 characters, and the buffer is then restarted.
-                    if (strHeadvalue.Length > 4096)
-                    {
-                        Clipboard.SetText(strHeadvalue, TextDataFormat.Text);
-                        strHeadvalue = string.Empty;
-                    }
                 }
-                // Whatever remains after the last record is set here, so a final chunk shorter
-                // than the limit is not lost.
+                // All records go to the clipboard in one call.
                 if (strHeadvalue.Length > 0)
                 {
                     Clipboard.SetText(strHeadvalue, TextDataFormat.Text);
@@ -916,7 +908,7 @@ namespace Control.DORREVIK
         public bool ExportDBF(string filename, DataTable dtData, string filetype)
         {
             clsDBFParser clsdbf = new clsDBFParser(); //用于生产生产的文件
-            if (File.Exists(filetype))
+            if (File.Exists(filename))
             {
                 clsdbf.del_file(filename);
             }

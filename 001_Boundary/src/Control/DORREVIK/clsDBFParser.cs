@@ -459,9 +459,7 @@ namespace Control.DORREVIK
 				for(i=0;i<len; i++)
 				{
 					Array.Clear(buf, 0, buf.Length);
-					// Names are written as UTF-8 but read back as gb2312, so names match only when
-					// they are plain ASCII.
-					buf2 = System.Text.Encoding.UTF8.GetBytes(db[i].name);
+					buf2 = this.useEncoding.GetBytes(db[i].name);
 					Array.Copy(buf2, buf, Math.Min(11, buf2.Length));
 
 					buf[11]=db[i].type;

@@ -9,5 +9,15 @@ namespace DBAccess.EAI
         {
             return "'" + (value ?? string.Empty).Replace("'", "''") + "'";
         }
+
+        public static string GetSqlString(int value)
+        {
+            return GetSqlString(value.ToString());
+        }
+
+        public static string GetSqlString(System.DateTime value)
+        {
+            return GetSqlString(value.ToString(ClsGlobal.dtFormat));
+        }
     }
 }

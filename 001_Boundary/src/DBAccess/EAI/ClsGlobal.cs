@@ -25,6 +25,11 @@ namespace DBAccess.EAI
         /// </summary>
         public static string xmlConfigPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
         public static ClsErrorControl objErrorControl = new ClsErrorControl();
+        /// <summary>
+        /// 门店数据库连接（数据库模式）与本地数据库
+        /// </summary>
+        public static ClsDataConnect objDataConnect;
+        public static ClsSQLiteDataHepler objTempDataConnect;
 
         //运行时设置
         public static string defaultSystemNo = string.Empty;
