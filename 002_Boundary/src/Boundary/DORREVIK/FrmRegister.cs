@@ -34,7 +34,7 @@ namespace Boundary.DORREVIK {
 		}
 
         /// <summary>
-        /// softtype starts at 0 and is passed to the service and to FrmRegisterOnline. Set it
+        /// softtype starts at 0 and is passed to the service and to FrmRegisterOnlineSelf. Set it
         /// before the dialog is shown.
         /// </summary>
         public void setSofttye(int isofttype) {
@@ -133,7 +133,7 @@ namespace Boundary.DORREVIK {
 		/// Opens the sign-up form modally. Its result does not change this dialog.
 		/// </summary>
 		private void button2_Click(object sender, EventArgs e) {
-            FrmRegisterOnline frmRegister = new FrmRegisterOnline();
+            FrmRegisterOnlineSelf frmRegister = new FrmRegisterOnlineSelf();
             frmRegister.setSofttye(softtype);
             DialogResult dr = frmRegister.ShowDialog();
         }
@@ -244,6 +244,7 @@ namespace Boundary.DORREVIK {
             this.button2.Name = "button2";
             this.button2.Size = new Size(45, 23);
             this.button2.TabIndex = 17;
+            this.button2.Text = "注册";
             this.button2.Click += new EventHandler(this.button2_Click);
             // 
             // label4
@@ -265,6 +266,7 @@ namespace Boundary.DORREVIK {
             this.button1.Name = "button1";
             this.button1.Size = new Size(45, 29);
             this.button1.TabIndex = 10;
+            this.button1.Text = "激活";
             this.button1.UseVisualStyleBackColor = true;
             this.button1.Click += new EventHandler(this.button1_Click);
             // 
@@ -276,6 +278,7 @@ namespace Boundary.DORREVIK {
             this.button4.Name = "button4";
             this.button4.Size = new Size(45, 23);
             this.button4.TabIndex = 14;
+            this.button4.Text = "复制";
             this.button4.Visible = false;
             this.button4.Click += new EventHandler(this.button4_Click);
             // 

@@ -151,7 +151,7 @@ namespace Boundary.DORREVIK {
                 ClsFormInfo.ShowWarning(this, "此机器系统码已注册，不能注册！" + pMsg.data);
                 return;
             }
-            FrmRegisterOnline frmRegister = new FrmRegisterOnline();
+            FrmRegisterOnlineSelf frmRegister = new FrmRegisterOnlineSelf();
             frmRegister.setSofttye(softtype);
             DialogResult dr = frmRegister.ShowDialog();
         }
@@ -271,6 +271,7 @@ namespace Boundary.DORREVIK {
             this.button2.Name = "button2";
             this.button2.Size = new Size(45, 23);
             this.button2.TabIndex = 17;
+            this.button2.Text = "注册";
             this.button2.Click += new EventHandler(this.button2_Click);
             // 
             // button1
@@ -281,6 +282,7 @@ namespace Boundary.DORREVIK {
             this.button1.Name = "button1";
             this.button1.Size = new Size(45, 29);
             this.button1.TabIndex = 10;
+            this.button1.Text = "激活";
             this.button1.UseVisualStyleBackColor = true;
             this.button1.Click += new EventHandler(this.button1_Click);
             // 
@@ -292,6 +294,7 @@ namespace Boundary.DORREVIK {
             this.button4.Name = "button4";
             this.button4.Size = new Size(45, 23);
             this.button4.TabIndex = 14;
+            this.button4.Text = "复制";
             this.button4.Click += new EventHandler(this.button4_Click);
             // 
             // label2

@@ -66,6 +66,26 @@ namespace Boundary.DORREVIK
             InitializeComponent();
         }
 
+        /// <summary>
+        /// 由注册窗口打开：选定软件类型，只为本机在线注册
+        /// </summary>
+        public void setSofttye(int isofttype)
+        {
+            switch (isofttype)
+            {
+                case 0: rbnYSKP.Checked = true; break;
+                case 1: rbnJionfree.Checked = true; break;
+                case 2: rbnjion.Checked = true; break;
+                case 3: rbnBRT.Checked = true; break;
+                case 4: rbnTM.Checked = true; break;
+                case 6: rbnBRTPhone.Checked = true; break;
+            }
+            this.Text = "在线注册";
+            groupBox1.Visible = false;
+            button6.Visible = false;
+            txtbSysCode.ReadOnly = true;
+        }
+
         /// <summary> 
         /// 清理所有正在使用的资源。
         /// </summary>
@@ -211,7 +231,7 @@ namespace Boundary.DORREVIK
             // 
             this.button4.Location = new System.Drawing.Point(67, 368);
             this.button4.Name = "button4";
-            this.button4.Size = new System.Drawing.Size(131, 21);
+            this.button4.Size = new System.Drawing.Size(131, 23);
             this.button4.TabIndex = 14;
             this.button4.Text = "在线注册";
             this.button4.Click += new System.EventHandler(this.button4_Click);
@@ -381,7 +401,7 @@ namespace Boundary.DORREVIK
             // 
             this.button1.Location = new System.Drawing.Point(391, 368);
             this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(131, 21);
+            this.button1.Size = new System.Drawing.Size(131, 23);
             this.button1.TabIndex = 25;
             this.button1.Text = "关闭";
             this.button1.Click += new System.EventHandler(this.button1_Click);
@@ -543,7 +563,6 @@ namespace Boundary.DORREVIK
         private void FrmEncrypt_Load(object sender, EventArgs e)
         {
             txtbSysCode.Text = ClsRegisterControl.getMacAddrStr();
-            ClsWEIXINRunURL.wechat_accessurl = "http://203.0.113.10/invoice";            
         }
 
         /// <summary>
@@ -714,7 +733,7 @@ namespace Boundary.DORREVIK
             {
                 this.txtbAgentName.Text = this.txtbAgentName.Text.Trim();
             }
-            ClsRegister reg = new ClsRegister();
+            Entity.STK.ClsRegister reg = new Entity.STK.ClsRegister();
             reg.agentid = 0;
             reg.agentname = this.txtbAgentName.Text.Length > 0 ? this.txtbAgentName.Text : "obm";
             reg.softtype = getSofttype();

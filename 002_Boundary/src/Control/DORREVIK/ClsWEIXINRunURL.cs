@@ -17,6 +17,14 @@ namespace Control.DORREVIK
 
         public static string wechat_accessurl = "http://203.0.113.10/invoice";
 
+        /// <summary>
+        /// 程序配置文件 appSettings 中的 wechat_accessurl 优先于上面的地址
+        /// </summary>
+        private static string accessurl
+        {
+            get { return System.Configuration.ConfigurationManager.AppSettings["wechat_accessurl"] ?? wechat_accessurl; }
+        }
+
         public static string registerurl = "/user/register?type={0}&datainfo={1}";
 
         public static string getCheckCodeurl = "/user/get_checkcode?type={0}&datainfo={1}";
@@ -41,7 +49,7 @@ namespace Control.DORREVIK
         {
             string barCode = info;
 
-            string getUrl = string.Format(wechat_accessurl + getInvoiceTitle4, info);
+            string getUrl = string.Format(accessurl + getInvoiceTitle4, info);
 
             try
             {
@@ -85,7 +93,7 @@ namespace Control.DORREVIK
         public static bool get_checkcode(int softtype,ref   string res)
         {
 
-            string getUrl = string.Format(wechat_accessurl + getCheckCodeurl, softtype,res);
+            string getUrl = string.Format(accessurl + getCheckCodeurl, softtype,res);
 
             string ret = string.Empty;
 
@@ -101,7 +109,7 @@ namespace Control.DORREVIK
         public static bool register(ClsRegister objRegister,ref   string res)
         {
 
-            string postUrl = string.Format(wechat_accessurl + registerurl, objRegister.softtype, res);
+            string postUrl = string.Format(accessurl + registerurl, objRegister.softtype, res);
 
             string postData = string.Empty;
             string ret = string.Empty;
@@ -121,7 +129,7 @@ namespace Control.DORREVIK
         public static bool GetWebFile(string filename, int softtype, string localpath, string localfilename)
         {
 
-            string postUrl = string.Format(wechat_accessurl + downloadurl, filename, softtype.ToString());
+            string postUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
 
             string postData = string.Empty;
             return ClsRunService.GetWebFile(postUrl,localpath,localfilename);
@@ -140,7 +148,7 @@ namespace Control.DORREVIK
 
             tt = Convert.ToBase64String(bytes);
 
-            string postUrl = string.Format(wechat_accessurl + downloadurlzw, tt, softtype.ToString());
+            string postUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
 
             string postData = string.Empty;
             return ClsRunService.GetWebFile(postUrl, localpath, localfilename);
