@@ -123,7 +123,7 @@ namespace Control.DORREVIK
                             {
                                 ShowThreadInfo(nPosid.ToString() + "数据重复序号" + nPackSerial.ToString());
                             }
-                            if (Control.BIL.ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
+                            if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                             {
                                 ShowThreadInfo(nPosid.ToString() + "发送回复数据失败");
                             }
@@ -204,19 +204,19 @@ namespace Control.DORREVIK
                         }
                         UDPSocketInfos[nPosid].insertcount += num;
                          this.Freshdata(num, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);
-                        if (Control.BIL.ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
+                        if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                         {
                             ShowThreadInfo(nPosid.ToString() + "发送回复数据出错");
                             if (ClsGlobal.isDevelop)
                             {
-                                ShowThreadInfo("发送:" + wifivaluestemp.Length.ToString() + " 内容:" + BIL.ClsBitDataControl.GetAsciiString(wifivaluestemp, wifivaluestemp.Length));
+                                ShowThreadInfo("发送:" + wifivaluestemp.Length.ToString() + " 内容:" + ClsBitDataControl.GetAsciiString(wifivaluestemp, wifivaluestemp.Length));
                             }
                             return string.Empty;
                         }
 
                         if (ClsGlobal.isDevelop)
                         {
-                            ShowThreadInfo("发送:" + wifivaluestemp.Length.ToString() + " 内容:" + BIL.ClsBitDataControl.GetAsciiString(wifivaluestemp, wifivaluestemp.Length));
+                            ShowThreadInfo("发送:" + wifivaluestemp.Length.ToString() + " 内容:" + ClsBitDataControl.GetAsciiString(wifivaluestemp, wifivaluestemp.Length));
                         }
                     
                     }
