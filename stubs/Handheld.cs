@@ -221,10 +221,11 @@ namespace Handheld
                     int n = reply.Length - 12;
                     Console.WriteLine("包 " + (reply[8] * 256 + reply[9]) + ", " + n + " 字节: " + Hex(reply, reply.Length));
                     StringBuilder text = new StringBuilder();
-                    foreach (string part in Encoding.UTF8.GetString(reply, 10, n).Split(new char[] { '\0', '\t', '\u0001', '\u0002', '\u0003', '\u0004' }))
+                    foreach (string part in Encoding.UTF8.GetString(reply, 10, n).Split('\0', '\t'))
                     {
-                        if (part.Length > 1)
-                            text.Append(part).Append(" | ");
+                        string t = part.Substring(Math.Max(0, part.LastIndexOfAny(new char[] { '\uFFFD', '\u0001', '\u0002', '\u0003', '\u0004', '\u0005', '\u0006', '\u0007', '\u000E' }) + 1));
+                        if (t.Length > 0)
+                            text.Append(t).Append(" | ");
                     }
                     Console.WriteLine("文字: " + text);
                     if (n < 1000)

@@ -324,6 +324,7 @@ namespace Control.DORREVIK
                                 break;
                         }
                     }
+                    ClsJointScanDataControl.update(Aobj);
                     string strInfo = string.Empty;
                     bool bsucess = false;
                     int nret = -1;
