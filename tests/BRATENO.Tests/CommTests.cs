@@ -179,5 +179,13 @@ namespace BRATENO.Tests
                 ClsWIFIParent.threadrunflag = false;
             }
         }
+
+        [Fact]
+        public void SetupQrCodeHoldsTheText()
+        {
+            System.Drawing.Bitmap image = ClsBarcodeImage.CreateImage("2;店内WIFI;pass", 300, 120);
+            Assert.Equal(300, image.Width);
+            Assert.Equal("2;店内WIFI;pass", new ZXing.BarcodeReader().Decode(image).Text);
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace Control.DORREVIK
                     keys.Append("{ENTER}");
                 else if (c == '\t')
                     keys.Append("{TAB}");
-                else if ("+^%~(){}[]".IndexOf(c) >= 0)
+                else if ("+^%~".IndexOf(c) >= 0)
                     keys.Append('{').Append(c).Append('}');
                 else
                     keys.Append(c);
