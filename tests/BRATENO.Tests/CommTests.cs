@@ -156,8 +156,8 @@ namespace BRATENO.Tests
             ClsWIFITCPControl server = StartServer(out port);
             try
             {
-                ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_GOODS (barcode,item_no,goodsname,stock_qty,outprice) values (?,?,?,?,?)",
-                    "6901234567892", "A01", "Cola", 10, 2.5);
+                ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_GOODS (barcode,item_no,goodsname,stock_qty,outprice,lotno) values (?,?,?,?,?,?)",
+                    "6901234567892", "A01", "Cola", 10, 2.5, "L1");
                 // 查询帧从第三字节起：通道 0 02 类型17 序号 包标识 单号长 条码长 自编码长 0 条码
                 byte[] payload = Hex("01 00 02 11 01 00 00 0D 00 00").Concat(Hex(Record787).Skip(33).Take(13)).ToArray();
                 using (TcpClient client = new TcpClient("127.0.0.1", port))
@@ -169,6 +169,7 @@ namespace BRATENO.Tests
                     byte[] rest = new byte[head[4] * 256 + head[5] - 10];
                     for (int n = 0; n < rest.Length; )
                         n += s.Read(rest, n, rest.Length - n);
+                    Assert.Equal(1, rest[7]);
                     string text = System.Text.Encoding.UTF8.GetString(rest);
                     Assert.Contains("6901234567892\0A01\0Cola\0", text);
                 }

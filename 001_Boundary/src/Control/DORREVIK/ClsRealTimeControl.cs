@@ -992,10 +992,8 @@ namespace Control.DORREVIK
             data[++i] = (byte)strRemark.Length;
             Remark_si = i;
 
-            // Together with the increment below, this leaves one byte after the remark slot
-            // unwritten. The byte keeps whatever the buffer already held there, and the values
-            // start one byte later.
-            ++i;
+            // The byte after the remark slot holds the lot count; the values start after it.
+            data[++i] = (byte)lotcount;
 
             int iValue;
             byte[] bytes;
