@@ -118,6 +118,21 @@ namespace BRATENO.Tests
         }
 
         [Fact]
+        public void BillAndBaseDataFilesHoldTheStoredRows()
+        {
+            string path = NewStore();
+            ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_Bills (BillType,BillNo,item_no,barcode,goodsname,stock_qty) values ('1','PO01','A1','111','可乐',4)");
+            ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_User (code,cname,password,zjf) values ('U7','张三','pw','ZS')");
+            ClsDataQueryControl query = new ClsDataQueryControl();
+            string bills = Path.Combine(path, "v_QR_Bills.DLF"), users = Path.Combine(path, "v_QR_User.DLF");
+            Assert.Equal(1, query.get_BillFile(158, ClsFileFormatControl.FILEBILLS, "00", true, path, bills));
+            Assert.Contains("PO01", Encoding.Default.GetString(File.ReadAllBytes(bills)));
+            Assert.Equal(1, query.get_BaseFile(154, ClsFileFormatControl.FILEUSERS, "00", true, path, users));
+            Assert.Contains("张三U7pw", Encoding.Default.GetString(File.ReadAllBytes(users)));
+            Assert.Equal("张三", new ClsDataOPJointControl().getDatas(ClsFileFormatControl.FILEUSERS, "U7", "", "", "", true).Rows[0]["cname"].ToString());
+        }
+
+        [Fact]
         public void SavedScansAreFilteredAndDeleteRemovesExactlyTheFilteredOnes()
         {
             DataTable all = SavedScans(

@@ -45,7 +45,7 @@ namespace Boundary.EAI
                 Button btnCancel = new Button();
                 frm.Text = "选择文件编码";
                 frm.FormBorderStyle = FormBorderStyle.FixedDialog;
-                frm.StartPosition = FormStartPosition.CenterParent;
+                frm.StartPosition = FormStartPosition.CenterScreen;
                 frm.MinimizeBox = false;
                 frm.MaximizeBox = false;
                 frm.ClientSize = new System.Drawing.Size(260, 80);
