@@ -99,7 +99,7 @@ namespace BRATENO.Tests
         }
 
         [Fact]
-        public void ImportReadsTitleRowFixedWidthAndReportsAnEmptyFile()
+        public void ImportReadsTitleRowFixedWidthExcelAndReportsAnEmptyFile()
         {
             string path = NewStore();
             ClsFileFormatControl format = new ClsFileFormatControl();
@@ -115,6 +115,19 @@ namespace BRATENO.Tests
 
             File.WriteAllText(file, "title\r\n");
             Assert.Equal(BRATENO.Properties.CommResource.rsNoData, data.importdata(ClsFileFormatControl.FILEGOODS, file));
+
+            format.updateFileFormatValue("v_QR_GOODSIN", ClsFileFormatControl.FILETYPE, ClsFileFormatControl.FILETYPEEXCEL);
+            HSSFWorkbook book = new HSSFWorkbook();
+            NPOI.SS.UserModel.ISheet xlsSheet = book.CreateSheet();
+            xlsSheet.CreateRow(0).CreateCell(0).SetCellValue("条码");
+            NPOI.SS.UserModel.IRow xlsRow = xlsSheet.CreateRow(1);
+            xlsRow.CreateCell(0).SetCellValue("6908888888888");
+            xlsRow.CreateCell(8).SetCellValue(12.5);
+            string xls = Path.Combine(path, "goods.xls");
+            using (FileStream fs = File.Create(xls))
+                book.Write(fs);
+            Assert.Equal("导入完成,共1条", data.importdata(ClsFileFormatControl.FILEGOODS, xls));
+            Assert.Equal(12.5, Convert.ToDouble(new ClsDataOPJointControl().getDatas(ClsFileFormatControl.FILEGOODS, "6908888888888", "", "", "", true).Rows[0]["stock_qty"]));
         }
 
         [Fact]

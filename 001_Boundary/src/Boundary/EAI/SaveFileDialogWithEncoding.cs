@@ -25,14 +25,12 @@ namespace Boundary.EAI
 
         public string Filter
         {
-            get { return dialog.Filter; }
             set { dialog.Filter = value; }
         }
 
         public string FileName
         {
             get { return dialog.FileName; }
-            set { dialog.FileName = value; }
         }
 
         public DialogResult ShowDialog()
