@@ -58,6 +58,7 @@ namespace BRATENO.Tests
             ClsFileFormatControl format = new ClsFileFormatControl();
             Assert.True(File.Exists(ClsSQLiteDataHepler.DBFile));
             Assert.Equal("2", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.NUMBERDIGIT));
+            Assert.Equal("N", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.ALLOWNULL));
             Assert.Equal(",", format.getFileFormatValue("v_QR_GOODSIN", ClsFileFormatControl.SEPARATER));
             foreach (string type in new[] { "EXPORT", "v_QR_GOODS", "v_QR_Bills", "v_QR_User", "v_QR_Branch", "v_QR_Vendor", "v_QR_Customer" })
             {
@@ -302,6 +303,15 @@ namespace BRATENO.Tests
             ClsGlobal.objTempDataConnect.CommitTrans();
             Assert.Equal(0, op.getSaveDatas(-1, "", "", "", "", "", -1, true).Rows.Count);
             Assert.Equal("ola", ClsGlobal.objTempDataConnect.DataQuery("select mid('Cola',2,5)").Rows[0][0]);
+        }
+
+        [Fact]
+        public void GoodsDownloadFromTheShopDatabaseFiltersTheChosenColumn()
+        {
+            ClsGlobal.SelectDataType = 3;
+            string sql = new ClsDataOPJointControl().getDBSQL(ClsFileFormatControl.FILEGOODS, "", ClsDataOPJointControl.getSelectField(), "B01", "00", false);
+            ClsGlobal.SelectDataType = 0;
+            Assert.Contains(" and brandno=? ", sql);
         }
 
         [Fact]
