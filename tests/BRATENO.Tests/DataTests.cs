@@ -58,6 +58,7 @@ namespace BRATENO.Tests
             ClsFileFormatControl format = new ClsFileFormatControl();
             Assert.True(File.Exists(ClsSQLiteDataHepler.DBFile));
             Assert.Equal("2", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.NUMBERDIGIT));
+            Assert.Equal("N", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.ALLOWNULL));
             Assert.Equal(",", format.getFileFormatValue("v_QR_GOODSIN", ClsFileFormatControl.SEPARATER));
             foreach (string type in new[] { "EXPORT", "v_QR_GOODS", "v_QR_Bills", "v_QR_User", "v_QR_Branch", "v_QR_Vendor", "v_QR_Customer" })
             {
@@ -99,7 +100,7 @@ namespace BRATENO.Tests
         }
 
         [Fact]
-        public void ImportReadsTitleRowFixedWidthAndReportsAnEmptyFile()
+        public void ImportReadsTitleRowFixedWidthExcelAndReportsAnEmptyFile()
         {
             string path = NewStore();
             ClsFileFormatControl format = new ClsFileFormatControl();
@@ -115,6 +116,34 @@ namespace BRATENO.Tests
 
             File.WriteAllText(file, "title\r\n");
             Assert.Equal(BRATENO.Properties.CommResource.rsNoData, data.importdata(ClsFileFormatControl.FILEGOODS, file));
+
+            format.updateFileFormatValue("v_QR_GOODSIN", ClsFileFormatControl.FILETYPE, ClsFileFormatControl.FILETYPEEXCEL);
+            HSSFWorkbook book = new HSSFWorkbook();
+            NPOI.SS.UserModel.ISheet xlsSheet = book.CreateSheet();
+            xlsSheet.CreateRow(0).CreateCell(0).SetCellValue("条码");
+            NPOI.SS.UserModel.IRow xlsRow = xlsSheet.CreateRow(1);
+            xlsRow.CreateCell(0).SetCellValue("6908888888888");
+            xlsRow.CreateCell(8).SetCellValue(12.5);
+            string xls = Path.Combine(path, "goods.xls");
+            using (FileStream fs = File.Create(xls))
+                book.Write(fs);
+            Assert.Equal("导入完成,共1条", data.importdata(ClsFileFormatControl.FILEGOODS, xls));
+            Assert.Equal(12.5, Convert.ToDouble(new ClsDataOPJointControl().getDatas(ClsFileFormatControl.FILEGOODS, "6908888888888", "", "", "", true).Rows[0]["stock_qty"]));
+        }
+
+        [Fact]
+        public void BillAndBaseDataFilesHoldTheStoredRows()
+        {
+            string path = NewStore();
+            ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_Bills (BillType,BillNo,item_no,barcode,goodsname,stock_qty) values ('1','PO01','A1','111','可乐',4)");
+            ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_User (code,cname,password,zjf) values ('U7','张三','pw','ZS')");
+            ClsDataQueryControl query = new ClsDataQueryControl();
+            string bills = Path.Combine(path, "v_QR_Bills.DLF"), users = Path.Combine(path, "v_QR_User.DLF");
+            Assert.Equal(1, query.get_BillFile(158, ClsFileFormatControl.FILEBILLS, "00", true, path, bills));
+            Assert.Contains("PO01", Encoding.Default.GetString(File.ReadAllBytes(bills)));
+            Assert.Equal(1, query.get_BaseFile(154, ClsFileFormatControl.FILEUSERS, "00", true, path, users));
+            Assert.Contains("张三U7pw", Encoding.Default.GetString(File.ReadAllBytes(users)));
+            Assert.Equal("张三", new ClsDataOPJointControl().getDatas(ClsFileFormatControl.FILEUSERS, "U7", "", "", "", true).Rows[0]["cname"].ToString());
         }
 
         [Fact]
@@ -274,6 +303,15 @@ namespace BRATENO.Tests
             ClsGlobal.objTempDataConnect.CommitTrans();
             Assert.Equal(0, op.getSaveDatas(-1, "", "", "", "", "", -1, true).Rows.Count);
             Assert.Equal("ola", ClsGlobal.objTempDataConnect.DataQuery("select mid('Cola',2,5)").Rows[0][0]);
+        }
+
+        [Fact]
+        public void GoodsDownloadFromTheShopDatabaseFiltersTheChosenColumn()
+        {
+            ClsGlobal.SelectDataType = 3;
+            string sql = new ClsDataOPJointControl().getDBSQL(ClsFileFormatControl.FILEGOODS, "", ClsDataOPJointControl.getSelectField(), "B01", "00", false);
+            ClsGlobal.SelectDataType = 0;
+            Assert.Contains(" and brandno=? ", sql);
         }
 
         [Fact]
