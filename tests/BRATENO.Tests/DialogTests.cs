@@ -209,6 +209,39 @@ namespace BRATENO.Tests
         }
 
         [Fact]
+        public void SavedFileFormatIsWhatTheExportUses()
+        {
+            CoreTests.NewConfigPath();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsDataOPJointControl op = new ClsDataOPJointControl();
+            Assert.Equal(0, op.insertScanInfo(new Entity.STK.ClsScanInfo { cBarcode = "6901", nAmount = 3, nPrice = 1.5, cOPTime = "2024-01-05 10:00:00", dtReceive = DateTime.Now }, true));
+
+            FrmParameterFile2 form = new FrmParameterFile2();
+            form.setType(1);
+            form.Show();
+            Find<ComboBox>(form, "cmbFileFormatto").SelectedItem = ClsFileFormatControl.FILETYPECSV;
+            Find<ComboBox>(form, "cmbSeparateCharto").SelectedIndex = 1;
+            Find<CheckBox>(form, "ckbhasTitleto").Checked = false;
+            DataGridView grid = Find<DataGridView>(form, "dgFields");
+            DataGridViewRow price = grid.Rows.Cast<DataGridViewRow>().First(r => "Price".Equals(r.Cells["cfieldName"].Value));
+            price.Cells["bexportFlag"].Value = "N";
+            Assert.Equal(new[] { "修改成功！" }, Answer(() => Find<Button>(form, "button4").PerformClick()));
+            form.Dispose();
+
+            // The export reads the settings and fields the way the main window's export button does.
+            ClsFileFormatControl format = new ClsFileFormatControl();
+            Assert.Equal(ClsFileFormatControl.FILETYPECSV, format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.FILETYPE));
+            string file = Path.Combine(ClsGlobal.xmlConfigPath, "out.csv");
+            Assert.True(new ClsFileOPControl().ExportText(file, format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.HASTITLE).Equals("Y"),
+                format.getSeparator(format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.SEPARATER)), op.getSaveDatas(-1, "", "", "", "", "", -1, true),
+                ClsFileFormatControl.FILEEXPORT, EncodingType.UTF8));
+            string[] lines = File.ReadAllLines(file, Encoding.UTF8);
+            Assert.Single(lines);
+            Assert.StartsWith("6901;3", lines[0].TrimStart('\uFEFF'));
+            Assert.DoesNotContain("1.5", lines[0]);
+        }
+
+        [Fact]
         public void ConnectionDialogSavesIntoTheSettings()
         {
             CoreTests.NewConfigPath();

@@ -170,9 +170,9 @@ namespace Boundary.EAI
 			// GetChanges returns only added, changed or deleted rows, and null when there are
 			// none.
 			DataTable datachange = dtData.GetChanges();
-			ClsGlobal.objTempDataConnect.BeginTrans();
 			if (datachange != null)
 			{
+				ClsGlobal.objTempDataConnect.BeginTrans();
 				try
 				{
 					Cursor.Current = Cursors.WaitCursor;
@@ -270,7 +270,7 @@ namespace Boundary.EAI
 			ckbAllowEmpty.Checked = strVal.Equals("Y");
 			strVal = objFileFormatControl.getFileFormatValue(fileSetTypeOUT, ClsFileFormatControl.FIXEDSEPARATER);
 			cmbSeparateChar.SelectedIndex = cmbSeparateChar.Items.IndexOf(strVal);
-			if (cmbSeparateFixed.SelectedIndex < 0) cmbSeparateFixed.Text = strVal;
+			if (cmbSeparateChar.SelectedIndex < 0) cmbSeparateFixed.Text = strVal;
 			else cmbSeparateFixed.SelectedIndex = cmbSeparateChar.SelectedIndex;
 			strVal = objFileFormatControl.getFileFormatValue(fileSetTypeOUT, ClsFileFormatControl.NUMBERDIGIT);
 			cmbNumberDigit.SelectedIndex = cmbNumberDigit.Items.IndexOf(strVal);
@@ -768,6 +768,7 @@ namespace Boundary.EAI
             resources.GetString("cmbSeparateCharto.Items4")});
 			resources.ApplyResources(this.cmbSeparateCharto, "cmbSeparateCharto");
 			this.cmbSeparateCharto.Name = "cmbSeparateCharto";
+			this.cmbSeparateCharto.SelectedIndexChanged += new System.EventHandler(this.cmbSeparateCharto_SelectedIndexChanged);
 			// 
 			// label1
 			// 
@@ -823,6 +824,7 @@ namespace Boundary.EAI
             resources.GetString("cmbFileFormatto.Items6")});
 			resources.ApplyResources(this.cmbFileFormatto, "cmbFileFormatto");
 			this.cmbFileFormatto.Name = "cmbFileFormatto";
+			this.cmbFileFormatto.SelectedIndexChanged += new System.EventHandler(this.cmbFileFormatto_SelectedIndexChanged);
 			// 
 			// label6
 			// 
@@ -873,6 +875,7 @@ namespace Boundary.EAI
             resources.GetString("cmbSeparateCharFrom.Items3")});
 			resources.ApplyResources(this.cmbSeparateCharFrom, "cmbSeparateCharFrom");
 			this.cmbSeparateCharFrom.Name = "cmbSeparateCharFrom";
+			this.cmbSeparateCharFrom.SelectedIndexChanged += new System.EventHandler(this.cmbSeparateCharFrom_SelectedIndexChanged);
 			// 
 			// label3
 			// 
@@ -979,6 +982,7 @@ namespace Boundary.EAI
 			this.dgFields.Name = "dgFields";
 			this.dgFields.RowTemplate.Height = 23;
 			this.dgFields.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgFields_CellClick);
+			this.dgFields.CellParsing += new System.Windows.Forms.DataGridViewCellParsingEventHandler(this.dgFields_CellParsing);
 			this.dgFields.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgFields_CellClick);
 			// 
 			// cfieldName
