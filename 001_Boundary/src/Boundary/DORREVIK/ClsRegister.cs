@@ -48,7 +48,7 @@ namespace Boundary.DORREVIK
                 string strRegister = System.Text.Encoding.UTF8.GetString(shuzu);
                 if (strRegister.Equals(register))
                 {
-                    ClsFormInfo.ShowError(null, "鑒앴꼇렷！");
+                    ClsFormInfo.ShowError(null, "数据不符！");
                     return false;
                 }
                 string[] arr = strRegister.Split(new char[] { ',' });
@@ -66,6 +66,10 @@ namespace Boundary.DORREVIK
             {
                 ClsFormInfo.LogError(ex);
                 return false;
+            }
+            finally
+            {
+                reader.Close();
             }
         }
 
