@@ -30,7 +30,6 @@ public partial class frmMainTool : System.Windows.Forms.Form
 		this.sfdGoods = new System.Windows.Forms.SaveFileDialog();
 		this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
 		this.timerReset = new System.Windows.Forms.Timer(this.components);
-		this.oleDbConnection1 = new System.Data.OleDb.OleDbConnection();
 		this.tabControl1 = new System.Windows.Forms.TabControl();
 		this.tbpg1communication = new System.Windows.Forms.TabPage();
 		this.listView2 = new System.Windows.Forms.ListView();
@@ -414,7 +413,7 @@ public partial class frmMainTool : System.Windows.Forms.Form
 		this.dgvData.AllowUserToDeleteRows = false;
 		dataGridViewCellStyle.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
 		dataGridViewCellStyle.BackColor = System.Drawing.SystemColors.Desktop;
-		dataGridViewCellStyle.Font = new System.Drawing.Font("ËÎÌå", 10f);
+		dataGridViewCellStyle.Font = new System.Drawing.Font("宋体", 10f);
 		dataGridViewCellStyle.ForeColor = System.Drawing.SystemColors.WindowText;
 		dataGridViewCellStyle.SelectionBackColor = System.Drawing.SystemColors.Highlight;
 		dataGridViewCellStyle.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
@@ -608,7 +607,7 @@ public partial class frmMainTool : System.Windows.Forms.Form
 		this.dgvSaveData.AllowUserToDeleteRows = false;
 		dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
 		dataGridViewCellStyle2.BackColor = System.Drawing.SystemColors.Desktop;
-		dataGridViewCellStyle2.Font = new System.Drawing.Font("ËÎÌå", 10f);
+		dataGridViewCellStyle2.Font = new System.Drawing.Font("宋体", 10f);
 		dataGridViewCellStyle2.ForeColor = System.Drawing.SystemColors.WindowText;
 		dataGridViewCellStyle2.SelectionBackColor = System.Drawing.SystemColors.Highlight;
 		dataGridViewCellStyle2.SelectionForeColor = System.Drawing.SystemColors.HighlightText;

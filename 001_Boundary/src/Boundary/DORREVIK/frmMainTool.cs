@@ -296,7 +296,7 @@ namespace Boundary.DORREVIK
                 btnStart.Visible = true;
                 btnStop.Visible = true;
                 ClsGlobal.COMMUType = "WIFI";
-                lblwireless.Text = "WIFI´«Êä";
+                lblwireless.Text = "WIFI传输";
             }
             else
             {
@@ -306,7 +306,7 @@ namespace Boundary.DORREVIK
                 btnStart.Visible = !is9800;
                 btnStop.Visible = !is9800;
                 ClsGlobal.COMMUType = "433M";
-                lblwireless.Text = is9800 ? "" : "ÎÞÏß´«Êä";
+                lblwireless.Text = is9800 ? "" : "无线传输";
             }
             // The index is taken before the list is trimmed or refilled, so it can be checked
             // against the new item count at the end.
@@ -317,7 +317,7 @@ namespace Boundary.DORREVIK
             {
                 for (int i = cmbFormatType.Items.Count - 1; i > 0; i--)
                     cmbFormatType.Items.RemoveAt(i);
-                cmbBillType.Items[4] = "ÎÞÏßÇ¹";
+                cmbBillType.Items[4] = "无线枪";
             }
             else
             {
@@ -329,7 +329,7 @@ namespace Boundary.DORREVIK
                     for (int i = 1; i < cmbFormatTypebakup.Items.Count; i++)
                         cmbFormatType.Items.Add(cmbFormatTypebakup.Items[i].ToString());
                 }
-                cmbBillType.Items[4] = "ÆäËû²Ù×÷";
+                cmbBillType.Items[4] = "其他操作";
             }
             // A selection beyond the trimmed list falls back to the first entry.
             if (selectedIndex >= cmbFormatType.Items.Count)
@@ -395,6 +395,8 @@ namespace Boundary.DORREVIK
             // The label text marks line breaks with a literal "/n", and those are turned into CRLF
             // here.
             lblNote.Text = lblNote.Text.Replace("/n", "\r\n");
+            // 先选中保留的页：Mono 移除当前页后不显示接替它的页
+            tabControl1.SelectedTab = tbpg3SaveQuery;
             tabControl1.TabPages.Remove(tbpg5SQLSetup);
             tabControl1.TabPages.Remove(tbpg4Setup);
             tabControl1.TabPages.Remove(tbpg2Query);
@@ -407,7 +409,7 @@ namespace Boundary.DORREVIK
             isTest = !registered;
             if (isTest)
             {
-                ShowInfo("Î´×¢²á!");
+                ShowInfo("未注册!");
             }
             FillComPort();
             resetsetup();
@@ -436,7 +438,7 @@ namespace Boundary.DORREVIK
             // returns, so the form is shown before a slow connect or the setup dialog.
             if (rbnSQL.Checked)
             {
-                ShowInfo("ÕýÔÚ´ò¿ªÊý¾Ý¿âÁ¬½Ó...");
+                ShowInfo("正在打开数据库连接...");
                 timerSQL.Enabled = true;
             }
         }
@@ -450,12 +452,12 @@ namespace Boundary.DORREVIK
                 if (Control.DORREVIK.ClsWEIXINRunURL.checkNewProgram(toolStripStatusLabel3, ClsGlobal.defaultSofttype, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()))
                 {
                     lblShowNewProgram.Visible = true;
-                    ShowInfo("ºóÌ¨³ÌÐòÓÐ¸üÐÂ£¬Çëµ½ÏµÍ³ÉèÖÃ½çÃæ¸üÐÂ");
+                    ShowInfo("后台程序有更新，请到系统设置界面更新");
                     if (ClsGlobal.defaultCustomer.Equals("AB") || ClsGlobal.defaultCustomer.Equals("ABCF1"))
                     {
                         // If the update is confirmed, button1_Click runs and the database
                         // connection is skipped for this start.
-                        if (Boundary.EAI.ClsFormInfo.ShowConfirm(this, "ÓÐÐÂ°æ³ÌÐò£¬ÄúÈ·¶¨ÏÖÔÚÒª¸üÐÂÂð£¿") == System.Windows.Forms.DialogResult.OK)
+                        if (Boundary.EAI.ClsFormInfo.ShowConfirm(this, "有新版程序，您确定现在要更新吗？") == System.Windows.Forms.DialogResult.OK)
                         {
                             button1_Click(null, null);
                             return;
@@ -468,19 +470,19 @@ namespace Boundary.DORREVIK
             bool connected = openconnect();
             if (!connected)
             {
-                ShowInfo("×Ô¶¯´ò¿ªÊý¾Ý¿â½Ó¿ÚÉèÖÃ´°¿Ú");
+                ShowInfo("自动打开数据库接口设置窗口");
                 FrmDBConnect2 frmConnect = new FrmDBConnect2();
                 frmConnect.ShowDialog();
                 connected = openconnect();
                 if (!connected)
                 {
-                    ShowInfo("´ò¿ªÊý¾Ý¿âÁ¬½ÓÊ§°Ü£¬ÇëÔÚÏµÍ³ÉèÖÃ¼ì²éÊý¾Ý¿âÁ¬½ÓÉèÖÃ£¡");
-                    Boundary.EAI.ClsFormInfo.ShowError(this, "´ò¿ªÊý¾Ý¿âÁ¬½ÓÊ§°Ü£¬ÇëÔÚÏµÍ³ÉèÖÃ¼ì²éÊý¾Ý¿âÁ¬½ÓÉèÖÃ£¡");
+                    ShowInfo("打开数据库连接失败，请在系统设置检查数据库连接设置！");
+                    Boundary.EAI.ClsFormInfo.ShowError(this, "打开数据库连接失败，请在系统设置检查数据库连接设置！");
                     tabControl1.SelectedIndex = 3;
                     return;
                 }
-                ShowInfo("ÉèÖÃ³É¹¦£¬Á¬½ÓÊý¾Ý¿â³É¹¦.");
-                Boundary.EAI.ClsFormInfo.ShowInformation(this, "Çëµ½ÏµÍ³ÉèÖÃ¼ÌÐøÉèÖÃ£¬²¢µã»÷×óÏÂ½ÇµÄ¡°±£´æ¡±°´Å¥£¬Íê³ÉÉèÖÃ£¡");
+                ShowInfo("设置成功，连接数据库成功.");
+                Boundary.EAI.ClsFormInfo.ShowInformation(this, "请到系统设置继续设置，并点击左下角的“保存”按钮，完成设置！");
                 tabControl1.SelectedIndex = 3;
             }
             // The lists are filled only when a connection object exists.
@@ -503,7 +505,7 @@ namespace Boundary.DORREVIK
             combo.Items.Clear();
             // A fixed first entry comes before the bill numbers. An empty previous text maps to
             // it, and any text no longer listed falls back to index 0.
-            combo.Items.Add("È«²¿µ¥ºÅ");
+            combo.Items.Add("全部单号");
             if (dtBills != null)
             {
                 string billNo;
@@ -514,7 +516,7 @@ namespace Boundary.DORREVIK
                 }
             }
             if (string.Compare(current, "") == 0)
-                current = "È«²¿µ¥ºÅ";
+                current = "全部单号";
             combo.SelectedIndex = combo.Items.IndexOf(current);
             if (combo.SelectedIndex == -1)
                 combo.SelectedIndex = 0;
@@ -542,7 +544,7 @@ namespace Boundary.DORREVIK
             // With no rows or a null table, a fixed default entry is added so index 0 below is
             // always valid.
             if (combo.Items.Count == 0)
-                combo.Items.Add("00~×Ü²¿²Ö¿â");
+                combo.Items.Add("00~总部仓库");
             combo.SelectedIndex = combo.Items.IndexOf(current);
             if (combo.SelectedIndex == -1)
                 combo.SelectedIndex = 0;
