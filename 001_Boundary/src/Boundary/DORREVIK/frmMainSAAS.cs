@@ -516,6 +516,8 @@ namespace Boundary.DORREVIK
                 {
                     flag = false;
                 }
+                // Mono 下窗体在 Load 中隐藏后要再显示一次，列表的标题栏才会重画
+                this.Show();
             }
             this.tabControl1.Enabled = true;
             // Unregistered runs carry on in test mode rather than exiting, and the status line
@@ -537,7 +539,6 @@ namespace Boundary.DORREVIK
             this.cmbFormatType.SelectedIndex = 0;
             this.cmbBillType.SelectedIndex = 0;
             this.cmbUseFlag.SelectedIndex = 0;
-            this.cmbPDType.SelectedIndex = 4;
             this.showPDAType();
             this.btnSaveWrite.Enabled = DBAccess.EAI.ClsGlobal.isInsertDB;
             // Both handlers are called with null arguments to apply the current selections at

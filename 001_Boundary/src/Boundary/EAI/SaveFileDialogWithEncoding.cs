@@ -25,14 +25,12 @@ namespace Boundary.EAI
 
         public string Filter
         {
-            get { return dialog.Filter; }
             set { dialog.Filter = value; }
         }
 
         public string FileName
         {
             get { return dialog.FileName; }
-            set { dialog.FileName = value; }
         }
 
         public DialogResult ShowDialog()
@@ -45,7 +43,7 @@ namespace Boundary.EAI
                 Button btnCancel = new Button();
                 frm.Text = "选择文件编码";
                 frm.FormBorderStyle = FormBorderStyle.FixedDialog;
-                frm.StartPosition = FormStartPosition.CenterParent;
+                frm.StartPosition = FormStartPosition.CenterScreen;
                 frm.MinimizeBox = false;
                 frm.MaximizeBox = false;
                 frm.ClientSize = new System.Drawing.Size(260, 80);
