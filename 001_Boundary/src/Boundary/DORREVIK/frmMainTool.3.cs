@@ -87,21 +87,11 @@ namespace Boundary.DORREVIK
         }
 
         /// <summary>
-        /// 仓库取"编号~名称"的编号，未选时为"00"
-        /// </summary>
-        private void get_select_branch_no()
-        {
-            select_branch_no = cmbbranchno.Text.Trim().Split('~')[0];
-            if (select_branch_no.Length == 0)
-                select_branch_no = "00";
-        }
-
-        /// <summary>
         /// 按页面上的条件查询采集数据（optype 0，结果在 dtSaveData）或删除符合条件的数据（optype 1）
         /// </summary>
         private void ProcessData(int optype)
         {
-            get_select_branch_no();
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
             string fromDate = ckbFrom.Checked ? dtpFrom.Value.ToString(ClsGlobal.dtShortFormat) : "";
             string toDate = ckbTo.Checked ? dtpTo.Value.ToString(ClsGlobal.dtShortFormat) : "";
             string isUse = cmbUseFlag.SelectedIndex == 1 ? "Y" : (cmbUseFlag.SelectedIndex == 2 ? "N" : "");
