@@ -57,18 +57,22 @@ namespace BRATENO.Tests
         {
             using (frmMainTool form = OpenTool())
             {
-                ClsScanInfo scan = new ClsScanInfo();
-                scan.cBarcode = "6901234567892";
-                scan.nAmount = 3;
-                scan.nOrginType = 2;
-                scan.cBill = "PD001";
-                Assert.Equal(0, new ClsDataOPJointControl().insertScanInfo(scan, true));
+                for (int type = 0; type < 3; type += 2)
+                {
+                    ClsScanInfo scan = new ClsScanInfo();
+                    scan.cBarcode = "690123456789" + type;
+                    scan.nOrginType = type;
+                    scan.cBill = "PD00" + type;
+                    Assert.Equal(0, new ClsDataOPJointControl().insertScanInfo(scan, true));
+                }
+                //类型列表第0项为全部，第3项为盘点（数据类型2）
+                Field<ComboBox>(form, "cmbBillType").SelectedIndex = 3;
                 Field<Button>(form, "btnSaveQuery").PerformClick();
                 DataGridView grid = Field<DataGridView>(form, "dgvSaveData");
                 Assert.Equal(1, grid.Rows.Count);
                 Assert.Equal("盘点", grid.Rows[0].Cells["DataFlag"].Value);
                 Assert.Equal("否", grid.Rows[0].Cells["InsertFlagText"].Value);
-                Assert.Equal("PD001", grid.Rows[0].Cells["sheet_no"].Value);
+                Assert.Equal("PD002", grid.Rows[0].Cells["sheet_no"].Value);
                 Assert.Equal("6901234567892", grid.Rows[0].Cells["cBarcode"].Value);
             }
         }
