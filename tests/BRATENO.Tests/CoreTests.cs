@@ -11,10 +11,12 @@ namespace BRATENO.Tests
     public class CoreTests
     {
         /// <summary>
-        /// A fresh folder for the config file, the local store and the log.
+        /// A fresh folder for the config file, the local store and the log, and the settings back at
+        /// their defaults (the first run writes them into the new config).
         /// </summary>
         public static string NewConfigPath()
         {
+            typeof(ClsParameterControl).TypeInitializer.Invoke(null, null);
             string path = Path.Combine(Path.GetTempPath(), "brateno-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             ClsGlobal.xmlConfigPath = path;

@@ -24,7 +24,6 @@ namespace BRATENO.Tests
         public void UnregisteredStartGoesThroughTrialIntoTheWindow()
         {
             CoreTests.NewConfigPath();
-            ClsParameterControl.defaultSystemNo = string.Empty;
             ClsGlobal.defaultSystemNo = BRATENO.Properties.ImgResources.rsSystemNo;
             ClsGlobal.defaultCustomer = BRATENO.Properties.ImgResources.rsSystemCustomer;
             bool registerShown = false;
