@@ -790,6 +790,7 @@ namespace Boundary.DORREVIK
             this.label1.Location = new System.Drawing.Point(8, 13);
             this.label1.Name = "label1";
             this.label1.Text = "类型";
+            this.label1.Click += new System.EventHandler(this.label1_Click);
             this.cmbBillType.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cmbBillType.Items.AddRange(new object[] { "全部类型", "入库", "出库", "盘点", "其他操作" });
             this.cmbBillType.Location = new System.Drawing.Point(45, 9);
