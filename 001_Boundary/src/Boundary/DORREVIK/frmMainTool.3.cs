@@ -284,7 +284,7 @@ namespace Boundary.DORREVIK
 
         private void cmbBillType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (ClsGlobal.objDataConnect != null)
+            if (!ClsGlobal.isInsertDB || ClsGlobal.objDataConnect != null)
                 FillBill();
         }
 
