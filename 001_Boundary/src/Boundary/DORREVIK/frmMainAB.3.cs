@@ -25,9 +25,16 @@ namespace Boundary.DORREVIK
             return ClsMainTransfer.insertdata(this, callback, Aobj, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
         }
 
+        /// <summary>
+        /// Mono 的 SerialPort 从不发 DataReceived 事件
+        /// </summary>
+        private static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
+
         private void timer1_Tick(object sender, EventArgs e)
         {
             toolStripStatusLabel1.Text = DateTime.Now.ToLocalTime().ToString();
+            // Mono 下端口开着且有数据时，由这里交给 DataReceived 的处理方法
+            if (isMono && serialPort1.IsOpen && serialPort1.BytesToRead > 0) serialPort1_DataReceived(serialPort1, null);
         }
 
         private void frmMain_SizeChanged(object sender, EventArgs e)

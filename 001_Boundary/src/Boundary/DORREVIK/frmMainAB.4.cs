@@ -758,13 +758,14 @@ namespace Boundary.DORREVIK
         private void InitializeSerialPort()
         {
             serialPort1.DataBits = 8;
-            serialPort1.DiscardNull = false;
+            // Mono 未实现 DiscardNull、ParityReplace 的设置（抛 NotImplementedException），其默认值本就是 false、63
+            try { serialPort1.DiscardNull = false; } catch (NotImplementedException) { }
             serialPort1.DtrEnable = false;
             serialPort1.Handshake = Handshake.None;
             serialPort1.Parity = Parity.None;
             // Convert.ToByte("63") is byte 63, the '?' character, which replaces bytes that fail
             // the parity check.
-            serialPort1.ParityReplace = Convert.ToByte("63");
+            try { serialPort1.ParityReplace = Convert.ToByte("63"); } catch (NotImplementedException) { }
             serialPort1.RtsEnable = false;
             serialPort1.StopBits = StopBits.One;
             serialPort1.PortName = cmbdefaultComPort.Text;

@@ -155,7 +155,7 @@ namespace Boundary.DORREVIK
         }
         private void cmbBillType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (ClsGlobal.objDataConnect != null)
+            if (ClsGlobal.objDataConnect != null || !ClsGlobal.isInsertDB)
             {
                 FillBill();
                 FillChannel();
@@ -188,7 +188,7 @@ namespace Boundary.DORREVIK
             {
                 Cursor.Current = Cursors.WaitCursor;
 
-                dgvData.DataSource = null;
+                dgvSaveData.DataSource = null;
                 // Delete first, then query again with the same filters, so the grid shows what is
                 // left. On success the catch returns early, so the combos are refilled only after
                 // a delete that worked.
@@ -228,7 +228,7 @@ namespace Boundary.DORREVIK
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                dgvData.DataSource = null;
+                dgvSaveData.DataSource = null;
                 // Queries the matching records, inserts each row with the current branch number,
                 // and then queries again so the grid and the count show the state after the
                 // inserts.
@@ -690,14 +690,6 @@ namespace Boundary.DORREVIK
                 }
                 errorinsertcount = 0;
                 toolStripStatusLabel1.Text = (errorinsertcount).ToString();
-                if (savecount > 0)
-                {
-                    ShowInfo("接收完成，共接收数据" + savecount.ToString() + "条。");
-                }
-                else
-                {
-                    ShowInfo("未接收到任何数据。");
-                }
             }
         }
 

@@ -122,9 +122,9 @@ namespace Boundary.DORREVIK
                 case 1:
                     break;
                 case 2:
-                    // The bill and channel lists reload on every visit to tab 2, but only once a
-                    // connection exists.
-                    if (ClsGlobal.objDataConnect != null)
+                    // The bill and channel lists reload on every visit to tab 2: from the local store
+                    // in file mode, from the database once a connection exists.
+                    if (ClsGlobal.objDataConnect != null || !ClsGlobal.isInsertDB)
                     {
                         FillBill();
                         FillChannel();
@@ -137,7 +137,7 @@ namespace Boundary.DORREVIK
 
         private void tabControl1_Selecting(object sender, System.Windows.Forms.TabControlCancelEventArgs e)
         {
-            if (this.tabControl1.SelectedIndex == 1)
+            if (e.TabPageIndex == 1)
             {
                 // The password prompt appears only when defaultFZTitle is set; an empty value
                 // leaves tab 1 open to anyone.
@@ -187,7 +187,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception e1)
             {
-                ClsFormInfo2.ShowError(this, "修改密码失败！", e1);
+                ClsFormInfo2.ShowSaveFail(this, e1);
                 return;
             }
             finally

@@ -353,6 +353,7 @@ namespace Boundary.DORREVIK
             this.timerSQL.Interval = 300;
             this.timerSQL.Tick += new System.EventHandler(this.timerSQL_Tick);
             this.timerReset.Interval = 5000;
+            this.timerReset.Tick += new System.EventHandler(this.timerReset_Tick);
             this.timerAuto.Interval = 1000;
             this.timerAuto.Tick += new System.EventHandler(this.timerAuto_Tick);
             this.serialPort1.ReadBufferSize = 2048;

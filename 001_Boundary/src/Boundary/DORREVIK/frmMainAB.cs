@@ -644,6 +644,13 @@ namespace Boundary.DORREVIK
             }
         }
 
+        private void timerReset_Tick(object sender, EventArgs e)
+        {
+            // 每小时内部重开一次接收器：停止再开始（sender 为 null，界面状态不变）
+            btnStop_Click(null, null);
+            btnStart_Click(null, null);
+        }
+
         private void timerSQL_Tick(object sender, EventArgs e)
         {
             // Stopped before anything else so this runs only once. The modal dialogs below pump
