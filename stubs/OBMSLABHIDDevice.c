@@ -22,9 +22,20 @@ static const char *dir(void)
     return getenv("HANDHELD_USB_DIR");
 }
 
+/* the program joins its paths with '\\' (MONO_IOMAP maps them for managed code only) */
+static const char *unixpath(const char *filename)
+{
+    static char p[1024];
+    char *c;
+    snprintf(p, sizeof p, "%s", filename);
+    for (c = p; *c; c++) if (*c == '\\') *c = '/';
+    return p;
+}
+
 static int copyto(const char *filename, const char *name)
 {
     char path[1024], buf[4096];
+    filename = unixpath(filename);
     const char *base = strrchr(filename, '/');
     FILE *in, *out;
     size_t n;
@@ -64,7 +75,7 @@ int DownloadCMD(const char *filename, unsigned char cmd)
 {
     struct stat st;
     if (!connected) return -1;
-    if (stat(filename, &st) != 0 || st.st_size == 0) return -2;
+    if (stat(unixpath(filename), &st) != 0 || st.st_size == 0) return -2;
     logcmd("DownloadCMD", filename, cmd);
     return 0;
 }
