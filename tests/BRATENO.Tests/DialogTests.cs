@@ -57,11 +57,13 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// Runs the action, answers every message box it shows and returns their texts.
+        /// Runs the action, answers every message box it shows (with the given answers in turn, then OK)
+        /// and returns their texts.
         /// </summary>
-        private static List<string> Answer(Action action, Action<Form> other = null)
+        internal static List<string> Answer(Action action, Action<Form> other = null, params DialogResult[] answers)
         {
             List<string> texts = new List<string>();
+            Queue<DialogResult> queue = new Queue<DialogResult>(answers);
             FieldInfo text = typeof(MessageBox).Assembly.GetType("System.Windows.Forms.MessageBox+MessageBoxForm").GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -71,7 +73,7 @@ namespace BRATENO.Tests
                     if (f.GetType() == text.DeclaringType && f.DialogResult == DialogResult.None)
                     {
                         texts.Add((string)text.GetValue(f));
-                        f.DialogResult = DialogResult.OK;
+                        f.DialogResult = queue.Count > 0 ? queue.Dequeue() : DialogResult.OK;
                     }
                     else if (other != null && f.Modal && f.GetType() != text.DeclaringType)
                         other(f);
