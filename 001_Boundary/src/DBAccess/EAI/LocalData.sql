@@ -17,8 +17,7 @@ create table t_QR_ScanInfo (ID integer primary key autoincrement, DataType int d
   Price double default 0, SumAmount double default 0, Optime varchar(30) default '', Receive varchar(20) default '', Channel int default 0, Port varchar(20) default '',
   Type varchar(20) default '', SubType varchar(20) default '', Bill varchar(50) default '', Operator varchar(20) default '', Stock varchar(20) default '',
   Comrade varchar(50) default '', Remark1 varchar(255) default '', Remark2 varchar(255) default '', Remark3 text default '', UseFlag char(1) default 'N', InsertFlag char(1) default 'N');
--- frmMainTool 的仓库与单号列表（BRT 门店数据库的视图）：单号列表取单据类型13，本地有单号的采集记录都按此类型列出
-create view v_DALTETEC_Branch as select code, cname from v_QR_Branch;
+-- frmMainTool 的单号列表（BRT 门店数据库的视图）：取单据类型13，本地有单号的采集记录都按此类型列出
 create view v_DALTETEC_scaninfo as select 13 as DataType, nullif(Bill, '') as sheet_no from t_QR_ScanInfo;
 -- 文件格式：ctype为格式名时每行一个字段；ctype为格式名加IN/OUT/DB/SELECT时为设置，值在cdisplayName
 create table FileFormat (ctype varchar(50), nseqno int default 0, cfieldName varchar(50), cdisplayName varchar(255) default '', ctitle varchar(100) default '',
