@@ -77,7 +77,7 @@ namespace BRATENO.Tests
         /// <summary>
         /// Answers the file dialogs in turn: a file name is typed and taken, null cancels.
         /// </summary>
-        private static Action<Form> Files(params string[] files)
+        internal static Action<Form> Files(params string[] files)
         {
             Queue<string> queue = new Queue<string>(files);
             HashSet<Form> done = new HashSet<Form>();
