@@ -126,6 +126,27 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
+        /// A goods download from the shop database first asks for the category filter (FrmInputText);
+        /// here the files then fail at the missing connection.
+        /// </summary>
+        [Fact]
+        public void DatabaseGoodsDownloadAsksForTheCategoryFilter()
+        {
+            using (frmMainAB form = Open("X7", () => ClsParameterControl.isSelectDataonDown = true))
+            {
+                DialogTests.Answer(() => Call(form, "DownloadGoods", false, true, true), Once<FrmInputText>(f =>
+                {
+                    Find<TextBox>(f, "textBox1").Text = "01";
+                    Find<RadioButton>(f, "rbnBrandno").Checked = true;
+                }, "button4"));
+                Assert.Equal("01", ClsGlobal.SelectDataTypeValue);
+                Assert.Equal(3, ClsGlobal.SelectDataType);
+                Assert.Equal(BRATENO.Properties.Resources.rsCreateFileError, Log(form).Last());
+                ClsGlobal.SelectDataTypeValue = string.Empty;
+            }
+        }
+
+        /// <summary>
         /// File mode's download button: [No] imports a goods file (nothing when no file is chosen),
         /// [Yes] sends the goods files of the types picked in FrmDownloadSelect to the handheld.
         /// </summary>
