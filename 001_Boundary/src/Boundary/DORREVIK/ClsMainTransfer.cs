@@ -9,7 +9,7 @@ using DBAccess.EAI;
 namespace Boundary.DORREVIK
 {
     /// <summary>
-    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载和盘点机程序版本检查（从 frmMainAB.3.cs 移来）
+    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载与上传和盘点机程序版本检查（从 frmMainAB.3.cs 移来）
     /// </summary>
     internal static class ClsMainTransfer
     {
@@ -773,6 +773,120 @@ namespace Boundary.DORREVIK
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// USB 上传（从 frmMainAB.btnUp_Click 移来）：发上传命令后轮询盘点机，直到 5 秒收不到数据或 threadrunflag 被清除；
+        /// 收到的记录交给 receivedata，整个过程在一个本地库事务中。收到记录时返回 true。
+        /// </summary>
+        internal static bool UploadData(bool hasConnected, ref bool threadrunflag, ref int savecount, ref int oldsavecount, ref int errorinsertcount, Action<byte[], int> receivedata, Func<string, bool> ShowInfo, Func<string, bool> ShowTestInfo)
+        {
+            // The free version checks the device's program version, and that check also opens the
+            // connection. Other versions connect directly.
+            if (ClsGlobal.isFreeVer)
+            {
+                if (!checkBinVer(true, hasConnected, ref threadrunflag, ShowInfo, ShowTestInfo))
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                if (!AttemptConnection(hasConnected, ShowInfo))
+                    return false;
+                Application.DoEvents(); 
+                Thread.Sleep(500);
+            }
+
+            int iTemp = -1;
+            // Under "9800" the upload command is byte 147 with 11-byte listener reads. Other
+            // systems use ItemUploadCMD with 14-byte reads.
+            if (ClsGlobal.defaultSystemNo.Equals("9800"))
+            {
+                iTemp = clsDownLoadIntf.UploadCMD(147);
+            }
+            else
+            {
+                iTemp = clsDownLoadIntf.ItemUploadCMD();
+            }
+
+            if (iTemp != 0)
+            {
+                ShowInfo(BRATENO.Properties.Resources.rsErrorRespond);
+                return false;
+            }
+            threadrunflag = true;
+            ShowInfo("开始接收数据...");
+            savecount = 0;
+            oldsavecount = 0;
+            int cntRefresh = 0;
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(10);
+            int lintret = 0;
+            byte[] bytReceive = new byte[ReadLength];
+            DateTime LastlReceiveTime = DateTime.Now;
+            // The transaction is committed once after the loop ends, including when the loop ends
+            // on a listener exception, so records received up to that point are kept.
+            ClsGlobal.objTempDataConnect.BeginTrans();
+            do
+            {
+                Application.DoEvents();
+                if (!threadrunflag)
+                {
+                    break;
+                }
+                DateTime dd = DateTime.Now;
+                dd = dd.AddSeconds(-5);
+                // This idle timeout is measured from the last non-empty read, not from the start
+                // of the upload.
+                if (dd.CompareTo(LastlReceiveTime) > 0)
+                {
+                    break;
+                }
+
+                try
+                {
+                    Array.Clear(bytReceive, 0, bytReceive.Length);
+                    if (ClsGlobal.defaultSystemNo.Equals("9800"))
+                    {
+                        lintret = clsDownLoadIntf.ListenerPOS(bytReceive, 11);
+                    }
+                    else
+                    {
+                        lintret = clsDownLoadIntf.ListenerPOS(bytReceive, 14);
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    ClsFormInfo2.LogError(ex);
+                    break;
+                }
+                if (lintret > 0)
+                {
+                    LastlReceiveTime = DateTime.Now;
+                    receivedata(bytReceive, lintret);
+                }
+                cntRefresh++;
+                // Progress is shown only when savecount is a non-zero multiple of 10 that has not
+                // been shown yet.
+                if ((savecount % 10) == 0)
+                {
+                    if (savecount > oldsavecount)
+                    {
+                        ShowInfo("已接收数据" + savecount.ToString() + "条，还在继续，请等待...");
+                        oldsavecount = savecount;
+                    }
+                }
+            }
+            while (true);
+            ClsGlobal.objTempDataConnect.CommitTrans();
+            if (savecount > 0)
+            {
+                ShowInfo("接收完成，共接收数据" + savecount.ToString() + "条;上传出错" + errorinsertcount.ToString() + "条");
+                return true;
+            }
+            ShowInfo("未接收到任何数据。");
+            return false;
         }
     }
 }
