@@ -241,6 +241,8 @@ namespace Handheld
         static AutoResetEvent acked = new AutoResetEvent(false);
         static ManualResetEvent opened = new ManualResetEvent(false);
         static ManualResetEvent closed = new ManualResetEvent(false);
+        static int receiverNo = 1;
+        static List<byte> terminals = new List<byte>();
 
         static void Send(byte[] b)
         {
@@ -266,7 +268,14 @@ namespace Handheld
                         used++;
                         continue;
                     }
-                    if (buf[used + 1] == 0xFC)
+                    if (buf[used + 1] == 0xFC && (buf[used + 2] == 1 || buf[used + 2] == 3 || buf[used + 2] == 4))
+                    {
+                        if (n - used < 5)
+                            break;
+                        Register(buf[used + 2], buf[used + 3] * 256 + buf[used + 4]);
+                        used += 5;
+                    }
+                    else if (buf[used + 1] == 0xFC)
                     {
                         // 开始码和结束码原样回答
                         byte code = buf[used + 2];
@@ -290,6 +299,33 @@ namespace Handheld
                 Array.Copy(buf, used, buf, 0, n - used);
                 n -= used;
             }
+        }
+
+        /// <summary>
+        /// 接收器设置：01 设接收器号，03 登记、04 注销终端；号为 0 时只查询。回答当前接收器号或终端表(以 0 结尾)
+        /// </summary>
+        static void Register(byte code, int number)
+        {
+            List<byte> reply = new List<byte>(new byte[] { 0xFD, 0xFC, code });
+            if (code == 1)
+            {
+                if (number > 0)
+                    receiverNo = number;
+                reply.Add((byte)(receiverNo >> 8));
+                reply.Add((byte)receiverNo);
+                Console.WriteLine("接收器号 " + receiverNo);
+            }
+            else
+            {
+                if (code == 3 && number > 0 && number < 256 && !terminals.Contains((byte)number))
+                    terminals.Add((byte)number);
+                if (code == 4)
+                    terminals.Remove((byte)number);
+                reply.AddRange(terminals);
+                reply.Add(0);
+                Console.WriteLine("终端 " + string.Join(",", terminals));
+            }
+            Send(reply.ToArray());
         }
 
         static int Serial(string pty, string file)
