@@ -491,6 +491,16 @@ namespace Boundary.DORREVIK
 
                 cmbBarcodeBetweenSeparateNum.SelectedIndex = cmbBarcodeBetweenSeparateNum.Items.IndexOf(Control.DORREVIK.ClsParameterControl.defaultBarcodeBetweenSeparateNum.ToString());
 
+                if (cmbBarcodeSeparate.SelectedIndex < 0)
+                {
+                    cmbBarcodeSeparate.SelectedIndex = 0;
+                    cmbBarcodeSeparateNum.SelectedIndex = 1;
+                }
+                if (cmbBarcodeBetweenSeparate.SelectedIndex < 0)
+                {
+                    cmbBarcodeBetweenSeparate.SelectedIndex = 1;
+                    cmbBarcodeBetweenSeparateNum.SelectedIndex = 1;
+                }
             }
             catch (Exception ex)
             {
@@ -521,7 +531,7 @@ namespace Boundary.DORREVIK
             {
                 tabControl1.TabPages.Add(tbpg5SQLSetup);
             }
-            tabControl1.SelectedIndex = 4;
+            tabControl1.SelectedTab = tbpg5SQLSetup;
         }
 
         #region Serial com port read
@@ -532,11 +542,11 @@ namespace Boundary.DORREVIK
         {
             //设置serialPort
             serialPort1.DataBits = 8;
-            serialPort1.DiscardNull = false; //False 不替换空值
+            try { serialPort1.DiscardNull = false; } catch (NotImplementedException) { } //False 不替换空值（Mono 未实现此设置，默认即 false）
             serialPort1.DtrEnable = false; //True 使能数据终端准备好信号
             serialPort1.Handshake = System.IO.Ports.Handshake.None; //握手模式
             serialPort1.Parity = System.IO.Ports.Parity.None; //奇偶校验
-            serialPort1.ParityReplace = Convert.ToByte("63"); //奇偶校验错误时被替代的字节
+            try { serialPort1.ParityReplace = Convert.ToByte("63"); } catch (NotImplementedException) { } //奇偶校验错误时被替代的字节（Mono 未实现此设置，默认即 63）
             serialPort1.RtsEnable = false; //使能请求发送信号
             serialPort1.StopBits = System.IO.Ports.StopBits.One; //停止位
             serialPort1.PortName = cmbdefaultComPort.Text; //端口号（串口号）

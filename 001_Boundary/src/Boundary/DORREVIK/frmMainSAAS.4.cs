@@ -120,7 +120,7 @@ namespace Boundary.DORREVIK
             catch (Exception exp)
             {
                 ClsFormInfo.LogError(exp);
-                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsDeleteFailLog, exp);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsSaveDBFail, exp);
                 return;
             }
             finally
@@ -418,7 +418,16 @@ namespace Boundary.DORREVIK
                 iocp.setBillStrings(cmbBillType);
                 iocp.setMessagebox(listView2);
 
-                iocp.Start(ip, DBAccess.EAI.ClsGlobal.defaultSocketPort);
+                try
+                {
+                    iocp.Start(ip, DBAccess.EAI.ClsGlobal.defaultSocketPort);
+                }
+                catch (Exception er)
+                {
+                    DBAccess.EAI.ClsGlobal.objTempDataConnect.RollBackTrans();
+                    ShowInfo("WIFI 监听打开出错:" + er.Message + ".请检查设置.");
+                    return;
+                }
 
                 this.setStateMode(true);
                 toolStripStatusLabel5.Text = DBAccess.EAI.ClsGlobal.defaultSocketIP + ":" + DBAccess.EAI.ClsGlobal.defaultSocketPort.ToString();
@@ -478,14 +487,6 @@ namespace Boundary.DORREVIK
                 }
                 errorinsertcount = 0;
                 toolStripStatusLabel1.Text = errorinsertcount.ToString();
-                if (savecount > 0)
-                {
-                    ShowInfo("接收完成，共接收数据" + savecount.ToString() + "条。");
-                }
-                else
-                {
-                    ShowInfo("未接收到任何数据。");
-                }
             }
         }
 
@@ -793,6 +794,49 @@ namespace Boundary.DORREVIK
             }
         }
 
+        private void notifyIcon1_DoubleClick(object sender, EventArgs e)
+        {
+            this.Visible = true;
+            this.WindowState = FormWindowState.Normal;
+            this.notifyIcon1.Visible = false;
+        }
+
+        private void ifrmMain_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (btnStop.Enabled) btnStop_Click(null, null);
+            if (closesystemnoquestion) return;
+            e.Cancel = ClsFormInfo.ShowConfirm(this, CommResource.rsCloseSystem) != DialogResult.OK;
+        }
+
+        private void timer1_Tick(object sender, EventArgs e)
+        {
+            toolStripStatusLabel1.Text = DateTime.Now.ToLocalTime().ToString();
+            // Mono 的 SerialPort 从不发 DataReceived 事件：端口开着且有数据时由这里交给它的处理方法
+            if (serialPort1.IsOpen && serialPort1.BytesToRead > 0 && Type.GetType("Mono.Runtime") != null) serialPort1_DataReceived(serialPort1, null);
+        }
+
+        /// <summary>
+        /// USB 接收盘点机数据
+        /// </summary>
+        private void btnUp_Click(object sender, EventArgs e)
+        {
+            openconnect();
+            errorinsertcount = 0;
+            select_branch_no = ClsMainTransfer.get_select_branch_no(cmbbranchno);
+            receivetype = 2;
+            if (ClsMainTransfer.UploadData(hasConnected, ref threadrunflag, ref savecount, ref oldsavecount, ref errorinsertcount, receivedata, ShowInfo, ShowTestInfo))
+                FillBill();
+        }
+
+        /// <summary>
+        /// 检查并下载新版电脑端程序
+        /// </summary>
+        private void button1_Click(object sender, EventArgs e)
+        {
+            ClsWEIXINRunURL.checkProgram(toolStripStatusLabel3, DBAccess.EAI.ClsGlobal.defaultSofttype, AssemblyVersion);
+            lblShowNewProgram.Visible = false;
+        }
+
         void cmbdefaultComPort_SelectedIndexChanged(object sender, EventArgs e)
         {
             txtbChannal.Text = "0";
@@ -935,8 +979,6 @@ namespace Boundary.DORREVIK
             switch (tabControl1.SelectedIndex)
             {
                 case 1:
-                    break;
-                case 2:
                     if (DBAccess.EAI.ClsGlobal.objDataConnect != null) FillBill();
                     break;
             }

@@ -2,6 +2,15 @@ namespace Boundary.DORREVIK
 {
     public partial class frmMainSAAS
     {
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
@@ -259,12 +268,14 @@ namespace Boundary.DORREVIK
             this.toolStripStatusLabel4.Name = "toolStripStatusLabel4";
             this.tsslPDType.Name = "tsslPDType";
             this.timer1.Interval = 200;
+            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
             this.serialPort1.ReadBufferSize = 2048;
             this.serialPort1.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(this.serialPort1_DataReceived);
             this.notifyIcon1.BalloonTipIcon = System.Windows.Forms.ToolTipIcon.Info;
             this.notifyIcon1.BalloonTipText = "程序在后台运行";
             this.notifyIcon1.BalloonTipTitle = "盘点机数据传输";
             this.notifyIcon1.Text = "盘点机数据传输";
+            this.notifyIcon1.DoubleClick += new System.EventHandler(this.notifyIcon1_DoubleClick);
             this.ofdCommodity.Filter = "文本文件(*.txt)|*.txt|CSV文件(*.csv)|*.csv|Excel文件(*.xls)|*.xls|所有文件(*.*)|*.*";
             this.ofdCommodity.FilterIndex = 4;
             this.ofdCommodity.Title = "选择商品资料文件";
@@ -408,6 +419,7 @@ namespace Boundary.DORREVIK
             this.btnUp.TabIndex = 1;
             this.btnUp.Text = "从盘点机接收数据";
             this.btnUp.UseVisualStyleBackColor = true;
+            this.btnUp.Click += new System.EventHandler(this.btnUp_Click);
             this.btnStart.Dock = System.Windows.Forms.DockStyle.Fill;
             this.btnStart.Font = new System.Drawing.Font("宋体", 11F);
             this.btnStart.ImageList = this.imageListButton;
@@ -637,6 +649,7 @@ namespace Boundary.DORREVIK
             this.Discount.DataPropertyName = "Discount";
             this.Discount.HeaderText = "折扣";
             this.Discount.Name = "Discount";
+            this.Discount.Visible = false;
             this.OPTime.DataPropertyName = "Optime";
             this.OPTime.HeaderText = "操作时间";
             this.OPTime.Name = "OPTime";
@@ -953,6 +966,7 @@ namespace Boundary.DORREVIK
             this.btnupdateProgram.TabIndex = 12;
             this.btnupdateProgram.Text = "更新电脑程序";
             this.btnupdateProgram.UseVisualStyleBackColor = true;
+            this.btnupdateProgram.Click += new System.EventHandler(this.button1_Click);
             this.pnlshow.Location = new System.Drawing.Point(450, 440);
             this.pnlshow.Name = "pnlshow";
             this.pnlshow.Size = new System.Drawing.Size(400, 40);
@@ -1300,6 +1314,7 @@ namespace Boundary.DORREVIK
             this.Text = "盘点机数据传输";
             this.Load += new System.EventHandler(this.frmMain_Load);
             this.Shown += new System.EventHandler(this.frmMain_Shown);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ifrmMain_FormClosing);
             this.contextMenuStrip1.ResumeLayout(false);
             this.statusStrip1.ResumeLayout(false);
             this.statusStrip1.PerformLayout();

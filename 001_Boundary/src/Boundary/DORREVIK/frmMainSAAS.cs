@@ -516,8 +516,8 @@ namespace Boundary.DORREVIK
                 {
                     flag = false;
                 }
-                // Mono 下窗体在 Load 中隐藏后要再显示一次，列表的标题栏才会重画
-                this.Show();
+                // Mono 下窗体在 Load 中隐藏后要再显示一次，列表的标题栏才会重画；自动最小化时留给 frmMain_Shown 隐藏
+                if (!DBAccess.EAI.ClsGlobal.isAutoRunOnStart) this.Show();
             }
             this.tabControl1.Enabled = true;
             // Unregistered runs carry on in test mode rather than exiting, and the status line
@@ -572,7 +572,6 @@ namespace Boundary.DORREVIK
             // while the modal connect dialog below pumps messages, so without this the handler
             // could run again and open a second dialog.
             timerSQL.Enabled = false;
-            FillBill();
 
             // openconnect always runs first. When it fails but mMySQL is set, the connection is
             // still treated as usable and no dialog is shown.
@@ -611,12 +610,13 @@ namespace Boundary.DORREVIK
                     {
                         //未打开
                         gpbCom.Enabled = rbnUnReg.Checked == true || (DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFILOT")) || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals(DBAccess.EAI.ClsGlobal.defaultSystemNoSASS);
-                        rdnSql.Checked = false;
-                        rdnSql.ForeColor = System.Drawing.Color.Red;
+                        rbnSQL.Checked = false;
+                        rbnSQL.ForeColor = System.Drawing.Color.Red;
                     }
 
               
             }
+            FillBill();
 
         }
         #endregion
