@@ -14,10 +14,10 @@ namespace BRATENO.Tests
     public class CommTests
     {
         // 通道1、盘点类型2、条码 6901234567892、流水1、2024-05-06 07:08:09、单价 12.34、数量 5
-        const string Record787 = "FD FA 01 2E 01 02 0D 00 00 00 00 00 00 00 00 00 01 24 05 06 07 08 09 A0 00 00 00 04 D2 00 00 01 F4 36 39 30 31 32 33 34 35 36 37 38 39 32 05 A0";
+        internal const string Record787 = "FD FA 01 2E 01 02 0D 00 00 00 00 00 00 00 00 00 01 24 05 06 07 08 09 A0 00 00 00 04 D2 00 00 01 F4 36 39 30 31 32 33 34 35 36 37 38 39 32 05 A0";
         const string Record9800 = "FD FA 01 29 01 02 0D 00 00 00 00 00 00 01 24 05 06 07 08 09 00 00 04 D2 00 00 01 F4 36 39 30 31 32 33 34 35 36 37 38 39 32 04 FB";
 
-        static byte[] Hex(string s)
+        internal static byte[] Hex(string s)
         {
             return s.Split(' ').Select(x => Convert.ToByte(x, 16)).ToArray();
         }
@@ -25,7 +25,7 @@ namespace BRATENO.Tests
         /// <summary>
         /// 9B 命令 长度 包序号 终端号1 数据 异或
         /// </summary>
-        static byte[] WifiFrame(byte command, int serial, byte[] payload)
+        internal static byte[] WifiFrame(byte command, int serial, byte[] payload)
         {
             byte[] f = new byte[] { 0x9B, command, (byte)(payload.Length >> 8), (byte)payload.Length, (byte)(serial >> 8), (byte)serial, 0, 1 }
                 .Concat(payload).Concat(new byte[1]).ToArray();
@@ -34,7 +34,7 @@ namespace BRATENO.Tests
             return f;
         }
 
-        static byte[] Exchange(NetworkStream s, byte[] frame, int replyLength)
+        internal static byte[] Exchange(NetworkStream s, byte[] frame, int replyLength)
         {
             s.Write(frame, 0, frame.Length);
             byte[] reply = new byte[replyLength];
