@@ -253,8 +253,7 @@ namespace Boundary.DORREVIK
             catch (Exception er)
             {
                 ClsFormInfo2.LogError(er);
-                // The delete-failure message is also used for insert failures here.
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsDeleteFailLog, er);
+                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsSaveDBFail, er);
                 return;
             }
             finally
