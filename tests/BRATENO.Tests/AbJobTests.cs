@@ -378,7 +378,8 @@ namespace BRATENO.Tests
 
         /// <summary>
         /// Shop-database mode: the start-up check, the saved-data query and write, the setup tab and
-        /// the database radio follow the code to its connection messages (OLE DB is not there on Mono).
+        /// the database radio follow the code to its connection messages (OLE DB is not there on Mono);
+        /// after the connection dialog is confirmed, the connection tried is the one just entered.
         /// </summary>
         [Fact]
         public void ShopDatabaseModeEndsAtTheConnectionMessages()
@@ -386,7 +387,8 @@ namespace BRATENO.Tests
             using (frmMainAB form = Open("X7", () => ClsParameterControl.isInsertDB = true))
             {
                 TabControl tabs = Get<TabControl>(form, "tabControl1");
-                Assert.Equal(new[] { "打开数据库连接失败，请在系统设置检查数据库连接设置！" }, DialogTests.Answer(() => Call(form, "timerSQL_Tick", null, EventArgs.Empty), Once<FrmDBConnect2>()));
+                Assert.Equal(new[] { "打开数据库连接失败，请在系统设置检查数据库连接设置！" }, DialogTests.Answer(() => Call(form, "timerSQL_Tick", null, EventArgs.Empty), Once<FrmDBConnect2>(f => f.txtbServer.Text = "10.0.0.99", "btnOK")));
+                Assert.Contains("Data Source = 10.0.0.99;", form.getDBcon());
                 Assert.Equal(3, tabs.SelectedIndex);
                 foreach (string button in new[] { "btnSaveQuery_Click", "btnSaveWrite_Click" })
                 {
@@ -405,7 +407,8 @@ namespace BRATENO.Tests
                 Assert.Single(DialogTests.Answer(() => Click(form, "cmbDBname_DropDown")));
                 Click(form, "btnSetupDBInterface_Click");
                 Assert.Equal("连接数据库失败,请检查", Log(form).Last());
-                Assert.Equal(new[] { "打开数据库连接失败，请检查数据库连接设置！" }, DialogTests.Answer(() => Click(form, "rbnSQL_Click"), Once<FrmDBConnect2>()));
+                Assert.Equal(new[] { "打开数据库连接失败，请检查数据库连接设置！" }, DialogTests.Answer(() => Click(form, "rbnSQL_Click"), Once<FrmDBConnect2>(f => f.txtbServer.Text = "10.0.0.7", "btnOK")));
+                Assert.Contains("Data Source = 10.0.0.7;", form.getDBcon());
             }
         }
 

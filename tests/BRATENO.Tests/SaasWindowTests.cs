@@ -242,6 +242,22 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
+        /// 每小时的重开：timerReset 到时先停止再开始接收（试用版的开始照样被拒）
+        /// </summary>
+        [Fact]
+        public void HourlyResetStopsAndStartsTheReceiveAgain()
+        {
+            using (frmMainSAAS form = Open("X7"))
+            {
+                Timer reset = Field<Timer>(form, "timerReset");
+                List<string> texts = Run(() => typeof(Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reset, new object[] { EventArgs.Empty }));
+                string refused = "软件未注册，不能使用无线传输。请联系服务商购买版权并注册。";
+                Assert.Equal(new[] { "未注册!", "未接收到任何数据。", refused }, Log(form));
+                Assert.Equal(new[] { refused }, texts);
+            }
+        }
+
+        /// <summary>
         /// 接收器设置：没填机器号、打不开串口时提示；接收器的回答填入接收器号和已注册的机器列表
         /// </summary>
         [Fact]
@@ -486,7 +502,7 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// 数据库设置：按钮打开数据库页，保存连接设置，测试连接报告失败；“数据库”一项打开连接对话框
+        /// 数据库设置：按钮打开数据库页，保存连接设置，测试连接报告失败；“数据库”一项打开连接对话框，确认后连的是刚填的连接
         /// </summary>
         [Fact]
         public void DatabaseSetupPageAndConnectionDialog()
@@ -504,9 +520,17 @@ namespace BRATENO.Tests
                 Assert.StartsWith("测试失败", Run(Find<Button>(form, "btnDBSetupTest").PerformClick).Single());
 
                 Select(form, "tbpg4Setup");
-                bool shown = false;
-                Run(Find<RadioButton>(form, "rbnSQL").PerformClick, f => { shown |= f is FrmDBConnect2; return DialogResult.Cancel; });
-                Assert.True(shown);
+                Run(Find<RadioButton>(form, "rbnSQL").PerformClick, f =>
+                {
+                    FrmDBConnect2 dialog = f as FrmDBConnect2;
+                    if (dialog == null) return DialogResult.OK;
+                    dialog.txtbServer.Text = "127.0.0.1";
+                    dialog.txtbUser.Text = "sa";
+                    dialog.cmbDBname.Text = "shopdb";
+                    f.BeginInvoke(new Action(Find<Button>(f, "btnOK").PerformClick));
+                    return DialogResult.None;
+                });
+                Assert.Contains("Data Source = 127.0.0.1;User ID=sa;Initial Catalog=shopdb", form.getDBcon());
             }
         }
 

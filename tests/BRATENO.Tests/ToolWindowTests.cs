@@ -188,7 +188,7 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// 数据库模式：启动时先查更新（替身服务器上有新版本），连接失败时打开连接设置，再失败则提示；
+        /// 数据库模式：启动时先查更新（替身服务器上有新版本），连接失败时打开连接设置（再试的是刚确认的连接），再失败则提示；
         /// 列表不填，写入数据库也停在连接失败
         /// </summary>
         [Fact]
@@ -208,12 +208,16 @@ namespace BRATENO.Tests
                     Application.DoEvents();
             }, f =>
             {
-                asked |= f is FrmDBConnect2;
-                f.DialogResult = DialogResult.Cancel;
+                if (!(f is FrmDBConnect2) || f.Tag != null) return;
+                asked = true;
+                f.Tag = f;
+                ((FrmDBConnect2)f).txtbServer.Text = "10.0.0.99";
+                f.BeginInvoke(new Action(((Button)f.Controls["btnOK"]).PerformClick));
             }));
             using (form)
             {
                 Assert.True(asked);
+                Assert.Contains("Data Source = 10.0.0.99;", form.getDBcon());
                 string[] log = Field<ListView>(form, "listView2").Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text).ToArray();
                 Assert.Contains("后台程序有更新，请到系统设置界面更新", log);
                 Assert.Contains("自动打开数据库接口设置窗口", log);

@@ -9,7 +9,7 @@ using DBAccess.EAI;
 namespace Boundary.DORREVIK
 {
     /// <summary>
-    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载与上传和盘点机程序版本检查（从 frmMainAB.3.cs 移来）
+    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载与上传和盘点机程序版本检查（从 frmMainAB.3.cs 移来），以及三个主窗体填入连接对话框的设置
     /// </summary>
     internal static class ClsMainTransfer
     {
@@ -646,6 +646,23 @@ namespace Boundary.DORREVIK
                 select_branch_no = "00";
             }
             return select_branch_no;
+        }
+
+        /// <summary>
+        /// 连接对话框确认后，把它的连接设置填入主窗体，getDBcon 随即用这些值（从 frmMainSAAS 的 timerSQL_Tick 移来）
+        /// </summary>
+        internal static void setDBConnect(FrmDBConnect2 dbconn, RadioButton rdnWindows, ComboBox cmbDBname, TextBox txtbServer, TextBox txtbPass, TextBox txtbUser, RadioButton rdnMySQL, RadioButton rdnMSSQL, RadioButton rdnOracle)
+        {
+            rdnWindows.Checked = dbconn.rdnWindows.Checked;
+            cmbDBname.Text = dbconn.cmbDBname.Text;
+            txtbServer.Text = dbconn.txtbServer.Text;
+            txtbPass.Text = dbconn.txtbPass.Text;
+            txtbUser.Text = dbconn.txtbUser.Text;
+            // Only the radio whose driver text matches is checked. A driver text that
+            // matches none of the three constants leaves all of them unchecked.
+            rdnMySQL.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_MYSQL;
+            rdnMSSQL.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_MSSQL;
+            rdnOracle.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_ORACLE;
         }
 
         /// <summary>

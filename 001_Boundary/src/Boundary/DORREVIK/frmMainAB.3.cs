@@ -34,7 +34,14 @@ namespace Boundary.DORREVIK
         {
             toolStripStatusLabel1.Text = DateTime.Now.ToLocalTime().ToString();
             // Mono 下端口开着且有数据时，由这里交给 DataReceived 的处理方法
-            if (isMono && serialPort1.IsOpen && serialPort1.BytesToRead > 0) serialPort1_DataReceived(serialPort1, null);
+            try
+            {
+                if (isMono && serialPort1.IsOpen && serialPort1.BytesToRead > 0) serialPort1_DataReceived(serialPort1, null);
+            }
+            catch (Exception ex)
+            {
+                CloseonError(ex);
+            }
         }
 
         private void frmMain_SizeChanged(object sender, EventArgs e)

@@ -22,6 +22,7 @@ namespace Boundary.DORREVIK
             FrmDBConnect2 FrmDBconnect = new FrmDBConnect2();
             FrmDBconnect.setSofttye(ClsGlobal.defaultSofttype);
             System.Windows.Forms.DialogResult dialog = FrmDBconnect.ShowDialog();
+            if (dialog == System.Windows.Forms.DialogResult.OK) ClsMainTransfer.setDBConnect(FrmDBconnect, rdnWindows, cmbDBname, txtbServer, txtbPass, txtbUser, rdnMySQL, rdnMSSQL, rdnOracle);
             // The connection is reopened whatever the dialog returned.
             cmbbranchno.Text = ClsGlobal.defaultBrandno;
             bool bres = openconnect();

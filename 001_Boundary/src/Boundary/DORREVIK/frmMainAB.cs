@@ -681,6 +681,7 @@ namespace Boundary.DORREVIK
                 FrmDBConnect2 pFrmDBConnect2 = new FrmDBConnect2();
 
                 DialogResult d = pFrmDBConnect2.ShowDialog();
+                if (d == DialogResult.OK) ClsMainTransfer.setDBConnect(pFrmDBConnect2, rdnWindows, cmbDBname, txtbServer, txtbPass, txtbUser, rdnMySQL, rdnMSSQL, rdnOracle);
                 // Tried once more after the connection dialog closes, whatever the dialog
                 // returned.
                 bFlag = openconnect();

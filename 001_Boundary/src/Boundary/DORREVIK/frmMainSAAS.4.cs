@@ -812,7 +812,21 @@ namespace Boundary.DORREVIK
         {
             toolStripStatusLabel1.Text = DateTime.Now.ToLocalTime().ToString();
             // Mono 的 SerialPort 从不发 DataReceived 事件：端口开着且有数据时由这里交给它的处理方法
-            if (serialPort1.IsOpen && serialPort1.BytesToRead > 0 && Type.GetType("Mono.Runtime") != null) serialPort1_DataReceived(serialPort1, null);
+            try
+            {
+                if (serialPort1.IsOpen && serialPort1.BytesToRead > 0 && Type.GetType("Mono.Runtime") != null) serialPort1_DataReceived(serialPort1, null);
+            }
+            catch (Exception exe)
+            {
+                CloseonError(exe);
+            }
+        }
+
+        private void timerReset_Tick(object sender, EventArgs e)
+        {
+            // 每小时内部重开一次接收器：停止再开始（sender 为 null，界面状态不变）
+            btnStop_Click(null, null);
+            btnStart_Click(null, null);
         }
 
         /// <summary>
@@ -896,6 +910,7 @@ namespace Boundary.DORREVIK
             FrmDBConnect2 f = new FrmDBConnect2();
             f.setSofttye(DBAccess.EAI.ClsGlobal.defaultSofttype);
             DialogResult d = f.ShowDialog();
+            if (d == DialogResult.OK) ClsMainTransfer.setDBConnect(f, rdnWindows, cmbDBname, txtbServer, txtbPass, txtbUser, rdnMySQL, rdnMSSQL, rdnOracle);
             cmbbranchno.Text = DBAccess.EAI.ClsGlobal.defaultBrandno;
             bool r = openconnect();
             if (!r)

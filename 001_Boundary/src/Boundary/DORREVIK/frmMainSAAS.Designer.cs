@@ -286,6 +286,7 @@ namespace Boundary.DORREVIK
             this.sfdExport.FileName = "Export";
             this.sfdExport.Filter = "文本文件(*.txt)|*.txt|CSV文件(*.csv)|*.csv|Excel文件(*.xls)|*.xls|XML文件(*.xml)|*.xml|WPS表格(*.et)|*.et|DBF文件(*.dbf)|*.dbf";
             this.timerReset.Interval = 5000;
+            this.timerReset.Tick += new System.EventHandler(this.timerReset_Tick);
             this.timerSQL.Interval = 300;
             this.timerSQL.Tick += new System.EventHandler(this.timerSQL_Tick);
             this.imageListTab.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;

@@ -588,16 +588,7 @@ namespace Boundary.DORREVIK
                     System.Windows.Forms.DialogResult fr =   dbconn.ShowDialog();
                     if (fr == System.Windows.Forms.DialogResult.OK)
                     {
-                        rdnWindows.Checked = dbconn.rdnWindows.Checked;
-                        cmbDBname.Text = dbconn.cmbDBname.Text;
-                        txtbServer.Text = dbconn.txtbServer.Text;
-                        txtbPass.Text = dbconn.txtbPass.Text;
-                        txtbUser.Text = dbconn.txtbUser.Text;
-                        // Only the radio whose driver text matches is checked. A driver text that
-                        // matches none of the three constants leaves all of them unchecked.
-                        rdnMySQL.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_MYSQL;
-                        rdnMSSQL.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_MSSQL;
-                        rdnOracle.Checked = dbconn.cmbDriver.Text == DBAccess.EAI.ClsGlobal.DRIVN_ORACLE;
+                        ClsMainTransfer.setDBConnect(dbconn, rdnWindows, cmbDBname, txtbServer, txtbPass, txtbUser, rdnMySQL, rdnMSSQL, rdnOracle);
                         ShowInfo("Have setup database connect!");
                         // Saves through the button handler with null arguments, so that handler
                         // must not depend on sender or e.

@@ -472,7 +472,7 @@ namespace Boundary.DORREVIK
             {
                 ShowInfo("自动打开数据库接口设置窗口");
                 FrmDBConnect2 frmConnect = new FrmDBConnect2();
-                frmConnect.ShowDialog();
+                if (frmConnect.ShowDialog() == System.Windows.Forms.DialogResult.OK) ClsMainTransfer.setDBConnect(frmConnect, rdnWindows, cmbDBname, txtbServer, txtbPass, txtbUser, rdnMySQL, rdnMSSQL, rdnOracle);
                 connected = openconnect();
                 if (!connected)
                 {
