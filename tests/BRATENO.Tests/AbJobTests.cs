@@ -558,8 +558,12 @@ namespace BRATENO.Tests
                 byte[] reply = null;
                 Thread handheld = new Thread(() =>
                 {
-                    using (TcpClient client = new TcpClient("127.0.0.1", port))
-                        reply = CommTests.Exchange(client.GetStream(), CommTests.WifiFrame(1, 5, payload), 8);
+                    try
+                    {
+                        using (TcpClient client = new TcpClient("127.0.0.1", port))
+                            reply = CommTests.Exchange(client.GetStream(), CommTests.WifiFrame(1, 5, payload), 8);
+                    }
+                    catch (IOException) { }
                 });
                 handheld.Start();
                 while (handheld.IsAlive)
