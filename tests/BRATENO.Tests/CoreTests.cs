@@ -12,7 +12,9 @@ namespace BRATENO.Tests
     {
         /// <summary>
         /// A fresh folder for the config file, the local store and the log, and the settings back at
-        /// their defaults (the first run writes them into the new config).
+        /// their defaults (the first run writes them into the new config). Mono's file dialogs open in
+        /// this folder too, not in the last folder saved in ~/.mono/mwf_config: one that is gone makes
+        /// the dialog refuse its file, and one with pictures can lock it while it draws thumbnails.
         /// </summary>
         public static string NewConfigPath()
         {
@@ -20,6 +22,9 @@ namespace BRATENO.Tests
             string path = Path.Combine(Path.GetTempPath(), "brateno-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             ClsGlobal.xmlConfigPath = path;
+            Type dialogConfig = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.MWFConfig");
+            if (dialogConfig != null)
+                dialogConfig.GetMethod("SetValue").Invoke(null, new object[] { "FileDialog", "LastFolder", path });
             return path;
         }
 
