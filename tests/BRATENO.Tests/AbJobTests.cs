@@ -185,7 +185,7 @@ namespace BRATENO.Tests
         /// <summary>
         /// Answers the first dialog of type T: fills it in, then presses its button (or closes it).
         /// </summary>
-        private static Action<Form> Once<T>(Action<T> fill = null, string button = null) where T : Form
+        internal static Action<Form> Once<T>(Action<T> fill = null, string button = null) where T : Form
         {
             return f =>
             {
@@ -558,12 +558,8 @@ namespace BRATENO.Tests
                 byte[] reply = null;
                 Thread handheld = new Thread(() =>
                 {
-                    try
-                    {
-                        using (TcpClient client = new TcpClient("127.0.0.1", port))
-                            reply = CommTests.Exchange(client.GetStream(), CommTests.WifiFrame(1, 5, payload), 8);
-                    }
-                    catch (IOException) { }
+                    using (TcpClient client = new TcpClient("127.0.0.1", port))
+                        reply = CommTests.Exchange(client.GetStream(), CommTests.WifiFrame(1, 5, payload), 8);
                 });
                 handheld.Start();
                 while (handheld.IsAlive)

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -37,12 +36,10 @@ namespace BRATENO.Tests
 
         internal static byte[] Exchange(NetworkStream s, byte[] frame, int replyLength)
         {
-            s.ReadTimeout = 20000;
             s.Write(frame, 0, frame.Length);
             byte[] reply = new byte[replyLength];
-            for (int n = 0, read; n < replyLength; n += read)
-                if ((read = s.Read(reply, n, replyLength - n)) == 0)
-                    throw new IOException("the server closed the connection before its reply");
+            for (int n = 0; n < replyLength; )
+                n += s.Read(reply, n, replyLength - n);
             return reply;
         }
 

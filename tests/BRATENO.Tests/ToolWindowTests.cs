@@ -206,14 +206,11 @@ namespace BRATENO.Tests
                 });
                 while (Field<Timer>(form, "timerSQL").Enabled)
                     Application.DoEvents();
-            }, f =>
+            }, AbJobTests.Once<FrmDBConnect2>(f =>
             {
-                if (!(f is FrmDBConnect2) || f.Tag != null) return;
                 asked = true;
-                f.Tag = f;
-                ((FrmDBConnect2)f).txtbServer.Text = "10.0.0.99";
-                f.BeginInvoke(new Action(((Button)f.Controls["btnOK"]).PerformClick));
-            }));
+                f.txtbServer.Text = "10.0.0.99";
+            }, "btnOK")));
             using (form)
             {
                 Assert.True(asked);
