@@ -148,7 +148,8 @@ namespace BRATENO.Tests
 
         /// <summary>
         /// File mode's download button: [No] imports a goods file (nothing when no file is chosen),
-        /// [Yes] sends the goods files of the types picked in FrmDownloadSelect to the handheld.
+        /// [Yes] sends the goods files of the types picked in FrmDownloadSelect to the handheld
+        /// (nothing when that dialog is closed without [确定]).
         /// </summary>
         [Fact]
         public void DownloadButtonImportsAGoodsFileOrSendsTheChosenTypes()
@@ -163,13 +164,15 @@ namespace BRATENO.Tests
                 Assert.Equal("导入完成,共2条", Log(form).Last());
 
                 string dir = Handheld(true);
+                Assert.Single(DialogTests.Answer(() => Click(form, "btnDown_Click"), Once<FrmDownloadSelect>(), DialogResult.Yes));
+                Assert.False(File.Exists(Path.Combine(dir, "commands.log")));
                 List<string> boxes = DialogTests.Answer(() => Click(form, "btnDown_Click"), f =>
                 {
                     FrmDownloadSelect select = f as FrmDownloadSelect;
                     if (select == null || !select.ckbUser.Checked) return;
                     foreach (CheckBox c in new[] { select.ckbBills, select.ckbVender, select.ckbCustomer, select.ckbStock, select.ckbUser })
                         c.Checked = false;
-                    f.BeginInvoke(new Action(f.Close));
+                    f.BeginInvoke(new Action(Find<Button>(f, "button1").PerformClick));
                 }, DialogResult.Yes);
                 Assert.Equal(new[] { "发送档案到PDA全部完成。" }, boxes.Skip(1));
                 Assert.Contains("6901234567892", File.ReadAllText(Path.Combine(dir, "GOODS.DLF")));
@@ -294,7 +297,7 @@ namespace BRATENO.Tests
                 Assert.Equal(new[] { "111" }, query());
                 bills.SelectedIndex = 0;
                 Get<ComboBox>(form, "cmbChannel").Text = "x";
-                query();
+                Assert.Empty(query());
                 Assert.Equal("错误的频道号:x", Log(form).Last());
                 Get<ComboBox>(form, "cmbChannel").Text = "2";
                 Assert.Equal(new[] { "222" }, query());
@@ -574,8 +577,9 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// 433M receiver: the port settings Mono lacks are skipped, the open answer and a record are taken
-        /// in, the hourly timerReset stops and starts the receiver again.
+        /// 433M receiver: the port settings Mono lacks are skipped, a terminal or receiver number that is
+        /// not a number is asked for again, the open answer and a record are taken in, the hourly
+        /// timerReset stops and starts the receiver again.
         /// </summary>
         [Fact]
         public void SerialRecordsAreListedStoredAndTheReceiverRestartsHourly()
@@ -586,6 +590,9 @@ namespace BRATENO.Tests
                 port.SelectedIndex = port.Items.Add("/dev/ttyS99");
                 Call(form, "InitializeSerialPort");
                 Assert.Equal("/dev/ttyS99", Get<System.IO.Ports.SerialPort>(form, "serialPort1").PortName);
+                Get<TextBox>(form, "txtbChannal").Text = "x";
+                Get<TextBox>(form, "txtbSystemNO").Text = "x";
+                Assert.Equal(new[] { "请先输入机器号！", "请先输入接收器号！" }, DialogTests.Answer(() => { Click(form, "btnRegister_Click"); Click(form, "btnRegSystem_Click"); }));
                 Call(form, "receivedata", CommTests.Hex("FD FC FF"), 3);
                 Assert.Equal(1, Get<int>(form, "m_nStartFlag"));
                 byte[] frame = CommTests.Hex(CommTests.Record787);

@@ -258,7 +258,7 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// 接收器设置：没填机器号、打不开串口时提示；接收器的回答填入接收器号和已注册的机器列表
+        /// 接收器设置：没填机器号或接收器号、填的不是数字、打不开串口时提示；接收器的回答填入接收器号和已注册的机器列表
         /// </summary>
         [Fact]
         public void ReceiverAnswersFillTheReceiverNumberAndTerminalList()
@@ -269,6 +269,10 @@ namespace BRATENO.Tests
                 TextBox channel = Find<TextBox>(form, "txtbChannal");
                 channel.Text = string.Empty;
                 Assert.Equal(new[] { "请先输入机器号！" }, Run(Find<Button>(form, "btnRegister").PerformClick));
+                channel.Text = "x";
+                Assert.Equal(new[] { "请先输入机器号！" }, Run(Find<Button>(form, "btnRegister").PerformClick));
+                Find<TextBox>(form, "txtbSystemNO").Text = "x";
+                Assert.Equal(new[] { "请先输入接收器号！" }, Run(Find<Button>(form, "btnRegSystem").PerformClick));
                 channel.Text = "3";
                 Run(Find<Button>(form, "btnRegister").PerformClick);
                 Assert.Equal("无法打开通讯端口！", Log(form).Last());
@@ -291,7 +295,7 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// USB 发送：选[是]从本地库产生文件，下载设置中只选的几类资料送到盘点机
+        /// USB 发送：选[是]从本地库产生文件，下载设置中只选的几类资料送到盘点机；下载设置不按[确定]关闭则什么也不送
         /// </summary>
         [Fact]
         public void UsbSendsTheChosenMasterDataToTheHandheld()
@@ -302,6 +306,8 @@ namespace BRATENO.Tests
                 ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_GOODS (barcode,item_no,goodsname) values ('6901234567892','A01','Cola')");
                 ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_Branch (code,cname) values ('01','Main')");
                 ClsGlobal.objTempDataConnect.DataExecute("insert into v_QR_Vendor (code,cname) values ('V1','Vendor')");
+                Assert.Single(Run(Find<Button>(form, "btnDown").PerformClick, f => f is FrmDownloadSelect ? DialogResult.Cancel : DialogResult.Yes));
+                Assert.False(File.Exists(Path.Combine(dir, "GOODS.DLF")));
                 List<string> texts = Run(Find<Button>(form, "btnDown").PerformClick, f =>
                 {
                     if (f is FrmDownloadSelect)

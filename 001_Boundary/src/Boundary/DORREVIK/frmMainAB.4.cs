@@ -91,12 +91,11 @@ namespace Boundary.DORREVIK
                 bool isDownBills = true;
 
                 // For devices other than "9800" and "WIFI", the user picks the record types.
-                // Closing the dialog still reads the checkboxes, so there is no way to cancel
-                // here.
+                // Closing the dialog without [确定] cancels the download.
                 if (!DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("9800") && !DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI"))
                 {
                     FrmDownloadSelect columForm = new FrmDownloadSelect();
-                    columForm.ShowDialog();
+                    if (columForm.ShowDialog() != DialogResult.OK) return;
 
                     isDownGoods = columForm.ckbGoods.Checked;
                     isDownBills = columForm.ckbBills.Checked;

@@ -49,7 +49,8 @@ namespace Boundary.DORREVIK
             try
             {
                 // An empty channel box leaves channel at -1, meaning no channel filter. Text that
-                // is not a number aborts the whole operation before any query or delete runs.
+                // is not a number aborts the whole operation before any query or delete runs, and
+                // clears the last result so that no caller shows, writes or exports it as this one.
                 if (strchannel.Length > 0)
                 {
                     channel = int.Parse(strchannel);
@@ -58,6 +59,7 @@ namespace Boundary.DORREVIK
             catch (Exception)
             {
                 ShowInfo("错误的频道号:" + strchannel);
+                dtSaveData = null;
                 return;
             }
             IsUse = "";
@@ -459,6 +461,11 @@ namespace Boundary.DORREVIK
                 }
                 string strFileName = saveFileDialog1.FileName;
                 bool bErrorFlag = objJointFileOPControl.ExportText(strFileName, dtSaveData);
+                if (!bErrorFlag)
+                {
+                    ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                    return;
+                }
                 ShowInfo("产生文件完成!");
             }
         }
@@ -815,7 +822,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private bool Register(object sender)
         {
-            if (txtbChannal.Text.Length == 0)
+            if (txtbChannal.Text.Length == 0 || !int.TryParse(txtbChannal.Text, out _))
             {
                 ClsFormInfo2.ShowWarning(this, "请先输入机器号！");
                 return false;
@@ -848,8 +855,8 @@ namespace Boundary.DORREVIK
             {
                 sdata[2] = 0x4;//取消注册
             }
-            // This throws on text that is not a number. Values above 65535 lose their high bits in
-            // the byte split.
+            // The text is a number (checked above). Values above 65535 lose their high bits in the
+            // byte split.
             int iChannel = System.Convert.ToInt32(txtbChannal.Text);
             sdata[3] = (Byte)(iChannel / 256);
             sdata[4] = (Byte)(iChannel % 256);
@@ -909,7 +916,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private bool RegSystem(object sender)
         {
-            if (txtbSystemNO.Text.Length == 0)
+            if (txtbSystemNO.Text.Length == 0 || !int.TryParse(txtbSystemNO.Text, out _))
             {
                 Boundary.EAI.ClsFormInfo2.ShowWarning(this, "请先输入接收器号！");
                 return false;
@@ -1052,9 +1059,10 @@ namespace Boundary.DORREVIK
             string oldselext= cmbDBname.Text;
             cmbDBname.Items.Clear();
             string con = getDBcon(false);
+            System.Data.OleDb.OleDbConnection myconn = null;
             try
             {
-                System.Data.OleDb.OleDbConnection myconn = new System.Data.OleDb.OleDbConnection();
+                myconn = new System.Data.OleDb.OleDbConnection();
 
                 myconn.ConnectionString = con;
                 myconn.Open();
@@ -1076,6 +1084,10 @@ namespace Boundary.DORREVIK
             catch (Exception er)
             {
                 ClsFormInfo2.ShowWarning(this, er.Message);
+            }
+            finally
+            {
+                if (myconn != null) myconn.Close();
             }
         }
 

@@ -80,7 +80,7 @@ namespace Boundary.DORREVIK
                 && !DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI"))
             {
                 FrmDownloadSelect frmSelect = new FrmDownloadSelect();
-                frmSelect.ShowDialog();
+                if (frmSelect.ShowDialog() != DialogResult.OK) return;
                 downgoods = frmSelect.ckbGoods.Checked;
                 downbills = frmSelect.ckbBills.Checked;
                 downvender = frmSelect.ckbVender.Checked;

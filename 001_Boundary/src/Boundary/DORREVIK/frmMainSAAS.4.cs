@@ -298,6 +298,11 @@ namespace Boundary.DORREVIK
                 string fileName = saveFileDialog1.FileName;
 
                 bool blnResult = objJointFileOPControl.ExportText(fileName,dtSaveData);
+                if (!blnResult)
+                {
+                    ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                    return;
+                }
                 ShowInfo("产生文件完成!");
             }
         }
@@ -584,7 +589,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private bool Register(object sender)
         {
-            if (txtbChannal.Text.Length == 0)
+            if (txtbChannal.Text.Length == 0 || !int.TryParse(txtbChannal.Text, out _))
             {
                 ClsFormInfo.ShowWarning(this, "请先输入机器号！");
                 return false;
@@ -673,7 +678,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private bool RegSystem(object sender)
         {
-            if (txtbSystemNO.Text.Length == 0)
+            if (txtbSystemNO.Text.Length == 0 || !int.TryParse(txtbSystemNO.Text, out _))
             {
                 ClsFormInfo.ShowWarning(this, "请先输入接收器号！");
                 return false;
@@ -870,9 +875,10 @@ namespace Boundary.DORREVIK
             string oldvalue = cmbDBname.Text;
             cmbDBname.Items.Clear();
             string constr = getDBcon(false);
+            OleDbConnection conn = null;
             try
             {
-                OleDbConnection conn = new OleDbConnection();
+                conn = new OleDbConnection();
                 conn.ConnectionString = constr;
                 conn.Open();
                 DataTable dt = new DataTable();
@@ -891,6 +897,10 @@ namespace Boundary.DORREVIK
             catch (System.Exception ex)
             {
                 ClsFormInfo.ShowWarning(this, ex.Message);
+            }
+            finally
+            {
+                if (conn != null) conn.Close();
             }
 
         }

@@ -220,7 +220,11 @@ namespace Boundary.DORREVIK
             if (ClsGlobal.isInsertDB)
             {
                 if (saveFileDialog1.ShowDialog() != DialogResult.OK) return;
-                objJointFileOPControl.ExportText(saveFileDialog1.FileName, dtSaveData);
+                if (!objJointFileOPControl.ExportText(saveFileDialog1.FileName, dtSaveData))
+                {
+                    ClsFormInfo.ShowError(this, CommResource.rsExportFail);
+                    return;
+                }
                 ShowInfo("产生文件完成!");
                 return;
             }
