@@ -599,5 +599,21 @@ namespace BRATENO.Tests
                 Assert.StartsWith(BRATENO.Properties.Resources.rsOpenComError, boxes.Single());
             }
         }
+
+        /// <summary>
+        /// A serial record and a USB record whose operator length runs past the frame are not stored.
+        /// </summary>
+        [Fact]
+        public void RecordsThatFailToParseAreNotStored()
+        {
+            using (frmMainAB form = Open("X7"))
+            {
+                byte[] frame = CommTests.MalformedRecord787();
+                Call(form, "receivedata", frame, frame.Length);
+                byte[] usb = CommTests.MalformedUsbRecord787();
+                Call(form, "receivedata", usb, usb.Length);
+                Assert.Empty(Saved().Rows);
+            }
+        }
     }
 }

@@ -23,6 +23,27 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
+        /// Record787 的操作员长度写成 5，帧里却没有操作员(校验和已改)
+        /// </summary>
+        internal static byte[] MalformedRecord787()
+        {
+            byte[] frame = Hex(Record787);
+            frame[13] = 5;
+            frame[frame.Length - 1] += 5;
+            return frame;
+        }
+
+        /// <summary>
+        /// 同一条记录的 USB 帧(01 00 03 通道，然后从类型字节起)，流水号 2
+        /// </summary>
+        internal static byte[] MalformedUsbRecord787()
+        {
+            byte[] usb = new byte[] { 1, 0, 3, 1 }.Concat(MalformedRecord787().Skip(5).Take(41)).ToArray();
+            usb[15] = 2;
+            return usb;
+        }
+
+        /// <summary>
         /// 9B 命令 长度 包序号 终端号1 数据 异或
         /// </summary>
         internal static byte[] WifiFrame(byte command, int serial, byte[] payload)
@@ -59,6 +80,17 @@ namespace BRATENO.Tests
             ClsWIFIParent.threadrunflag = true;
             server.Start(IPAddress.Parse("127.0.0.1"), port);
             return server;
+        }
+
+        /// <summary>
+        /// UDP 的 WIFI 接收，回复从自己的端口发出
+        /// </summary>
+        class UdpProbe : ClsWIFIControl
+        {
+            internal UdpProbe()
+            {
+                listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            }
         }
 
         [Fact]
@@ -146,6 +178,33 @@ namespace BRATENO.Tests
             {
                 server.Stop();
                 ClsWIFIParent.threadrunflag = false;
+            }
+        }
+
+        [Fact]
+        public void UdpUploadStopsAtARecordThatFailsToParse()
+        {
+            CoreTests.NewConfigPath();
+            ClsGlobal.defaultSystemNo = "9800";
+            ClsGlobal.isInsertDB = false;
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            UdpProbe probe = new UdpProbe();
+            try
+            {
+                probe.setData("00");
+                probe.setMessagebox(new ListView());
+                // 两条 9800 记录：第二条的机号长度写成 0x41，只带了一个字节
+                byte[] body = Hex(Record9800).Skip(5).Take(36).ToArray();
+                byte[] bad = (byte[])body.Clone();
+                bad[5] = 0x41;
+                byte[] packet = Hex("9B 01 00 4D 00 05 00 02 03 01").Concat(body).Concat(new byte[] { 3, 1 }).Concat(bad).Concat(new byte[] { 0x4D }).ToArray();
+                int port = ((IPEndPoint)probe.uselistener.Client.LocalEndPoint).Port;
+                Assert.Empty(DialogTests.Answer(() => probe.WIFIMonitor(port, packet, 1, "127.0.0.1", port, 77, 5, 1)));
+                Assert.Equal(1, new ClsDataOPJointControl().getSaveDatas(-1, "", "", "", "", "", -1, true).Rows.Count);
+            }
+            finally
+            {
+                probe.closeListener();
             }
         }
 

@@ -291,6 +291,21 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
+        /// 串口记录和 USB 记录的操作员长度超出了帧，解析失败，不保存
+        /// </summary>
+        [Fact]
+        public void RecordsThatFailToParseAreNotStored()
+        {
+            using (frmMainSAAS form = Open("X7"))
+            {
+                MethodInfo receive = typeof(frmMainSAAS).GetMethod("receivedata", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (byte[] frame in new[] { CommTests.MalformedRecord787(), CommTests.MalformedUsbRecord787() })
+                    receive.Invoke(form, new object[] { frame, frame.Length });
+                Assert.Empty(new ClsDataOPJointControl().getSaveDatas(-1, "", "", "", "", "", -1, true).Rows);
+            }
+        }
+
+        /// <summary>
         /// USB 发送：选[是]从本地库产生文件，下载设置中只选的几类资料送到盘点机
         /// </summary>
         [Fact]

@@ -323,8 +323,8 @@ namespace Boundary.DORREVIK
                         if (ClsGlobal.isDevelop)
                         {
                             ShowTestInfo(BRATENO.Properties.Resources.rsErrorLength);
-                            break;
                         }
+                        break;
                     }
                     this.insertdata(objResult);
                     break;
@@ -782,8 +782,8 @@ namespace Boundary.DORREVIK
                         if (ClsGlobal.isDevelop)
                         {
                             ShowTestInfo(BRATENO.Properties.Resources.rsErrorLength);
-                            return;
                         }
+                        return;
                     }
                     this.insertdata(objResult);
                     break;

@@ -236,8 +236,8 @@ namespace Boundary.DORREVIK
                         if (ClsGlobal.isDevelop)
                         {
                             ShowTestInfo(Resources.rsErrorLength);
-                            break;
                         }
+                        break;
                     }
                     insertdata(psRealTimeData);//保存数据
 
@@ -891,8 +891,8 @@ namespace Boundary.DORREVIK
                             if (ClsGlobal.isDevelop)
                             {
                                 ShowTestInfo(Resources.rsErrorLength);
-                                return;
                             }
+                            return;
                         }
                         insertdata(psRealTimeData);//保存数据
                     }

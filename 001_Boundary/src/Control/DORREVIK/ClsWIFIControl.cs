@@ -196,8 +196,8 @@ namespace Control.DORREVIK
                                 if (ClsGlobal.isDevelop)
                                 {
                                     ShowThreadInfo(BRATENO.Properties.Resources.rsErrorLength);
-                                    break;
                                 }
+                                break;
                             }
                             insertdata(objInfo);
                             index += ChildLength;
