@@ -615,5 +615,22 @@ namespace BRATENO.Tests
                 Assert.Empty(Saved().Rows);
             }
         }
+
+        /// <summary>
+        /// A record saved from a worker thread hands the UI thread's result back: a rejected type gives false.
+        /// </summary>
+        [Fact]
+        public void InsertFromAWorkerThreadReportsARejectedRecord()
+        {
+            using (frmMainAB form = Open("X7"))
+            {
+                object result = null;
+                Thread worker = new Thread(() => result = Call(form, "insertdata", new Entity.STK.ClsScanInfo { nOrginType = 11, cBarcode = "6901234567892" }));
+                worker.Start();
+                while (worker.IsAlive)
+                    Application.DoEvents();
+                Assert.Equal(false, result);
+            }
+        }
     }
 }

@@ -93,6 +93,14 @@ namespace BRATENO.Tests
             }
         }
 
+        class InsertProbe : ClsWIFIParent
+        {
+            internal bool Insert(ClsScanInfo o)
+            {
+                return insertdata(o);
+            }
+        }
+
         [Fact]
         public void SerialRecordsOfBothLayoutsAreParsedAndAcknowledged()
         {
@@ -205,6 +213,23 @@ namespace BRATENO.Tests
             finally
             {
                 probe.closeListener();
+            }
+        }
+
+        [Fact]
+        public void InsertFromAWorkerThreadReportsARejectedRecord()
+        {
+            using (ListView list = new ListView())
+            {
+                Assert.NotEqual(IntPtr.Zero, list.Handle);
+                InsertProbe probe = new InsertProbe();
+                probe.setMessagebox(list);
+                bool? result = null;
+                System.Threading.Thread worker = new System.Threading.Thread(() => result = probe.Insert(new ClsScanInfo { nOrginType = 11, cBarcode = "6901234567892" }));
+                worker.Start();
+                while (worker.IsAlive)
+                    Application.DoEvents();
+                Assert.False(result);
             }
         }
 

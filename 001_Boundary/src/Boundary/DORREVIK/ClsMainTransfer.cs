@@ -20,12 +20,12 @@ namespace Boundary.DORREVIK
             try
             {
                 // Scan records can arrive off the UI thread. The call is sent back to the UI
-                // thread because it touches the list view and form controls. The return value of
-                // the marshalled call is discarded, so the caller receives true.
+                // thread because it touches the list view and form controls, and its result is
+                // handed to the caller.
                 if (form.InvokeRequired)
                 {
 
-                    form.Invoke(callback, new object[] { Aobj });
+                    return (bool)form.Invoke(callback, new object[] { Aobj });
                 }
                 else
                 {

@@ -245,7 +245,7 @@ namespace Control.DORREVIK
                     // 它位于threads的调函数.Marshal it to the UI thread.
                     object o = (object)Aobj;
                     ShowCallback d = new ShowCallback(insertdata);
-                    listView2.Invoke(d, new object[] { o });
+                    return (bool)listView2.Invoke(d, new object[] { o });
                 }
                 else
                 {
