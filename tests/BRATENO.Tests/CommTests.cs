@@ -266,6 +266,14 @@ namespace BRATENO.Tests
         }
 
         [Fact]
+        public void GoodsReplyWithoutSpecAndUnitCountsThemEmpty()
+        {
+            byte[] data = new byte[64];
+            Assert.Equal(30, ClsRealTimeControl.ReturnGoodsInfo2(data, 0, "A01", "690", "Cola", "", "", 10, 1.5, 2.5, 0));
+            Assert.Equal(new byte[] { 4, 4, 5, 0 }, data.Take(4).ToArray());
+        }
+
+        [Fact]
         public void SetupQrCodeHoldsTheText()
         {
             System.Drawing.Bitmap image = ClsBarcodeImage.CreateImage("2;店内WIFI;pass", 300, 120);

@@ -601,7 +601,7 @@ namespace Control.DORREVIK
 
             pos = strspec.Length + strunit.Length;
 
-            data[++i] = (byte)strgoodname.Length;
+            data[++i] = (byte)pos;
             unit_i = i;
 
 
