@@ -40,7 +40,10 @@ namespace Control.DORREVIK
                     // data[3] holds the offset of the two checksum bytes. Bytes from index 2 up to
                     // just before that offset are summed, and the high and low bytes of the sum
                     // modulo 65536 must match data[off] and data[off+1]. For example, a sum of
-                    // 0x11234 becomes 0x1234, so 0x12 and 0x34 are expected.
+                    // 0x11234 becomes 0x1234, so 0x12 and 0x34 are expected. Both checksum bytes
+                    // must lie inside the received count.
+                    if (nSumBack + 1 >= nBytesCount || nSumBack + 1 >= data.Length)
+                        return 245;
                     nCheckSumBack = data[nSumBack];
                     nLowBack = data[nSumBack+1];
                     for (int i = nDataStart; i < nSumBack; i++)
