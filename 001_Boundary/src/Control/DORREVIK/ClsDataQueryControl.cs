@@ -141,7 +141,7 @@ namespace Control.DORREVIK
             if (isBlurQery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
-                    dtbl = getDBconGoods(selfID, barcode, string.Empty, isLocal);
+                    dtbl = getDBconGoods(selfID, barcode, stock, isLocal);
             }
             if (dtbl != null && dtbl.Rows.Count > 0)
             {
