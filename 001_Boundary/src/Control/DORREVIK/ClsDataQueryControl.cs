@@ -1604,9 +1604,7 @@ namespace Control.DORREVIK
                     nItemRecLen += 8;
                     //字段内容
                     k = nItemLen;
-                    // zjf is written only when code is non-empty. Otherwise its length byte keeps
-                    // the character count and no bytes follow.
-                    if (code.Length > 0)
+                    if (zjf.Length > 0)
                     {
                         byte[] zjfbyte = fileEncoding.GetBytes(zjf);
                         for (int j = 0; j < zjfbyte.Length; j++)
