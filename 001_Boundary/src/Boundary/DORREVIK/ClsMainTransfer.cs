@@ -126,7 +126,7 @@ namespace Boundary.DORREVIK
                     if (Aobj.cMachineNo.Length > 0)
                     {
                         bs = System.Text.Encoding.Default.GetBytes(Aobj.cMachineNo);
-                        if (bs[0] >= 32 || bs[0] <= 127)
+                        if (bs[0] >= 32 && bs[0] <= 127)
                         {
                             Aobj.cMachineNo = System.Text.Encoding.Default.GetString(bs, 0, Math.Min(40, bs.Length));
                         }

@@ -294,7 +294,7 @@ namespace Control.DORREVIK
                     if (Aobj.cMachineNo.Length > 0)
                     {
                         byte[] b2 = Encoding.Default.GetBytes(Aobj.cMachineNo);
-                        if (b2[0] < 32 && b2[0] > 127)
+                        if (b2[0] < 32 || b2[0] > 127)
                         {
                             Aobj.cMachineNo = string.Empty;
                         }
