@@ -823,7 +823,8 @@ namespace Boundary.DORREVIK
             }
             if (bFlag) return;
             // Second decoding pass for codes that matched nothing above. Toggling bit 0x80 maps
-            // 0x83 and 0x93 to the scan records handled here. Anything else is dropped.
+            // the codes 0x83 and 0x13 (USB frames whose third byte is 0x03 or 0x93) to the scan
+            // records handled here. Anything else is dropped.
             nBagType = (byte)nRet;
             nBagType ^= 0x80;
             bFlag = true;
