@@ -606,5 +606,38 @@ namespace BRATENO.Tests
                 Assert.StartsWith(BRATENO.Properties.Resources.rsOpenComError, boxes.Single());
             }
         }
+
+        /// <summary>
+        /// A serial record and a USB record whose operator length runs past the frame are not stored.
+        /// </summary>
+        [Fact]
+        public void RecordsThatFailToParseAreNotStored()
+        {
+            using (frmMainAB form = Open("X7"))
+            {
+                byte[] frame = CommTests.MalformedRecord787();
+                Call(form, "receivedata", frame, frame.Length);
+                byte[] usb = CommTests.MalformedUsbRecord787();
+                Call(form, "receivedata", usb, usb.Length);
+                Assert.Empty(Saved().Rows);
+            }
+        }
+
+        /// <summary>
+        /// A record saved from a worker thread hands the UI thread's result back: a rejected type gives false.
+        /// </summary>
+        [Fact]
+        public void InsertFromAWorkerThreadReportsARejectedRecord()
+        {
+            using (frmMainAB form = Open("X7"))
+            {
+                object result = null;
+                Thread worker = new Thread(() => result = Call(form, "insertdata", new Entity.STK.ClsScanInfo { nOrginType = 11, cBarcode = "6901234567892" }));
+                worker.Start();
+                while (worker.IsAlive)
+                    Application.DoEvents();
+                Assert.Equal(false, result);
+            }
+        }
     }
 }

@@ -20,12 +20,12 @@ namespace Boundary.DORREVIK
             try
             {
                 // Scan records can arrive off the UI thread. The call is sent back to the UI
-                // thread because it touches the list view and form controls. The return value of
-                // the marshalled call is discarded, so the caller receives true.
+                // thread because it touches the list view and form controls, and its result is
+                // handed to the caller.
                 if (form.InvokeRequired)
                 {
 
-                    form.Invoke(callback, new object[] { Aobj });
+                    return (bool)form.Invoke(callback, new object[] { Aobj });
                 }
                 else
                 {
@@ -126,7 +126,7 @@ namespace Boundary.DORREVIK
                     if (Aobj.cMachineNo.Length > 0)
                     {
                         bs = System.Text.Encoding.Default.GetBytes(Aobj.cMachineNo);
-                        if (bs[0] >= 32 || bs[0] <= 127)
+                        if (bs[0] >= 32 && bs[0] <= 127)
                         {
                             Aobj.cMachineNo = System.Text.Encoding.Default.GetString(bs, 0, Math.Min(40, bs.Length));
                         }

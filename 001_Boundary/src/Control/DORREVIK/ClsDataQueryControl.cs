@@ -141,7 +141,7 @@ namespace Control.DORREVIK
             if (isBlurQery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
-                    dtbl = getDBconGoods(selfID, barcode, string.Empty, isLocal);
+                    dtbl = getDBconGoods(selfID, barcode, stock, isLocal);
             }
             if (dtbl != null && dtbl.Rows.Count > 0)
             {
@@ -1604,9 +1604,7 @@ namespace Control.DORREVIK
                     nItemRecLen += 8;
                     //字段内容
                     k = nItemLen;
-                    // zjf is written only when code is non-empty. Otherwise its length byte keeps
-                    // the character count and no bytes follow.
-                    if (code.Length > 0)
+                    if (zjf.Length > 0)
                     {
                         byte[] zjfbyte = fileEncoding.GetBytes(zjf);
                         for (int j = 0; j < zjfbyte.Length; j++)

@@ -245,7 +245,7 @@ namespace Control.DORREVIK
                     // 它位于threads的调函数.Marshal it to the UI thread.
                     object o = (object)Aobj;
                     ShowCallback d = new ShowCallback(insertdata);
-                    listView2.Invoke(d, new object[] { o });
+                    return (bool)listView2.Invoke(d, new object[] { o });
                 }
                 else
                 {
@@ -294,7 +294,7 @@ namespace Control.DORREVIK
                     if (Aobj.cMachineNo.Length > 0)
                     {
                         byte[] b2 = Encoding.Default.GetBytes(Aobj.cMachineNo);
-                        if (b2[0] < 32 && b2[0] > 127)
+                        if (b2[0] < 32 || b2[0] > 127)
                         {
                             Aobj.cMachineNo = string.Empty;
                         }
