@@ -187,7 +187,13 @@ namespace BRATENO.Tests
             Assert.Equal(2L, Convert.ToInt64(goods["lotcount"]));
             Assert.Equal(2, query.getDBconLots("", "A1", "", true).Rows.Count);
             Assert.Equal(4.0, Convert.ToDouble(query.getDBconBills("B9", "111", "", "", true).Rows[0]["qty"]));
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set bdisplayFlag='N' where ctype='v_QR_Bills' and cfieldName='cBillNo'");
+            Assert.Equal(4.0, Convert.ToDouble(query.getDBconBills("", "111", "", "", true).Rows[0]["qty"]));
             Assert.Equal("可乐", query.getDBGoodsinfoData("111", "", "", "", true).Rows[0]["cgoodsname"].ToString());
+            Assert.Equal("可乐", query.getDBGoodsinfoData("", "A1", "", "", true).Rows[0]["cgoodsname"].ToString());
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set cCustField='' where ctype='v_QR_GOODS' and cfieldName='cbarcode'");
+            Assert.Equal("可乐", query.getDBGoodsinfoData("A1", "", "", "", true).Rows[0]["cgoodsname"].ToString());
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set cCustField='barcode' where ctype='v_QR_GOODS' and cfieldName='cbarcode'");
             ClsGlobal.objTempDataConnect.DataExecute("delete from FileFormat where ctype='v_QR_GOODS' and cfieldName='cgoodsID'");
             Assert.Equal("可乐", query.getDBGoodsinfoData("111", "", "", "", true).Rows[0]["cgoodsname"].ToString());
             Assert.True(query.getconGoodsChar3(true, new byte[1024], 0, "111", "", 0, "00", false) > 0);
@@ -289,6 +295,28 @@ namespace BRATENO.Tests
             format.useFileFormatDefaultSetting(ClsFileFormatControl.FILEBILLS);
             Assert.StartsWith("select BillType as cBillType,BillNo as cBillNo", format.getSQLCommand(ClsFileFormatControl.FILEBILLS, false));
             ClsGlobal.objTempDataConnect.DataQuery(format.getSQLCommand(ClsFileFormatControl.FILEBILLS, false));
+        }
+
+        [Fact]
+        public void SelectionSavedUnderAnotherCultureIsApplied()
+        {
+            NewStore();
+            ClsFileFormatControl format = new ClsFileFormatControl();
+            ClsGlobal.AppCultureInfo = new System.Globalization.CultureInfo("en-US");
+            ClsGlobal.defaultSelectDataSetting = true;
+            try
+            {
+                DataRow row = format.getFileFormatSelect(ClsFileFormatControl.FILEGOODS, false).Select("cfieldName='cbarcode'")[0];
+                row["cOperator"] = "=";
+                row["cReducedValue"] = "'6901'";
+                Assert.Equal(1, format.updateFileFormatSELECT(row));
+                Assert.EndsWith(" and (barcode='6901')", format.getSQLCommand(ClsFileFormatControl.FILEGOODS, true));
+            }
+            finally
+            {
+                ClsGlobal.AppCultureInfo = new System.Globalization.CultureInfo("zh-CN");
+                ClsGlobal.defaultSelectDataSetting = false;
+            }
         }
 
         [Fact]

@@ -389,6 +389,8 @@ namespace Control.DORREVIK
 
             strsql = strupdate + strwhere;
             int tempcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
+            strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
+            DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
             return tempcount;
         }
 
@@ -831,7 +833,7 @@ namespace Control.DORREVIK
             else
             {
                 field = "  '' as BillNo";
-                if (selfID.Length > 0)
+                if (bill.Length > 0)
                     condition = condition + " and  '' = " + DBAccess.EAI.ClsCommon.GetSqlString(bill);
             }
             r = dtFields.Select("cfieldName='cgoodsID'", "cfieldName");
@@ -839,7 +841,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as goodsID";
-                temp2 = temp2 + "," + condata;
+                if (temp2.Length > 0)
+                    temp2 = temp2 + "," + condata;
+                else
+                    temp2 = condata;
 
                 if (selfID.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
@@ -1247,7 +1252,7 @@ namespace Control.DORREVIK
             DataRow[] tempr;
             strordervalue1 = string.Empty;
             strordervalue2 = string.Empty;
-            tempr = dtFields.Select("cfieldName='cbarcode' or cfieldName='cgoodsID' or cfieldName='barcode' or cfieldName='PluCode'", "cfieldName");
+            tempr = dtFields.Select("(cfieldName='cbarcode' or cfieldName='cgoodsID' or cfieldName='barcode' or cfieldName='PluCode') and cCustField<>''", "cfieldName");
             if (tempr.Length != 0)
                 strordervalue1 = tempr[0]["cCustField"].ToString();
 
@@ -1332,11 +1337,11 @@ namespace Control.DORREVIK
                     }
 
                     if (selfID.Length > 0 && (fieldname.Equals("cgoodsID") || fieldname.Equals("PluCode")))
-                        condition = condition + "and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
+                        condition = condition + " and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
                     if (lotNo.Length > 0 && (fieldname.Equals("cBatch")))
-                        condition = condition + "and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(lotNo);
+                        condition = condition + " and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(lotNo);
                     if (bill.Length > 0 && (fieldname.Equals("cBillNo") || fieldname.Equals("BillNo")))
-                        condition = condition + "and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(bill);
+                        condition = condition + " and " + condata + "=" + DBAccess.EAI.ClsCommon.GetSqlString(bill);
 
                     j++;
 
@@ -1358,7 +1363,7 @@ namespace Control.DORREVIK
                 {
                     strordervalue1 = tempr[0]["cCustField"].ToString();
 
-                    condition = condition + "and " + strordervalue1 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(selectvalue);
+                    condition = condition + " and " + strordervalue1 + "=" + DBAccess.EAI.ClsCommon.GetSqlString(selectvalue);
                 }
             }
 
