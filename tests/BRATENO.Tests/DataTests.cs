@@ -285,6 +285,45 @@ namespace BRATENO.Tests
             Assert.Equal(151, System.Windows.Forms.Clipboard.GetText().Split('\n').Length - 1);
         }
 
+        [System.Runtime.InteropServices.DllImport("libX11")]
+        private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
+
+        /// <summary>
+        /// Mono's SendKeys types into the X input focus when no window manager names an active window.
+        /// </summary>
+        private static void FocusOnX(System.Windows.Forms.Form form)
+        {
+            Type x11 = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            XSetInputFocus((IntPtr)x11.GetField("DisplayHandle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null), form.Handle, 1, IntPtr.Zero);
+        }
+
+        [Fact]
+        public void CursorExportTypesTheTrimmedBarcodeAndFixedWidthRecords()
+        {
+            DataTable dt = SavedScans(Scan(0, "6901", "B1", 1, "2024-01-05 10:00:00", "Y"));
+            ClsFileOPControl fop = new ClsFileOPControl();
+            ClsGlobal.defaultBarcodeLeftCutNum = 2;
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                System.Windows.Forms.TextBox box = new System.Windows.Forms.TextBox { Multiline = true, Dock = System.Windows.Forms.DockStyle.Fill };
+                form.Controls.Add(box);
+                form.Show();
+                box.Focus();
+                FocusOnX(form);
+                try
+                {
+                    // (Mono's SendKeys types ':' unshifted and can misplace the first key of a line, so
+                    // the checks leave those out.)
+                    Assert.True(fop.ExportCursor(',', dt, ClsFileFormatControl.FILEEXPORT));
+                    Assert.True(fop.ExportCursor(ClsFileFormatControl.SEPARATERFASTENChar, dt, ClsFileFormatControl.FILEEXPORT));
+                    System.Windows.Forms.Application.DoEvents();
+                    Assert.StartsWith("01,3.00,1.50,B1,2024-01-05 10", box.Lines[0]);
+                    Assert.Contains("3.00      1.50      B1                  2024-01-05 10", box.Lines[1]);
+                }
+                finally { ClsGlobal.defaultBarcodeLeftCutNum = 0; }
+            }
+        }
+
         [Fact]
         public void DefaultSettingRoutinesRestoreAndClearTheDatabaseMapping()
         {

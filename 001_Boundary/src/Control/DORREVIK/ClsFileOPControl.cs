@@ -552,6 +552,7 @@ namespace Control.DORREVIK
                         if (drFormat["bDataFlag"].ToString().Equals("Y"))
                         {
                             strOutdata = dr[drFormat["cfieldName"].ToString()].ToString();
+                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) strOutdata = getChangeBarcode(strOutdata);
                             if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
@@ -588,6 +589,8 @@ namespace Control.DORREVIK
                             }
                         }
                     }
+                    // A fixed-width record is only collected field by field above, so it is typed whole here.
+                    if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar) clsKeyBoard.SetCharTokeyboard(strValue);
                     // Each record ends with a CRLF keystroke, followed by a 50 ms pause before the
                     // next record is typed.
                     clsKeyBoard.SetCharTokeyboard("\r\n");
