@@ -276,6 +276,33 @@ namespace BRATENO.Tests
         }
 
         [Fact]
+        public void DeletedDbfRecordIsGoneFromTheTable()
+        {
+            string dbf = Path.Combine(NewStore(), "t.dbf");
+            DBF[] fields = { new DBF { name = "CODE", type = (byte)'C', width = 4 } };
+            clsDBFParser parser = new clsDBFParser();
+            parser.creatdbf(dbf, 1, ref fields);
+            parser.opendbf(dbf);
+            foreach (string code in new[] { "A", "B" })
+            {
+                parser.dbf[0].value = code;
+                parser.add_record();
+            }
+            Assert.Equal(1, parser.del_record(0, dbf));
+            parser.opendbf(dbf, true);
+            try
+            {
+                Assert.Equal(1, parser.dbstr.reCord);
+                parser.read_fileds(0);
+                Assert.Equal("B", parser.dbf[0].value);
+            }
+            finally
+            {
+                parser.close();
+            }
+        }
+
+        [Fact]
         public void ClipboardExportHoldsEveryRecord()
         {
             DataTable dt = SavedScans(Scan(0, "6901", "B1", 1, "2024-01-05 10:00:00", "Y"));

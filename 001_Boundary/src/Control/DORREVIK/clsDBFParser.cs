@@ -455,6 +455,7 @@ namespace Control.DORREVIK
 				
 				byte[] buf = new byte[32];
 				byte[] buf2;
+				int addr = 1;
 
 				for(i=0;i<len; i++)
 				{
@@ -463,15 +464,17 @@ namespace Control.DORREVIK
 					Array.Copy(buf2, buf, Math.Min(11, buf2.Length));
 
 					buf[11]=db[i].type;
-					// buf is cleared each field, so buf[12] is 1 for the first field and only the
-					// previous width after it, not the running offset.
+					// buf is cleared each field, so the running offset is kept in addr: 1 for the
+					// first field (after the delete flag), then the widths before it added on.
 					if(i == 0)
 					{
 						buf[12]=0x01;
 					}
 					else
 					{
-						buf[12] += db[i-1].width;
+						addr += db[i-1].width;
+						buf[12]=(byte)addr;
+						buf[13]=(byte)(addr>>8);
 					}
 
 					buf[16] = db[i].width;
@@ -581,8 +584,8 @@ namespace Control.DORREVIK
 			{
 				return 0;	
 			}
-			// The kept bytes go to temp.dbf at the drive root, not to path.
-			string path1="\\temp.dbf";
+			// The kept bytes go to a copy beside the table, which then replaces the table at path.
+			string path1=path+".tmp";
 			
 			byte[] temp = new byte[4];
 			file.Seek(1,System.IO.SeekOrigin.Begin);
@@ -643,6 +646,8 @@ namespace Control.DORREVIK
 			// use.
 			file.Close();
 			fifo1.Close();
+			File.Copy(path1,path,true);
+			File.Delete(path1);
 			return 1;
 		}
 		public void del_file(string path,string name)
