@@ -68,17 +68,27 @@ namespace Control.DORREVIK
 		public void update(string path, int recno)
 		{
 			opendbf(path);
-
-			objDBParser.modify_fields(recno);
-			close();
+			try
+			{
+				objDBParser.modify_fields(recno);
+			}
+			finally
+			{
+				close();
+			}
 		}
 
 		public void add_record(string path)
 		{
 			opendbf(path);
-			objDBParser.add_record();
-
-			close();
+			try
+			{
+				objDBParser.add_record();
+			}
+			finally
+			{
+				close();
+			}
 		}
 
 		/// <summary>
@@ -88,10 +98,15 @@ namespace Control.DORREVIK
 		public void read_record(string path, int recno)
 		{
 			opendbf(path);
-			objDBParser.read_fileds(recno);
-			dbf = objDBParser.dbf;
-
-			close();
+			try
+			{
+				objDBParser.read_fileds(recno);
+				dbf = objDBParser.dbf;
+			}
+			finally
+			{
+				close();
+			}
 		}
 
 		/// <summary>
