@@ -187,7 +187,13 @@ namespace BRATENO.Tests
             Assert.Equal(2L, Convert.ToInt64(goods["lotcount"]));
             Assert.Equal(2, query.getDBconLots("", "A1", "", true).Rows.Count);
             Assert.Equal(4.0, Convert.ToDouble(query.getDBconBills("B9", "111", "", "", true).Rows[0]["qty"]));
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set bdisplayFlag='N' where ctype='v_QR_Bills' and cfieldName='cBillNo'");
+            Assert.Equal(4.0, Convert.ToDouble(query.getDBconBills("", "111", "", "", true).Rows[0]["qty"]));
             Assert.Equal("可乐", query.getDBGoodsinfoData("111", "", "", "", true).Rows[0]["cgoodsname"].ToString());
+            Assert.Equal("可乐", query.getDBGoodsinfoData("", "A1", "", "", true).Rows[0]["cgoodsname"].ToString());
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set cCustField='' where ctype='v_QR_GOODS' and cfieldName='cbarcode'");
+            Assert.Equal("可乐", query.getDBGoodsinfoData("A1", "", "", "", true).Rows[0]["cgoodsname"].ToString());
+            ClsGlobal.objTempDataConnect.DataExecute("update FileFormat set cCustField='barcode' where ctype='v_QR_GOODS' and cfieldName='cbarcode'");
             ClsGlobal.objTempDataConnect.DataExecute("delete from FileFormat where ctype='v_QR_GOODS' and cfieldName='cgoodsID'");
             Assert.Equal("可乐", query.getDBGoodsinfoData("111", "", "", "", true).Rows[0]["cgoodsname"].ToString());
             Assert.True(query.getconGoodsChar3(true, new byte[1024], 0, "111", "", 0, "00", false) > 0);
@@ -270,6 +276,33 @@ namespace BRATENO.Tests
         }
 
         [Fact]
+        public void DeletedDbfRecordIsGoneFromTheTable()
+        {
+            string dbf = Path.Combine(NewStore(), "t.dbf");
+            DBF[] fields = { new DBF { name = "CODE", type = (byte)'C', width = 4 } };
+            clsDBFParser parser = new clsDBFParser();
+            parser.creatdbf(dbf, 1, ref fields);
+            parser.opendbf(dbf);
+            foreach (string code in new[] { "A", "B" })
+            {
+                parser.dbf[0].value = code;
+                parser.add_record();
+            }
+            Assert.Equal(1, parser.del_record(0, dbf));
+            parser.opendbf(dbf, true);
+            try
+            {
+                Assert.Equal(1, parser.dbstr.reCord);
+                parser.read_fileds(0);
+                Assert.Equal("B", parser.dbf[0].value);
+            }
+            finally
+            {
+                parser.close();
+            }
+        }
+
+        [Fact]
         public void ClipboardExportHoldsEveryRecord()
         {
             DataTable dt = SavedScans(Scan(0, "6901", "B1", 1, "2024-01-05 10:00:00", "Y"));
@@ -277,6 +310,45 @@ namespace BRATENO.Tests
                 dt.ImportRow(dt.Rows[0]);
             Assert.True(new ClsFileOPControl().ExportClipBoard(',', dt, ClsFileFormatControl.FILEEXPORT));
             Assert.Equal(151, System.Windows.Forms.Clipboard.GetText().Split('\n').Length - 1);
+        }
+
+        [System.Runtime.InteropServices.DllImport("libX11")]
+        private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
+
+        /// <summary>
+        /// Mono's SendKeys types into the X input focus when no window manager names an active window.
+        /// </summary>
+        private static void FocusOnX(System.Windows.Forms.Form form)
+        {
+            Type x11 = typeof(System.Windows.Forms.Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            XSetInputFocus((IntPtr)x11.GetField("DisplayHandle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null), form.Handle, 1, IntPtr.Zero);
+        }
+
+        [Fact]
+        public void CursorExportTypesTheTrimmedBarcodeAndFixedWidthRecords()
+        {
+            DataTable dt = SavedScans(Scan(0, "6901", "B1", 1, "2024-01-05 10:00:00", "Y"));
+            ClsFileOPControl fop = new ClsFileOPControl();
+            ClsGlobal.defaultBarcodeLeftCutNum = 2;
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                System.Windows.Forms.TextBox box = new System.Windows.Forms.TextBox { Multiline = true, Dock = System.Windows.Forms.DockStyle.Fill };
+                form.Controls.Add(box);
+                form.Show();
+                box.Focus();
+                FocusOnX(form);
+                try
+                {
+                    // (Mono's SendKeys types ':' unshifted and can misplace the first key of a line, so
+                    // the checks leave those out.)
+                    Assert.True(fop.ExportCursor(',', dt, ClsFileFormatControl.FILEEXPORT));
+                    Assert.True(fop.ExportCursor(ClsFileFormatControl.SEPARATERFASTENChar, dt, ClsFileFormatControl.FILEEXPORT));
+                    System.Windows.Forms.Application.DoEvents();
+                    Assert.StartsWith("01,3.00,1.50,B1,2024-01-05 10", box.Lines[0]);
+                    Assert.Contains("3.00      1.50      B1                  2024-01-05 10", box.Lines[1]);
+                }
+                finally { ClsGlobal.defaultBarcodeLeftCutNum = 0; }
+            }
         }
 
         [Fact]
@@ -289,6 +361,28 @@ namespace BRATENO.Tests
             format.useFileFormatDefaultSetting(ClsFileFormatControl.FILEBILLS);
             Assert.StartsWith("select BillType as cBillType,BillNo as cBillNo", format.getSQLCommand(ClsFileFormatControl.FILEBILLS, false));
             ClsGlobal.objTempDataConnect.DataQuery(format.getSQLCommand(ClsFileFormatControl.FILEBILLS, false));
+        }
+
+        [Fact]
+        public void SelectionSavedUnderAnotherCultureIsApplied()
+        {
+            NewStore();
+            ClsFileFormatControl format = new ClsFileFormatControl();
+            ClsGlobal.AppCultureInfo = new System.Globalization.CultureInfo("en-US");
+            ClsGlobal.defaultSelectDataSetting = true;
+            try
+            {
+                DataRow row = format.getFileFormatSelect(ClsFileFormatControl.FILEGOODS, false).Select("cfieldName='cbarcode'")[0];
+                row["cOperator"] = "=";
+                row["cReducedValue"] = "'6901'";
+                Assert.Equal(1, format.updateFileFormatSELECT(row));
+                Assert.EndsWith(" and (barcode='6901')", format.getSQLCommand(ClsFileFormatControl.FILEGOODS, true));
+            }
+            finally
+            {
+                ClsGlobal.AppCultureInfo = new System.Globalization.CultureInfo("zh-CN");
+                ClsGlobal.defaultSelectDataSetting = false;
+            }
         }
 
         [Fact]
