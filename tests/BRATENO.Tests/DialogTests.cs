@@ -192,6 +192,7 @@ namespace BRATENO.Tests
             string local = Application.StartupPath + "/Version.txt";
             string served = Path.Combine(server.Folder, "Version.txt");
             ToolStripLabel label = new ToolStripLabel();
+            string cwd = Environment.CurrentDirectory;
             try
             {
                 Assert.False(ClsWEIXINRunURL.checkNewProgram(label, 2, "1.0.0.0"));
@@ -202,9 +203,17 @@ namespace BRATENO.Tests
                 File.WriteAllText(served, "appfilenames=BRATENO.exe\r\nappexe=1.0.0.0\r\n");
                 Assert.False(ClsWEIXINRunURL.checkNewProgram(label, 2, "1.0.0.0"));
                 Assert.Equal("检查完成.", label.Text);
+                // without a version given, the program file in the program's folder tells it, whatever the working folder
+                File.WriteAllText(served, "appfilenames=" + Path.GetFileName(Application.ExecutablePath) + "\r\nappexe=" + AssemblyName.GetAssemblyName(Application.ExecutablePath).Version + "\r\n");
+                Environment.CurrentDirectory = Path.GetTempPath();
+                Assert.False(ClsWEIXINRunURL.checkNewProgram(label, 2, ""));
+
+                File.WriteAllText(served, "appfilenames=BRATENO.exe\r\nappexe=1.0.0.10\r\n");
+                Assert.True(ClsWEIXINRunURL.checkNewProgram(label, 2, "1.0.0.9"));
             }
             finally
             {
+                Environment.CurrentDirectory = cwd;
                 File.Delete(served);
                 File.Delete(local);
             }

@@ -570,7 +570,7 @@ namespace BRATENO.Tests
         }
 
         /// <summary>
-        /// 更新电脑程序：服务器上没有版本文件时报告下载出错，版本不比本机新时报告没有更新
+        /// 更新电脑程序：服务器上没有版本文件时报告下载出错，版本不比本机新时报告没有更新，新版的程序文件下载不到时报告下载出错
         /// </summary>
         [Fact]
         public void UpdateCheckAsksTheServer()
@@ -588,6 +588,10 @@ namespace BRATENO.Tests
                     File.WriteAllText(served, "appfilenames=BRATENO.exe\r\nappexe=" + form.AssemblyVersion + "\r\n");
                     update.PerformClick();
                     Assert.Equal("网络程序没有更新.", status.Text);
+                    // a newer version whose program file is not served: the update stops there
+                    File.WriteAllText(served, "appfilenames=BRATENO.exe\r\nappexe=9.9.9.9\r\n");
+                    update.PerformClick();
+                    Assert.Equal("从网络下载文件出错,请检查.", status.Text);
                 }
                 finally
                 {

@@ -49,7 +49,7 @@ namespace Control.DORREVIK
         {
             string barCode = info;
 
-            string getUrl = string.Format(accessurl + getInvoiceTitle4, info);
+            string getUrl = string.Format(accessurl + getInvoiceTitle4, Uri.EscapeDataString(info));
 
             try
             {
@@ -180,7 +180,7 @@ namespace Control.DORREVIK
             string ret = def;
             try
             {
-                while (str != null && str.Length > 0)
+                while (str != null)
                 {
                     strs = str.Split(new char[] { '=' });
                     if (strs.Length < 2)
@@ -220,6 +220,16 @@ namespace Control.DORREVIK
             }
             AssemblyName first = AssemblyName.GetAssemblyName(exepath);
             return first.Version.ToString();
+        }
+        /// <summary>
+        /// 版本号逐段按数字比较（1.0.0.10 比 1.0.0.9 新），不是版本号时按字符串比较
+        /// </summary>
+        private static bool IsOlderVersion(string ver, string newver)
+        {
+            Version v1, v2;
+            if (Version.TryParse(ver, out v1) && Version.TryParse(newver, out v2))
+                return v1 < v2;
+            return ver.CompareTo(newver) < 0;
         }
         private static bool IsUnderFolder(string folder, string filePath)
         {
@@ -274,10 +284,10 @@ namespace Control.DORREVIK
                 {
                     showappshowname = showname;
                 }
-                firstversion = getAssemblyVersion(showappshowname);
+                firstversion = getAssemblyVersion(path + showappshowname);
             }
 
-            bool hasnewversion =  firstversion.CompareTo(appversion) < 0;
+            bool hasnewversion =  IsOlderVersion(firstversion, appversion);
 
             ShowInfo("检查完成.");
 
@@ -358,7 +368,7 @@ namespace Control.DORREVIK
 
                 string updatesrcfile = path + "\\" + updateexefn;
                 string updateverinfo = getAssemblyVersion(updatesrcfile);
-                if (updateverinfo.CompareTo(updatever) < 0)//需要更新更新器
+                if (IsOlderVersion(updateverinfo, updatever))//需要更新更新器
                 {
                     GetWebFile(updateexefn, softtye, path, updateexefn);
                 }
@@ -372,9 +382,9 @@ namespace Control.DORREVIK
                 string firstversion = currentVer;
                 if (firstversion.Length == 0)
                 {
-                    firstversion = getAssemblyVersion(showappshowname);
+                    firstversion = getAssemblyVersion(path + showappshowname);
                 }
-                bool needdownload = firstversion.CompareTo(appversion) < 0;
+                bool needdownload = IsOlderVersion(firstversion, appversion);
 
                 #region
                 if (needdownload)
@@ -397,7 +407,11 @@ namespace Control.DORREVIK
                     {
                         foreach (string url in lstappfilen)
                         {
-                            GetWebFile(url, softtye, DownVersion, url);
+                            if (!GetWebFile(url, softtye, DownVersion, url))
+                            {
+                                ShowInfo("从网络下载文件出错,请检查.");
+                                return false;
+                            }
                         }
 
                         if (showname.Length > 0)//转换文件
@@ -428,9 +442,13 @@ namespace Control.DORREVIK
 
                     #endregion
 
-                    if (firstversion.CompareTo(dbver) < 0)
+                    if (IsOlderVersion(firstversion, dbver))
                     {
-                        GetWebFile(dbfilename, softtye, DownVersion, dbfilename);
+                        if (!GetWebFile(dbfilename, softtye, DownVersion, dbfilename))
+                        {
+                            ShowInfo("从网络下载文件出错,请检查.");
+                            return false;
+                        }
 
 
 
