@@ -57,11 +57,13 @@ namespace Control.DORREVIK
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(new Uri(getUrl));
                 webReq.Method = "GET";
 
-                HttpWebResponse httpWebResponse = (HttpWebResponse)webReq.GetResponse();
-                StreamReader httpStreamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.GetEncoding("utf-8"));
-                ret = httpStreamReader.ReadToEnd();
-                httpStreamReader.Close();
-                httpWebResponse.Close();
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)webReq.GetResponse())
+                {
+                    StreamReader httpStreamReader = new StreamReader(httpWebResponse.GetResponseStream(), Encoding.GetEncoding("utf-8"));
+                    ret = httpStreamReader.ReadToEnd();
+                    httpStreamReader.Close();
+                    httpWebResponse.Close();
+                }
 
             }
 
@@ -80,6 +82,8 @@ namespace Control.DORREVIK
         {
             string getu = downloadurl;
             string ret = string.Empty;
+            HttpWebResponse httpWebResponse = null;
+            FileStream FStream = null;
             try
             {
                 string uploadpath = localpath + "//" + localfname;
@@ -91,12 +95,12 @@ namespace Control.DORREVIK
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(new Uri(getu));
                 webReq.Method = "GET";
-                HttpWebResponse httpWebResponse = (HttpWebResponse)webReq.GetResponse();
+                httpWebResponse = (HttpWebResponse)webReq.GetResponse();
                 Stream ReceiveStream = httpWebResponse.GetResponseStream();
 
                 #region http
 
-                FileStream FStream = new FileStream(uploadpath, FileMode.Create);
+                FStream = new FileStream(uploadpath, FileMode.Create);
 
                 int iLength = 2048;
                 int iRead;
@@ -117,6 +121,12 @@ namespace Control.DORREVIK
 
             catch (System.Exception ex)
             {
+                if (httpWebResponse != null) httpWebResponse.Close();
+                if (FStream != null)//下载中断，关闭并删除不完整的文件
+                {
+                    FStream.Close();
+                    File.Delete(FStream.Name);
+                }
                 Boundary.EAI.ClsFormInfo.LogError(ex);
                 Boundary.EAI.ClsFormInfo.LogInfo(getu);
                 return false;
