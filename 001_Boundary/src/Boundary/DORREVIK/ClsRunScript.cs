@@ -55,8 +55,9 @@ namespace Boundary.DORREVIK
 					CmdStr = "";
 				}
 			}
-			// Text after the last GO line is never added to the batch list and so is never
-			// executed.
+			// Text after the last GO line is the last batch.
+			if (CmdStr.Trim().Length > 0)
+				aCmd.Add(CmdStr);
 			sr.Close();
 				
 			// All batches share one transaction, so a failure in any batch undoes the earlier ones
@@ -155,6 +156,9 @@ namespace Boundary.DORREVIK
 						CmdStr = "";
 					}
 				}
+				// Text after the last separator is the last batch.
+				if(CmdStr.Trim().Length>0)
+					aCmd.Add(CmdStr);
 			}
 			bool flag = false;
 			objDataConnect.BeginTrans();
@@ -222,9 +226,8 @@ namespace Boundary.DORREVIK
 			//-----------v_QR_messages  ------
 			runsql=  "\tif exists(select 1 from sysobjects where name = 'v_QR_messages ')\r\n"+
 				"\tdrop view v_QR_messages";
-			// The results of DataExecute2 are not checked here, so a failed statement does not
-			// stop the later ones; only exceptions trigger the rollback.
-			objDataConnect.DataExecute2(runsql);
+			// DataExecute throws when a statement fails, so the first failure rolls everything back.
+			objDataConnect.DataExecute(runsql);
 			
             // Major versions above 8 read sys.messages filtered to language 2052; version 8 and
             // below read master.dbo.sysmessages, mapping its columns to the same names.
@@ -236,12 +239,12 @@ namespace Boundary.DORREVIK
 				runsql=		"\t\tcreate view v_QR_messages  WITH ENCRYPTION as\r\n"+
 					"\tselect  error as Message_id,severity,msglangid as language_id,description as text\r\n "+
 					"\t  from master.dbo.sysmessages";
-			objDataConnect.DataExecute2(runsql);
+			objDataConnect.DataExecute(runsql);
 
             //------------pr_QR_KEY------------
             runsql = "\t if exists(select 1 from sysobjects where name = 'pr_QR_KEY')\r\n" +
             "\tdrop PROCEDURE pr_QR_KEY ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
 
             // The procedure recreates t_QR_grant with a single key row and drops tr_QR_ScanInfo;
             // it is executed right after creation, so each run resets that table.
@@ -256,13 +259,13 @@ namespace Boundary.DORREVIK
                 "\tif exists(select 1 from sysobjects where name = 'tr_QR_ScanInfo')\r\n" +
                 "\t\tdrop TRIGGER tr_QR_ScanInfo\r\n" +
                 "END ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
             runsql = "\texec pr_QR_KEY ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
             //------------fun_getPYShort------------
             runsql = "\t if exists (select * from sysobjects where id=object_id('dbo.fun_getPYShort'))\t\r\n" +
             "\tdrop function dbo.fun_getPYShort ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
 
             // Maps each character from U+4E00 to U+4E00+20901 to a pinyin initial letter; the
             // lookup takes the first letter whose boundary character sorts at or after the input
@@ -318,11 +321,11 @@ namespace Boundary.DORREVIK
             "\tend \r\n" +
             "\treturn @PY \r\n" +
             "end  ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
 
             runsql = "\t if exists (select * from sysobjects where id=object_id('dbo.fun_modulo'))\t\r\n" +
             "\tdrop function dbo.fun_modulo ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
 
             // Returns num1 minus the integer part of num1/num2 times num2, and 0 when num2 is 0;
             // for example 7.5 and 2 give 7.5 - 3*2 = 1.5.
@@ -338,12 +341,12 @@ namespace Boundary.DORREVIK
             "\tset @remainder = @num1- cast(@num1/@num2 as int)*@num2\r\n" +
             "\treturn @remainder\t\r\n" +
             "end  ";
-            objDataConnect.DataExecute2(runsql);
+            objDataConnect.DataExecute(runsql);
 			
             //------------fun_getPYShort------------
             runsql = "\t if exists (select * from sysobjects where id=object_id('dbo.fun_getPYShort'))\t\r\n"+
 			"\tdrop function dbo.fun_getPYShort ";
-			objDataConnect.DataExecute2(runsql);
+			objDataConnect.DataExecute(runsql);
 
 			runsql = "\t create function fun_getPYShort(@str nvarchar(4000))\r\n" +
 			"\treturns nvarchar(4000)\r\n" +
@@ -396,7 +399,7 @@ namespace Boundary.DORREVIK
 			"\tend \r\n" +
 			"\treturn @PY \r\n" +
 			"end  ";
-			objDataConnect.DataExecute2(runsql);
+			objDataConnect.DataExecute(runsql);
 			objDataConnect.CommitTrans();
 			}
 			catch(Exception error)
@@ -442,7 +445,7 @@ namespace Boundary.DORREVIK
 				"GpTjge2YA8HFtwhcpc80aN3AluhW81ZT8HtjzCgc8itcq4IYGkptXsUqBWCs2l6RUqYw1Lvy\r\n" +
 				"N3duAFazgB32TjAVIjS9Q+bdndkUsyW/+v7YcYM3UIZzJmu/7CBlim/c+2Xp\r\n" +
 				"/ ";
-				objDataConnect.DataExecute2(runsql);
+				objDataConnect.DataExecute(runsql);
 
 				runsql = "\tCREATE OR REPLACE FUNCTION fun_getPYShort wrapped \r\n" +
 				"a000000\r\n" +
@@ -477,7 +480,7 @@ namespace Boundary.DORREVIK
 				"MnQ0UjkLBDZe\r\n" +
 				"\r\n" +
 				"/ ";
-				objDataConnect.DataExecute2(runsql);
+				objDataConnect.DataExecute(runsql);
 
 			}
 			catch(Exception error)
@@ -499,9 +502,9 @@ namespace Boundary.DORREVIK
 			try
 			{
 				runsql = "\t DROP FUNCTION IF EXISTS len ";
-				objDataConnect.DataExecute2(runsql);
+				objDataConnect.DataExecute(runsql);
 				// DELIMITER is a command of the mysql client and not SQL, so this text works only
-				// if DataExecute2 handles it before sending.
+				// if DataExecute handles it before sending.
 				runsql = "\tDELIMITER //  \r\n" +
 				"CREATE FUNCTION len(in_String  VARCHAR(300)) \r\n" +
 				"RETURNS integer\r\n" +
@@ -509,15 +512,13 @@ namespace Boundary.DORREVIK
 				"   return Length(in_String);\r\n" +
 				"END//\r\n" +
 				"DELIMITER ;   ";
-				objDataConnect.DataExecute2(runsql);
+				objDataConnect.DataExecute(runsql);
 
 
 				//------------fun_getPYShort------------
 				runsql = "\tDROP FUNCTION IF EXISTS fun_getPYShort ";
-				objDataConnect.DataExecute2(runsql);
+				objDataConnect.DataExecute(runsql);
 
-				// This definition is assigned to runsql but never passed to DataExecute2, so
-				// fun_getPYShort stays dropped on MySQL.
 				runsql = "\t DELIMITER //  \r\n" +
 				"create function fun_getPYShort(instr nvarchar(4000))\r\n" +
 				"\treturns nvarchar(4000)\r\n" +
@@ -571,6 +572,7 @@ namespace Boundary.DORREVIK
 				"\treturn inPY \r\n" +
 				"end //\r\n" + 
 				"DELIMITER ;  \r\n " ;
+				objDataConnect.DataExecute(runsql);
 			}
 			catch(Exception error)
 			{
