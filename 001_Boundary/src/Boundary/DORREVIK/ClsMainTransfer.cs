@@ -122,7 +122,8 @@ namespace Boundary.DORREVIK
 
                     byte[] bs;
                     // cMachineNo is dereferenced without a null check, so it must arrive non-null.
-                    // The value is cut to at most 40 bytes in the system default code page.
+                    // The value is cut to at most 40 bytes in the system default code page, and
+                    // cleared when its first byte is outside 32..127.
                     if (Aobj.cMachineNo.Length > 0)
                     {
                         bs = System.Text.Encoding.Default.GetBytes(Aobj.cMachineNo);
