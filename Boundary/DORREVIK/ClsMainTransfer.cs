@@ -9,7 +9,7 @@ using DBAccess.EAI;
 namespace Boundary.DORREVIK
 {
     /// <summary>
-    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载与上传和盘点机程序版本检查（从 frmMainAB.3.cs 移来），以及三个主窗体填入连接对话框的设置
+    /// frmMainAB 与 frmMainSAAS 共用：扫描记录保存、USB 下载与上传和盘点机程序版本检查，以及三个主窗体填入连接对话框的设置
     /// </summary>
     internal static class ClsMainTransfer
     {
