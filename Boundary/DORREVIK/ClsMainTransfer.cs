@@ -45,7 +45,7 @@ namespace Boundary.DORREVIK
                     {
                         ShowInfo("试用版只能上传20笔记录，此笔数据未处理!");
                         CloseonError(null);
-                        ClsFormInfo2.ShowError(form, "试用版只能上传20笔记录，不能再上传。");
+                        ClsFormInfo.ShowError(form, "试用版只能上传20笔记录，不能再上传。");
                         return false;
                     }
                     // When the device sends a quantity of 1 and a default digit count is set, the
@@ -313,7 +313,7 @@ namespace Boundary.DORREVIK
                         if (ClsGlobal.isDevelop)
                         {
                             string mss = Aobj.nType.ToString() + ":" + Aobj.cBill + ":" + Aobj.cSelfID + ":" + Aobj.cBarcode + ":" + Aobj.nAmount.ToString() + ":" + Aobj.nPrice.ToString() + ":" + Aobj.nChannel.ToString() + ":" + strDevelopMessage;
-                            ClsFormInfo2.LogInfo(mss);
+                            ClsFormInfo.LogInfo(mss);
                         }
 
                     }
@@ -323,7 +323,7 @@ namespace Boundary.DORREVIK
             {
                 // Any exception reports a save failure and returns false. Counters already
                 // incremented are not rolled back.
-                ClsFormInfo2.ShowSaveFail(form, ex);
+                ClsFormInfo.ShowSaveFail(form, ex);
                 return false;
             }
             return true; 
@@ -376,8 +376,8 @@ namespace Boundary.DORREVIK
                 catch (System.Exception ex)
                 {
                     ShowInfo("创建目录失败");
-                    ClsFormInfo2.LogError(ex);
-                    ClsFormInfo2.LogInfo(ClsGlobal.ssFileSendDir);
+                    ClsFormInfo.LogError(ex);
+                    ClsFormInfo.LogInfo(ClsGlobal.ssFileSendDir);
                     return;
                 }
             }
@@ -720,7 +720,7 @@ namespace Boundary.DORREVIK
                 }
                 catch (System.Exception ex)
                 {
-                    ClsFormInfo2.LogError(ex);
+                    ClsFormInfo.LogError(ex);
                     break;
                 }
                 if (ClsGlobal.isDevelop)
@@ -876,7 +876,7 @@ namespace Boundary.DORREVIK
                 }
                 catch (System.Exception ex)
                 {
-                    ClsFormInfo2.LogError(ex);
+                    ClsFormInfo.LogError(ex);
                     break;
                 }
                 if (lintret > 0)

@@ -44,7 +44,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                Boundary.EAI.ClsFormInfo2.ShowSaveFail(this, ex);
+                Boundary.EAI.ClsFormInfo.ShowSaveFail(this, ex);
                 return;
             }
             finally

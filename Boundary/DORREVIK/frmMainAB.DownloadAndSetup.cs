@@ -31,7 +31,7 @@ namespace Boundary.DORREVIK
                 {
                     // This is a three-way answer. Cancel leaves, No runs the file import and
                     // returns, and Yes falls through to the normal send below.
-                    DialogResult dr = ClsFormInfo2.ShowConfirm3(this, "机器操作：盘点机连接好USB数据线，再到数据下载界面；\r电脑端操作：数据库获取并发送请点[是]；文档导入请点[否]；\r想关闭此窗口请点[取消]。");
+                    DialogResult dr = ClsFormInfo.ShowConfirm3(this, "机器操作：盘点机连接好USB数据线，再到数据下载界面；\r电脑端操作：数据库获取并发送请点[是]；文档导入请点[否]；\r想关闭此窗口请点[取消]。");
                     if (dr == DialogResult.Cancel)
                         return;
                     if (dr == DialogResult.No)
@@ -182,7 +182,7 @@ namespace Boundary.DORREVIK
                 // This message appears even when one of the steps above stopped early with an
                 // error.
                 ShowInfo("下载完成");
-                ClsFormInfo2.ShowInformation(this, "发送档案到PDA全部完成。");
+                ClsFormInfo.ShowInformation(this, "发送档案到PDA全部完成。");
             }
         }
 
@@ -430,8 +430,8 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.ShowWarning(this, "测试失败" + ex.Message);
-                ClsFormInfo2.LogInfo(txtbServer.Text.Trim() + ";" + cmbDBname.Text.Trim());
+                ClsFormInfo.ShowWarning(this, "测试失败" + ex.Message);
+                ClsFormInfo.LogInfo(txtbServer.Text.Trim() + ";" + cmbDBname.Text.Trim());
                 ShowInfo("测试失败");
                 return;
             }
@@ -464,7 +464,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.ShowSaveFail(this, ex);
+                ClsFormInfo.ShowSaveFail(this, ex);
                 return;
             }
             finally
@@ -499,7 +499,7 @@ namespace Boundary.DORREVIK
 
                 if (!bParsed)
                 {
-                    ClsFormInfo2.ShowWarning(this, "IP格式不符，请重新录入或者选择!");
+                    ClsFormInfo.ShowWarning(this, "IP格式不符，请重新录入或者选择!");
                     return;
                 }
             }
@@ -587,7 +587,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                Boundary.EAI.ClsFormInfo2.ShowSaveFail(this, ex);
+                Boundary.EAI.ClsFormInfo.ShowSaveFail(this, ex);
                 ShowInfo("保存失败");
                 return;
             }
@@ -722,8 +722,8 @@ namespace Boundary.DORREVIK
 
             catch (Exception ex)
             {
-                Boundary.EAI.ClsFormInfo2.LogError(ex);
-                Boundary.EAI.ClsFormInfo2.ShowOPFail(this, ex);
+                Boundary.EAI.ClsFormInfo.LogError(ex);
+                Boundary.EAI.ClsFormInfo.ShowOPFail(this, ex);
                 return;
             }
             finally
@@ -877,7 +877,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                Boundary.EAI.ClsFormInfo2.ShowError(this, ex.Message);
+                Boundary.EAI.ClsFormInfo.ShowError(this, ex.Message);
             }
             // m_nIdle is reset even after an error and on the calling thread as well, so it counts
             // any received message as activity.
@@ -968,7 +968,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                Boundary.EAI.ClsFormInfo2.ShowError(this, ex.Message);
+                Boundary.EAI.ClsFormInfo.ShowError(this, ex.Message);
             }
         }
 

@@ -351,7 +351,7 @@ namespace Boundary.DORREVIK
                             if (ClsGlobal.isDevelop)
                             {
                                 ShowInfo(nSerial.ToString());
-                                ClsFormInfo2.LogInfo("发送保留数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
+                                ClsFormInfo.LogInfo("发送保留数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
                             }
                             serialPort1.Write(psLastSerial[nChannel].SendData, 0, psLastSerial[nChannel].returnlen);
                             break;
@@ -541,7 +541,7 @@ namespace Boundary.DORREVIK
                             if (ClsGlobal.isDevelop)
                             {
                                 ShowInfo(nSerial.ToString());
-                                ClsFormInfo2.LogInfo("发送保留数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
+                                ClsFormInfo.LogInfo("发送保留数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
                             }
                             serialPort1.Write(psLastSerial[nChannel].SendData, 0, psLastSerial[nChannel].returnlen);
                             break;
@@ -822,7 +822,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsOPFail, ex);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsOPFail, ex);
                 return false;
             }
 
@@ -848,7 +848,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsOPFail, ex);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsOPFail, ex);
                 return false;
             }
 

@@ -176,7 +176,7 @@ namespace Boundary.DORREVIK
 
         private void btnSaveDelete_Click(object sender, EventArgs e)
         {
-            DialogResult dr = ClsFormInfo2.ShowConfirm(this, "删除的数据不能恢复，您确定要删除全部符合查询条件的数据? ");
+            DialogResult dr = ClsFormInfo.ShowConfirm(this, "删除的数据不能恢复，您确定要删除全部符合查询条件的数据? ");
             if (dr != DialogResult.OK)
             {
                 return;
@@ -205,8 +205,8 @@ namespace Boundary.DORREVIK
             }
             catch (Exception er)
             {
-                ClsFormInfo2.LogError(er);
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsDeleteFailLog, er);
+                ClsFormInfo.LogError(er);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsDeleteFailLog, er);
                 return;
             }
             finally
@@ -254,8 +254,8 @@ namespace Boundary.DORREVIK
             }
             catch (Exception er)
             {
-                ClsFormInfo2.LogError(er);
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsSaveDBFail, er);
+                ClsFormInfo.LogError(er);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsSaveDBFail, er);
                 return;
             }
             finally
@@ -287,7 +287,7 @@ namespace Boundary.DORREVIK
                 // Its value is read again further down into bAllowNull.
                 if (!allownull.Equals("Y") && dtSaveData.Rows.Count == 0)
                 {
-                    ClsFormInfo2.ShowWarning(this, BRATENO.Properties.CommResource.rsNoData);
+                    ClsFormInfo.ShowWarning(this, BRATENO.Properties.CommResource.rsNoData);
                     return;
                 }
                 // The allownull variable is reused here to hold the raw separator setting, so it
@@ -340,7 +340,7 @@ namespace Boundary.DORREVIK
                 {
                     if (!objFileOPControl.ExportClipBoard(Separator, dtSaveData, strSection))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
 
@@ -352,7 +352,7 @@ namespace Boundary.DORREVIK
                     Thread.Sleep(10000);
                     if (!objFileOPControl.ExportCursor(Separator, dtSaveData, strSection))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
 
@@ -410,7 +410,7 @@ namespace Boundary.DORREVIK
                     sfdExport.FilterIndex = 3;
                     if (!objFileOPControl.ExportExcel(strFileName, bHasTitle, Separator, dtSaveData, strSection))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
                 }
@@ -419,7 +419,7 @@ namespace Boundary.DORREVIK
                     sfdExport.FilterIndex = 3;
                     if (!objFileOPControl.ExportWPSET(strFileName, bHasTitle, dtSaveData, strSection))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
                 }
@@ -428,7 +428,7 @@ namespace Boundary.DORREVIK
                     sfdExport.FilterIndex = 2;
                     if (!objFileOPControl.ExportText(strFileName, bHasTitle, Separator, dtSaveData, strSection, et))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
                 }
@@ -437,7 +437,7 @@ namespace Boundary.DORREVIK
                     sfdExport.FilterIndex = 1;
                     if (!objFileOPControl.ExportText(strFileName, bHasTitle, Separator, dtSaveData, strSection, et))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
                 }
@@ -446,7 +446,7 @@ namespace Boundary.DORREVIK
                     sfdExport.FilterIndex = 6;
                     if (!objFileOPControl.ExportDBF(strFileName, dtSaveData, strSection))
                     {
-                        ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                        ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                         return;
                     }
                 }
@@ -463,7 +463,7 @@ namespace Boundary.DORREVIK
                 bool bErrorFlag = objJointFileOPControl.ExportText(strFileName, dtSaveData);
                 if (!bErrorFlag)
                 {
-                    ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
+                    ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                     return;
                 }
                 ShowInfo("产生文件完成!");
@@ -543,14 +543,14 @@ namespace Boundary.DORREVIK
                 catch (SocketException er0)
                 {
                     ShowInfo(er0.Message);
-                    ClsFormInfo2.LogError(er0);
-                    ClsFormInfo2.LogInfo(er0.StackTrace);
+                    ClsFormInfo.LogError(er0);
+                    ClsFormInfo.LogInfo(er0.StackTrace);
                     // Socket error 10054 is a connection reset. It recreates the listener and
                     // keeps the loop going; other socket errors are logged and the loop continues.
                     // Any other exception ends the loop.
                     if (er0.ErrorCode == 10054)
                     {
-                        ClsFormInfo2.LogInfo("重新打开连接");
+                        ClsFormInfo.LogInfo("重新打开连接");
                         objWCEFileWIFIControl.closeListener();
                         if (!objWCEFileWIFIControl.openListener())
                         {
@@ -562,8 +562,8 @@ namespace Boundary.DORREVIK
                 catch (Exception er)
                 {
                     ShowInfo(er.Message);
-                    ClsFormInfo2.LogError(er);
-                    ClsFormInfo2.LogInfo(er.StackTrace);
+                    ClsFormInfo.LogError(er);
+                    ClsFormInfo.LogInfo(er.StackTrace);
                     break;
                 }
             }
@@ -575,7 +575,7 @@ namespace Boundary.DORREVIK
             if (isTest)
             {
                 ShowInfo("软件未注册，不能使用无线传输。请联系服务商购买版权并注册。");
-                ClsFormInfo2.ShowWarning(this, "软件未注册，不能使用无线传输。请联系服务商购买版权并注册。");
+                ClsFormInfo.ShowWarning(this, "软件未注册，不能使用无线传输。请联系服务商购买版权并注册。");
                 return;
             }
             openconnect();
@@ -670,7 +670,7 @@ namespace Boundary.DORREVIK
                     if (m_nStartFlag == 0)
                     {
                         ShowInfo(BRATENO.Properties.Resources.rsOpenPortNoRespond);
-                        Boundary.EAI.ClsFormInfo2.ShowError(this, BRATENO.Properties.Resources.rsRespond);
+                        Boundary.EAI.ClsFormInfo.ShowError(this, BRATENO.Properties.Resources.rsRespond);
                         // Passing a null sender makes btnStop_Click leave the UI state mode alone.
                         btnStop_Click(null, null);
                         return;
@@ -692,7 +692,7 @@ namespace Boundary.DORREVIK
                 catch (Exception er)
                 {
                     setStateMode(false);
-                    Boundary.EAI.ClsFormInfo2.ShowError(this, BRATENO.Properties.Resources.rsOpenComError, er);
+                    Boundary.EAI.ClsFormInfo.ShowError(this, BRATENO.Properties.Resources.rsOpenComError, er);
                 }
                 errorinsertcount = 0;
                 toolStripStatusLabel1.Text = (errorinsertcount).ToString();
@@ -715,7 +715,7 @@ namespace Boundary.DORREVIK
         {
             if (ClsGlobal.COMMUType.Equals("WIFI"))
             {
-                DialogResult dr = ClsFormInfo2.ShowConfirm(this, BRATENO.Properties.Resources.rsCloseWIFI);
+                DialogResult dr = ClsFormInfo.ShowConfirm(this, BRATENO.Properties.Resources.rsCloseWIFI);
                 if (dr != DialogResult.OK) return;
                 // This commits the transaction that btnStart_Click opened, before the listener
                 // stops.
@@ -787,7 +787,7 @@ namespace Boundary.DORREVIK
                 }
                 catch (Exception er)
                 {
-                    Boundary.EAI.ClsFormInfo2.LogError(er);
+                    Boundary.EAI.ClsFormInfo.LogError(er);
                 }
                 if (threadrunflag)
                 {
@@ -824,7 +824,7 @@ namespace Boundary.DORREVIK
         {
             if (txtbChannal.Text.Length == 0 || !int.TryParse(txtbChannal.Text, out _))
             {
-                ClsFormInfo2.ShowWarning(this, "请先输入机器号！");
+                ClsFormInfo.ShowWarning(this, "请先输入机器号！");
                 return false;
             }
             if (serialPort1 != null && serialPort1.IsOpen) serialPort1.Close();
@@ -836,7 +836,7 @@ namespace Boundary.DORREVIK
             }
             catch
             {
-                Boundary.EAI.ClsFormInfo2.ShowError(this, BRATENO.Properties.Resources.rsOpenComError2);
+                Boundary.EAI.ClsFormInfo.ShowError(this, BRATENO.Properties.Resources.rsOpenComError2);
 
                 ShowInfo("无法打开通讯端口！");
                 return false;
@@ -896,7 +896,7 @@ namespace Boundary.DORREVIK
                 }
                 if (sender != null)
                 {
-                    Boundary.EAI.ClsFormInfo2.ShowWarning(this, BRATENO.Properties.Resources.rsSetupFail);
+                    Boundary.EAI.ClsFormInfo.ShowWarning(this, BRATENO.Properties.Resources.rsSetupFail);
                     ShowInfo("操作失败!");
                 }
                 return false;
@@ -918,7 +918,7 @@ namespace Boundary.DORREVIK
         {
             if (txtbSystemNO.Text.Length == 0 || !int.TryParse(txtbSystemNO.Text, out _))
             {
-                Boundary.EAI.ClsFormInfo2.ShowWarning(this, "请先输入接收器号！");
+                Boundary.EAI.ClsFormInfo.ShowWarning(this, "请先输入接收器号！");
                 return false;
             }
             if (serialPort1 != null && serialPort1.IsOpen) serialPort1.Close();
@@ -930,7 +930,7 @@ namespace Boundary.DORREVIK
             }
             catch
             {
-                Boundary.EAI.ClsFormInfo2.ShowError(this, BRATENO.Properties.Resources.rsOpenComError2);
+                Boundary.EAI.ClsFormInfo.ShowError(this, BRATENO.Properties.Resources.rsOpenComError2);
                 ShowInfo("无法打开通讯端口！");
                 return false;
             }
@@ -961,7 +961,7 @@ namespace Boundary.DORREVIK
             {
                 if (sender != null)
                 {
-                    Boundary.EAI.ClsFormInfo2.ShowWarning(this, BRATENO.Properties.Resources.rsSetupFail);
+                    Boundary.EAI.ClsFormInfo.ShowWarning(this, BRATENO.Properties.Resources.rsSetupFail);
                     ShowInfo("操作失败!");
                 }
 
@@ -1083,7 +1083,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception er)
             {
-                ClsFormInfo2.ShowWarning(this, er.Message);
+                ClsFormInfo.ShowWarning(this, er.Message);
             }
             finally
             {

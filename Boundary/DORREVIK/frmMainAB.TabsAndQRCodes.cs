@@ -28,7 +28,7 @@ namespace Boundary.DORREVIK
             bool bres = openconnect();
             if (!bres)
             {
-                ClsFormInfo2.ShowError(this, "打开数据库连接失败，请检查数据库连接设置！");
+                ClsFormInfo.ShowError(this, "打开数据库连接失败，请检查数据库连接设置！");
             }
             else
             {
@@ -87,7 +87,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.ShowError(this, BRATENO.Properties.CommResource.rsExportFail, ex);
+                ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail, ex);
             }
             finally
             {
@@ -156,7 +156,7 @@ namespace Boundary.DORREVIK
                             return;
                         }
                         else
-                            ClsFormInfo2.ShowWarning(this, "密码错误，无法查询！");
+                            ClsFormInfo.ShowWarning(this, "密码错误，无法查询！");
                     }
                     // Reached on a wrong password or when the box is closed without OK; both keep
                     // the current tab.
@@ -188,7 +188,7 @@ namespace Boundary.DORREVIK
             }
             catch (Exception e1)
             {
-                ClsFormInfo2.ShowSaveFail(this, e1);
+                ClsFormInfo.ShowSaveFail(this, e1);
                 return;
             }
             finally

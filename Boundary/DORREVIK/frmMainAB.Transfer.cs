@@ -73,7 +73,7 @@ namespace Boundary.DORREVIK
             if (btnStop.Enabled) btnStop_Click(null, null);
             if (closesystemnoquestion) return;
 
-            DialogResult dr = ClsFormInfo2.ShowConfirm(this, BRATENO.Properties.CommResource.rsCloseSystem);
+            DialogResult dr = ClsFormInfo.ShowConfirm(this, BRATENO.Properties.CommResource.rsCloseSystem);
             e.Cancel = (dr != System.Windows.Forms.DialogResult.OK);
         }
 

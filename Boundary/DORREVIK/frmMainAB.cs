@@ -666,7 +666,7 @@ namespace Boundary.DORREVIK
                 // update and returns without opening the database.
                 if (ClsGlobal.defaultCustomer.Equals("AB") || ClsGlobal.defaultCustomer.Equals("ABCF1"))
                 {
-                    if (ClsFormInfo2.ShowConfirm(this, "有新版程序，您确定现在要更新吗？") == DialogResult.OK)
+                    if (ClsFormInfo.ShowConfirm(this, "有新版程序，您确定现在要更新吗？") == DialogResult.OK)
                     {
                         button1_Click(null, null);
                         return;
@@ -688,14 +688,14 @@ namespace Boundary.DORREVIK
                 if (!bFlag)
                 {
                     ShowInfo("打开数据库连接失败，请在系统设置检查数据库连接设置！");
-                    ClsFormInfo2.ShowError(this, "打开数据库连接失败，请在系统设置检查数据库连接设置！");
+                    ClsFormInfo.ShowError(this, "打开数据库连接失败，请在系统设置检查数据库连接设置！");
                     tabControl1.SelectedIndex = 3;
                     return;
                 }
                 else
                 {
                     ShowInfo("设置成功，连接数据库成功.");
-                    ClsFormInfo2.ShowInformation(this, "请到系统设置继续设置，并点击左下角的“保存”按钮，完成设置！");
+                    ClsFormInfo.ShowInformation(this, "请到系统设置继续设置，并点击左下角的“保存”按钮，完成设置！");
                     tabControl1.SelectedIndex = 3;
                 }
             }

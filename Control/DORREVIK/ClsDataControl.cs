@@ -50,7 +50,7 @@ namespace Control.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.LogError(ex);
+                ClsFormInfo.LogError(ex);
                 return "导入失败:" + ex.Message;
             }
             ClsGlobal.objTempDataConnect.BeginTrans();

@@ -179,8 +179,8 @@ namespace Control.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.LogError(ex);
-                ClsFormInfo2.LogInfo(strSQL);
+                ClsFormInfo.LogError(ex);
+                ClsFormInfo.LogInfo(strSQL);
             }
             finally
             {
@@ -306,8 +306,8 @@ namespace Control.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.LogError(ex);
-                ClsFormInfo2.LogInfo(strSQL);
+                ClsFormInfo.LogError(ex);
+                ClsFormInfo.LogInfo(strSQL);
                 return 2;
             }
             return 0;

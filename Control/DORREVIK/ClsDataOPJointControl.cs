@@ -58,7 +58,7 @@ namespace Control.DORREVIK
             }
             catch (Exception ex)
             {
-                ClsFormInfo2.LogError(ex);
+                ClsFormInfo.LogError(ex);
                 return 2;
             }
         }

@@ -975,16 +975,16 @@ namespace Control.DORREVIK
                     }
                     catch (Exception err)
                     {
-                        ClsFormInfo2.LogError(err);
-                        ClsFormInfo2.LogInfo(path);
+                        ClsFormInfo.LogError(err);
+                        ClsFormInfo.LogInfo(path);
                         return -3;
                     }
                 }
             }
             catch (Exception err)
             {
-                ClsFormInfo2.LogError(err);
-                ClsFormInfo2.LogInfo(filepathname);
+                ClsFormInfo.LogError(err);
+                ClsFormInfo.LogInfo(filepathname);
                 return -3;
             }
             Encoding fileEncoding = Encoding.Default;
@@ -1341,7 +1341,7 @@ namespace Control.DORREVIK
             }
             catch (System.Exception err)
             {
-                ClsFormInfo2.LogError(err);
+                ClsFormInfo.LogError(err);
                 return -2;
             }
             finally
@@ -1402,8 +1402,8 @@ namespace Control.DORREVIK
                         }
                         catch (System.Exception err)
                         {
-                            ClsFormInfo2.LogError(err);
-                            ClsFormInfo2.LogInfo(path);
+                            ClsFormInfo.LogError(err);
+                            ClsFormInfo.LogInfo(path);
                             return -3;
                         }
 
@@ -1411,8 +1411,8 @@ namespace Control.DORREVIK
             }
             catch (System.Exception err)
             {
-                ClsFormInfo2.LogError(err);
-                ClsFormInfo2.LogInfo(filepathname);
+                ClsFormInfo.LogError(err);
+                ClsFormInfo.LogInfo(filepathname);
                 return -3;
             }
             #endregion
@@ -1641,7 +1641,7 @@ namespace Control.DORREVIK
             }
             catch (System.Exception err)
             {
-                ClsFormInfo2.LogError(err);
+                ClsFormInfo.LogError(err);
                 return -2;
             }
             finally
