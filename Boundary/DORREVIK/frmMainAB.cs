@@ -587,7 +587,7 @@ namespace Boundary.DORREVIK
             //***************************disable control**************************end
 
             //***************************class init**************************start
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
 
             //***************************class init**************************end
 

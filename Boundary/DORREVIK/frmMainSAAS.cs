@@ -531,7 +531,7 @@ namespace Boundary.DORREVIK
             this.resetsetup();
             this.setStateMode(false);
             // The temporary data connection is created before the handlers below run.
-            DBAccess.EAI.ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            DBAccess.EAI.ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             this.dtpFrom.Value = System.DateTime.Now;
             this.dtpTo.Value = System.DateTime.Now;
             if (this.cmbbranchno.Text.Length == 0)

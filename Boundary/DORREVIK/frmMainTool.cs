@@ -414,7 +414,7 @@ namespace Boundary.DORREVIK
             FillComPort();
             resetsetup();
             setStateMode(false);
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             dtpFrom.Value = System.DateTime.Now;
             dtpTo.Value = System.DateTime.Now;
             // Needs at least one item in cmbbranchno, or setting index 0 throws; FillSTOCK later

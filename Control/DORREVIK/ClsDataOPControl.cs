@@ -18,7 +18,7 @@ namespace Control.DORREVIK
         /// </summary>
         /// <param name="filetype"></param>
         /// <returns></returns>
-        public bool DeleteData(string filetype, ClsSQLiteDataHepler objTempDataConnectpos)
+        public bool DeleteData(string filetype, ClsSQLiteDataHelper objTempDataConnectpos)
         {
             string strSQL = "delete from " + filetype;
             objTempDataConnectpos.DataExecute(strSQL);
@@ -236,7 +236,7 @@ namespace Control.DORREVIK
         /// Rows inserted before the failure stay in the table. Each listed column must exist in
         /// dtData, or the lookup throws and the result is 2.
         /// </summary>
-        public int insertDataInfo(string filetype, DataTable dtData, ClsSQLiteDataHepler objTempDataConnectpos)
+        public int insertDataInfo(string filetype, DataTable dtData, ClsSQLiteDataHelper objTempDataConnectpos)
         {
             DataRow[] drs = dtData.Select("1=1");
             if (drs.Length == 0) return 1;
@@ -319,7 +319,7 @@ namespace Control.DORREVIK
         /// The stock and isLocal arguments are not used. The whole table is read from the given
         /// connection.
         /// </summary>
-        public DataTable getSaveData(string filetype, string stock, bool isLocal, ClsSQLiteDataHepler objTempDataConnectpos)
+        public DataTable getSaveData(string filetype, string stock, bool isLocal, ClsSQLiteDataHelper objTempDataConnectpos)
         {
             string strSQL = string.Empty;
 

@@ -29,7 +29,7 @@ namespace DBAccess.EAI
         /// 门店数据库连接（数据库模式）与本地数据库
         /// </summary>
         public static ClsDataConnect objDataConnect;
-        public static ClsSQLiteDataHepler objTempDataConnect;
+        public static ClsSQLiteDataHelper objTempDataConnect;
 
         //运行时设置
         public static string defaultSystemNo = string.Empty;

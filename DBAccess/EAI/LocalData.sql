@@ -1,4 +1,4 @@
--- 本地数据库：第一次运行时由ClsSQLiteDataHepler执行
+-- 本地数据库：第一次运行时由ClsSQLiteDataHelper执行
 -- 资料表（与门店数据库的视图同名同字段）
 create table v_QR_GOODS (barcode varchar(50) default '', item_no varchar(50) default '', goodsname varchar(100) default '', spec varchar(50) default '', unit varchar(20) default '',
   inprice double default 0, outprice double default 0, outprice2 double default 0, vipprice double default 0, zjf varchar(50) default '', productDate varchar(20) default '',

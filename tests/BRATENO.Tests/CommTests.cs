@@ -69,7 +69,7 @@ namespace BRATENO.Tests
             CoreTests.NewConfigPath();
             ClsGlobal.defaultSystemNo = "X7";
             ClsGlobal.isInsertDB = false;
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -195,7 +195,7 @@ namespace BRATENO.Tests
             CoreTests.NewConfigPath();
             ClsGlobal.defaultSystemNo = "9800";
             ClsGlobal.isInsertDB = false;
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             UdpProbe probe = new UdpProbe();
             try
             {

@@ -17,7 +17,7 @@ namespace BRATENO.Tests
         private static string NewStore()
         {
             string path = CoreTests.NewConfigPath();
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             ClsGlobal.isShowStockqty = true;
             ClsGlobal.isShowInPrice = true;
             return path;
@@ -56,7 +56,7 @@ namespace BRATENO.Tests
         {
             NewStore();
             ClsFileFormatControl format = new ClsFileFormatControl();
-            Assert.True(File.Exists(ClsSQLiteDataHepler.DBFile));
+            Assert.True(File.Exists(ClsSQLiteDataHelper.DBFile));
             Assert.Equal("2", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.NUMBERDIGIT));
             Assert.Equal("N", format.getFileFormatValue("EXPORTOUT", ClsFileFormatControl.ALLOWNULL));
             Assert.Equal(",", format.getFileFormatValue("v_QR_GOODSIN", ClsFileFormatControl.SEPARATER));
@@ -65,7 +65,7 @@ namespace BRATENO.Tests
                 Assert.NotEqual(0, format.getFileFormat(type).Rows.Count);
                 Assert.NotEqual(string.Empty, format.getFileFormatValue(type + "OUT", ClsFileFormatControl.FILETYPE));
             }
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             Assert.Equal(22, format.getFileFormat("EXPORT").Rows.Count);
         }
 

@@ -223,7 +223,7 @@ namespace BRATENO.Tests
         public void SavedFileFormatIsWhatTheExportUses()
         {
             CoreTests.NewConfigPath();
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             ClsDataOPJointControl op = new ClsDataOPJointControl();
             Assert.Equal(0, op.insertScanInfo(new Entity.STK.ClsScanInfo { cBarcode = "6901", nAmount = 3, nPrice = 1.5, cOPTime = "2024-01-05 10:00:00", dtReceive = DateTime.Now }, true));
 

@@ -44,7 +44,7 @@ namespace BRATENO.Tests
             ClsGlobal.objDataConnect = null;
             ClsGlobal.defaultSystemNo = BRATENO.Properties.ImgResources.rsSystemNo;
             ClsGlobal.defaultCustomer = BRATENO.Properties.ImgResources.rsSystemCustomer;
-            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHepler();
+            ClsGlobal.objTempDataConnect = new ClsSQLiteDataHelper();
             ClsParameterControl.defaultSystemNo = ClsGlobal.defaultSystemNo;
             if (settings != null) settings();
             ClsParameterControl.Savevalues();

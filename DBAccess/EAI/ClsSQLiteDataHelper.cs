@@ -9,7 +9,7 @@ namespace DBAccess.EAI
     /// <summary>
     /// 本地数据库：程序目录下的SQLite文件，所有操作共用一个连接与事务；第一次运行时按LocalData.sql建表并写入默认设置
     /// </summary>
-    public class ClsSQLiteDataHepler
+    public class ClsSQLiteDataHelper
     {
         private SQLiteConnection conn;
         private SQLiteTransaction trans;
@@ -20,7 +20,7 @@ namespace DBAccess.EAI
             get { return Path.Combine(ClsGlobal.xmlConfigPath, ClsGlobal.ConfigTypeName + ".db"); }
         }
 
-        public ClsSQLiteDataHepler()
+        public ClsSQLiteDataHelper()
         {
             conn = new SQLiteConnection("Data Source=" + DBFile + ";Default Timeout=30");
             conn.Open();
@@ -30,7 +30,7 @@ namespace DBAccess.EAI
             if (Convert.ToInt32(dt.Rows[0][0]) == 0)
             {
                 //第一次运行：建表并写入默认设置
-                using (StreamReader sr = new StreamReader(typeof(ClsSQLiteDataHepler).Assembly.GetManifestResourceStream("BRATENO.LocalData.sql"), Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(typeof(ClsSQLiteDataHelper).Assembly.GetManifestResourceStream("BRATENO.LocalData.sql"), Encoding.UTF8))
                 {
                     string script = sr.ReadToEnd();
                     BeginTrans();
