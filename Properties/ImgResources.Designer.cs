@@ -23,7 +23,7 @@ namespace BRATENO.Properties
             get
             {
 #if SAAS
-                return DBAccess.EAI.ClsGlobal.defaultSystemNoSASS;
+                return DBAccess.EAI.ClsGlobal.defaultSystemNoSAAS;
 #elif TOOL
                 return DBAccess.EAI.ClsGlobal.defaultSystemNoBRTTOOL;
 #else

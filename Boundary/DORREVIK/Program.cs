@@ -25,7 +25,7 @@ namespace Boundary.DORREVIK
             ClsGlobal.defaultCustomer = ImgResources.rsSystemCustomer;
             try
             {
-                if (ClsGlobal.defaultSystemNo.Equals(ClsGlobal.defaultSystemNoSASS))
+                if (ClsGlobal.defaultSystemNo.Equals(ClsGlobal.defaultSystemNoSAAS))
                 {
                     Application.Run(new frmMainSAAS());
                 }

@@ -312,7 +312,7 @@ namespace Boundary.DORREVIK
             tsslPDType.Text = cmbPDType.Text;
             // Every WiFi system number, including the SAAS one, sets COMMUType to "WIFI". All
             // others use "433M".
-            if (DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFILOT") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals(DBAccess.EAI.ClsGlobal.defaultSystemNoSASS))
+            if (DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFILOT") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals(DBAccess.EAI.ClsGlobal.defaultSystemNoSAAS))
             {
                 this.btnStart.Visible = true;
                 this.btnStop.Visible = true;
@@ -600,7 +600,7 @@ namespace Boundary.DORREVIK
                     else
                     {
                         //未打开
-                        gpbCom.Enabled = rbnUnReg.Checked == true || (DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFILOT")) || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals(DBAccess.EAI.ClsGlobal.defaultSystemNoSASS);
+                        gpbCom.Enabled = rbnUnReg.Checked == true || (DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFI") || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("SUPERWIFILOT")) || DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals(DBAccess.EAI.ClsGlobal.defaultSystemNoSAAS);
                         rbnSQL.Checked = false;
                         rbnSQL.ForeColor = System.Drawing.Color.Red;
                     }

@@ -10,7 +10,7 @@ namespace DBAccess.EAI
     /// </summary>
     public static class ClsGlobal
     {
-        public const string defaultSystemNoSASS = "SAAS";
+        public const string defaultSystemNoSAAS = "SAAS";
         public const string defaultSystemNoBRTTOOL = "BRTTOOL";
         public const string DRIVN_MSSQL = "SQL Server";
         public const string DRIVN_ORACLE = "Oracle";
