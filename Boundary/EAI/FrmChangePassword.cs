@@ -207,9 +207,9 @@ namespace Boundary.EAI
 				ClsParameterControl.Savevalues();
                 
 			}
-			catch (System.Exception w)
+			catch (System.Exception ex)
 			{
-				ClsFormInfo.ShowError(this, "修改密码失败！", w);
+				ClsFormInfo.ShowError(this, "修改密码失败！", ex);
 				return;
 			}
 			finally
