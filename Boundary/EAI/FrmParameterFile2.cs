@@ -319,18 +319,18 @@ namespace Boundary.EAI
 		{
 			if (e.DesiredType == typeof(int))
 			{
-				int num = 0;
+				int parsed = 0;
 				try
 				{
 					// The value is parsed as a double and then rounded to even: "3.7" gives 4 and
 					// "2.5" gives 2. Empty or non-numeric text gives 0.
-					num = Convert.ToInt32(double.Parse(e.Value.ToString()));
+					parsed = Convert.ToInt32(double.Parse(e.Value.ToString()));
 				}
 				catch
 				{
-					num = 0;
+					parsed = 0;
 				}
-				e.Value = num.ToString();
+				e.Value = parsed.ToString();
 				e.ParsingApplied = true;
 			}
 		}
