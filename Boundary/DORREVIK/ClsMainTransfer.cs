@@ -31,7 +31,7 @@ namespace Boundary.DORREVIK
                 {
                     // Origin types outside 0..10 are rejected. In development mode the record is
                     // still processed so that it can be inspected.
-                    if (Aobj.nOrginType < 0 || Aobj.nOrginType > 10)
+                    if (Aobj.nOriginType < 0 || Aobj.nOriginType > 10)
                     {
                         if (ClsGlobal.isDevelop)
                             ShowTestInfo(BRATENO.Properties.Resources.rsIncompleteInfo + Aobj.cBarcode);
@@ -138,12 +138,12 @@ namespace Boundary.DORREVIK
                     // program's numbering. Other values pass through unchanged.
                     if (ClsGlobal.defaultSystemNo.Equals("9800"))
                     {
-                        switch (Aobj.nOrginType)
+                        switch (Aobj.nOriginType)
                         {
-                            case 0: Aobj.nOrginType = 3; break;
-                            case 1: Aobj.nOrginType = 0; break;
-                            case 2: Aobj.nOrginType = 2; break;
-                            case 3: Aobj.nOrginType = 1; break;
+                            case 0: Aobj.nOriginType = 3; break;
+                            case 1: Aobj.nOriginType = 0; break;
+                            case 2: Aobj.nOriginType = 2; break;
+                            case 3: Aobj.nOriginType = 1; break;
                         }
                     }
                     

@@ -272,7 +272,7 @@ namespace Boundary.DORREVIK
                         isAnalyseData = ClsRealTimeControl.AnalyseData2(data, nBytesCount, false, sendData, ref objResult.cBarcode
                             , ref objResult.cBatch, ref objResult.cProductDate, ref objResult.cExpireDate
                             , ref objResult.cSelfID, ref objResult.cBill, ref objResult.nAmount, ref objResult.nPrice
-                            , ref objResult.nOrginType
+                            , ref objResult.nOriginType
                             , ref objResult.nChannel, ref objResult.nSerial, ref objResult.cOPTime, ref objResult.cMachineNo
                             , ref objResult.nStartFlag, ref objResult.nEndFlag);
                     }
@@ -282,7 +282,7 @@ namespace Boundary.DORREVIK
                              , ref objResult.cBatch, ref objResult.cProductDate, ref objResult.cExpireDate
                              , ref objResult.cSelfID, ref objResult.cBill, ref objResult.cStock, ref objResult.cComrade
                              , ref objResult.nAmount, ref objResult.nPrice
-                             , ref objResult.nOrginType
+                             , ref objResult.nOriginType
                              , ref objResult.nChannel, ref objResult.nSerial, ref objResult.cOPTime, ref objResult.cMachineNo
                              , ref objResult.cOperator
                              , ref objResult.nStartFlag, ref objResult.nEndFlag, ref objResult.cRemark3);
@@ -743,7 +743,7 @@ namespace Boundary.DORREVIK
                         isAnalyseData = ClsRealTimeControl.AnalyseData2(data, nBytesCount, true, sendData, ref objResult.cBarcode
                           , ref objResult.cBatch, ref objResult.cProductDate, ref objResult.cExpireDate
                           , ref objResult.cSelfID, ref objResult.cBill, ref objResult.nAmount, ref objResult.nPrice
-                          , ref objResult.nOrginType
+                          , ref objResult.nOriginType
                           , ref objResult.nChannel, ref objResult.nSerial, ref objResult.cOPTime, ref objResult.cMachineNo
                           , ref objResult.nStartFlag, ref objResult.nEndFlag);
                     }
@@ -753,7 +753,7 @@ namespace Boundary.DORREVIK
                          , ref objResult.cBatch, ref objResult.cProductDate, ref objResult.cExpireDate
                          , ref objResult.cSelfID, ref objResult.cBill, ref objResult.cStock, ref objResult.cComrade
                          , ref objResult.nAmount, ref objResult.nPrice
-                         , ref objResult.nOrginType
+                         , ref objResult.nOriginType
                          , ref objResult.nChannel, ref objResult.nSerial, ref objResult.cOPTime, ref objResult.cMachineNo
                          , ref objResult.cOperator
                          , ref objResult.nStartFlag, ref objResult.nEndFlag, ref objResult.cRemark3);

@@ -161,7 +161,7 @@ namespace Boundary.DORREVIK
                     if (ClsGlobal.defaultSystemNo.Equals("9800"))
                     {
                         bRet = ClsRealTimeControl.AnalyseData2(data, nBytesCount, false, bResponse, ref psRealTimeData.cBarcode, ref psRealTimeData.cBatch, ref psRealTimeData.cProductDate, ref psRealTimeData.cExpireDate, ref psRealTimeData.cSelfID, ref psRealTimeData.cBill,
-                        ref psRealTimeData.nAmount, ref psRealTimeData.nPrice, ref psRealTimeData.nOrginType, ref psRealTimeData.nChannel, ref psRealTimeData.nSerial, ref psRealTimeData.cOPTime,
+                        ref psRealTimeData.nAmount, ref psRealTimeData.nPrice, ref psRealTimeData.nOriginType, ref psRealTimeData.nChannel, ref psRealTimeData.nSerial, ref psRealTimeData.cOPTime,
                         ref psRealTimeData.cMachineNo, ref psRealTimeData.nStartFlag, ref psRealTimeData.nEndFlag);
                     }
                     else // X7
@@ -180,7 +180,7 @@ namespace Boundary.DORREVIK
                         ref psRealTimeData.cComrade,//同事
                         ref psRealTimeData.nAmount,
                         ref psRealTimeData.nPrice,
-                        ref psRealTimeData.nOrginType,
+                        ref psRealTimeData.nOriginType,
                         ref psRealTimeData.nChannel,
                         ref psRealTimeData.nSerial,
                         ref psRealTimeData.cOPTime,
@@ -843,7 +843,7 @@ namespace Boundary.DORREVIK
                         if (ClsGlobal.defaultSystemNo.Equals("9800"))
                         {
                             bRet = ClsRealTimeControl.AnalyseData2(data, nBytesCount, true, bResponse, ref psRealTimeData.cBarcode, ref psRealTimeData.cBatch, ref psRealTimeData.cProductDate, ref psRealTimeData.cExpireDate, ref psRealTimeData.cSelfID, ref psRealTimeData.cBill,
-                                                        ref psRealTimeData.nAmount, ref psRealTimeData.nPrice, ref psRealTimeData.nOrginType, ref psRealTimeData.nChannel, ref psRealTimeData.nSerial, ref psRealTimeData.cOPTime,
+                                                        ref psRealTimeData.nAmount, ref psRealTimeData.nPrice, ref psRealTimeData.nOriginType, ref psRealTimeData.nChannel, ref psRealTimeData.nSerial, ref psRealTimeData.cOPTime,
                                                         ref psRealTimeData.cMachineNo, ref psRealTimeData.nStartFlag, ref psRealTimeData.nEndFlag);
                         }
                         else//---x7
@@ -853,7 +853,7 @@ namespace Boundary.DORREVIK
                                                         ref psRealTimeData.cComrade,//同事
                                                         ref psRealTimeData.nAmount,
                                                         ref psRealTimeData.nPrice,
-                                                        ref psRealTimeData.nOrginType,
+                                                        ref psRealTimeData.nOriginType,
                                                         ref psRealTimeData.nChannel,
                                                         ref psRealTimeData.nSerial,
                                                         ref psRealTimeData.cOPTime,

@@ -50,7 +50,7 @@ namespace Control.DORREVIK
             try
             {
                 execute(isLocal, "insert into " + ClsFileFormatControl.FILESAVEDATA + " (" + SCANFIELDS + ") values (?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?,?)",
-                    obj.nOrginType, obj.cSelfID, obj.cBarcode, obj.cProductDate, obj.cExpireDate, obj.cMachineNo, obj.cBatch,
+                    obj.nOriginType, obj.cSelfID, obj.cBarcode, obj.cProductDate, obj.cExpireDate, obj.cMachineNo, obj.cBatch,
                     obj.nAmount, obj.nPrice, obj.nSumAmount, obj.cOPTime, obj.dtReceive.ToString(ClsGlobal.dtFormat), obj.nChannel,
                     obj.nPort, obj.nType, obj.nSubType, obj.cBill, obj.cOperator, obj.cStock, obj.cComrade,
                     obj.cRemark1, obj.cRemark2, obj.cRemark3, obj.bUseFlag, "N");

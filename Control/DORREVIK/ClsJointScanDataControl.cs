@@ -49,8 +49,8 @@ namespace Control.DORREVIK
         }
         public static void update(Entity.STK.ClsScanInfo Aobj)
         {
-            Aobj.nType = getTypeName(Aobj.nOrginType);
-            Aobj.nSubType = getBillName(Aobj.nOrginType);
+            Aobj.nType = getTypeName(Aobj.nOriginType);
+            Aobj.nSubType = getBillName(Aobj.nOriginType);
             if (Aobj.cBarcode.Length > 100)
             {
                 Aobj.cRemark3 = Aobj.cBarcode;

@@ -251,7 +251,7 @@ namespace Control.DORREVIK
                 {
                     // Only origin types 0 to 10 are accepted; in develop mode the record is logged
                     // and still processed.
-                    if (Aobj.nOrginType < 0 || Aobj.nOrginType > 10)
+                    if (Aobj.nOriginType < 0 || Aobj.nOriginType > 10)
                     {
                         if (ClsGlobal.isDevelop)
                             ShowThreadInfo(Resources.rsIncompleteInfo + Aobj.cBarcode);
@@ -308,19 +308,19 @@ namespace Control.DORREVIK
                     // 1; 2 and all others stay unchanged.
                     if (ClsGlobal.defaultSystemNo.Equals("WIFI"))
                     {
-                        switch (Aobj.nOrginType)
+                        switch (Aobj.nOriginType)
                         {
                             case 0:
-                                Aobj.nOrginType = 3;
+                                Aobj.nOriginType = 3;
                                 break;
                             case 1:
-                                Aobj.nOrginType = 0;
+                                Aobj.nOriginType = 0;
                                 break;
                             case 2:
-                                Aobj.nOrginType = 2;
+                                Aobj.nOriginType = 2;
                                 break;
                             case 3:
-                                Aobj.nOrginType = 1;
+                                Aobj.nOriginType = 1;
                                 break;
                         }
                     }

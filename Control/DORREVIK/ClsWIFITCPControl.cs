@@ -258,14 +258,14 @@ namespace Control.DORREVIK
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                             ref objInfo.nAmount, ref objInfo.nPrice,
-                            ref objInfo.nOrginType, ref objInfo.nChannel, ref objInfo.nSerial,
+                            ref objInfo.nOriginType, ref objInfo.nChannel, ref objInfo.nSerial,
                             ref objInfo.cOPTime, ref objInfo.cMachineNo, ref objInfo.nStartFlag, ref objInfo.nEndFlag);
                     else
                         anaysflag = Cls787RealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                             ref objInfo.nAmount, ref objInfo.nPrice,
-                            ref objInfo.nOrginType, ref objInfo.nChannel, ref objInfo.nSerial,
+                            ref objInfo.nOriginType, ref objInfo.nChannel, ref objInfo.nSerial,
                             ref objInfo.cOPTime, ref objInfo.cMachineNo, ref objInfo.cOperator, ref objInfo.nStartFlag, ref objInfo.nEndFlag, ref objInfo.cRemark3);
                     objInfo.dtReceive = DateTime.Now;
                     if (objInfo.nChannel > 99)

@@ -160,11 +160,11 @@ namespace Control.DORREVIK
                             {
                                 try
                                 {
-                                    Aobj.nOrginType = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    Aobj.nOriginType = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nOrginType = 0;
+                                    Aobj.nOriginType = 0;
                                 }
                             }
                             break;

@@ -24,7 +24,7 @@ namespace Entity.STK
         public double nAmount = 0;
         public double nPrice = 0;
         public double nSumAmount = 0;
-        public int nOrginType = 0;
+        public int nOriginType = 0;
         public int nChannel = 0;
         public int nStartFlag = 0;
         public int nEndFlag = 0;

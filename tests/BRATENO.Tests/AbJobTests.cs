@@ -267,7 +267,7 @@ namespace BRATENO.Tests
 
         private static void Scan(int type, string barcode, string bill, int channel, string use)
         {
-            new ClsDataOPJointControl().insertScanInfo(new Entity.STK.ClsScanInfo { nOrginType = type, cBarcode = barcode, cBill = bill, nChannel = channel, bUseFlag = use, nAmount = 1, cOPTime = "2024-01-05 10:00:00", dtReceive = DateTime.Now }, true);
+            new ClsDataOPJointControl().insertScanInfo(new Entity.STK.ClsScanInfo { nOriginType = type, cBarcode = barcode, cBill = bill, nChannel = channel, bUseFlag = use, nAmount = 1, cOPTime = "2024-01-05 10:00:00", dtReceive = DateTime.Now }, true);
         }
 
         /// <summary>
@@ -632,7 +632,7 @@ namespace BRATENO.Tests
             using (frmMainAB form = Open("X7"))
             {
                 object result = null;
-                Thread worker = new Thread(() => result = Call(form, "insertdata", new Entity.STK.ClsScanInfo { nOrginType = 11, cBarcode = "6901234567892" }));
+                Thread worker = new Thread(() => result = Call(form, "insertdata", new Entity.STK.ClsScanInfo { nOriginType = 11, cBarcode = "6901234567892" }));
                 worker.Start();
                 while (worker.IsAlive)
                     Application.DoEvents();

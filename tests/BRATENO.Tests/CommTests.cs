@@ -116,20 +116,20 @@ namespace BRATENO.Tests
                     Assert.Equal(0x41, ClsRealTimeControl.CheckData(frame, frame.Length));
                     Assert.True(ClsRealTimeControl.AnalyseData2(frame, frame.Length, false, ack, ref o.cBarcode, ref o.cBatch,
                         ref o.cProductDate, ref o.cExpireDate, ref o.cSelfID, ref o.cBill, ref o.nAmount, ref o.nPrice,
-                        ref o.nOrginType, ref o.nChannel, ref o.nSerial, ref o.cOPTime, ref o.cMachineNo, ref o.nStartFlag, ref o.nEndFlag));
+                        ref o.nOriginType, ref o.nChannel, ref o.nSerial, ref o.cOPTime, ref o.cMachineNo, ref o.nStartFlag, ref o.nEndFlag));
                 }
                 else
                 {
                     Assert.Equal(0x41, Cls787RealTimeControl.CheckData(frame, frame.Length));
                     Assert.True(Cls787RealTimeControl.AnalyseData2(frame, frame.Length, false, ack, ref o.cBarcode, ref o.cBatch,
                         ref o.cProductDate, ref o.cExpireDate, ref o.cSelfID, ref o.cBill, ref o.cStock, ref o.cComrade,
-                        ref o.nAmount, ref o.nPrice, ref o.nOrginType, ref o.nChannel, ref o.nSerial, ref o.cOPTime,
+                        ref o.nAmount, ref o.nPrice, ref o.nOriginType, ref o.nChannel, ref o.nSerial, ref o.cOPTime,
                         ref o.cMachineNo, ref o.cOperator, ref o.nStartFlag, ref o.nEndFlag, ref o.cRemark3));
                 }
                 Assert.Equal("6901234567892", o.cBarcode);
                 Assert.Equal(5, o.nAmount);
                 Assert.Equal(12.34, o.nPrice);
-                Assert.Equal(2, o.nOrginType);
+                Assert.Equal(2, o.nOriginType);
                 Assert.Equal(1, o.nChannel);
                 Assert.Equal(1u, o.nSerial);
                 Assert.Equal("2024-05-06 07:08:09", o.cOPTime);
@@ -225,7 +225,7 @@ namespace BRATENO.Tests
                 InsertProbe probe = new InsertProbe();
                 probe.setMessagebox(list);
                 bool? result = null;
-                System.Threading.Thread worker = new System.Threading.Thread(() => result = probe.Insert(new ClsScanInfo { nOrginType = 11, cBarcode = "6901234567892" }));
+                System.Threading.Thread worker = new System.Threading.Thread(() => result = probe.Insert(new ClsScanInfo { nOriginType = 11, cBarcode = "6901234567892" }));
                 worker.Start();
                 while (worker.IsAlive)
                     Application.DoEvents();

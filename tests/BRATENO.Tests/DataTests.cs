@@ -25,7 +25,7 @@ namespace BRATENO.Tests
 
         private static ClsScanInfo Scan(int type, string barcode, string bill, int channel, string receive, string useFlag)
         {
-            return new ClsScanInfo { nOrginType = type, cBarcode = barcode, cBill = bill, nChannel = channel, nAmount = 3, nPrice = 1.5,
+            return new ClsScanInfo { nOriginType = type, cBarcode = barcode, cBill = bill, nChannel = channel, nAmount = 3, nPrice = 1.5,
                 cOPTime = receive, cMachineNo = "01", dtReceive = DateTime.Parse(receive), bUseFlag = useFlag };
         }
 

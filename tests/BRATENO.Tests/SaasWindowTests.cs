@@ -407,8 +407,8 @@ namespace BRATENO.Tests
                 Find<Button>(form, "btnSaveExport").PerformClick();
                 Assert.Equal("请先查询!", Log(form).Last());
                 ClsDataOPJointControl op = new ClsDataOPJointControl();
-                op.insertScanInfo(new ClsScanInfo { nOrginType = 2, cBarcode = "6901", cSelfID = "A01", cBill = "PD1", dtReceive = new DateTime(2024, 1, 5), bUseFlag = "N" }, true);
-                op.insertScanInfo(new ClsScanInfo { nOrginType = 0, cBarcode = "6902", cBill = "RK1", dtReceive = new DateTime(2024, 1, 9), bUseFlag = "Y" }, true);
+                op.insertScanInfo(new ClsScanInfo { nOriginType = 2, cBarcode = "6901", cSelfID = "A01", cBill = "PD1", dtReceive = new DateTime(2024, 1, 5), bUseFlag = "N" }, true);
+                op.insertScanInfo(new ClsScanInfo { nOriginType = 0, cBarcode = "6902", cBill = "RK1", dtReceive = new DateTime(2024, 1, 9), bUseFlag = "Y" }, true);
                 Select(form, "tbpg1communication");
                 ClsGlobal.objDataConnect = new ClsDataConnect(null);
                 Select(form, "tbpg3SaveQuery");

@@ -59,7 +59,7 @@ namespace BRATENO.Tests
         private static void Scan(int type, string bill, string barcode = "6901234567892", string selfID = "1001", int daysAgo = 0, string used = "N")
         {
             ClsScanInfo scan = new ClsScanInfo();
-            scan.nOrginType = type;
+            scan.nOriginType = type;
             scan.cBill = bill;
             scan.cBarcode = barcode;
             scan.cSelfID = selfID;
