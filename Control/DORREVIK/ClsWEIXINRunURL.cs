@@ -241,12 +241,12 @@ namespace Control.DORREVIK
         {
             toolStripStatusLabel1.Text = info;
         }
-        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1,int softtye)
+        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1,int softtype)
         {
-            return checkNewProgram(ToolStripLabel1, softtye, "");
+            return checkNewProgram(ToolStripLabel1, softtype, "");
         }
 
-        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1, int softtye,string currentVer)
+        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1, int softtype,string currentVer)
         {
             toolStripStatusLabel1 = ToolStripLabel1;
             ShowInfo("检查网络上程序文件");
@@ -256,7 +256,7 @@ namespace Control.DORREVIK
             string path = Application.StartupPath + "\\";
 
             string vfile = "Version.txt";
-            bool ret = GetWebFile(vfile, softtye,  path, vfile);
+            bool ret = GetWebFile(vfile, softtype,  path, vfile);
             if (!ret)
             {
                 ShowInfo("从网络下载文件出错,请检查.");
@@ -301,11 +301,11 @@ namespace Control.DORREVIK
         /// 检查更新
         /// </summary>
         /// <param name="ToolStripLabel1"></param>
-        /// <param name="softtye"></param>
+        /// <param name="softtype"></param>
         /// <returns></returns>
-        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtye)
+        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtype)
         {
-            return checkProgram(ToolStripLabel1, softtye, "");
+            return checkProgram(ToolStripLabel1, softtype, "");
         }
 
 
@@ -313,10 +313,10 @@ namespace Control.DORREVIK
         /// 检查更新
         /// </summary>
         /// <param name="ToolStripLabel1"></param>
-        /// <param name="softtye"></param>
+        /// <param name="softtype"></param>
         /// <param name="currentVer"></param>
         /// <returns></returns>
-        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtye, string currentVer)
+        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtype, string currentVer)
         {
             toolStripStatusLabel1 = ToolStripLabel1;
             ShowInfo("检查网络上程序文件");
@@ -341,7 +341,7 @@ namespace Control.DORREVIK
 
             string vfile = "Version.txt";
 
-            bool ret = GetWebFile(vfile, softtye, path, vfile);
+            bool ret = GetWebFile(vfile, softtype, path, vfile);
             if (!ret)
             {
                 ShowInfo("从网络下载文件出错,请检查.");
@@ -370,7 +370,7 @@ namespace Control.DORREVIK
                 string updateverinfo = getAssemblyVersion(updatesrcfile);
                 if (IsOlderVersion(updateverinfo, updatever))//需要更新更新器
                 {
-                    GetWebFile(updateexefn, softtye, path, updateexefn);
+                    GetWebFile(updateexefn, softtype, path, updateexefn);
                 }
 
 
@@ -407,7 +407,7 @@ namespace Control.DORREVIK
                     {
                         foreach (string url in lstappfilen)
                         {
-                            if (!GetWebFile(url, softtye, DownVersion, url))
+                            if (!GetWebFile(url, softtype, DownVersion, url))
                             {
                                 ShowInfo("从网络下载文件出错,请检查.");
                                 return false;
@@ -444,7 +444,7 @@ namespace Control.DORREVIK
 
                     if (IsOlderVersion(firstversion, dbver))
                     {
-                        if (!GetWebFile(dbfilename, softtye, DownVersion, dbfilename))
+                        if (!GetWebFile(dbfilename, softtype, DownVersion, dbfilename))
                         {
                             ShowInfo("从网络下载文件出错,请检查.");
                             return false;
@@ -480,7 +480,7 @@ namespace Control.DORREVIK
 
 
                     startInfo.FileName = updateexefn;
-                    startInfo.Arguments = softtye.ToString() +" "+showappshowname;
+                    startInfo.Arguments = softtype.ToString() +" "+showappshowname;
                     startInfo.WorkingDirectory = path;
                     Process proc;
                     try
