@@ -81,7 +81,6 @@ namespace Control.DORREVIK
         public static bool GetWebFile(string downloadurl, string localpath, string localfname)
         {
             string getu = downloadurl;
-            string ret = string.Empty;
             HttpWebResponse httpWebResponse = null;
             FileStream FStream = null;
             try

@@ -47,8 +47,6 @@ namespace Control.DORREVIK
         /// <returns></returns>
         public ClsInvoice GetInvoiceTitle4(ref string info, ref int result)
         {
-            string barCode = info;
-
             string getUrl = string.Format(accessurl + getInvoiceTitle4, Uri.EscapeDataString(info));
 
             try
@@ -131,7 +129,6 @@ namespace Control.DORREVIK
 
             string postUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
 
-            string postData = string.Empty;
             return ClsRunService.GetWebFile(postUrl,localpath,localfilename);
 
 
@@ -150,7 +147,6 @@ namespace Control.DORREVIK
 
             string postUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
 
-            string postData = string.Empty;
             return ClsRunService.GetWebFile(postUrl, localpath, localfilename);
 
 
@@ -482,10 +478,9 @@ namespace Control.DORREVIK
                     startInfo.FileName = updateexefn;
                     startInfo.Arguments = softtype.ToString() +" "+showappshowname;
                     startInfo.WorkingDirectory = path;
-                    Process proc;
                     try
                     {
-                        proc = Process.Start(startInfo);
+                        Process.Start(startInfo);
                     }
                     catch (Win32Exception ex)
                     {
