@@ -80,7 +80,6 @@ namespace Control.DORREVIK
 
         public static bool GetWebFile(string downloadurl, string localpath, string localfname)
         {
-            string getu = downloadurl;
             HttpWebResponse httpWebResponse = null;
             FileStream FStream = null;
             try
@@ -92,7 +91,7 @@ namespace Control.DORREVIK
                     return false;
                 }
 
-                HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(new Uri(getu));
+                HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(new Uri(downloadurl));
                 webReq.Method = "GET";
                 httpWebResponse = (HttpWebResponse)webReq.GetResponse();
                 Stream ReceiveStream = httpWebResponse.GetResponseStream();
@@ -127,7 +126,7 @@ namespace Control.DORREVIK
                     File.Delete(FStream.Name);
                 }
                 Boundary.EAI.ClsFormInfo.LogError(ex);
-                Boundary.EAI.ClsFormInfo.LogInfo(getu);
+                Boundary.EAI.ClsFormInfo.LogInfo(downloadurl);
                 return false;
             }
 

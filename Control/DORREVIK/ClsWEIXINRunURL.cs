@@ -324,8 +324,7 @@ namespace Control.DORREVIK
 
             if (Directory.Exists(DownVersion))
             {
-                string pp = "*.*";
-                string[] files = Directory.GetFiles(DownVersion, pp);
+                string[] files = Directory.GetFiles(DownVersion, "*.*");
                 foreach (string fname in files)
                 {
                     File.Delete(fname);
