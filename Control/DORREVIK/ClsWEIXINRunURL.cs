@@ -127,9 +127,9 @@ namespace Control.DORREVIK
         public static bool GetWebFile(string filename, int softtype, string localpath, string localfilename)
         {
 
-            string postUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
+            string getUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
 
-            return ClsRunService.GetWebFile(postUrl,localpath,localfilename);
+            return ClsRunService.GetWebFile(getUrl,localpath,localfilename);
 
 
 
@@ -145,9 +145,9 @@ namespace Control.DORREVIK
 
             tt = Convert.ToBase64String(bytes);
 
-            string postUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
+            string getUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
 
-            return ClsRunService.GetWebFile(postUrl, localpath, localfilename);
+            return ClsRunService.GetWebFile(getUrl, localpath, localfilename);
 
 
 
