@@ -139,13 +139,13 @@ namespace Control.DORREVIK
         public static bool GetWebFilezw(string filename, int softtype, string localpath, string localfilename)
         {
 
-            string tt = ClsRunService.String2UnicodeAll(filename);
+            string encodedName = ClsRunService.String2UnicodeAll(filename);
 
-            byte[] bytes = Encoding.UTF8.GetBytes(tt);
+            byte[] bytes = Encoding.UTF8.GetBytes(encodedName);
 
-            tt = Convert.ToBase64String(bytes);
+            encodedName = Convert.ToBase64String(bytes);
 
-            string getUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
+            string getUrl = string.Format(accessurl + downloadurlzw, encodedName, softtype.ToString());
 
             return ClsRunService.GetWebFile(getUrl, localpath, localfilename);
 
