@@ -171,7 +171,7 @@ namespace Control.DORREVIK
                 return def;
             }
             string str = string.Empty;
-            string[] strs = new string[1]; ;
+            string[] strs = new string[1];
             str = sr.ReadLine();
             string ret = def;
             try
