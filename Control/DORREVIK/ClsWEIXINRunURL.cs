@@ -47,8 +47,6 @@ namespace Control.DORREVIK
         /// <returns></returns>
         public ClsInvoice GetInvoiceTitle4(ref string info, ref int result)
         {
-            string barCode = info;
-
             string getUrl = string.Format(accessurl + getInvoiceTitle4, Uri.EscapeDataString(info));
 
             try
@@ -129,10 +127,9 @@ namespace Control.DORREVIK
         public static bool GetWebFile(string filename, int softtype, string localpath, string localfilename)
         {
 
-            string postUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
+            string getUrl = string.Format(accessurl + downloadurl, filename, softtype.ToString());
 
-            string postData = string.Empty;
-            return ClsRunService.GetWebFile(postUrl,localpath,localfilename);
+            return ClsRunService.GetWebFile(getUrl,localpath,localfilename);
 
 
 
@@ -142,16 +139,15 @@ namespace Control.DORREVIK
         public static bool GetWebFilezw(string filename, int softtype, string localpath, string localfilename)
         {
 
-            string tt = ClsRunService.String2UnicodeAll(filename);
+            string encodedName = ClsRunService.String2UnicodeAll(filename);
 
-            byte[] bytes = Encoding.UTF8.GetBytes(tt);
+            byte[] bytes = Encoding.UTF8.GetBytes(encodedName);
 
-            tt = Convert.ToBase64String(bytes);
+            encodedName = Convert.ToBase64String(bytes);
 
-            string postUrl = string.Format(accessurl + downloadurlzw, tt, softtype.ToString());
+            string getUrl = string.Format(accessurl + downloadurlzw, encodedName, softtype.ToString());
 
-            string postData = string.Empty;
-            return ClsRunService.GetWebFile(postUrl, localpath, localfilename);
+            return ClsRunService.GetWebFile(getUrl, localpath, localfilename);
 
 
 
@@ -175,7 +171,7 @@ namespace Control.DORREVIK
                 return def;
             }
             string str = string.Empty;
-            string[] strs = new string[1]; ;
+            string[] strs = new string[1];
             str = sr.ReadLine();
             string ret = def;
             try
@@ -241,12 +237,12 @@ namespace Control.DORREVIK
         {
             toolStripStatusLabel1.Text = info;
         }
-        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1,int softtye)
+        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1,int softtype)
         {
-            return checkNewProgram(ToolStripLabel1, softtye, "");
+            return checkNewProgram(ToolStripLabel1, softtype, "");
         }
 
-        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1, int softtye,string currentVer)
+        public static bool checkNewProgram(ToolStripLabel ToolStripLabel1, int softtype,string currentVer)
         {
             toolStripStatusLabel1 = ToolStripLabel1;
             ShowInfo("检查网络上程序文件");
@@ -256,7 +252,7 @@ namespace Control.DORREVIK
             string path = Application.StartupPath + "\\";
 
             string vfile = "Version.txt";
-            bool ret = GetWebFile(vfile, softtye,  path, vfile);
+            bool ret = GetWebFile(vfile, softtype,  path, vfile);
             if (!ret)
             {
                 ShowInfo("从网络下载文件出错,请检查.");
@@ -301,11 +297,11 @@ namespace Control.DORREVIK
         /// 检查更新
         /// </summary>
         /// <param name="ToolStripLabel1"></param>
-        /// <param name="softtye"></param>
+        /// <param name="softtype"></param>
         /// <returns></returns>
-        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtye)
+        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtype)
         {
-            return checkProgram(ToolStripLabel1, softtye, "");
+            return checkProgram(ToolStripLabel1, softtype, "");
         }
 
 
@@ -313,10 +309,10 @@ namespace Control.DORREVIK
         /// 检查更新
         /// </summary>
         /// <param name="ToolStripLabel1"></param>
-        /// <param name="softtye"></param>
+        /// <param name="softtype"></param>
         /// <param name="currentVer"></param>
         /// <returns></returns>
-        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtye, string currentVer)
+        public static bool checkProgram(ToolStripLabel ToolStripLabel1, int softtype, string currentVer)
         {
             toolStripStatusLabel1 = ToolStripLabel1;
             ShowInfo("检查网络上程序文件");
@@ -328,8 +324,7 @@ namespace Control.DORREVIK
 
             if (Directory.Exists(DownVersion))
             {
-                string pp = "*.*";
-                string[] files = Directory.GetFiles(DownVersion, pp);
+                string[] files = Directory.GetFiles(DownVersion, "*.*");
                 foreach (string fname in files)
                 {
                     File.Delete(fname);
@@ -341,7 +336,7 @@ namespace Control.DORREVIK
 
             string vfile = "Version.txt";
 
-            bool ret = GetWebFile(vfile, softtye, path, vfile);
+            bool ret = GetWebFile(vfile, softtype, path, vfile);
             if (!ret)
             {
                 ShowInfo("从网络下载文件出错,请检查.");
@@ -370,7 +365,7 @@ namespace Control.DORREVIK
                 string updateverinfo = getAssemblyVersion(updatesrcfile);
                 if (IsOlderVersion(updateverinfo, updatever))//需要更新更新器
                 {
-                    GetWebFile(updateexefn, softtye, path, updateexefn);
+                    GetWebFile(updateexefn, softtype, path, updateexefn);
                 }
 
 
@@ -407,7 +402,7 @@ namespace Control.DORREVIK
                     {
                         foreach (string url in lstappfilen)
                         {
-                            if (!GetWebFile(url, softtye, DownVersion, url))
+                            if (!GetWebFile(url, softtype, DownVersion, url))
                             {
                                 ShowInfo("从网络下载文件出错,请检查.");
                                 return false;
@@ -444,7 +439,7 @@ namespace Control.DORREVIK
 
                     if (IsOlderVersion(firstversion, dbver))
                     {
-                        if (!GetWebFile(dbfilename, softtye, DownVersion, dbfilename))
+                        if (!GetWebFile(dbfilename, softtype, DownVersion, dbfilename))
                         {
                             ShowInfo("从网络下载文件出错,请检查.");
                             return false;
@@ -480,12 +475,11 @@ namespace Control.DORREVIK
 
 
                     startInfo.FileName = updateexefn;
-                    startInfo.Arguments = softtye.ToString() +" "+showappshowname;
+                    startInfo.Arguments = softtype.ToString() +" "+showappshowname;
                     startInfo.WorkingDirectory = path;
-                    Process proc;
                     try
                     {
-                        proc = Process.Start(startInfo);
+                        Process.Start(startInfo);
                     }
                     catch (Win32Exception ex)
                     {
