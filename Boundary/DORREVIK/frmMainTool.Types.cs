@@ -33,9 +33,9 @@ namespace Boundary.DORREVIK
         {
             //上次的流水号
             public byte cPosID;                   //当前机台
-            public int nLaseSerial;              //当前流水号+序列号
+            public int nLastSerial;              //当前流水号+序列号
             public string sOPTime;               //最后一次操作时间
-            public int nLaseQuerySerial;         //当前流水号+序列号
+            public int nLastQuerySerial;         //当前流水号+序列号
             public byte[] SendData;
             public byte[] QueryDatas;            //查询通讯流水号
             public byte packageType;
