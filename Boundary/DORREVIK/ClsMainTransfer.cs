@@ -595,7 +595,7 @@ namespace Boundary.DORREVIK
 
         }
 
-        internal static void downloadprogramnadlib(OpenFileDialog ofdProgram, bool hasConnected, Func<string, bool> ShowInfo, int type)
+        internal static void downloadprogramandlib(OpenFileDialog ofdProgram, bool hasConnected, Func<string, bool> ShowInfo, int type)
         {
             string filename = string.Empty;
             // The file transfer follows a 3 s pause after the command. Type 0 uses the FIRE

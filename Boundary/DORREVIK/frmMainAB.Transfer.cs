@@ -100,7 +100,7 @@ namespace Boundary.DORREVIK
         }
         private void downloadprogramnadlib(int type)
         {
-            ClsMainTransfer.downloadprogramnadlib(ofdProgram, hasConnected, ShowInfo, type);
+            ClsMainTransfer.downloadprogramandlib(ofdProgram, hasConnected, ShowInfo, type);
         }
         private void ToolStripMenuItem7_Click(object sender, EventArgs e)
         {

@@ -245,7 +245,7 @@ namespace Boundary.DORREVIK
         private void button4_Click(object sender, EventArgs e)
         {
             //网口连接
-            ClsMainTransfer.downloadprogramnadlib(ofdProgram, hasConnected, ShowInfo, 0);
+            ClsMainTransfer.downloadprogramandlib(ofdProgram, hasConnected, ShowInfo, 0);
         }
 
         private void cmbPDType_SelectedIndexChanged(object sender, EventArgs e)
