@@ -15,7 +15,7 @@ namespace Boundary.DORREVIK
     {
         private const int ReadLength = 1024;
 
-        internal static bool insertdata(Form form, Delegate callback, Entity.STK.ClsScanInfo Aobj, bool isTest, ref int insertcount, ref int errorinsertcount, ref int savecount, string select_branch_no, ClsDataOPJointControl objOPJointControl, ListView listView2, Func<string, bool> ShowInfo, Func<string, bool> ShowTestInfo, Func<Exception, bool> CloseonError)
+        internal static bool insertdata(Form form, Delegate callback, Entity.STK.ClsScanInfo objScanInfo, bool isTest, ref int insertcount, ref int errorinsertcount, ref int savecount, string select_branch_no, ClsDataOPJointControl objOPJointControl, ListView listView2, Func<string, bool> ShowInfo, Func<string, bool> ShowTestInfo, Func<Exception, bool> CloseonError)
         {
             try
             {
@@ -25,16 +25,16 @@ namespace Boundary.DORREVIK
                 if (form.InvokeRequired)
                 {
 
-                    return (bool)form.Invoke(callback, new object[] { Aobj });
+                    return (bool)form.Invoke(callback, new object[] { objScanInfo });
                 }
                 else
                 {
                     // Origin types outside 0..10 are rejected. In development mode the record is
                     // still processed so that it can be inspected.
-                    if (Aobj.nOrginType < 0 || Aobj.nOrginType > 10)
+                    if (objScanInfo.nOrginType < 0 || objScanInfo.nOrginType > 10)
                     {
                         if (ClsGlobal.isDevelop)
-                            ShowTestInfo(BRATENO.Properties.Resources.rsIncompleteInfo + Aobj.cBarcode);
+                            ShowTestInfo(BRATENO.Properties.Resources.rsIncompleteInfo + objScanInfo.cBarcode);
                         else
                             return false;
                     }
@@ -51,15 +51,15 @@ namespace Boundary.DORREVIK
                     // When the device sends a quantity of 1 and a default digit count is set, the
                     // barcode's trailing digits are read as the quantity. With defaultNumber 3,
                     // "6901234567890012" becomes barcode "6901234567890" with amount 12.
-                    if (Aobj.nAmount == 1 && ClsGlobal.defaultNumber > 0)
+                    if (objScanInfo.nAmount == 1 && ClsGlobal.defaultNumber > 0)
                     {
                         // Only barcodes longer than the digit count are split, so at least one
                         // character of barcode always remains.
-                        if (Aobj.cBarcode.Length > ClsGlobal.defaultNumber)
+                        if (objScanInfo.cBarcode.Length > ClsGlobal.defaultNumber)
                         {
                             // Carriage returns are removed first so they are not counted among the
                             // trailing quantity digits.
-                            string barcode = Aobj.cBarcode.Replace("\r", "");
+                            string barcode = objScanInfo.cBarcode.Replace("\r", "");
                             string barcodes = barcode.Substring(0, barcode.Length - ClsGlobal.defaultNumber);
                             string barcoden = barcode.Substring(barcode.Length - ClsGlobal.defaultNumber, ClsGlobal.defaultNumber);
                             try
@@ -67,83 +67,83 @@ namespace Boundary.DORREVIK
                                 // Int16.Parse throws on non-digits or values above 32767. The
                                 // catch keeps the amount at 1 and leaves the barcode unsplit,
                                 // because the barcode is assigned only after the parse succeeds.
-                                Aobj.nAmount = Int16.Parse(barcoden);
-                                Aobj.cBarcode = barcodes;
+                                objScanInfo.nAmount = Int16.Parse(barcoden);
+                                objScanInfo.cBarcode = barcodes;
                             }
                             catch
                             {
-                                Aobj.nAmount = 1;
+                                objScanInfo.nAmount = 1;
                             }
                         }
                     }
 
                     // The raw remark is kept before any cleaning, so that development mode can
                     // show it in the list.
-                    string databack = Aobj.cRemark1;
+                    string databack = objScanInfo.cRemark1;
 
 
                     // 去掉无用字符
-                    if (Aobj.cOperator != null)
-                        Aobj.cOperator = Aobj.cOperator.Replace("\0", "");
+                    if (objScanInfo.cOperator != null)
+                        objScanInfo.cOperator = objScanInfo.cOperator.Replace("\0", "");
                     // cStock is forced to non-null here because the default-branch check below
                     // reads its Length.
-                    if (Aobj.cStock != null)
+                    if (objScanInfo.cStock != null)
                     {
-                        Aobj.cStock = Aobj.cStock.Replace("\0", "");
-                        Aobj.cStock = Aobj.cStock.Trim();
+                        objScanInfo.cStock = objScanInfo.cStock.Replace("\0", "");
+                        objScanInfo.cStock = objScanInfo.cStock.Trim();
                     }
                     else
                     {
-                        Aobj.cStock = "";
+                        objScanInfo.cStock = "";
                     }
-                    if (Aobj.cComrade != null)
-                        Aobj.cComrade = Aobj.cComrade.Replace("\0", "");
-                    if (Aobj.cBarcode != null)
-                        Aobj.cBarcode = Aobj.cBarcode.Replace("\0", "");
-                    if (Aobj.cBatch != null)
-                        Aobj.cBatch = Aobj.cBatch.Replace("\0", "");
-                    if (Aobj.cSelfID != null)
-                        Aobj.cSelfID = Aobj.cSelfID.Replace("\0", "");
-                    if (Aobj.cProductDate != null)
-                        Aobj.cProductDate = Aobj.cProductDate.Replace("\0", "");
-                    if (Aobj.cExpireDate != null)
-                        Aobj.cExpireDate = Aobj.cExpireDate.Replace("\0", "");
-                    if (Aobj.cMachineNo != null)
-                        Aobj.cMachineNo = Aobj.cMachineNo.Replace("\0", "");
-                    if (Aobj.cBill != null)
-                        Aobj.cBill = Aobj.cBill.Replace("\0", "");
+                    if (objScanInfo.cComrade != null)
+                        objScanInfo.cComrade = objScanInfo.cComrade.Replace("\0", "");
+                    if (objScanInfo.cBarcode != null)
+                        objScanInfo.cBarcode = objScanInfo.cBarcode.Replace("\0", "");
+                    if (objScanInfo.cBatch != null)
+                        objScanInfo.cBatch = objScanInfo.cBatch.Replace("\0", "");
+                    if (objScanInfo.cSelfID != null)
+                        objScanInfo.cSelfID = objScanInfo.cSelfID.Replace("\0", "");
+                    if (objScanInfo.cProductDate != null)
+                        objScanInfo.cProductDate = objScanInfo.cProductDate.Replace("\0", "");
+                    if (objScanInfo.cExpireDate != null)
+                        objScanInfo.cExpireDate = objScanInfo.cExpireDate.Replace("\0", "");
+                    if (objScanInfo.cMachineNo != null)
+                        objScanInfo.cMachineNo = objScanInfo.cMachineNo.Replace("\0", "");
+                    if (objScanInfo.cBill != null)
+                        objScanInfo.cBill = objScanInfo.cBill.Replace("\0", "");
 
                     // A record with no stock code takes the branch chosen in the combo box, but
                     // only when a default branch is configured.
-                    if (ClsGlobal.defaultBrandno != null && ClsGlobal.defaultBrandno.Length > 0 && Aobj.cStock.Length == 0)
+                    if (ClsGlobal.defaultBrandno != null && ClsGlobal.defaultBrandno.Length > 0 && objScanInfo.cStock.Length == 0)
                     {
-                        Aobj.cStock = select_branch_no;
+                        objScanInfo.cStock = select_branch_no;
                     }
 
                     byte[] bs;
                     // cMachineNo is dereferenced without a null check, so it must arrive non-null.
                     // The value is cut to at most 40 bytes in the system default code page, and
                     // cleared when its first byte is outside 32..127.
-                    if (Aobj.cMachineNo.Length > 0)
+                    if (objScanInfo.cMachineNo.Length > 0)
                     {
-                        bs = System.Text.Encoding.Default.GetBytes(Aobj.cMachineNo);
+                        bs = System.Text.Encoding.Default.GetBytes(objScanInfo.cMachineNo);
                         if (bs[0] >= 32 && bs[0] <= 127)
                         {
-                            Aobj.cMachineNo = System.Text.Encoding.Default.GetString(bs, 0, Math.Min(40, bs.Length));
+                            objScanInfo.cMachineNo = System.Text.Encoding.Default.GetString(bs, 0, Math.Min(40, bs.Length));
                         }
-                        else Aobj.cMachineNo = String.Empty;
+                        else objScanInfo.cMachineNo = String.Empty;
                     }
 
                     // Under system "9800" the device's origin codes 0..3 are remapped to this
                     // program's numbering. Other values pass through unchanged.
                     if (ClsGlobal.defaultSystemNo.Equals("9800"))
                     {
-                        switch (Aobj.nOrginType)
+                        switch (objScanInfo.nOrginType)
                         {
-                            case 0: Aobj.nOrginType = 3; break;
-                            case 1: Aobj.nOrginType = 0; break;
-                            case 2: Aobj.nOrginType = 2; break;
-                            case 3: Aobj.nOrginType = 1; break;
+                            case 0: objScanInfo.nOrginType = 3; break;
+                            case 1: objScanInfo.nOrginType = 0; break;
+                            case 2: objScanInfo.nOrginType = 2; break;
+                            case 3: objScanInfo.nOrginType = 1; break;
                         }
                     }
                     
@@ -152,16 +152,16 @@ namespace Boundary.DORREVIK
                     int retValue =  - 1; 
                     // The shared scan-data handler receives the record after cleaning and
                     // remapping, but before the use flag is set.
-                    Control.DORREVIK.ClsJointScanDataControl.update(Aobj);
+                    Control.DORREVIK.ClsJointScanDataControl.update(objScanInfo);
 
-                    Aobj.bUseFlag = "N";
+                    objScanInfo.bUseFlag = "N";
                     // When database mode is on, the record goes to the temporary table, and
                     // optionally also to the scan-data table. The second result overrides
                     // isUseFlag. Otherwise it is saved locally. Return codes other than 0 and 2
                     // leave the flag unchanged.
                     if (ClsGlobal.isInsertDB)
                     {
-                        retValue = objOPJointControl.insertScanInfo(Aobj, false);
+                        retValue = objOPJointControl.insertScanInfo(objScanInfo, false);
                         switch (retValue)
                         {
                             case 0: strDevelopMessage += "保存到临时表 "; isUseFlag = true; break;
@@ -169,7 +169,7 @@ namespace Boundary.DORREVIK
                         }
                         if (ClsGlobal.isInsertDBScanData)
                         {
-                            retValue = objOPJointControl.insertDB(Aobj , select_branch_no);
+                            retValue = objOPJointControl.insertDB(objScanInfo , select_branch_no);
                             switch (retValue)
                             {
                                 case 0: strDevelopMessage += BRATENO.Properties.CommResource.rsSaveDBSuccess; isUseFlag = true; break;
@@ -179,7 +179,7 @@ namespace Boundary.DORREVIK
                     }
                     else
                     {
-                        retValue = objOPJointControl.insertScanInfo(Aobj, true);
+                        retValue = objOPJointControl.insertScanInfo(objScanInfo, true);
                         switch (retValue)
                         {
                             case 0: strDevelopMessage += "保存到本地 "; isUseFlag = true; break;
@@ -190,21 +190,21 @@ namespace Boundary.DORREVIK
                     // A record counts as an error when no save step reported success. insertcount
                     // feeds the trial limit, and savecount feeds the progress display in
                     // btnUp_Click.
-                    if (isUseFlag) Aobj.bUseFlag = "Y"; else Aobj.bUseFlag = "N";
+                    if (isUseFlag) objScanInfo.bUseFlag = "Y"; else objScanInfo.bUseFlag = "N";
                     if (!isUseFlag) errorinsertcount++;
                     insertcount++;
                     savecount++;
 
                     // Keyboard output happens only after the save attempt, and only for records
                     // whose UploadType is positive.
-                    if (ClsGlobal.isOutputCursorKey && Aobj.UploadType > 0)
+                    if (ClsGlobal.isOutputCursorKey && objScanInfo.UploadType > 0)
                     {
                         string msg = string.Empty;
                         int linecount = 1;
                         string separate = string.Empty;
                         string betweenseparate = string.Empty;
 
-                        Aobj.cBarcode = Aobj.cBarcode.Replace("\r", "");
+                        objScanInfo.cBarcode = objScanInfo.cBarcode.Replace("\r", "");
 
                         betweenseparate = string.Empty;
                         // Each separator setting maps to CR, comma, semicolon or tab. An
@@ -250,12 +250,12 @@ namespace Boundary.DORREVIK
                         // separators.
                         if (ClsGlobal.defaultOutputCursorKeyType == 0)
                         {
-                            msg = Aobj.cBarcode;
+                            msg = objScanInfo.cBarcode;
                             for (int i = 0; i < ClsGlobal.defaultBarcodeBetweenSeparateNum; i++)
                             {
                                 msg = msg + betweenseparate;
                             }
-                            msg = msg + Aobj.nAmount.ToString();
+                            msg = msg + objScanInfo.nAmount.ToString();
                             for (int i = 0; i < ClsGlobal.defaultBarcodeSeparateNum; i++)
                             {
                                 msg = msg + separate;
@@ -271,7 +271,7 @@ namespace Boundary.DORREVIK
                         }
                         else
                         {
-                            msg = Aobj.cBarcode;
+                            msg = objScanInfo.cBarcode;
 
                             for (int i = 0; i < ClsGlobal.defaultBarcodeSeparateNum; i++)
                             {
@@ -288,23 +288,23 @@ namespace Boundary.DORREVIK
                     if (strDevelopMessage.Length == 0) strDevelopMessage = BRATENO.Properties.Resources.rsNoProcess;
                     // Development mode replaces the save status with the raw remark, so the status
                     // text is not shown then.
-                    if (ClsGlobal.isDevelop) strDevelopMessage = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + databack;
-                    else strDevelopMessage = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strDevelopMessage;
+                    if (ClsGlobal.isDevelop) strDevelopMessage = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + databack;
+                    else strDevelopMessage = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strDevelopMessage;
                     // The row index is the count before adding, so numbering starts at 0.
                     int mmm = listView2.Items.Count;
                     ListViewItem itmX = null;
                     {
                         itmX = new ListViewItem(new string[] {  
 							mmm.ToString() ,
-							Aobj.nType.ToString(),
-							Aobj.cSelfID,
-							Aobj.cBarcode,
-							Aobj.cBatch,
-							Aobj.nAmount.ToString(),
-							Aobj.nPrice.ToString(),
+							objScanInfo.nType.ToString(),
+							objScanInfo.cSelfID,
+							objScanInfo.cBarcode,
+							objScanInfo.cBatch,
+							objScanInfo.nAmount.ToString(),
+							objScanInfo.nPrice.ToString(),
 							strDevelopMessage,
-							Aobj.cBill,
-							Aobj.nChannel.ToString()
+							objScanInfo.cBill,
+							objScanInfo.nChannel.ToString()
 						});
                         listView2.Items.Add(itmX);
                         listView2.Items[listView2.Items.Count - 1].EnsureVisible();
@@ -312,7 +312,7 @@ namespace Boundary.DORREVIK
                         
                         if (ClsGlobal.isDevelop)
                         {
-                            string mss = Aobj.nType.ToString() + ":" + Aobj.cBill + ":" + Aobj.cSelfID + ":" + Aobj.cBarcode + ":" + Aobj.nAmount.ToString() + ":" + Aobj.nPrice.ToString() + ":" + Aobj.nChannel.ToString() + ":" + strDevelopMessage;
+                            string mss = objScanInfo.nType.ToString() + ":" + objScanInfo.cBill + ":" + objScanInfo.cSelfID + ":" + objScanInfo.cBarcode + ":" + objScanInfo.nAmount.ToString() + ":" + objScanInfo.nPrice.ToString() + ":" + objScanInfo.nChannel.ToString() + ":" + strDevelopMessage;
                             ClsFormInfo.LogInfo(mss);
                         }
 

@@ -19,7 +19,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private delegate bool CloseonErrorCallback(Exception ex);
 
-        private delegate bool ShowCallback(Entity.STK.ClsScanInfo Aobj);
+        private delegate bool ShowCallback(Entity.STK.ClsScanInfo objScanInfo);
 
         private delegate bool ShowInfoCallback(string msg);
         private delegate bool ShowTestInfoCallback(string msg);
