@@ -680,8 +680,8 @@ namespace Boundary.DORREVIK
             System.Threading.Thread.Sleep(10);
             int lintret = 0;
             byte[] bytReceive = new byte[ReadLength];
-            DateTime LastlReceiveTime = DateTime.Now;
-            DateTime LastlOpTime = DateTime.Now;
+            DateTime LastReceiveTime = DateTime.Now;
+            DateTime LastOpTime = DateTime.Now;
             if (sendCMD)
             {
                 clsDownLoadIntf.DownloadDATA(-1, CMD_TYPE);
@@ -703,14 +703,14 @@ namespace Boundary.DORREVIK
                 // ends the loop first when nothing arrives.
                 DateTime dt = DateTime.Now;
                 dt = dt.AddSeconds(-5);
-                if (dt.CompareTo(LastlOpTime) > 0)
+                if (dt.CompareTo(LastOpTime) > 0)
                 {
                     ShowInfo("没收到到前台回复,已中断.");
                     break;
                 }
                 dt = DateTime.Now;
                 dt = dt.AddSeconds(-2);
-                if (dt.CompareTo(LastlReceiveTime) > 0)
+                if (dt.CompareTo(LastReceiveTime) > 0)
                 {
                     break;
                 }
@@ -730,7 +730,7 @@ namespace Boundary.DORREVIK
                 }
                 if (lintret > 4)
                 {
-                    LastlReceiveTime = DateTime.Now;
+                    LastReceiveTime = DateTime.Now;
                     if (bytReceive[2] == CMD_TYPE)
                     {
                         int MessageLength = (int)bytReceive[3];
@@ -842,7 +842,7 @@ namespace Boundary.DORREVIK
             System.Threading.Thread.Sleep(10);
             int lintret = 0;
             byte[] bytReceive = new byte[ReadLength];
-            DateTime LastlReceiveTime = DateTime.Now;
+            DateTime LastReceiveTime = DateTime.Now;
             // The transaction is committed once after the loop ends, including when the loop ends
             // on a listener exception, so records received up to that point are kept.
             ClsGlobal.objTempDataConnect.BeginTrans();
@@ -857,7 +857,7 @@ namespace Boundary.DORREVIK
                 dd = dd.AddSeconds(-5);
                 // This idle timeout is measured from the last non-empty read, not from the start
                 // of the upload.
-                if (dd.CompareTo(LastlReceiveTime) > 0)
+                if (dd.CompareTo(LastReceiveTime) > 0)
                 {
                     break;
                 }
@@ -881,7 +881,7 @@ namespace Boundary.DORREVIK
                 }
                 if (lintret > 0)
                 {
-                    LastlReceiveTime = DateTime.Now;
+                    LastReceiveTime = DateTime.Now;
                     receivedata(bytReceive, lintret);
                 }
                 cntRefresh++;
