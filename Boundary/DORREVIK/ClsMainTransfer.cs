@@ -733,7 +733,7 @@ namespace Boundary.DORREVIK
                     LastReceiveTime = DateTime.Now;
                     if (bytReceive[2] == CMD_TYPE)
                     {
-                        int MessageLength = (int)bytReceive[3];
+                        int MessageLength = bytReceive[3];
                         // A declared length that runs past the received bytes ends the wait
                         // without a version.
                         if (MessageLength + 4 > lintret)
