@@ -291,11 +291,11 @@ namespace Boundary.DORREVIK
                     if (ClsGlobal.isDevelop) strDevelopMessage = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + databack;
                     else strDevelopMessage = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strDevelopMessage;
                     // The row index is the count before adding, so numbering starts at 0.
-                    int mmm = listView2.Items.Count;
+                    int rowIndex = listView2.Items.Count;
                     ListViewItem itmX = null;
                     {
                         itmX = new ListViewItem(new string[] {  
-							mmm.ToString() ,
+							rowIndex.ToString() ,
 							objScanInfo.nType.ToString(),
 							objScanInfo.cSelfID,
 							objScanInfo.cBarcode,
@@ -312,8 +312,8 @@ namespace Boundary.DORREVIK
                         
                         if (ClsGlobal.isDevelop)
                         {
-                            string mss = objScanInfo.nType.ToString() + ":" + objScanInfo.cBill + ":" + objScanInfo.cSelfID + ":" + objScanInfo.cBarcode + ":" + objScanInfo.nAmount.ToString() + ":" + objScanInfo.nPrice.ToString() + ":" + objScanInfo.nChannel.ToString() + ":" + strDevelopMessage;
-                            ClsFormInfo.LogInfo(mss);
+                            string logMessage = objScanInfo.nType.ToString() + ":" + objScanInfo.cBill + ":" + objScanInfo.cSelfID + ":" + objScanInfo.cBarcode + ":" + objScanInfo.nAmount.ToString() + ":" + objScanInfo.nPrice.ToString() + ":" + objScanInfo.nChannel.ToString() + ":" + strDevelopMessage;
+                            ClsFormInfo.LogInfo(logMessage);
                         }
 
                     }
