@@ -650,7 +650,7 @@ namespace Boundary.DORREVIK
         }
 
         /// <summary>
-        /// 连接对话框确认后，把它的连接设置填入主窗体，getDBcon 随即用这些值（从 frmMainSAAS 的 timerSQL_Tick 移来）
+        /// 连接对话框确认后，把它的连接设置填入主窗体，getDBcon 随即用这些值
         /// </summary>
         internal static void setDBConnect(FrmDBConnect2 dbconn, RadioButton rdnWindows, ComboBox cmbDBname, TextBox txtbServer, TextBox txtbPass, TextBox txtbUser, RadioButton rdnMySQL, RadioButton rdnMSSQL, RadioButton rdnOracle)
         {
@@ -794,7 +794,7 @@ namespace Boundary.DORREVIK
         }
 
         /// <summary>
-        /// USB 上传（从 frmMainAB.btnUp_Click 移来）：发上传命令后轮询盘点机，直到 5 秒收不到数据或 threadrunflag 被清除；
+        /// USB 上传：发上传命令后轮询盘点机，直到 5 秒收不到数据或 threadrunflag 被清除；
         /// 收到的记录交给 receivedata，整个过程在一个本地库事务中。收到记录时返回 true。
         /// </summary>
         internal static bool UploadData(bool hasConnected, ref bool threadrunflag, ref int savecount, ref int oldsavecount, ref int errorinsertcount, Action<byte[], int> receivedata, Func<string, bool> ShowInfo, Func<string, bool> ShowTestInfo)
