@@ -86,7 +86,7 @@ namespace Boundary.DORREVIK
 		/// <param name="varFileName"></param>
 		/// <param name="objDataConnect"></param>
 		/// <returns></returns>
-		public static bool RunEncriptSqlFile(string varFileName,ClsDataConnect objDataConnect)
+		public static bool RunEncryptSqlFile(string varFileName,ClsDataConnect objDataConnect)
 		{
 			ArrayList aCmd = new ArrayList();
 

@@ -994,7 +994,7 @@ namespace Boundary.DORREVIK
             // The common SQL script runs both before and after the script file, but the second run
             // happens only if the file script succeeds.
             ClsRunScript.RunDiffCommSQL(ClsGlobal.objDataConnect);
-            if (ClsRunScript.RunEncriptSqlFile(sqlfile, ClsGlobal.objDataConnect))
+            if (ClsRunScript.RunEncryptSqlFile(sqlfile, ClsGlobal.objDataConnect))
             {
                 ClsRunScript.RunDiffCommSQL(ClsGlobal.objDataConnect);
                 ShowInfo("设置数据库接口成功");

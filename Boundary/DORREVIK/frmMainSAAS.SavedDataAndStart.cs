@@ -757,7 +757,7 @@ namespace Boundary.DORREVIK
             string dbfname = DBAccess.EAI.ClsGlobal.xmlConfigPath + "\\File\\db.DLF";
             //替换数据脚本文件
             ClsRunScript.RunDiffCommSQL(DBAccess.EAI.ClsGlobal.objDataConnect);
-            if (ClsRunScript.RunEncriptSqlFile(dbfname, DBAccess.EAI.ClsGlobal.objDataConnect))
+            if (ClsRunScript.RunEncryptSqlFile(dbfname, DBAccess.EAI.ClsGlobal.objDataConnect))
             {
                 ClsRunScript.RunDiffCommSQL(DBAccess.EAI.ClsGlobal.objDataConnect);
                 ShowInfo("设置数据库接口成功");

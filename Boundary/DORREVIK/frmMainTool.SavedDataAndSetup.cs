@@ -404,7 +404,7 @@ namespace Boundary.DORREVIK
             }
             ShowInfo("正在设置数据库接口...");
             ClsRunScript.RunDiffCommSQL(ClsGlobal.objDataConnect);
-            if (!ClsRunScript.RunEncriptSqlFile(ClsGlobal.xmlConfigPath + "\\File\\db.DLF", ClsGlobal.objDataConnect))
+            if (!ClsRunScript.RunEncryptSqlFile(ClsGlobal.xmlConfigPath + "\\File\\db.DLF", ClsGlobal.objDataConnect))
             {
                 ShowInfo("设置数据库接口失败");
                 return;
