@@ -195,24 +195,24 @@ namespace Boundary.DORREVIK
 		public static bool RunDiffCommSQL(ClsDataConnect objDataConnect)
 		{
 			string runsql="";
-			string serververion="";
+			string serverversion="";
 			System.Data.DataSet dstmp = null;
 			// serverproperty('productversion') returns text such as "10.50.1600.1"; only the part
 			// before the first dot is kept, giving 10.
 			dstmp = objDataConnect.DataQuery("select serverproperty('productversion')");
 			if(dstmp!=null && dstmp.Tables.Count>0 && dstmp.Tables[0].Rows.Count>0)
-				serververion = dstmp.Tables[0].Rows[0][0].ToString();
+				serverversion = dstmp.Tables[0].Rows[0][0].ToString();
 			else
 				return false;
 
 			//去除后续小数点
-			string[] splitver=serververion.Split('.');
-			serververion = splitver[0];
+			string[] splitver=serverversion.Split('.');
+			serverversion = splitver[0];
 
 			int sversionid=0;
 			try
 			{
-				sversionid=int.Parse(serververion);
+				sversionid=int.Parse(serverversion);
 			}
 			catch
 			{
