@@ -120,8 +120,8 @@ namespace Boundary.DORREVIK
 			// transaction and returns true.
 			if(wholetxt.Length>0)
 			{
-				DBAccess.EAI.ClsEncryptionFile encyptFile = new DBAccess.EAI.ClsEncryptionFile();
-				deWholetxt = encyptFile.Decrypt(wholetxt);
+				DBAccess.EAI.ClsEncryptionFile encryptFile = new DBAccess.EAI.ClsEncryptionFile();
+				deWholetxt = encryptFile.Decrypt(wholetxt);
 			}
 
 			string CmdStr = "";
