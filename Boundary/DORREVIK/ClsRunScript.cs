@@ -160,7 +160,7 @@ namespace Boundary.DORREVIK
 				if(CmdStr.Trim().Length>0)
 					aCmd.Add(CmdStr);
 			}
-			bool flag = false;
+			bool executed = false;
 			objDataConnect.BeginTrans();
 			try
 			{
@@ -168,8 +168,8 @@ namespace Boundary.DORREVIK
 				{
 					// A false result from DataExecute2 rolls back everything run so far and stops
 					// at the first failed batch.
-					flag = objDataConnect.DataExecute2(cmd);
-					if(!flag)
+					executed = objDataConnect.DataExecute2(cmd);
+					if(!executed)
 					{
 						objDataConnect.RollBackTrans();
 						return false;
