@@ -200,7 +200,6 @@ namespace Boundary.DORREVIK
                     if (ClsGlobal.isOutputCursorKey && objScanInfo.UploadType > 0)
                     {
                         string msg = string.Empty;
-                        int linecount = 1;
                         string separate = string.Empty;
                         string betweenseparate = string.Empty;
 

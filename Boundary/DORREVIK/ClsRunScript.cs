@@ -126,7 +126,6 @@ namespace Boundary.DORREVIK
 
 			string CmdStr = "";
 			string szline = "";
-			int i = 0;
 			using (StringReader sre = new StringReader(deWholetxt))
 			{
 				while ((szline = sre.ReadLine()) != null)
