@@ -160,7 +160,7 @@ namespace Boundary.DORREVIK
             this.Name = "FrmDownloadSelect";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "下载设置";
-            this.Load += new System.EventHandler(this.FrmCYDBConnect_Load);
+            this.Load += new System.EventHandler(this.FrmDownloadSelect_Load);
             this.panel1.ResumeLayout(false);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();

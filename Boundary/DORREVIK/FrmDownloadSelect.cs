@@ -55,7 +55,7 @@ namespace Boundary.DORREVIK
             this.Close();
         }
 
-        private void FrmCYDBConnect_Load(object sender, EventArgs e)
+        private void FrmDownloadSelect_Load(object sender, EventArgs e)
         {
             if (pClsFormProcess == null)
                 pClsFormProcess = new EAI.ClsFormProcess2(this, true);
