@@ -21,26 +21,26 @@ namespace Boundary.DORREVIK
         private void button1_Click(object sender, EventArgs e)
         {
             Control.DORREVIK.ClsParameterControl.Freshvalues();
-            string ss = string.Empty;
+            string fileSetting = string.Empty;
 
             // Each box adds one character in a fixed order: goods, bills, vender, user, stock,
             // customer. For example, ticking only goods and stock gives "100010". The load handler
             // reads the same positions, so both orders must change together.
-            ss += ckbGoods.Checked ? "1" : "0";
-            ss += ckbBills.Checked ? "1" : "0";
-            ss += ckbVender.Checked ? "1" : "0";
-            ss += ckbUser.Checked ? "1" : "0";
-            ss += ckbStock.Checked ? "1" : "0";
-            ss += ckbCustomer.Checked ? "1" : "0";
+            fileSetting += ckbGoods.Checked ? "1" : "0";
+            fileSetting += ckbBills.Checked ? "1" : "0";
+            fileSetting += ckbVender.Checked ? "1" : "0";
+            fileSetting += ckbUser.Checked ? "1" : "0";
+            fileSetting += ckbStock.Checked ? "1" : "0";
+            fileSetting += ckbCustomer.Checked ? "1" : "0";
 
             // This is set before saving, so it keeps the new string even if saving fails. The
             // global copy below is only updated after a successful save.
-            Control.DORREVIK.ClsParameterControl.defaultShowFileSetting = ss;
+            Control.DORREVIK.ClsParameterControl.defaultShowFileSetting = fileSetting;
 
             try
             {
                 Control.DORREVIK.ClsParameterControl.Savevalues();
-                DBAccess.EAI.ClsGlobal.defaultShowFileSetting = ss;
+                DBAccess.EAI.ClsGlobal.defaultShowFileSetting = fileSetting;
             }
             catch (Exception ex)
             {
