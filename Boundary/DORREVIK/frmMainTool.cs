@@ -501,7 +501,7 @@ namespace Boundary.DORREVIK
         {
             System.Data.DataTable dtBills = objOPJointControl.getBRTBillNos(13, !ClsGlobal.isInsertDB);
             System.Windows.Forms.ComboBox combo = cmbBillNo;
-            string current = combo.Text.ToString().Trim();
+            string current = combo.Text.Trim();
             combo.Items.Clear();
             // A fixed first entry comes before the bill numbers. An empty previous text maps to
             // it, and any text no longer listed falls back to index 0.
@@ -530,7 +530,7 @@ namespace Boundary.DORREVIK
         {
             System.Data.DataTable dtStock = objOPJointControl.getBRTSTOCK(!ClsGlobal.isInsertDB);
             System.Windows.Forms.ComboBox combo = cmbbranchno;
-            string current = combo.Text.ToString().Trim();
+            string current = combo.Text.Trim();
             combo.Items.Clear();
             if (dtStock != null)
             {
@@ -556,7 +556,7 @@ namespace Boundary.DORREVIK
         /// </summary>
         private void FillComPort()
         {
-            string current = cmbdefaultComPort.Text.ToString().Trim();
+            string current = cmbdefaultComPort.Text.Trim();
             cmbdefaultComPort.Items.Clear();
             string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
             for (int i = 0; i < portNames.Length; i++)
