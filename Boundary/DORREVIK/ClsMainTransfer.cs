@@ -474,14 +474,14 @@ namespace Boundary.DORREVIK
             System.Threading.Thread.Sleep(50);
             form.Cursor = System.Windows.Forms.Cursors.WaitCursor;
             ShowInfo(BRATENO.Properties.Resources.rsDownloadStartItem); 
-            int iTemp = clsDownLoadIntf.DownloadCMD(filename, cmddata);
+            int response = clsDownLoadIntf.DownloadCMD(filename, cmddata);
             // A -2 from the command is reported as no data. The method still goes on to the index
             // and lot steps.
-            if (iTemp == -2)
+            if (response == -2)
             {
                 ShowInfo(BRATENO.Properties.CommResource.rsNoData);
             }
-            else if (iTemp == 0)
+            else if (response == 0)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(500);
@@ -525,12 +525,12 @@ namespace Boundary.DORREVIK
                 // This is a blocking sleep on the UI thread of up to 50 s. DoEvents runs only
                 // once, before the sleep starts.
                 System.Threading.Thread.Sleep(sleeptime);
-                int iTemp2 = clsDownLoadIntf.DownloadCMD(filename2, cmddataindex);
-                if (iTemp2 == -2)
+                int indexResponse = clsDownLoadIntf.DownloadCMD(filename2, cmddataindex);
+                if (indexResponse == -2)
                 {
                     ShowInfo(BRATENO.Properties.CommResource.rsNoData);
                 }
-                else if (iTemp2 == 0)
+                else if (indexResponse == 0)
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(500);
@@ -571,12 +571,12 @@ namespace Boundary.DORREVIK
                 Application.DoEvents();
                 // The lot step waits a fixed 2 s. The sleeptime computed above is not used here.
                 System.Threading.Thread.Sleep(2000);
-                int iTemp2 = clsDownLoadIntf.DownloadCMD(filename3, cmddatalot);
-                if (iTemp2 == -2)
+                int lotResponse = clsDownLoadIntf.DownloadCMD(filename3, cmddatalot);
+                if (lotResponse == -2)
                 {
                     ShowInfo(BRATENO.Properties.CommResource.rsNoData);
                 }
-                else if (iTemp2 == 0)
+                else if (lotResponse == 0)
                 {
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(500);
@@ -609,17 +609,17 @@ namespace Boundary.DORREVIK
             Application.DoEvents();
             System.Threading.Thread.Sleep(3000);
 
-            int iTemp = -1;
+            int response = -1;
             if (type == 0)
             {
-                iTemp = clsDownLoadIntf.FIREDownloadCMD(filename);
+                response = clsDownLoadIntf.FIREDownloadCMD(filename);
             }
             else
             {
-                iTemp = clsDownLoadIntf.DownloadCMD(filename, 146);
+                response = clsDownLoadIntf.DownloadCMD(filename, 146);
             }
 
-            if (iTemp != 0)
+            if (response != 0)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsErrorRespond);
                 return;
@@ -815,19 +815,19 @@ namespace Boundary.DORREVIK
                 Thread.Sleep(500);
             }
 
-            int iTemp = -1;
+            int response = -1;
             // Under "9800" the upload command is byte 147 with 11-byte listener reads. Other
             // systems use ItemUploadCMD with 14-byte reads.
             if (ClsGlobal.defaultSystemNo.Equals("9800"))
             {
-                iTemp = clsDownLoadIntf.UploadCMD(147);
+                response = clsDownLoadIntf.UploadCMD(147);
             }
             else
             {
-                iTemp = clsDownLoadIntf.ItemUploadCMD();
+                response = clsDownLoadIntf.ItemUploadCMD();
             }
 
-            if (iTemp != 0)
+            if (response != 0)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsErrorRespond);
                 return false;
