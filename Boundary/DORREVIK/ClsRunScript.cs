@@ -86,7 +86,7 @@ namespace Boundary.DORREVIK
 		/// <param name="varFileName"></param>
 		/// <param name="objDataConnect"></param>
 		/// <returns></returns>
-		public static bool RunEncriptSqlFile(string varFileName,ClsDataConnect objDataConnect)
+		public static bool RunEncryptSqlFile(string varFileName,ClsDataConnect objDataConnect)
 		{
 			ArrayList aCmd = new ArrayList();
 
@@ -120,13 +120,12 @@ namespace Boundary.DORREVIK
 			// transaction and returns true.
 			if(wholetxt.Length>0)
 			{
-				DBAccess.EAI.ClsEncryptionFile encyptFile = new DBAccess.EAI.ClsEncryptionFile();
-				deWholetxt = encyptFile.Decrypt(wholetxt);
+				DBAccess.EAI.ClsEncryptionFile encryptFile = new DBAccess.EAI.ClsEncryptionFile();
+				deWholetxt = encryptFile.Decrypt(wholetxt);
 			}
 
 			string CmdStr = "";
 			string szline = "";
-			int i = 0;
 			using (StringReader sre = new StringReader(deWholetxt))
 			{
 				while ((szline = sre.ReadLine()) != null)
@@ -160,7 +159,7 @@ namespace Boundary.DORREVIK
 				if(CmdStr.Trim().Length>0)
 					aCmd.Add(CmdStr);
 			}
-			bool flag = false;
+			bool executed = false;
 			objDataConnect.BeginTrans();
 			try
 			{
@@ -168,8 +167,8 @@ namespace Boundary.DORREVIK
 				{
 					// A false result from DataExecute2 rolls back everything run so far and stops
 					// at the first failed batch.
-					flag = objDataConnect.DataExecute2(cmd);
-					if(!flag)
+					executed = objDataConnect.DataExecute2(cmd);
+					if(!executed)
 					{
 						objDataConnect.RollBackTrans();
 						return false;
@@ -195,24 +194,24 @@ namespace Boundary.DORREVIK
 		public static bool RunDiffCommSQL(ClsDataConnect objDataConnect)
 		{
 			string runsql="";
-			string serververion="";
+			string serverversion="";
 			System.Data.DataSet dstmp = null;
 			// serverproperty('productversion') returns text such as "10.50.1600.1"; only the part
 			// before the first dot is kept, giving 10.
 			dstmp = objDataConnect.DataQuery("select serverproperty('productversion')");
 			if(dstmp!=null && dstmp.Tables.Count>0 && dstmp.Tables[0].Rows.Count>0)
-				serververion = dstmp.Tables[0].Rows[0][0].ToString();
+				serverversion = dstmp.Tables[0].Rows[0][0].ToString();
 			else
 				return false;
 
 			//去除后续小数点
-			string[] splitver=serververion.Split('.');
-			serververion = splitver[0];
+			string[] splitver=serverversion.Split('.');
+			serverversion = splitver[0];
 
 			int sversionid=0;
 			try
 			{
-				sversionid=int.Parse(serververion);
+				sversionid=int.Parse(serverversion);
 			}
 			catch
 			{
