@@ -228,7 +228,7 @@ namespace Control.DORREVIK
         /// <summary>
         /// 采集记录统计：ntype小于0时按类型分组（DataType、qty），否则为该类型的记录数与数量合计
         /// </summary>
-        public DataTable getconBarcordCount(int ntype, string barcode, string start, string end, string selfID, string lotNo, bool isLocal)
+        public DataTable getconBarcodeCount(int ntype, string barcode, string start, string end, string selfID, string lotNo, bool isLocal)
         {
             if (ntype < 0)
                 return getTABLE(isLocal, "select DataType,count(*) as qty from " + ClsFileFormatControl.FILESAVEDATA + " group by DataType");

@@ -287,7 +287,7 @@ namespace Control.DORREVIK
         /// <returns>数据包写入后的位置</returns>
         public int getRecordChar(byte[] data, int start, bool isLocal)
         {
-            DataTable dtbl = getconBarcordCount(-1, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, isLocal);
+            DataTable dtbl = getconBarcodeCount(-1, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, isLocal);
             int pos = start;
             int qty;
             DataRow[] rows;
@@ -316,7 +316,7 @@ namespace Control.DORREVIK
         /// <returns>数据包写入后的位置</returns>
         public int getTypeRecordChar(byte[] data, int start, byte ntype, string barcode, string starttime, string endtime, string selfID, string lotNo, bool isLocal)
         {
-            DataTable dtbl = getconBarcordCount(ntype, barcode, starttime, endtime, selfID, lotNo, isLocal);
+            DataTable dtbl = getconBarcodeCount(ntype, barcode, starttime, endtime, selfID, lotNo, isLocal);
             int pos = start;
             double value;
             for (int col = 0; col < 2; col++)

@@ -201,7 +201,7 @@ namespace BRATENO.Tests
             byte[] reply = new byte[20];
             Assert.Equal(20, query.getRecordChar(reply, 0, true));
             Assert.Equal(new byte[] { 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 2 }, reply.Take(12).ToArray());
-            Assert.Equal(2, Convert.ToInt32(query.getconBarcordCount(2, "", "", "", "", "", true).Rows[0][0]));
+            Assert.Equal(2, Convert.ToInt32(query.getconBarcodeCount(2, "", "", "", "", "", true).Rows[0][0]));
         }
 
         [Fact]
