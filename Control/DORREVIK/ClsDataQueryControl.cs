@@ -23,21 +23,21 @@ namespace Control.DORREVIK
         /// 查询商品信息并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3X7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI)
+        public int getconGoodsChar3X7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI)
         {
-            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQery, isWIFI, false);
+            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQuery, isWIFI, false);
         }
 
         /// <summary>
         /// 查询商品信息(含批次数)并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3X7Lot(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI)
+        public int getconGoodsChar3X7Lot(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI)
         {
-            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQery, isWIFI, true);
+            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQuery, isWIFI, true);
         }
 
-        private int getconGoodsCharX7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI, bool withLot)
+        private int getconGoodsCharX7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI, bool withLot)
         {
             int pos = start;
             string itemNo, goodsBarcode, goodsName, spec, unit;
@@ -50,7 +50,7 @@ namespace Control.DORREVIK
             DataTable dtbl = getDBconGoods(barcode, selfID, shopCode, isLocal);
             // Blur or WIFI queries retry with the barcode and self ID swapped when the first
             // lookup finds nothing.
-            if (isBlurQery == 1 || isWIFI)
+            if (isBlurQuery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
                     dtbl = getDBconGoods(selfID, barcode, shopCode, isLocal);
@@ -99,7 +99,7 @@ namespace Control.DORREVIK
 
                     // Rows are counted toward the limit even when nothing is written. This happens
                     // only when it is not a blur query and both keys are empty.
-                    if (isBlurQery == 1 || barcode.Length > 0 || selfID.Length > 0)
+                    if (isBlurQuery == 1 || barcode.Length > 0 || selfID.Length > 0)
                     {
                         if (withLot)
                             pos = ClsRealTimeControl.ReturnGoodsInfo4Lot(data, pos, itemNo, goodsBarcode, goodsName, spec, unit, stockQty, inPrice, outPrice, outPrice2, productDate, remark, lotCount, flag);
@@ -128,7 +128,7 @@ namespace Control.DORREVIK
         /// 按仓库查询商品信息并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3(bool isLocal, byte[] data, int start, string barcode, string selfID, int isBlurQery, string stock, bool isWIFI)
+        public int getconGoodsChar3(bool isLocal, byte[] data, int start, string barcode, string selfID, int isBlurQuery, string stock, bool isWIFI)
         {
             int pos = start;
             string itemNo, goodsBarcode, goodsName, spec, unit;
@@ -138,7 +138,7 @@ namespace Control.DORREVIK
             int flag;
             int count = 0;
             DataTable dtbl = getDBconGoods(barcode, selfID, stock, isLocal);
-            if (isBlurQery == 1 || isWIFI)
+            if (isBlurQuery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
                     dtbl = getDBconGoods(selfID, barcode, stock, isLocal);
@@ -179,7 +179,7 @@ namespace Control.DORREVIK
                     else
                         lotCount = 0;
 
-                    if (isBlurQery == 1 || isWIFI || barcode.Length > 0 || selfID.Length > 0)
+                    if (isBlurQuery == 1 || isWIFI || barcode.Length > 0 || selfID.Length > 0)
                     {
                         pos = ClsRealTimeControl.ReturnGoodsInfo3(data, pos, itemNo, goodsBarcode, goodsName, spec, unit, stockQty, inPrice, outPrice, outPrice2, lotCount, flag);
                     }
