@@ -856,7 +856,7 @@ namespace Control.DORREVIK
             FileStream fs = new FileStream(filePathNameIndex, FileMode.Create, FileAccess.ReadWrite);
             // Sorted by encoded item-number length, then text. Equal item numbers become adjacent
             // and can be merged into one index record.
-            indexList.Sort(0, indexList.Count, new InexComparer());
+            indexList.Sort(0, indexList.Count, new IndexComparer());
             byte[] buffer = new byte[1024];
             byte[] tmp;
             string itemNo = string.Empty;
@@ -1778,7 +1778,7 @@ namespace Control.DORREVIK
             }
         }
 
-        private class InexComparer : IComparer<GoodsIndex>
+        private class IndexComparer : IComparer<GoodsIndex>
         {
             public int Compare(GoodsIndex x, GoodsIndex y)
             {
