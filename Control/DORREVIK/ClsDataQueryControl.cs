@@ -1001,8 +1001,8 @@ namespace Control.DORREVIK
             int k = 0;
             int ntype = 0;
             int nameLenPos = 0, specLenPos = 0;
-            double stockqty = 0, recvqty = 0;
-            string backbm = string.Empty, sup = string.Empty, confirmno = string.Empty, confirmdate = string.Empty, forg = string.Empty, operator1 = string.Empty, date = string.Empty, strComNo = string.Empty;
+            double stockqty = 0, inPrice = 0;
+            string billNo = string.Empty, billType = string.Empty, goodsName = string.Empty, spec = string.Empty, barcode = string.Empty, unit = string.Empty, itemNo = string.Empty, strComNo = string.Empty;
             int dataLen = 36;
             if (DBAccess.EAI.ClsGlobal.defaultGoodsNameLen > 0)
                 dataLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
@@ -1025,22 +1025,22 @@ namespace Control.DORREVIK
                     else
                     {
                         m_Data = dtbl.Rows[i];
-                        backbm = string.Empty;
+                        billNo = string.Empty;
                         if (m_Data["BillNo"] != null)
                         {
-                            backbm = m_Data["BillNo"].ToString();
+                            billNo = m_Data["BillNo"].ToString();
                         }
-                        sup = string.Empty;
+                        billType = string.Empty;
                         if (m_Data["BillType"] != null)
-                            sup = m_Data["BillType"].ToString();
+                            billType = m_Data["BillType"].ToString();
 
                         // Rows must be ordered by bill number. Each change of BillNo starts a new
                         // header and flushes the previous bill's group.
-                        if (!strBackBm.Equals(backbm))
+                        if (!strBackBm.Equals(billNo))
                         {
                             isNewBill = true;
                         }
-                        if (!strBackBm.Equals(backbm) && strBackBm.Length>0)
+                        if (!strBackBm.Equals(billNo) && strBackBm.Length>0)
                         {
                             isBreak = true;
                         }
@@ -1103,10 +1103,10 @@ namespace Control.DORREVIK
                             System.Array.Clear(data, 0, data.Length);
                             System.Array.Clear(bTemp, 0, bTemp.Length);
                             System.Array.Clear(bItem, 0, bItem.Length);
-                            strBackBm = backbm;
+                            strBackBm = billNo;
                             // "1" or the purchase-order type text marks a goods-receipt bill, type
                             // 33. Every other value is written as type 34.
-                            if (sup.Equals("1") || sup.Equals("采购订单"))//1-采购入库单
+                            if (billType.Equals("1") || billType.Equals("采购订单"))//1-采购入库单
                                 ntype = 33;
                             else
                                 ntype = 34;//2-供方退货单
@@ -1168,24 +1168,21 @@ namespace Control.DORREVIK
                     }
 
                     //添加关键字
-                    forg = string.Empty;
-                    date = string.Empty;
+                    barcode = string.Empty;
+                    itemNo = string.Empty;
                     stockqty = 0;
-                    recvqty = 0;
+                    inPrice = 0;
                     strComNo = string.Empty;
-                    confirmno = string.Empty;
-                    confirmdate = string.Empty;
-                    operator1 = string.Empty;
-                    // Columns map onto the variables as follows: barcode to forg, item_no to date,
-                    // goodsname to confirmno, spec to confirmdate, unit to operator1, and inprice
-                    // to recvqty.
+                    goodsName = string.Empty;
+                    spec = string.Empty;
+                    unit = string.Empty;
                     if (m_Data["barcode"] != null)
                     {
-                        forg = m_Data["barcode"].ToString();
+                        barcode = m_Data["barcode"].ToString();
                     }
                     if (m_Data["item_no"] != null)
                     {
-                        date = m_Data["item_no"].ToString();
+                        itemNo = m_Data["item_no"].ToString();
                     }
                     if (m_Data["stock_qty"] != null && m_Data["stock_qty"].ToString().Length>0)
                     {
@@ -1194,20 +1191,20 @@ namespace Control.DORREVIK
                     }
                     if (m_Data["inprice"] != null && m_Data["inprice"].ToString().Length>0)
                     {
-                        recvqty = double.Parse(m_Data["inprice"].ToString());
-                        recvqty *= 100;
+                        inPrice = double.Parse(m_Data["inprice"].ToString());
+                        inPrice *= 100;
                     }
                     if (m_Data["goodsname"] != null)
                     {
-                        confirmno = m_Data["goodsname"].ToString();
+                        goodsName = m_Data["goodsname"].ToString();
                     }
                     if (m_Data["spec"] != null)
                     {
-                        confirmdate = m_Data["spec"].ToString();
+                        spec = m_Data["spec"].ToString();
                     }
                     if (m_Data["unit"] != null)
                     {
-                        operator1 = m_Data["unit"].ToString();
+                        unit = m_Data["unit"].ToString();
                     }
                     // Entry layout (20 bytes): field offset, four 0xFF bytes, barcode,
                     // item-number, name and spec+unit lengths, buying price in hundredths, and
@@ -1230,18 +1227,18 @@ namespace Control.DORREVIK
                     bTemp[k] = 0xff;
                     k++;
                     //关键字
-                    bTemp[k] = (byte)forg.Length;
+                    bTemp[k] = (byte)barcode.Length;
                     k++;
-                    bTemp[k] = (byte)date.Length;
+                    bTemp[k] = (byte)itemNo.Length;
                     k++;
-                    bTemp[k] = (byte)(confirmno.Length);
+                    bTemp[k] = (byte)(goodsName.Length);
                     nameLenPos = k;
                     k++;
-                    bTemp[k] = (byte)(confirmdate.Length + operator1.Length);
+                    bTemp[k] = (byte)(spec.Length + unit.Length);
                     specLenPos = k;
                     k++;
 
-                    ti = Convert.ToInt32(recvqty);
+                    ti = Convert.ToInt32(inPrice);
                     btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1259,9 +1256,9 @@ namespace Control.DORREVIK
                     nItemRecLen += 20;
                     //字段内容
                     k = nItemLen;
-                    if (forg.Length > 0)
+                    if (barcode.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(forg);
+                        tmpbyte1 = fileEncoding.GetBytes(barcode);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1269,9 +1266,9 @@ namespace Control.DORREVIK
                         k += tmpbyte1.Length;
                     }
 
-                    if (date.Length > 0)
+                    if (itemNo.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(date);
+                        tmpbyte1 = fileEncoding.GetBytes(itemNo);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1279,9 +1276,9 @@ namespace Control.DORREVIK
                         k += tmpbyte1.Length;
                     }
 
-                    if (confirmno.Length > 0)
+                    if (goodsName.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(confirmno);
+                        tmpbyte1 = fileEncoding.GetBytes(goodsName);
                         // The name is cut to dataLen encoded bytes, 36 by default. The length byte
                         // is replaced with the byte count actually written.
                         if (tmpbyte1.Length > dataLen)
@@ -1307,10 +1304,10 @@ namespace Control.DORREVIK
 
                     // The spec and unit are joined by a tab. The length byte becomes spec bytes +
                     // 1 + unit bytes, with no terminator added.
-                    if ((confirmdate.Length + operator1.Length) > 0)
+                    if ((spec.Length + unit.Length) > 0)
                     {
 
-                        tmpbyte1 = fileEncoding.GetBytes(confirmdate);
+                        tmpbyte1 = fileEncoding.GetBytes(spec);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1324,7 +1321,7 @@ namespace Control.DORREVIK
                         k++;
                         ijishu++;
 
-                        tmpbyte1 = fileEncoding.GetBytes(operator1);
+                        tmpbyte1 = fileEncoding.GetBytes(unit);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
