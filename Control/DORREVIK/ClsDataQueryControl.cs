@@ -1003,9 +1003,9 @@ namespace Control.DORREVIK
             int nameLenPos = 0, specLenPos = 0;
             double stockqty = 0, inPrice = 0;
             string billNo = string.Empty, billType = string.Empty, goodsName = string.Empty, spec = string.Empty, barcode = string.Empty, unit = string.Empty, itemNo = string.Empty, strComNo = string.Empty;
-            int dataLen = 36;
+            int nameMaxLen = 36;
             if (DBAccess.EAI.ClsGlobal.defaultGoodsNameLen > 0)
-                dataLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
+                nameMaxLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
             int bNexti = 0;
             int nRec = 0;
             string strBackBm = string.Empty;
@@ -1279,16 +1279,16 @@ namespace Control.DORREVIK
                     if (goodsName.Length > 0)
                     {
                         tmpbyte1 = fileEncoding.GetBytes(goodsName);
-                        // The name is cut to dataLen encoded bytes, 36 by default. The length byte
+                        // The name is cut to nameMaxLen encoded bytes, 36 by default. The length byte
                         // is replaced with the byte count actually written.
-                        if (tmpbyte1.Length > dataLen)
+                        if (tmpbyte1.Length > nameMaxLen)
                         {
-                            bTemp[nameLenPos] = (byte)dataLen;
-                            for (int j = 0; j < dataLen; j++)
+                            bTemp[nameLenPos] = (byte)nameMaxLen;
+                            for (int j = 0; j < nameMaxLen; j++)
                             {
                                 bItem[k + j] = tmpbyte1[j];
                             }
-                            k += dataLen;
+                            k += nameMaxLen;
                         }
                         else
                         {
