@@ -1069,7 +1069,7 @@ namespace Control.DORREVIK
                             // field area. Adding the header and entry-table size makes it a
                             // file-relative offset within the group. For example, a header of 28
                             // and 3 entries (60 bytes) turn offset 0 into 88.
-                            int t = System.Convert.ToInt32(nItemRecLen / 20);
+                            int t = nItemRecLen / 20;
                             int t2 = fileCharLen + nItemRecLen;
                             for (int i1 = 0; i1 < t; i1++)
                             {
@@ -1210,7 +1210,7 @@ namespace Control.DORREVIK
                     // item-number, name and spec+unit lengths, buying price in hundredths, and
                     // stock in hundredths.
                     k = nItemRecLen;
-                    int ti = Convert.ToInt32(nItemLen);
+                    int ti = nItemLen;
                     byte[] btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1483,7 +1483,7 @@ namespace Control.DORREVIK
                             data[k + 3] = tmpbyte1[0];
                             k += 4;
                             //修正记录偏移
-                            int t = System.Convert.ToInt32(nItemRecLen / 8);
+                            int t = nItemRecLen / 8;
                             int t2 = fileCharLen + nItemRecLen;
                             for (int i1 = 0; i1 < t; i1++)
                             {
@@ -1514,7 +1514,7 @@ namespace Control.DORREVIK
                             int imz = ioff % 4096;
                             for (int i1 = 0; i1 < 4096 - imz; i1++)
                             {
-                                fs.WriteByte((byte)(0x00));
+                                fs.WriteByte(0);
                             }
                         }
                     }
@@ -1580,7 +1580,7 @@ namespace Control.DORREVIK
                     }
 
                     k = nItemRecLen;
-                    int ti = Convert.ToInt32(nItemLen);
+                    int ti = nItemLen;
                     byte[] btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1727,7 +1727,7 @@ namespace Control.DORREVIK
             {
                 for (int i = 0; i < BLOCKSIZE - blockUsed; i++)
                 {
-                    fs.WriteByte((byte)0);
+                    fs.WriteByte(0);
                 }
                 blockUsed = 0;
                 blockNo++;
