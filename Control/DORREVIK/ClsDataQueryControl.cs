@@ -997,16 +997,14 @@ namespace Control.DORREVIK
             int fileCharLen = 0;
             int nItemRecLen = 0;
             int nItemLen = 0;
-            byte[] bFlag = new byte[6];
             int k = 0;
             int ntype = 0;
             int nameLenPos = 0, specLenPos = 0;
             double stockqty = 0, inPrice = 0;
-            string billNo = string.Empty, billType = string.Empty, goodsName = string.Empty, spec = string.Empty, barcode = string.Empty, unit = string.Empty, itemNo = string.Empty, strComNo = string.Empty;
+            string billNo = string.Empty, billType = string.Empty, goodsName = string.Empty, spec = string.Empty, barcode = string.Empty, unit = string.Empty, itemNo = string.Empty;
             int nameMaxLen = 36;
             if (DBAccess.EAI.ClsGlobal.defaultGoodsNameLen > 0)
                 nameMaxLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
-            int bNexti = 0;
             int nRec = 0;
             string strBackBm = string.Empty;
             DataRow m_Data = null;
@@ -1172,7 +1170,6 @@ namespace Control.DORREVIK
                     itemNo = string.Empty;
                     stockqty = 0;
                     inPrice = 0;
-                    strComNo = string.Empty;
                     goodsName = string.Empty;
                     spec = string.Empty;
                     unit = string.Empty;
@@ -1333,7 +1330,6 @@ namespace Control.DORREVIK
                     }
                     nItemLen = k;
                     nRec++;
-                    bNexti++;
                 }
             }
             catch (System.Exception err)
@@ -1426,7 +1422,6 @@ namespace Control.DORREVIK
             int k = 0;
             string confirmno = string.Empty;
             string code, pwd, zjf;
-            int bNexti = 0;
             int nRec = 0;
             string strBackBm = string.Empty;
             DataRow mDataRow = null;
@@ -1633,7 +1628,6 @@ namespace Control.DORREVIK
                      }
                     nItemLen = k;
                     nRec++;
-                    bNexti++;
                 }
             }
             catch (System.Exception err)
