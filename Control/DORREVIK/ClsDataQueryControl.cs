@@ -1506,8 +1506,8 @@ namespace Control.DORREVIK
                             // Between groups, the file is zero-padded to the next 4096 boundary. A
                             // group ending exactly on a boundary gets a full 4096 zero bytes.
                             int ioff = fileCharLen + nItemRecLen + nItemLen;
-                            int imz = ioff % 4096;
-                            for (int i1 = 0; i1 < 4096 - imz; i1++)
+                            int imz = ioff % BLOCKSIZE;
+                            for (int i1 = 0; i1 < BLOCKSIZE - imz; i1++)
                             {
                                 fs.WriteByte(0);
                             }
