@@ -1750,7 +1750,7 @@ namespace Control.DORREVIK
 
         private static void logWriteError(Exception err)
         {
-            DBAccess.EAI.ClsGlobal.objErrorControl.WriteErrorLog("EU0001071", "Ð´ÎÄ¼þ³ö´í£¡", err.Message, DBAccess.EAI.ClsGlobal.ConfigTypeName);
+            DBAccess.EAI.ClsGlobal.objErrorControl.WriteErrorLog("EU0001071", "写文件出错！", err.Message, DBAccess.EAI.ClsGlobal.ConfigTypeName);
         }
         #endregion
 
