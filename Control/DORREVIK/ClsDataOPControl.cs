@@ -277,21 +277,21 @@ namespace Control.DORREVIK
 
 
                 string[] arr = arrstr.Split(',');
-                string strgoodsname = string.Empty;
+                string value = string.Empty;
                 foreach (DataRow dw in dtData.Rows)
                 {
                     sqlvalue = "";
                     for (int j = 0; j < arr.Length; j++)
                     {
-                        strgoodsname = dw[arr[j]].ToString();
+                        value = dw[arr[j]].ToString();
                         // Double quotes are removed and the value is trimmed before GetSqlString
                         // quotes it for the statement.
-                        strgoodsname = strgoodsname.Replace("\"", "");
-                        strgoodsname = strgoodsname.Trim();
-                        strgoodsname = ClsCommon.GetSqlString(strgoodsname);
+                        value = value.Replace("\"", "");
+                        value = value.Trim();
+                        value = ClsCommon.GetSqlString(value);
                         if (sqlvalue.Length > 0)
-                            sqlvalue = sqlvalue + "," + strgoodsname;
-                        else sqlvalue += strgoodsname;
+                            sqlvalue = sqlvalue + "," + value;
+                        else sqlvalue += value;
 
                     }
 
