@@ -243,15 +243,10 @@ namespace Control.DORREVIK
             string strSQL = string.Empty;
             string arrstr = string.Empty;
             string sqlvalue = string.Empty;
-            int colcount = 0;
-            int rowcount = 0;//初始数据量
 
          
 
 
-            colcount = 0;
-            rowcount = 0;
-            int uploadnum = 0;//已经上传的笔数
             // The column list must match both the target table and the downloaded DataTable. Any
             // type other than goods, bills or users falls back to code, cname, zjf.
             if (filetype.Equals(ClsFileFormatControl.FILEGOODS))
