@@ -158,20 +158,16 @@ namespace Control.DORREVIK
                 return null;
             try
             {
-                DataTable dt;
                 if (isLocal)
                 {
-                    dt = ClsGlobal.objTempDataConnect.DataQuery(strSQL, values);
-                    return dt;
+                    return ClsGlobal.objTempDataConnect.DataQuery(strSQL, values);
                 }
                 // The local cache is used first. Only the central path needs an open connection
                 // object.
                 if (ClsGlobal.objDataConnect == null)
                     return null;
 
-                DataSet dts = null;
-
-                dts = ClsGlobal.objDataConnect.DataQuery(strSQL, values);
+                DataSet dts = ClsGlobal.objDataConnect.DataQuery(strSQL, values);
                 if (dts == null || dts.Tables.Count == 0)
                     return null;
                 return dts.Tables[0];
@@ -181,10 +177,6 @@ namespace Control.DORREVIK
             {
                 ClsFormInfo.LogError(ex);
                 ClsFormInfo.LogInfo(strSQL);
-            }
-            finally
-            {
-
             }
             return null;
         }
@@ -316,13 +308,9 @@ namespace Control.DORREVIK
         /// </summary>
         public DataTable getSaveData(string filetype, string stock, bool isLocal, ClsSQLiteDataHelper objTempDataConnectpos)
         {
-            string strSQL = string.Empty;
+            string strSQL = "select * from " + filetype + " where 1=1 ";
 
-            strSQL = "select * from " + filetype + " where 1=1 ";
-
-            DataTable dt = objTempDataConnectpos.DataQuery(strSQL);
-
-            return dt;
+            return objTempDataConnectpos.DataQuery(strSQL);
 
         }
     }
