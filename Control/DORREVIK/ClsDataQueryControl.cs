@@ -958,8 +958,7 @@ namespace Control.DORREVIK
         /// <returns>记录数：返回大于等于0表示成功，否则失败。</returns>
         public int get_BillFile(byte ctype, string filetype, string select_branch_no, bool isLocal, string path, string filepathname)
         {
-            DataTable dtbl = null;
-            dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
+            DataTable dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
             if (dtbl == null)
                 return -1;
             try
@@ -1376,8 +1375,7 @@ namespace Control.DORREVIK
         public int get_BaseFile(byte ctype, string filetype, string select_branch_no, bool isLocal, string path, string filepathname, bool isUSBDownload)
         {
 
-            DataTable dtbl = null;
-            dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
+            DataTable dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
             if (dtbl == null)
                 return -1;
 
