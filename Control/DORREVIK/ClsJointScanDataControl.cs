@@ -47,14 +47,14 @@ namespace Control.DORREVIK
             }
             return sVal;
         }
-        public static void update(Entity.STK.ClsScanInfo Aobj)
+        public static void update(Entity.STK.ClsScanInfo objScanInfo)
         {
-            Aobj.nType = getTypeName(Aobj.nOrginType);
-            Aobj.nSubType = getBillName(Aobj.nOrginType);
-            if (Aobj.cBarcode.Length > 100)
+            objScanInfo.nType = getTypeName(objScanInfo.nOrginType);
+            objScanInfo.nSubType = getBillName(objScanInfo.nOrginType);
+            if (objScanInfo.cBarcode.Length > 100)
             {
-                Aobj.cRemark3 = Aobj.cBarcode;
-                Aobj.cBarcode = Aobj.cBarcode.Substring(0, 100);
+                objScanInfo.cRemark3 = objScanInfo.cBarcode;
+                objScanInfo.cBarcode = objScanInfo.cBarcode.Substring(0, 100);
             }
         }
     }
