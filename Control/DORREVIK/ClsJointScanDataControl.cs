@@ -5,10 +5,10 @@ namespace Control.DORREVIK
     public class ClsJointScanDataControl 
     {
 
-        public static  string getTypeName(int nOrginType)
+        public static  string getTypeName(int nOriginType)
         {
             String sVal = string.Empty;
-            switch (nOrginType)
+            switch (nOriginType)
             {
                 case 0:
                     sVal = BRATENO.Properties.CommResource.rsInputName;
@@ -26,10 +26,10 @@ namespace Control.DORREVIK
             }
             return sVal;
         }
-        public static string getBillName(int nOrginType)
+        public static string getBillName(int nOriginType)
         {
             String sVal = string.Empty;
-            switch (nOrginType)
+            switch (nOriginType)
             {
                 case 3:
                     sVal = "SCAN";
