@@ -1584,12 +1584,12 @@ namespace Control.DORREVIK
                     bTemp[k] = ctype;
                     k++;
                     bTemp[k] = (byte)zjf.Length;
-                    int x = k;
+                    int zjfLenPos = k;
                     k++;
                     bTemp[k] = (byte)code.Length;
                     k++;
                     bTemp[k] = (byte)pwd.Length;
-                    int x1 = k;
+                    int pwdLenPos = k;
                     k++;
                     nItemRecLen += 8;
                     //字段内容
@@ -1602,7 +1602,7 @@ namespace Control.DORREVIK
                             bItem[k + j] = zjfbyte[j];
                         }
                         k += zjfbyte.Length;
-                        bTemp[x] = (byte)(zjfbyte.Length);
+                        bTemp[zjfLenPos] = (byte)(zjfbyte.Length);
                     }
                     
                      if (code.Length > 0)
@@ -1622,7 +1622,7 @@ namespace Control.DORREVIK
                              bItem[k + j] = pwdbyte[j];
                          }
                          k += pwdbyte.Length;
-                         bTemp[x1] = (byte)(pwdbyte.Length);
+                         bTemp[pwdLenPos] = (byte)(pwdbyte.Length);
                      }
                     nItemLen = k;
                     nRec++;
