@@ -158,20 +158,16 @@ namespace Control.DORREVIK
                 return null;
             try
             {
-                DataTable dt;
                 if (isLocal)
                 {
-                    dt = ClsGlobal.objTempDataConnect.DataQuery(strSQL, values);
-                    return dt;
+                    return ClsGlobal.objTempDataConnect.DataQuery(strSQL, values);
                 }
                 // The local cache is used first. Only the central path needs an open connection
                 // object.
                 if (ClsGlobal.objDataConnect == null)
                     return null;
 
-                DataSet dts = null;
-
-                dts = ClsGlobal.objDataConnect.DataQuery(strSQL, values);
+                DataSet dts = ClsGlobal.objDataConnect.DataQuery(strSQL, values);
                 if (dts == null || dts.Tables.Count == 0)
                     return null;
                 return dts.Tables[0];
@@ -181,10 +177,6 @@ namespace Control.DORREVIK
             {
                 ClsFormInfo.LogError(ex);
                 ClsFormInfo.LogInfo(strSQL);
-            }
-            finally
-            {
-
             }
             return null;
         }
@@ -243,15 +235,10 @@ namespace Control.DORREVIK
             string strSQL = string.Empty;
             string arrstr = string.Empty;
             string sqlvalue = string.Empty;
-            int colcount = 0;
-            int rowcount = 0;//初始数据量
 
          
 
 
-            colcount = 0;
-            rowcount = 0;
-            int uploadnum = 0;//已经上传的笔数
             // The column list must match both the target table and the downloaded DataTable. Any
             // type other than goods, bills or users falls back to code, cname, zjf.
             if (filetype.Equals(ClsFileFormatControl.FILEGOODS))
@@ -277,21 +264,21 @@ namespace Control.DORREVIK
 
 
                 string[] arr = arrstr.Split(',');
-                string strgoodsname = string.Empty;
+                string value = string.Empty;
                 foreach (DataRow dw in dtData.Rows)
                 {
                     sqlvalue = "";
                     for (int j = 0; j < arr.Length; j++)
                     {
-                        strgoodsname = dw[arr[j]].ToString();
+                        value = dw[arr[j]].ToString();
                         // Double quotes are removed and the value is trimmed before GetSqlString
                         // quotes it for the statement.
-                        strgoodsname = strgoodsname.Replace("\"", "");
-                        strgoodsname = strgoodsname.Trim();
-                        strgoodsname = ClsCommon.GetSqlString(strgoodsname);
+                        value = value.Replace("\"", "");
+                        value = value.Trim();
+                        value = ClsCommon.GetSqlString(value);
                         if (sqlvalue.Length > 0)
-                            sqlvalue = sqlvalue + "," + strgoodsname;
-                        else sqlvalue += strgoodsname;
+                            sqlvalue = sqlvalue + "," + value;
+                        else sqlvalue += value;
 
                     }
 
@@ -321,13 +308,9 @@ namespace Control.DORREVIK
         /// </summary>
         public DataTable getSaveData(string filetype, string stock, bool isLocal, ClsSQLiteDataHelper objTempDataConnectpos)
         {
-            string strSQL = string.Empty;
+            string strSQL = "select * from " + filetype + " where 1=1 ";
 
-            strSQL = "select * from " + filetype + " where 1=1 ";
-
-            DataTable dt = objTempDataConnectpos.DataQuery(strSQL);
-
-            return dt;
+            return objTempDataConnectpos.DataQuery(strSQL);
 
         }
     }

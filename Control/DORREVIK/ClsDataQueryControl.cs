@@ -23,21 +23,21 @@ namespace Control.DORREVIK
         /// 查询商品信息并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3X7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI)
+        public int getconGoodsChar3X7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI)
         {
-            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQery, isWIFI, false);
+            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQuery, isWIFI, false);
         }
 
         /// <summary>
         /// 查询商品信息(含批次数)并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3X7Lot(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI)
+        public int getconGoodsChar3X7Lot(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI)
         {
-            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQery, isWIFI, true);
+            return getconGoodsCharX7(isLocal, data, start, barcode, selfID, shopCode, isBlurQuery, isWIFI, true);
         }
 
-        private int getconGoodsCharX7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQery, bool isWIFI, bool withLot)
+        private int getconGoodsCharX7(bool isLocal, byte[] data, int start, string barcode, string selfID, string shopCode, int isBlurQuery, bool isWIFI, bool withLot)
         {
             int pos = start;
             string itemNo, goodsBarcode, goodsName, spec, unit;
@@ -50,7 +50,7 @@ namespace Control.DORREVIK
             DataTable dtbl = getDBconGoods(barcode, selfID, shopCode, isLocal);
             // Blur or WIFI queries retry with the barcode and self ID swapped when the first
             // lookup finds nothing.
-            if (isBlurQery == 1 || isWIFI)
+            if (isBlurQuery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
                     dtbl = getDBconGoods(selfID, barcode, shopCode, isLocal);
@@ -99,7 +99,7 @@ namespace Control.DORREVIK
 
                     // Rows are counted toward the limit even when nothing is written. This happens
                     // only when it is not a blur query and both keys are empty.
-                    if (isBlurQery == 1 || barcode.Length > 0 || selfID.Length > 0)
+                    if (isBlurQuery == 1 || barcode.Length > 0 || selfID.Length > 0)
                     {
                         if (withLot)
                             pos = ClsRealTimeControl.ReturnGoodsInfo4Lot(data, pos, itemNo, goodsBarcode, goodsName, spec, unit, stockQty, inPrice, outPrice, outPrice2, productDate, remark, lotCount, flag);
@@ -128,7 +128,7 @@ namespace Control.DORREVIK
         /// 按仓库查询商品信息并写入返回数据包
         /// </summary>
         /// <returns>数据包写入后的位置</returns>
-        public int getconGoodsChar3(bool isLocal, byte[] data, int start, string barcode, string selfID, int isBlurQery, string stock, bool isWIFI)
+        public int getconGoodsChar3(bool isLocal, byte[] data, int start, string barcode, string selfID, int isBlurQuery, string stock, bool isWIFI)
         {
             int pos = start;
             string itemNo, goodsBarcode, goodsName, spec, unit;
@@ -138,7 +138,7 @@ namespace Control.DORREVIK
             int flag;
             int count = 0;
             DataTable dtbl = getDBconGoods(barcode, selfID, stock, isLocal);
-            if (isBlurQery == 1 || isWIFI)
+            if (isBlurQuery == 1 || isWIFI)
             {
                 if (dtbl == null || dtbl.Rows.Count == 0)
                     dtbl = getDBconGoods(selfID, barcode, stock, isLocal);
@@ -179,7 +179,7 @@ namespace Control.DORREVIK
                     else
                         lotCount = 0;
 
-                    if (isBlurQery == 1 || isWIFI || barcode.Length > 0 || selfID.Length > 0)
+                    if (isBlurQuery == 1 || isWIFI || barcode.Length > 0 || selfID.Length > 0)
                     {
                         pos = ClsRealTimeControl.ReturnGoodsInfo3(data, pos, itemNo, goodsBarcode, goodsName, spec, unit, stockQty, inPrice, outPrice, outPrice2, lotCount, flag);
                     }
@@ -287,7 +287,7 @@ namespace Control.DORREVIK
         /// <returns>数据包写入后的位置</returns>
         public int getRecordChar(byte[] data, int start, bool isLocal)
         {
-            DataTable dtbl = getconBarcordCount(-1, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, isLocal);
+            DataTable dtbl = getconBarcodeCount(-1, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, isLocal);
             int pos = start;
             int qty;
             DataRow[] rows;
@@ -316,7 +316,7 @@ namespace Control.DORREVIK
         /// <returns>数据包写入后的位置</returns>
         public int getTypeRecordChar(byte[] data, int start, byte ntype, string barcode, string starttime, string endtime, string selfID, string lotNo, bool isLocal)
         {
-            DataTable dtbl = getconBarcordCount(ntype, barcode, starttime, endtime, selfID, lotNo, isLocal);
+            DataTable dtbl = getconBarcodeCount(ntype, barcode, starttime, endtime, selfID, lotNo, isLocal);
             int pos = start;
             double value;
             for (int col = 0; col < 2; col++)
@@ -856,7 +856,7 @@ namespace Control.DORREVIK
             FileStream fs = new FileStream(filePathNameIndex, FileMode.Create, FileAccess.ReadWrite);
             // Sorted by encoded item-number length, then text. Equal item numbers become adjacent
             // and can be merged into one index record.
-            indexList.Sort(0, indexList.Count, new InexComparer());
+            indexList.Sort(0, indexList.Count, new IndexComparer());
             byte[] buffer = new byte[1024];
             byte[] tmp;
             string itemNo = string.Empty;
@@ -958,8 +958,7 @@ namespace Control.DORREVIK
         /// <returns>记录数：返回大于等于0表示成功，否则失败。</returns>
         public int get_BillFile(byte ctype, string filetype, string select_branch_no, bool isLocal, string path, string filepathname)
         {
-            DataTable dtbl = null;
-            dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
+            DataTable dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
             if (dtbl == null)
                 return -1;
             try
@@ -997,16 +996,14 @@ namespace Control.DORREVIK
             int fileCharLen = 0;
             int nItemRecLen = 0;
             int nItemLen = 0;
-            byte[] bFlag = new byte[6];
             int k = 0;
             int ntype = 0;
             int nameLenPos = 0, specLenPos = 0;
-            double stockqty = 0, recvqty = 0;
-            string backbm = string.Empty, sup = string.Empty, confirmno = string.Empty, confirmdate = string.Empty, forg = string.Empty, operator1 = string.Empty, date = string.Empty, strComNo = string.Empty;
-            int dataLen = 36;
+            double stockqty = 0, inPrice = 0;
+            string billNo = string.Empty, billType = string.Empty, goodsName = string.Empty, spec = string.Empty, barcode = string.Empty, unit = string.Empty, itemNo = string.Empty;
+            int nameMaxLen = 36;
             if (DBAccess.EAI.ClsGlobal.defaultGoodsNameLen > 0)
-                dataLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
-            int bNexti = 0;
+                nameMaxLen = DBAccess.EAI.ClsGlobal.defaultGoodsNameLen;
             int nRec = 0;
             string strBackBm = string.Empty;
             DataRow m_Data = null;
@@ -1025,22 +1022,22 @@ namespace Control.DORREVIK
                     else
                     {
                         m_Data = dtbl.Rows[i];
-                        backbm = string.Empty;
+                        billNo = string.Empty;
                         if (m_Data["BillNo"] != null)
                         {
-                            backbm = m_Data["BillNo"].ToString();
+                            billNo = m_Data["BillNo"].ToString();
                         }
-                        sup = string.Empty;
+                        billType = string.Empty;
                         if (m_Data["BillType"] != null)
-                            sup = m_Data["BillType"].ToString();
+                            billType = m_Data["BillType"].ToString();
 
                         // Rows must be ordered by bill number. Each change of BillNo starts a new
                         // header and flushes the previous bill's group.
-                        if (!strBackBm.Equals(backbm))
+                        if (!strBackBm.Equals(billNo))
                         {
                             isNewBill = true;
                         }
-                        if (!strBackBm.Equals(backbm) && strBackBm.Length>0)
+                        if (!strBackBm.Equals(billNo) && strBackBm.Length>0)
                         {
                             isBreak = true;
                         }
@@ -1069,7 +1066,7 @@ namespace Control.DORREVIK
                             // field area. Adding the header and entry-table size makes it a
                             // file-relative offset within the group. For example, a header of 28
                             // and 3 entries (60 bytes) turn offset 0 into 88.
-                            int t = System.Convert.ToInt32(nItemRecLen / 20);
+                            int t = nItemRecLen / 20;
                             int t2 = fileCharLen + nItemRecLen;
                             for (int i1 = 0; i1 < t; i1++)
                             {
@@ -1103,10 +1100,10 @@ namespace Control.DORREVIK
                             System.Array.Clear(data, 0, data.Length);
                             System.Array.Clear(bTemp, 0, bTemp.Length);
                             System.Array.Clear(bItem, 0, bItem.Length);
-                            strBackBm = backbm;
+                            strBackBm = billNo;
                             // "1" or the purchase-order type text marks a goods-receipt bill, type
                             // 33. Every other value is written as type 34.
-                            if (sup.Equals("1") || sup.Equals("采购订单"))//1-采购入库单
+                            if (billType.Equals("1") || billType.Equals("采购订单"))//1-采购入库单
                                 ntype = 33;
                             else
                                 ntype = 34;//2-供方退货单
@@ -1168,24 +1165,20 @@ namespace Control.DORREVIK
                     }
 
                     //添加关键字
-                    forg = string.Empty;
-                    date = string.Empty;
+                    barcode = string.Empty;
+                    itemNo = string.Empty;
                     stockqty = 0;
-                    recvqty = 0;
-                    strComNo = string.Empty;
-                    confirmno = string.Empty;
-                    confirmdate = string.Empty;
-                    operator1 = string.Empty;
-                    // Columns map onto the variables as follows: barcode to forg, item_no to date,
-                    // goodsname to confirmno, spec to confirmdate, unit to operator1, and inprice
-                    // to recvqty.
+                    inPrice = 0;
+                    goodsName = string.Empty;
+                    spec = string.Empty;
+                    unit = string.Empty;
                     if (m_Data["barcode"] != null)
                     {
-                        forg = m_Data["barcode"].ToString();
+                        barcode = m_Data["barcode"].ToString();
                     }
                     if (m_Data["item_no"] != null)
                     {
-                        date = m_Data["item_no"].ToString();
+                        itemNo = m_Data["item_no"].ToString();
                     }
                     if (m_Data["stock_qty"] != null && m_Data["stock_qty"].ToString().Length>0)
                     {
@@ -1194,26 +1187,26 @@ namespace Control.DORREVIK
                     }
                     if (m_Data["inprice"] != null && m_Data["inprice"].ToString().Length>0)
                     {
-                        recvqty = double.Parse(m_Data["inprice"].ToString());
-                        recvqty *= 100;
+                        inPrice = double.Parse(m_Data["inprice"].ToString());
+                        inPrice *= 100;
                     }
                     if (m_Data["goodsname"] != null)
                     {
-                        confirmno = m_Data["goodsname"].ToString();
+                        goodsName = m_Data["goodsname"].ToString();
                     }
                     if (m_Data["spec"] != null)
                     {
-                        confirmdate = m_Data["spec"].ToString();
+                        spec = m_Data["spec"].ToString();
                     }
                     if (m_Data["unit"] != null)
                     {
-                        operator1 = m_Data["unit"].ToString();
+                        unit = m_Data["unit"].ToString();
                     }
                     // Entry layout (20 bytes): field offset, four 0xFF bytes, barcode,
                     // item-number, name and spec+unit lengths, buying price in hundredths, and
                     // stock in hundredths.
                     k = nItemRecLen;
-                    int ti = Convert.ToInt32(nItemLen);
+                    int ti = nItemLen;
                     byte[] btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1230,18 +1223,18 @@ namespace Control.DORREVIK
                     bTemp[k] = 0xff;
                     k++;
                     //关键字
-                    bTemp[k] = (byte)forg.Length;
+                    bTemp[k] = (byte)barcode.Length;
                     k++;
-                    bTemp[k] = (byte)date.Length;
+                    bTemp[k] = (byte)itemNo.Length;
                     k++;
-                    bTemp[k] = (byte)(confirmno.Length);
+                    bTemp[k] = (byte)(goodsName.Length);
                     nameLenPos = k;
                     k++;
-                    bTemp[k] = (byte)(confirmdate.Length + operator1.Length);
+                    bTemp[k] = (byte)(spec.Length + unit.Length);
                     specLenPos = k;
                     k++;
 
-                    ti = Convert.ToInt32(recvqty);
+                    ti = Convert.ToInt32(inPrice);
                     btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1259,9 +1252,9 @@ namespace Control.DORREVIK
                     nItemRecLen += 20;
                     //字段内容
                     k = nItemLen;
-                    if (forg.Length > 0)
+                    if (barcode.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(forg);
+                        tmpbyte1 = fileEncoding.GetBytes(barcode);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1269,9 +1262,9 @@ namespace Control.DORREVIK
                         k += tmpbyte1.Length;
                     }
 
-                    if (date.Length > 0)
+                    if (itemNo.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(date);
+                        tmpbyte1 = fileEncoding.GetBytes(itemNo);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1279,19 +1272,19 @@ namespace Control.DORREVIK
                         k += tmpbyte1.Length;
                     }
 
-                    if (confirmno.Length > 0)
+                    if (goodsName.Length > 0)
                     {
-                        tmpbyte1 = fileEncoding.GetBytes(confirmno);
-                        // The name is cut to dataLen encoded bytes, 36 by default. The length byte
+                        tmpbyte1 = fileEncoding.GetBytes(goodsName);
+                        // The name is cut to nameMaxLen encoded bytes, 36 by default. The length byte
                         // is replaced with the byte count actually written.
-                        if (tmpbyte1.Length > dataLen)
+                        if (tmpbyte1.Length > nameMaxLen)
                         {
-                            bTemp[nameLenPos] = (byte)dataLen;
-                            for (int j = 0; j < dataLen; j++)
+                            bTemp[nameLenPos] = (byte)nameMaxLen;
+                            for (int j = 0; j < nameMaxLen; j++)
                             {
                                 bItem[k + j] = tmpbyte1[j];
                             }
-                            k += dataLen;
+                            k += nameMaxLen;
                         }
                         else
                         {
@@ -1307,10 +1300,10 @@ namespace Control.DORREVIK
 
                     // The spec and unit are joined by a tab. The length byte becomes spec bytes +
                     // 1 + unit bytes, with no terminator added.
-                    if ((confirmdate.Length + operator1.Length) > 0)
+                    if ((spec.Length + unit.Length) > 0)
                     {
 
-                        tmpbyte1 = fileEncoding.GetBytes(confirmdate);
+                        tmpbyte1 = fileEncoding.GetBytes(spec);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1324,7 +1317,7 @@ namespace Control.DORREVIK
                         k++;
                         ijishu++;
 
-                        tmpbyte1 = fileEncoding.GetBytes(operator1);
+                        tmpbyte1 = fileEncoding.GetBytes(unit);
                         for (int j = 0; j < tmpbyte1.Length; j++)
                         {
                             bItem[k + j] = tmpbyte1[j];
@@ -1336,7 +1329,6 @@ namespace Control.DORREVIK
                     }
                     nItemLen = k;
                     nRec++;
-                    bNexti++;
                 }
             }
             catch (System.Exception err)
@@ -1383,8 +1375,7 @@ namespace Control.DORREVIK
         public int get_BaseFile(byte ctype, string filetype, string select_branch_no, bool isLocal, string path, string filepathname, bool isUSBDownload)
         {
 
-            DataTable dtbl = null;
-            dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
+            DataTable dtbl = get_BaseDatas(filetype, select_branch_no, isLocal);
             if (dtbl == null)
                 return -1;
 
@@ -1429,7 +1420,6 @@ namespace Control.DORREVIK
             int k = 0;
             string confirmno = string.Empty;
             string code, pwd, zjf;
-            int bNexti = 0;
             int nRec = 0;
             string strBackBm = string.Empty;
             DataRow mDataRow = null;
@@ -1486,7 +1476,7 @@ namespace Control.DORREVIK
                             data[k + 3] = tmpbyte1[0];
                             k += 4;
                             //修正记录偏移
-                            int t = System.Convert.ToInt32(nItemRecLen / 8);
+                            int t = nItemRecLen / 8;
                             int t2 = fileCharLen + nItemRecLen;
                             for (int i1 = 0; i1 < t; i1++)
                             {
@@ -1514,10 +1504,10 @@ namespace Control.DORREVIK
                             // Between groups, the file is zero-padded to the next 4096 boundary. A
                             // group ending exactly on a boundary gets a full 4096 zero bytes.
                             int ioff = fileCharLen + nItemRecLen + nItemLen;
-                            int imz = ioff % 4096;
-                            for (int i1 = 0; i1 < 4096 - imz; i1++)
+                            int imz = ioff % BLOCKSIZE;
+                            for (int i1 = 0; i1 < BLOCKSIZE - imz; i1++)
                             {
-                                fs.WriteByte((byte)(0x00));
+                                fs.WriteByte(0);
                             }
                         }
                     }
@@ -1583,7 +1573,7 @@ namespace Control.DORREVIK
                     }
 
                     k = nItemRecLen;
-                    int ti = Convert.ToInt32(nItemLen);
+                    int ti = nItemLen;
                     byte[] btmp = BitConverter.GetBytes(ti);
                     bTemp[k] = btmp[3];
                     bTemp[k + 1] = btmp[2];
@@ -1594,12 +1584,12 @@ namespace Control.DORREVIK
                     bTemp[k] = ctype;
                     k++;
                     bTemp[k] = (byte)zjf.Length;
-                    int x = k;
+                    int zjfLenPos = k;
                     k++;
                     bTemp[k] = (byte)code.Length;
                     k++;
                     bTemp[k] = (byte)pwd.Length;
-                    int x1 = k;
+                    int pwdLenPos = k;
                     k++;
                     nItemRecLen += 8;
                     //字段内容
@@ -1612,7 +1602,7 @@ namespace Control.DORREVIK
                             bItem[k + j] = zjfbyte[j];
                         }
                         k += zjfbyte.Length;
-                        bTemp[x] = (byte)(zjfbyte.Length);
+                        bTemp[zjfLenPos] = (byte)(zjfbyte.Length);
                     }
                     
                      if (code.Length > 0)
@@ -1632,11 +1622,10 @@ namespace Control.DORREVIK
                              bItem[k + j] = pwdbyte[j];
                          }
                          k += pwdbyte.Length;
-                         bTemp[x1] = (byte)(pwdbyte.Length);
+                         bTemp[pwdLenPos] = (byte)(pwdbyte.Length);
                      }
                     nItemLen = k;
                     nRec++;
-                    bNexti++;
                 }
             }
             catch (System.Exception err)
@@ -1730,7 +1719,7 @@ namespace Control.DORREVIK
             {
                 for (int i = 0; i < BLOCKSIZE - blockUsed; i++)
                 {
-                    fs.WriteByte((byte)0);
+                    fs.WriteByte(0);
                 }
                 blockUsed = 0;
                 blockNo++;
@@ -1759,7 +1748,7 @@ namespace Control.DORREVIK
 
         private static void logWriteError(Exception err)
         {
-            DBAccess.EAI.ClsGlobal.objErrorControl.WriteErrorLog("EU0001071", "Ð´ÎÄ¼þ³ö´í£¡", err.Message, DBAccess.EAI.ClsGlobal.ConfigTypeName);
+            DBAccess.EAI.ClsGlobal.objErrorControl.WriteErrorLog("EU0001071", "写文件出错！", err.Message, DBAccess.EAI.ClsGlobal.ConfigTypeName);
         }
         #endregion
 
@@ -1778,7 +1767,7 @@ namespace Control.DORREVIK
             }
         }
 
-        private class InexComparer : IComparer<GoodsIndex>
+        private class IndexComparer : IComparer<GoodsIndex>
         {
             public int Compare(GoodsIndex x, GoodsIndex y)
             {

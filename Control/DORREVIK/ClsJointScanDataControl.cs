@@ -5,10 +5,10 @@ namespace Control.DORREVIK
     public class ClsJointScanDataControl 
     {
 
-        public static  string getTypeName(int nOrginType)
+        public static  string getTypeName(int nOriginType)
         {
             String sVal = string.Empty;
-            switch (nOrginType)
+            switch (nOriginType)
             {
                 case 0:
                     sVal = BRATENO.Properties.CommResource.rsInputName;
@@ -26,10 +26,10 @@ namespace Control.DORREVIK
             }
             return sVal;
         }
-        public static string getBillName(int nOrginType)
+        public static string getBillName(int nOriginType)
         {
             String sVal = string.Empty;
-            switch (nOrginType)
+            switch (nOriginType)
             {
                 case 3:
                     sVal = "SCAN";
@@ -47,14 +47,14 @@ namespace Control.DORREVIK
             }
             return sVal;
         }
-        public static void update(Entity.STK.ClsScanInfo Aobj)
+        public static void update(Entity.STK.ClsScanInfo objScanInfo)
         {
-            Aobj.nType = getTypeName(Aobj.nOriginType);
-            Aobj.nSubType = getBillName(Aobj.nOriginType);
-            if (Aobj.cBarcode.Length > 100)
+            objScanInfo.nType = getTypeName(objScanInfo.nOriginType);
+            objScanInfo.nSubType = getBillName(objScanInfo.nOriginType);
+            if (objScanInfo.cBarcode.Length > 100)
             {
-                Aobj.cRemark3 = Aobj.cBarcode;
-                Aobj.cBarcode = Aobj.cBarcode.Substring(0, 100);
+                objScanInfo.cRemark3 = objScanInfo.cBarcode;
+                objScanInfo.cBarcode = objScanInfo.cBarcode.Substring(0, 100);
             }
         }
     }
