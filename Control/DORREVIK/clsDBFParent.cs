@@ -100,7 +100,7 @@ namespace Control.DORREVIK
 			opendbf(path);
 			try
 			{
-				objDBParser.read_fileds(recno);
+				objDBParser.read_fields(recno);
 				dbf = objDBParser.dbf;
 			}
 			finally

@@ -70,7 +70,7 @@ namespace Control.DORREVIK
 			
 			tt = (int)temp[2]+((int)temp[3])*256;//LRD
 			dbstr.lrd = (Int16)tt;
-			// The record buffer grows to fit a record longer than 1024 bytes, so read_fileds never
+			// The record buffer grows to fit a record longer than 1024 bytes, so read_fields never
 			// reads past it.
 			if(dbstr.lrd > tempdata.Length)
 			{
@@ -276,7 +276,7 @@ namespace Control.DORREVIK
 		 * @param $row$           
 		 * @return -1 if the row does not exist, otherwise 0
 		 */
-		public int read_fileds(int row)
+		public int read_fields(int row)
 		{
 			this.clear_dbfvalues();
 			// A negative row passes this test and gives a seek before the data.
@@ -326,7 +326,7 @@ namespace Control.DORREVIK
 		/// Reads the record at the current position, set by seek or a prior read, and moves on by
 		/// one record.
 		/// </summary>
-		public int read_current_fileds()
+		public int read_current_fields()
 		{
 			this.clear_dbfvalues();
 			file.Read(tempdata,0,this.dbstr.lrd);
@@ -349,13 +349,13 @@ namespace Control.DORREVIK
 			return 0;
 		}
 
-		public int read_current_fileds(ref byte[] data)
+		public int read_current_fields(ref byte[] data)
 		{
 			file.Read(data,0,this.dbstr.lrd);
 			return 0;
 		}
 
-		public void read_fileds(int row,int column,ref string fildname,ref byte[] data)
+		public void read_fields(int row,int column,ref string fildname,ref byte[] data)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
 			{
@@ -371,7 +371,7 @@ namespace Control.DORREVIK
 			}
 		}
 
-		public void read_fileds(int row,int column,ref byte[] data)
+		public void read_fields(int row,int column,ref byte[] data)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
 			{
@@ -385,7 +385,7 @@ namespace Control.DORREVIK
 			}
 		}
 
-		public void read_fileds(int row,int column,ref string fildname,ref string value)
+		public void read_fields(int row,int column,ref string fildname,ref string value)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
 			{
@@ -398,7 +398,7 @@ namespace Control.DORREVIK
 			value=this.useEncoding.GetString(temp,0,dbf[column].width).Trim();
 		}
 		
-		public void read_fileds(int row,int column,ref string value)
+		public void read_fields(int row,int column,ref string value)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
 			{

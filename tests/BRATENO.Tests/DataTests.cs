@@ -266,7 +266,7 @@ namespace BRATENO.Tests
             {
                 Assert.Equal(2, parser.dbstr.reCord);
                 Assert.Equal("数量", parser.dbf[1].name);
-                parser.read_fileds(1);
+                parser.read_fields(1);
                 Assert.Equal(new[] { "6902", "3.00", "1.50", "单2", "2024-01-06 10:00:00", "01" }, parser.dbf.Take(6).Select(f => f.value).ToArray());
             }
             finally
@@ -293,7 +293,7 @@ namespace BRATENO.Tests
             try
             {
                 Assert.Equal(1, parser.dbstr.reCord);
-                parser.read_fileds(0);
+                parser.read_fields(0);
                 Assert.Equal("B", parser.dbf[0].value);
             }
             finally
