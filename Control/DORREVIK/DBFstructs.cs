@@ -24,7 +24,7 @@ namespace Control.DORREVIK
         public byte date_y;
         public byte date_r;
         public int reCord; // записи
-        public int fild_num;// количество полей
+        public int field_num;// количество полей
         public short ldb;// длина строки
         public short lrd;// длина реквизита
         public byte[] nul; // reservation

@@ -108,7 +108,7 @@ namespace Control.DORREVIK
 				dbf[i].deC = tdat[17];
 				k++;
 			}
-			dbstr.fild_num = k;
+			dbstr.field_num = k;
 			return 0;
 		}
 
@@ -203,7 +203,7 @@ namespace Control.DORREVIK
 			int i,j;
 			byte[] byteutf8;
 			int ti;
-			for(i=0;i<dbstr.fild_num;i++)
+			for(i=0;i<dbstr.field_num;i++)
 			{
 				ti = 0;
 				// A null value leaves the field all spaces.
@@ -232,7 +232,7 @@ namespace Control.DORREVIK
 		public void clear_dbfvalues()
 		{
 			int i;
-			for(i=0;i<this.dbstr.fild_num;i++)
+			for(i=0;i<this.dbstr.field_num;i++)
 			{
 				dbf[i].value = string.Empty;
 			}
@@ -246,7 +246,7 @@ namespace Control.DORREVIK
 		 */
 		public void read_fdname(int column,ref string fildname)
 		{
-			if(column>(dbstr.fild_num-1))
+			if(column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -261,7 +261,7 @@ namespace Control.DORREVIK
 		public int read_fdindex(string fildname)
 		{
 			int i;
-            for(i=0;i<dbstr.fild_num;i++)
+            for(i=0;i<dbstr.field_num;i++)
 			{
 				if(fildname.ToLower().Equals(dbf[i].name.ToLower()))
 				{
@@ -291,7 +291,7 @@ namespace Control.DORREVIK
 
 			int addr = 0;
 			int i = 0;
-			while(i < this.dbstr.fild_num)
+			while(i < this.dbstr.field_num)
 			{
 				try
 				{
@@ -332,7 +332,7 @@ namespace Control.DORREVIK
 			file.Read(tempdata,0,this.dbstr.lrd);
 			int addr = 0;
 			int i = 0;
-			while(i < this.dbstr.fild_num)
+			while(i < this.dbstr.field_num)
 			{
 				try
 				{
@@ -357,7 +357,7 @@ namespace Control.DORREVIK
 
 		public void read_fields(int row,int column,ref string fildname,ref byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -373,7 +373,7 @@ namespace Control.DORREVIK
 
 		public void read_fields(int row,int column,ref byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -387,7 +387,7 @@ namespace Control.DORREVIK
 
 		public void read_fields(int row,int column,ref string fildname,ref string value)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -400,7 +400,7 @@ namespace Control.DORREVIK
 		
 		public void read_fields(int row,int column,ref string value)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -501,7 +501,7 @@ namespace Control.DORREVIK
 
 		public int modify_fields(int row,int column,byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return (int)0;
 			}
@@ -556,7 +556,7 @@ namespace Control.DORREVIK
 			int ti;
 			int i,j;
 
-			for(i=0;i<dbstr.fild_num;i++)
+			for(i=0;i<dbstr.field_num;i++)
 			{
 				ti = 0;
 				if(dbf[i].value != null)
