@@ -241,29 +241,29 @@ namespace Control.DORREVIK
 		/**
 		 * @description read the name of  columns
 		 * @param $column$        
-		 * @param $fildname$      
+		 * @param $fieldname$      
 		 * @return void
 		 */
-		public void read_fdname(int column,ref string fildname)
+		public void read_fdname(int column,ref string fieldname)
 		{
 			if(column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 		}
 
 		/**
 		 * @description read the index of  columns
-		 * @param $fildname$      
+		 * @param $fieldname$      
 		 * @return the column index, -1 if not found
 		 */
-		public int read_fdindex(string fildname)
+		public int read_fdindex(string fieldname)
 		{
 			int i;
             for(i=0;i<dbstr.field_num;i++)
 			{
-				if(fildname.ToLower().Equals(dbf[i].name.ToLower()))
+				if(fieldname.ToLower().Equals(dbf[i].name.ToLower()))
 				{
 					return i;
 				}
@@ -355,13 +355,13 @@ namespace Control.DORREVIK
 			return 0;
 		}
 
-		public void read_fields(int row,int column,ref string fildname,ref byte[] data)
+		public void read_fields(int row,int column,ref string fieldname,ref byte[] data)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 			// addr already counts the delete flag byte, so no +1 is needed here.
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),System.IO.SeekOrigin.Begin);
 			int i;
@@ -385,13 +385,13 @@ namespace Control.DORREVIK
 			}
 		}
 
-		public void read_fields(int row,int column,ref string fildname,ref string value)
+		public void read_fields(int row,int column,ref string fieldname,ref string value)
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 			byte[] temp=new byte[dbf[column].width+2];
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),System.IO.SeekOrigin.Begin);    
 			file.Read(temp,0,dbf[column].width);
@@ -516,13 +516,13 @@ namespace Control.DORREVIK
 		/// <summary>
 		/// Field names match without regard to case.
 		/// </summary>
-		public int modify_fields(int row,string fildname,string strvalue)
+		public int modify_fields(int row,string fieldname,string strvalue)
 		{
 			if(row>(dbstr.reCord-1))
 			{
 				return 0;	
 			}
-			int column=read_fdindex(fildname);
+			int column=read_fdindex(fieldname);
 			if(column<0)return 0;
 			byte[] byteutf8 = this.useEncoding.GetBytes(strvalue);
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),SeekOrigin.Begin);
