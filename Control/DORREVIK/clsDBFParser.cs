@@ -175,15 +175,15 @@ namespace Control.DORREVIK
 		public int add_record(int fd_number ,string strvalue)
 		{
 			
-			byte[] byteutf8 = this.useEncoding.GetBytes(strvalue);
+			byte[] valuebytes = this.useEncoding.GetBytes(strvalue);
 
-			int ti = byteutf8.Length;
+			int ti = valuebytes.Length;
 			ti = Math.Min(ti,dbf[fd_number].width);
 
 			int i = 0;
 			for(i=0;i<ti;i++)
 			{
-				file.WriteByte(byteutf8[i]);
+				file.WriteByte(valuebytes[i]);
 			}
 			for(i=ti;i<dbf[fd_number].width;i++)
 			{
@@ -201,7 +201,7 @@ namespace Control.DORREVIK
 			// add_first must run first: it places the file position where the field bytes go.
 			add_first();
 			int i,j;
-			byte[] byteutf8;
+			byte[] valuebytes;
 			int ti;
 			for(i=0;i<dbstr.field_num;i++)
 			{
@@ -209,13 +209,13 @@ namespace Control.DORREVIK
 				// A null value leaves the field all spaces.
 				if(dbf[i].value != null)
 				{
-					byteutf8 = this.useEncoding.GetBytes(dbf[i].value);
-					ti = byteutf8.Length;
+					valuebytes = this.useEncoding.GetBytes(dbf[i].value);
+					ti = valuebytes.Length;
 					ti = Math.Min(ti,dbf[i].width);
 
 					for(j=0;j<ti;j++)
 					{
-						file.WriteByte(byteutf8[j]);
+						file.WriteByte(valuebytes[j]);
 					}
 				}
 				for(j=ti;j<dbf[i].width;j++)
@@ -524,16 +524,16 @@ namespace Control.DORREVIK
 			}
 			int column=read_fdindex(fieldname);
 			if(column<0)return 0;
-			byte[] byteutf8 = this.useEncoding.GetBytes(strvalue);
+			byte[] valuebytes = this.useEncoding.GetBytes(strvalue);
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),SeekOrigin.Begin);
 			
 			int i = 0;
-			int ti = byteutf8.Length;
+			int ti = valuebytes.Length;
 			ti = Math.Min(ti,dbf[column].width);
 
 			for(i=0;i<ti;i++)
 			{
-				file.WriteByte(byteutf8[i]);
+				file.WriteByte(valuebytes[i]);
 			}
 			for(i=ti;i<dbf[column].width;i++)
 			{
@@ -552,7 +552,7 @@ namespace Control.DORREVIK
 			// no gaps.
 			file.Seek(dbstr.ldb+dbstr.lrd*row+dbf[0].addr,System.IO.SeekOrigin.Begin);
 
-			Byte[] byteutf8;
+			Byte[] valuebytes;
 			int ti;
 			int i,j;
 
@@ -561,13 +561,13 @@ namespace Control.DORREVIK
 				ti = 0;
 				if(dbf[i].value != null)
 				{
-					byteutf8 = this.useEncoding.GetBytes(dbf[i].value);
-					ti = byteutf8.Length;
+					valuebytes = this.useEncoding.GetBytes(dbf[i].value);
+					ti = valuebytes.Length;
 					ti = Math.Min(ti,dbf[i].width);
 
 					for(j=0;j<ti;j++)
 					{
-						file.WriteByte(byteutf8[j]);
+						file.WriteByte(valuebytes[j]);
 					}
 				}
 				for(j=ti;j<dbf[i].width;j++)
