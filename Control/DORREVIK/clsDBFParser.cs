@@ -56,7 +56,7 @@ namespace Control.DORREVIK
 			}
 			int tt;
 			// Record count is stored little-endian in header bytes 4..7; bytes 1, 0, 0, 0 give 1.
-			tt = (int)temp[0]+((int)temp[1])*256+((int)temp[2])*65536+((int)temp[3])*65536*256;
+			tt = temp[0]+temp[1]*256+temp[2]*65536+temp[3]*65536*256;
 			dbstr.reCord = tt;
 			for(i=0;i<4;i++)
 			{
@@ -65,10 +65,10 @@ namespace Control.DORREVIK
 			
 			// Header length and record length follow as two little-endian 16-bit values; LDB is
 			// where the first record starts.
-			tt = (int)temp[0]+((int)temp[1])*256;//LDB
+			tt = temp[0]+temp[1]*256;//LDB
 			dbstr.ldb = (Int16)tt;
 			
-			tt = (int)temp[2]+((int)temp[3])*256;//LRD
+			tt = temp[2]+temp[3]*256;//LRD
 			dbstr.lrd = (Int16)tt;
 			// The record buffer grows to fit a record longer than 1024 bytes, so read_fields never
 			// reads past it.
@@ -495,7 +495,7 @@ namespace Control.DORREVIK
 			}
 			catch
 			{
-				return (int)0;
+				return 0;
 			}
 		}
 
@@ -503,7 +503,7 @@ namespace Control.DORREVIK
 		{
 			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
-				return (int)0;
+				return 0;
 			}
 			file.Seek(dbstr.ldb+dbstr.lrd*row+dbf[column].addr,System.IO.SeekOrigin.Begin);
 			int i;
@@ -511,7 +511,7 @@ namespace Control.DORREVIK
 			{
 				file.WriteByte(data[i]);
 			}
-			return (int)1;
+			return 1;
 		}
 		/// <summary>
 		/// Field names match without regard to case.
