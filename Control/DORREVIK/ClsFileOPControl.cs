@@ -940,7 +940,7 @@ namespace Control.DORREVIK
 
                 // The column definitions must be filled in before the file is created, and the
                 // file must be created before it can be opened for adding records.
-                clsdbf.creatdbf(filename, nColumnIndex, ref clsdbf.dbf);
+                clsdbf.createdbf(filename, nColumnIndex, ref clsdbf.dbf);
                 clsdbf.opendbf(filename);
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.QUOTE);
                 bool vbFlag = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");

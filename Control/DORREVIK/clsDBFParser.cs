@@ -409,11 +409,11 @@ namespace Control.DORREVIK
 			file.Read(temp,0,dbf[column].width);
 			value=this.useEncoding.GetString(temp,0,dbf[column].width).Trim();
 		}
-		public int creatdbf(string path,string name,int len,ref DBF[] db)
+		public int createdbf(string path,string name,int len,ref DBF[] db)
 		{
-			return this.creatdbf(path+name,len,ref db);
+			return this.createdbf(path+name,len,ref db);
 		}
-		public int creatdbf(string path,int len,ref DBF[] db)
+		public int createdbf(string path,int len,ref DBF[] db)
 		{
 			try
 			{

@@ -18,7 +18,7 @@ namespace Control.DORREVIK
                 fields[i].type = (byte)'C';
                 fields[i].width = (byte)int.Parse(dtFormat.Rows[i]["nexportLen"].ToString());
             }
-            objDBParser.creatdbf(filepathname, count, ref fields);
+            objDBParser.createdbf(filepathname, count, ref fields);
         }
     }
 }

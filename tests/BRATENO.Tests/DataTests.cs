@@ -281,7 +281,7 @@ namespace BRATENO.Tests
             string dbf = Path.Combine(NewStore(), "t.dbf");
             DBF[] fields = { new DBF { name = "CODE", type = (byte)'C', width = 4 } };
             clsDBFParser parser = new clsDBFParser();
-            parser.creatdbf(dbf, 1, ref fields);
+            parser.createdbf(dbf, 1, ref fields);
             parser.opendbf(dbf);
             foreach (string code in new[] { "A", "B" })
             {
