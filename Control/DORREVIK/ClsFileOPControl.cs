@@ -97,7 +97,7 @@ namespace Control.DORREVIK
         /// Writes one .xls sheet whose columns follow the configured layout for filetype. Returns
         /// false, after logging, if the old file cannot be removed or if any step fails.
         /// </summary>
-        public bool ExportExcel(string filename, bool hastitle, char speratechar, DataTable dtData,string filetype)
+        public bool ExportExcel(string filename, bool hastitle, char separatorchar, DataTable dtData,string filetype)
         {
             try
             {
@@ -368,10 +368,10 @@ namespace Control.DORREVIK
             return true;
         }
         /// <summary>
-        /// Writes either delimited text or fixed-width text. Fixed-width is chosen when speratechar
+        /// Writes either delimited text or fixed-width text. Fixed-width is chosen when separatorchar
         /// equals SEPARATERFASTENChar.
         /// </summary>
-        public bool ExportText(string filename, bool hastitle, char speratechar, DataTable dtData, string filetype, EncodingType selectEncodingType)
+        public bool ExportText(string filename, bool hastitle, char separatorchar, DataTable dtData, string filetype, EncodingType selectEncodingType)
         {
             Encoding enc = Encoding.Default;
             switch (selectEncodingType)
@@ -407,7 +407,7 @@ namespace Control.DORREVIK
                         // In fixed-width mode each title is padded to nexportLen by FillString.
                         // The configured separator goes only between fields, and only when the
                         // separator setting is non-empty.
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
@@ -418,7 +418,7 @@ namespace Control.DORREVIK
                         else
                         {
                             if (nColumnIndex == 1) strValue = drFormat["ctitle"].ToString();
-                            else strValue += speratechar.ToString() + drFormat["ctitle"].ToString();
+                            else strValue += separatorchar.ToString() + drFormat["ctitle"].ToString();
                         }
                     }
                     sw.WriteLine(strValue);
@@ -453,7 +453,7 @@ namespace Control.DORREVIK
                             // and is then wrapped in the quote character, so the separator stays
                             // inside one field. For example, a,"b becomes "a,""b". biDouble
                             // records this so the value is not wrapped a second time.
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -462,7 +462,7 @@ namespace Control.DORREVIK
                         }
                         else strOutdata = "";
                         strOutdata =objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
@@ -481,13 +481,13 @@ namespace Control.DORREVIK
                             {
                                 // A carriage-return separator puts each field after the first on
                                 // its own CRLF line instead of adding a bare CR.
-                                if (speratechar.Equals('\r'))
+                                if (separatorchar.Equals('\r'))
                                 {
                                     strValue += "\r\n" + strOutdata;                                   
                                 }
                                 else
                                 {
-                                    strValue += speratechar.ToString() + strOutdata;
+                                    strValue += separatorchar.ToString() + strOutdata;
                                 }
 
                                 
@@ -513,7 +513,7 @@ namespace Control.DORREVIK
         /// Types the records into the focused window as simulated keystrokes instead of writing a
         /// file. Quoting and fixed-width rules match the text export.
         /// </summary>
-        public bool ExportCursor(char speratechar, DataTable dtData, string filetype)
+        public bool ExportCursor(char separatorchar, DataTable dtData, string filetype)
         {
             try
             {
@@ -538,7 +538,7 @@ namespace Control.DORREVIK
                 string strOutdata = string.Empty;
                 string sKey = string.Empty;
                 bool biDouble = false;
-                sKey += speratechar.ToString();
+                sKey += separatorchar.ToString();
                 strHeadvalue = string.Empty;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -553,7 +553,7 @@ namespace Control.DORREVIK
                         {
                             strOutdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) strOutdata = getChangeBarcode(strOutdata);
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -563,7 +563,7 @@ namespace Control.DORREVIK
                         else strOutdata = "";
                         string cFormat = drFormat["cFormatStr"].ToString();
                         strOutdata =objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
@@ -585,12 +585,12 @@ namespace Control.DORREVIK
                                 // field after the first.
                                 clsKeyBoard.SetCharTokeyboard(sKey);
                                 clsKeyBoard.SetCharTokeyboard(strOutdata);
-                                strValue += speratechar.ToString() + strOutdata;
+                                strValue += separatorchar.ToString() + strOutdata;
                             }
                         }
                     }
                     // A fixed-width record is only collected field by field above, so it is typed whole here.
-                    if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar) clsKeyBoard.SetCharTokeyboard(strValue);
+                    if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar) clsKeyBoard.SetCharTokeyboard(strValue);
                     // Each record ends with a CRLF keystroke, followed by a 50 ms pause before the
                     // next record is typed.
                     clsKeyBoard.SetCharTokeyboard("\r\n");
@@ -617,7 +617,7 @@ namespace Control.DORREVIK
         /// Builds the records as text with the same quoting and fixed-width rules as the text
         /// export, then places them on the clipboard. Each record ends with CRLF.
         /// </summary>
-        public bool ExportClipBoard(char speratechar, DataTable dtData, string filetype)
+        public bool ExportClipBoard(char separatorchar, DataTable dtData, string filetype)
         {
             try
             {
@@ -654,7 +654,7 @@ namespace Control.DORREVIK
                         {
                             strOutdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) strOutdata = getChangeBarcode(strOutdata);
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -664,7 +664,7 @@ namespace Control.DORREVIK
                         else strOutdata = "";
                         string cFormat = drFormat["cFormatStr"].ToString();
                         strOutdata = objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
@@ -681,13 +681,13 @@ namespace Control.DORREVIK
                             }
                             else
                             {
-                                if (speratechar.Equals('\r'))
+                                if (separatorchar.Equals('\r'))
                                 {
                                     strValue += "\r\n" + strOutdata;
                                 }
                                 else
                                 {
-                                    strValue += speratechar.ToString() + strOutdata;
+                                    strValue += separatorchar.ToString() + strOutdata;
                                 }
                               
                             }
