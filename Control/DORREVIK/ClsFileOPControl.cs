@@ -393,8 +393,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
@@ -411,7 +411,7 @@ namespace Control.DORREVIK
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(drFormat["ctitle"].ToString(), int.Parse(drFormat["nexportLen"].ToString()));
                         }
@@ -466,7 +466,7 @@ namespace Control.DORREVIK
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             } 
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
@@ -524,8 +524,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
@@ -567,7 +567,7 @@ namespace Control.DORREVIK
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
@@ -628,8 +628,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
@@ -668,7 +668,7 @@ namespace Control.DORREVIK
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
@@ -923,8 +923,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
