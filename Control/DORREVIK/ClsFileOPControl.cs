@@ -149,7 +149,7 @@ namespace Control.DORREVIK
                     columnindex = drFormats.Length;
                 }
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 string strDigit = objFileFormatControl.getFileFormatValue(filetype + "OUT", ClsFileFormatControl.NUMBERDIGIT);
                 // The digit setting must parse as an integer. Otherwise the exception is caught
                 // below and the export returns false.
@@ -172,16 +172,16 @@ namespace Control.DORREVIK
                         // cell.
                         if (drFormat["bDataFlag"].ToString().Equals("Y"))
                         {
-                            oudata = dr[drFormat["cfieldName"].ToString()].ToString();
+                            outdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             // Any field whose name contains "barcode", in any letter case, is
                             // trimmed by the configured barcode rules.
-                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) oudata = getChangeBarcode(oudata);
+                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) outdata = getChangeBarcode(outdata);
                         }
-                        else oudata = "";
+                        else outdata = "";
                         string bisNumber = drFormat["bisNumber"].ToString();
                         string cFormat = drFormat["cFormatStr"].ToString();
-                        oudata = objFileFormatControl.getEspecialData(oudata, bisNumber, cFormat, nDigit);
-                        row.CreateCell(columnindex).SetCellValue(oudata);
+                        outdata = objFileFormatControl.getEspecialData(outdata, bisNumber, cFormat, nDigit);
+                        row.CreateCell(columnindex).SetCellValue(outdata);
                         row.Cells[columnindex].CellStyle = style;
                         columnindex++;
                     }
@@ -251,7 +251,7 @@ namespace Control.DORREVIK
                 }
 
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 int tr = 0;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -261,8 +261,8 @@ namespace Control.DORREVIK
                     // nine columns. Otherwise the exception is logged and false is returned.
                     for (columnindex = 0; columnindex < 9; columnindex++)
                     {
-                        oudata = dr[columnindex].ToString();
-                        row.CreateCell(columnindex).SetCellValue(oudata);
+                        outdata = dr[columnindex].ToString();
+                        row.CreateCell(columnindex).SetCellValue(outdata);
                         row.Cells[columnindex].CellStyle = style;
                     }
                     tr++;
@@ -334,7 +334,7 @@ namespace Control.DORREVIK
                 }
 
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 int tr = 0;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -344,8 +344,8 @@ namespace Control.DORREVIK
                     {
                         if (dgvColumn.Visible)
                         {
-                            oudata = dr[dgvColumn.DataPropertyName].ToString();
-                            row.CreateCell(columnindex).SetCellValue(oudata);
+                            outdata = dr[dgvColumn.DataPropertyName].ToString();
+                            row.CreateCell(columnindex).SetCellValue(outdata);
                             row.Cells[columnindex].CellStyle = style;
                             columnindex++;
                         }
@@ -746,20 +746,20 @@ namespace Control.DORREVIK
                     {
                         columnindex++;
                         columnindex++;
-                        string oudata = string.Empty;
+                        string outdata = string.Empty;
                         if (drFormat["bDataFlag"].ToString().Equals("Y"))
                         {
-                            oudata = dr[drFormat["cfieldName"].ToString()].ToString();
-                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) oudata = getChangeBarcode(oudata);
+                            outdata = dr[drFormat["cfieldName"].ToString()].ToString();
+                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) outdata = getChangeBarcode(outdata);
                         }
-                        else oudata = "";
+                        else outdata = "";
                         string bisNumber = drFormat["bisNumber"].ToString();
                         string cFormat = drFormat["cFormatStr"].ToString();
-                        oudata = objFileFormatControl.getEspecialData(oudata, bisNumber, cFormat, nDigit);
+                        outdata = objFileFormatControl.getEspecialData(outdata, bisNumber, cFormat, nDigit);
                         // cfieldName must be a valid XML element name. Otherwise CreateElement
                         // throws, and the export is logged and returns false.
                         node2 = doc.CreateElement(drFormat["cfieldName"].ToString());
-                        text = doc.CreateTextNode(oudata);
+                        text = doc.CreateTextNode(outdata);
                         node2.AppendChild(text);
                         node1.AppendChild(node2);
                     }
