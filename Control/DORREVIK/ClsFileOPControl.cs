@@ -427,7 +427,7 @@ namespace Control.DORREVIK
                 //导出具体数据
 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.QUOTE);
-                bool vboardFlag = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 // When no quote is configured, a double quote is still used to wrap values that
                 // contain the separator. Ordinary fields are wrapped only when a quote is
@@ -475,7 +475,7 @@ namespace Control.DORREVIK
                             // The remaining fields are quoted only when a quote is configured and
                             // either the number exception is off or the field is not numeric. With
                             // the exception on, numeric fields stay unquoted.
-                            if (!biDouble && Quote.Length > 0 && (!vboardFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1) strValue = strOutdata;
                             else 
                             {
@@ -531,7 +531,7 @@ namespace Control.DORREVIK
                 int nDigit = int.Parse(strDigit);
                 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.QUOTE);
-                bool vbFlag =  objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept =  objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
@@ -573,7 +573,7 @@ namespace Control.DORREVIK
                         }
                         else
                         {
-                            if (!biDouble && Quote.Length > 0 && (!vbFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1)
                             {
                                 clsKeyBoard.SetCharTokeyboard(strOutdata); 
@@ -635,7 +635,7 @@ namespace Control.DORREVIK
                 int nDigit = int.Parse(strDigit);
 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.QUOTE);
-                bool vbFlag = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
                 string strOutdata = string.Empty;
@@ -674,7 +674,7 @@ namespace Control.DORREVIK
                         }
                         else
                         {
-                            if (!biDouble && Quote.Length > 0 && (!vbFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1)
                             {
                                 strValue = strOutdata;
@@ -943,7 +943,7 @@ namespace Control.DORREVIK
                 clsdbf.createdbf(filename, nColumnIndex, ref clsdbf.dbf);
                 clsdbf.opendbf(filename);
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.QUOTE);
-                bool vbFlag = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
                 bool biDouble = false;
