@@ -412,13 +412,13 @@ namespace Control.DORREVIK
         public int updateFileFormatValue(string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update FileFormat  set cdisplayName="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
@@ -436,13 +436,13 @@ namespace Control.DORREVIK
         public int updateFileFormatTitle(string tablename, string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  " + tablename + " set ctitle="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
@@ -460,13 +460,13 @@ namespace Control.DORREVIK
         public int updateFileFormatNameTitle(string tablename, string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  " + tablename + " set cdisplayName="
-                + drugvalue + " , ctitle=" + drugvalue + " where  ctype="
+                + sqlvalue + " , ctitle=" + sqlvalue + " where  ctype="
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
@@ -478,9 +478,9 @@ namespace Control.DORREVIK
 
         public int updateFileFormatdisplayFlag(string typename, string fieldname, string value)
         {
-            string drugvalue = value;
-            if (!drugvalue.Equals(""))
-                drugvalue = "N";
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(""))
+                sqlvalue = "N";
 
             string strsql = "update FileFormat  set bdisplayFlag="
                 + DBAccess.EAI.ClsCommon.GetSqlString(value)
@@ -494,11 +494,11 @@ namespace Control.DORREVIK
 
         public int updateFileFormatValueSELECT(string typename, string fieldname, string value)
         {
-            string drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
 
 
             string strsql = "update FileFormat  set cdisplayName="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
@@ -508,7 +508,7 @@ namespace Control.DORREVIK
                 strsql = "insert into FileFormat (nseqno,ctype,cfieldName,cdisplayName) values(0,"
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename) + ","
                 + DBAccess.EAI.ClsCommon.GetSqlString(fieldname) + ","
-                + drugvalue + ")";
+                + sqlvalue + ")";
 
 
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
@@ -1736,13 +1736,13 @@ namespace Control.DORREVIK
 
         public int updateFileFormatShowNameTitle( string fieldname,int nimportIndex,string value, string value2, string value3)
         {
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  FileFormat set cdisplayName="
-                + drugvalue + " , ctitle=" + DBAccess.EAI.ClsCommon.GetSqlString(value2)
+                + sqlvalue + " , ctitle=" + DBAccess.EAI.ClsCommon.GetSqlString(value2)
                 + " , cFormatStr=" + DBAccess.EAI.ClsCommon.GetSqlString(value3)
                 + " where  ctype='SHOWTITLE'  and cfieldName="
                 + DBAccess.EAI.ClsCommon.GetSqlString(fieldname)
