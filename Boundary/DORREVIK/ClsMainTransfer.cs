@@ -218,7 +218,7 @@ namespace Boundary.DORREVIK
                         {
                             betweenseparate = ",";
                         }
-                        else if (ClsGlobal.defaultBarcodeBetweenSeparate.Equals(ClsFileFormatControl.SEPARATERAffiliate))
+                        else if (ClsGlobal.defaultBarcodeBetweenSeparate.Equals(ClsFileFormatControl.SEPARATERSEMICOLON))
                         {
                             betweenseparate = ";";
                         }
@@ -235,7 +235,7 @@ namespace Boundary.DORREVIK
                         {
                             separate = ",";
                         }
-                        else if (ClsGlobal.defaultBarcodeSeparate.Equals(ClsFileFormatControl.SEPARATERAffiliate))
+                        else if (ClsGlobal.defaultBarcodeSeparate.Equals(ClsFileFormatControl.SEPARATERSEMICOLON))
                         {
                             separate = ";";
                         }

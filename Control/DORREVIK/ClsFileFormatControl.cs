@@ -21,7 +21,7 @@ namespace Control.DORREVIK
         public static string CONDITION = "CONDITION";
 
         public static string SEPARATERCOMMA = ",";
-        public static string SEPARATERAffiliate = ";";
+        public static string SEPARATERSEMICOLON = ";";
         public static string SEPARATERTAB = "Tab";
         public static string SEPARATERFASTENLEN = "Fixed";
         public static string SEPARATERRETURN = "CR";
@@ -525,7 +525,7 @@ namespace Control.DORREVIK
                 return ';';
             else if (strtemp.Equals(SEPARATERCOMMA))
                 return ',';
-            else if (strtemp.Equals(SEPARATERAffiliate))
+            else if (strtemp.Equals(SEPARATERSEMICOLON))
                 return ';';
             else if (strtemp.ToUpper().Equals(SEPARATERTAB.ToUpper()))
                 return '\t';
