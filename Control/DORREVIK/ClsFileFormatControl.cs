@@ -388,10 +388,10 @@ namespace Control.DORREVIK
 
 
             strsql = strupdate + strwhere;
-            int tempcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
+            int rowcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
             strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
             DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
-            return tempcount;
+            return rowcount;
         }
 
 
@@ -502,8 +502,8 @@ namespace Control.DORREVIK
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
-            int tempcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
-            if (tempcount < 1)
+            int rowcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
+            if (rowcount < 1)
             {
                 strsql = "insert into FileFormat (nseqno,ctype,cfieldName,cdisplayName) values(0,"
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename) + ","
