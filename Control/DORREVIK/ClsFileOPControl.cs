@@ -809,7 +809,7 @@ namespace Control.DORREVIK
                 int rowindex = 0;
                 int i;
                 HSSFRow row = null;
-                string strtitle, barcode, Amount, barAfter, barBefor;
+                string strtitle, barcode, Amount, barAfter, barBefore;
                 int barOne, barTwo, barThree, barLength;
 
                 if (hastitle == true)
@@ -853,11 +853,11 @@ namespace Control.DORREVIK
                     {
                         // Math.Min keeps each Substring inside the barcode, so a short barcode
                         // yields shorter parts instead of throwing.
-                        barBefor = barcode.Substring(columnindex, Math.Min(barOne, barLength - columnindex));
+                        barBefore = barcode.Substring(columnindex, Math.Min(barOne, barLength - columnindex));
                         columnindex = columnindex + barOne;
                     }
-                    else barBefor = string.Empty;
-                    row.CreateCell(0).SetCellValue(barBefor);
+                    else barBefore = string.Empty;
+                    row.CreateCell(0).SetCellValue(barBefore);
                     row.Cells[0].CellStyle = style;
 
                     // Once the offset reaches the barcode's end, the later parts are left empty. A
