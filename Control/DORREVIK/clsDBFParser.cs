@@ -32,16 +32,14 @@ namespace Control.DORREVIK
 		 */
 		public int opendbf(string path,bool openreadonly)
 		{
-			FileStream fifo;
             if(openreadonly)
 			{
-				fifo = new FileStream(path,FileMode.Open,FileAccess.Read);
+				file = new FileStream(path,FileMode.Open,FileAccess.Read);
 			}
 			else
 			{
-				fifo = new FileStream(path,FileMode.Open,FileAccess.ReadWrite);
+				file = new FileStream(path,FileMode.Open,FileAccess.ReadWrite);
 			}
-			file = fifo;
 			
 			file.Seek(0,System.IO.SeekOrigin.Begin);
 			dbstr.DBF3 = (byte)file.ReadByte();
