@@ -398,7 +398,6 @@ namespace Control.DORREVIK
         public string getFileFormatValue(string typename, string fieldname)
         {
             string strsql = "select cdisplayName,ctitle  from FileFormat where ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
             DataTable dt = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
             if (dt != null && dt.Rows.Count > 0)
