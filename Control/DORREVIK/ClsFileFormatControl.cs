@@ -235,8 +235,8 @@ namespace Control.DORREVIK
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + "order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -249,8 +249,8 @@ namespace Control.DORREVIK
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + "order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -259,8 +259,8 @@ namespace Control.DORREVIK
         public DataTable getFileFormatShowTitle()
         {
             string strsql = "select a.*,cfieldName as typeName,cdisplayName as menutitle,ctitle as subtitle,ccustfield as format,nimportLen as datatype, nimportindex as subtype from FileFormat a where bdisplayFlag='Y' and ctype='SHOWTITLE'  order by Ctype,cfieldName,nimportIndex ";
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -278,8 +278,8 @@ namespace Control.DORREVIK
 
             strsql += " order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -344,9 +344,9 @@ namespace Control.DORREVIK
                   + DBAccess.EAI.ClsCommon.GetSqlString(row["ctype"].ToString())
                    + "   and nseqno=" + toSqlNumber(row["nseqno"].ToString());
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
             {
                 strsql = strupdate + strwhere;
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
@@ -1647,8 +1647,8 @@ namespace Control.DORREVIK
            + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname)
            + "order by nimportindex";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql=strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -1670,8 +1670,8 @@ namespace Control.DORREVIK
            + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and nImportLen=" + DBAccess.EAI.ClsCommon.GetSqlString(type) + "and nImportIndex=" + DBAccess.EAI.ClsCommon.GetSqlString(subtype)
            + " order by nimportindex";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql=strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -1704,9 +1704,9 @@ namespace Control.DORREVIK
                   + DBAccess.EAI.ClsCommon.GetSqlString(row["ctype"].ToString())
                    + "   and nseqno=" + toSqlNumber(row["nseqno"].ToString());
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
             {
                 strsql = strupdate + strwhere;
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
