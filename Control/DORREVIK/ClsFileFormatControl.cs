@@ -689,7 +689,6 @@ namespace Control.DORREVIK
         {
             string file = FILEGOODS;
             string typeimport = FILEGOODS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -788,9 +787,7 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
 
         }
 
@@ -798,7 +795,6 @@ namespace Control.DORREVIK
         {
             string file = FILEBILLS;
             string typeimport = FILEBILLS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -982,16 +978,13 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
 
         }
         public string getconGOODSSQLCommand(string barcode, string selfID)
         {
             string file = FILEGOODS;
             string typeimport = FILEGOODS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -1212,9 +1205,7 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
 
         }
         public string getGOODSSQLCommand(string barcode, string selfID, string lotNo)
@@ -1386,7 +1377,6 @@ namespace Control.DORREVIK
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
             string SQLfield = string.Empty;
-            string temp = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
@@ -1517,10 +1507,7 @@ namespace Control.DORREVIK
                 return string.Empty;
 
 
-            temp = "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
-
-
-            return temp;
+            return "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
         }
         
         public string getINSERTSQLCommand2(DataRow valuerow)
@@ -1530,7 +1517,6 @@ namespace Control.DORREVIK
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
             string SQLfield = string.Empty;
-            string temp = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
@@ -1604,22 +1590,17 @@ namespace Control.DORREVIK
                 return string.Empty;
 
 
-            temp = "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
-
-
-            return temp;
+            return "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
         }
 
         public string getDeleteSQLCommand()
         {
             string typeimport = FILEEXPORT + "DB";
-            string SQLCmd = String.Empty;
             string tablename = getFileFormatValue(typeimport, TABLENAME);
             if (tablename.Length == 0)
                 return string.Empty;
 
-            SQLCmd = "delete from " + tablename;
-            return SQLCmd;
+            return "delete from " + tablename;
         }
         #endregion
 
