@@ -79,8 +79,7 @@ namespace Control.DORREVIK
 
         public string getEspecialData(string data, string strisnumber, string strFormatStr, int numberlen)
         {
-            string returndata = string.Empty;
-            returndata = data;
+            string returndata = data;
             if (strisnumber.Equals("Y"))
             {
                 double tempdouble;
