@@ -705,7 +705,7 @@ namespace Control.DORREVIK
 
             DataTable dtFields = getFileFormat(file);
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cgoodsID'", "cfieldName");
 
 
@@ -741,12 +741,12 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as Batch";
-                temp2 = condata;
+                groupfields = condata;
             }
             else
             {
                 field = "  '' as Batch";
-                temp2 = " '' ";
+                groupfields = " '' ";
             }
 
             r = dtFields.Select("cfieldName='cProductDate'", "cfieldName");
@@ -786,7 +786,7 @@ namespace Control.DORREVIK
             }
 
 
-            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
 
@@ -811,7 +811,7 @@ namespace Control.DORREVIK
 
             DataTable dtFields = getFileFormat(file);
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cBillNo'", "cfieldName");
 
 
@@ -820,7 +820,7 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as BillNo";
-                temp2 = condata;
+                groupfields = condata;
                 if (bill.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(bill);
             }
@@ -835,10 +835,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as goodsID";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
 
                 if (selfID.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
@@ -854,10 +854,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as barcode";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
                 if (barcode.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(barcode);
             }
@@ -977,7 +977,7 @@ namespace Control.DORREVIK
             }
 
 
-            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
         public string getconGOODSSQLCommand(string barcode, string selfID)
@@ -1002,7 +1002,7 @@ namespace Control.DORREVIK
             DataTable dtFields = getFileFormat(file);
 
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cgoodsID'", "cfieldName");
 
 
@@ -1011,7 +1011,7 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as goodsID";
-                temp2 = condata;
+                groupfields = condata;
                 if (selfID.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
             }
@@ -1026,10 +1026,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as barcode";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
                 if (barcode.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(barcode);
             }
@@ -1204,7 +1204,7 @@ namespace Control.DORREVIK
             }
 
 
-            return "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
         public string getGOODSSQLCommand(string barcode, string selfID, string lotNo)
