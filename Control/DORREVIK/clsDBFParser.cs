@@ -77,13 +77,13 @@ namespace Control.DORREVIK
 
 			byte[] tdat = new byte[18];
 			// Byte 0 of each record is the delete flag, so the first field starts at offset 1.
-			int tt1 = 1;
+			int addr = 1;
 			int k = 0;
 			for(i=0;i <MAX_FIELD_NUM;i++)
 			{
 				// Field parsing stops once the summed widths reach the record length, which ends
 				// the loop without looking for the descriptor terminator.
-				if(tt1 >= this.dbstr.lrd)
+				if(addr >= this.dbstr.lrd)
 					break;
 				// Each field descriptor is 32 bytes after the 32-byte header; only its first 18
 				// bytes are used.
@@ -98,10 +98,10 @@ namespace Control.DORREVIK
 				//type 1
 				dbf[i].type = tdat[11];
 				//address 4
-				dbf[i].addr = tt1;
+				dbf[i].addr = addr;
 				//width 1
 				dbf[i].width = tdat[16];
-				tt1 += dbf[i].width;
+				addr += dbf[i].width;
 				//deC
 				dbf[i].deC = tdat[17];
 				k++;
