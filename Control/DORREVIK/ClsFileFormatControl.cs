@@ -609,7 +609,6 @@ namespace Control.DORREVIK
         {
             string typeimport = filetype + "DB";
             string SQLCmd = string.Empty;
-            string SQLfield = string.Empty;
             string temp = string.Empty;
             string fieldname, condata, numberflag;
             int i = 0;
@@ -699,7 +698,6 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
@@ -805,7 +803,6 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
@@ -995,7 +992,6 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
@@ -1375,7 +1371,6 @@ namespace Control.DORREVIK
             string typeimport = FILEEXPORT + "DB";
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
-            string SQLfield = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
@@ -1515,7 +1510,6 @@ namespace Control.DORREVIK
             string typeimport = FILEEXPORT + "DB";
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
-            string SQLfield = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
