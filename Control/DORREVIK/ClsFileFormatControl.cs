@@ -21,7 +21,7 @@ namespace Control.DORREVIK
         public static string CONDITION = "CONDITION";
 
         public static string SEPARATERCOMMA = ",";
-        public static string SEPARATERAffiliate = ";";
+        public static string SEPARATERSEMICOLON = ";";
         public static string SEPARATERTAB = "Tab";
         public static string SEPARATERFASTENLEN = "Fixed";
         public static string SEPARATERRETURN = "CR";
@@ -79,8 +79,7 @@ namespace Control.DORREVIK
 
         public string getEspecialData(string data, string strisnumber, string strFormatStr, int numberlen)
         {
-            string returndata = string.Empty;
-            returndata = data;
+            string returndata = data;
             if (strisnumber.Equals("Y"))
             {
                 double tempdouble;
@@ -235,8 +234,8 @@ namespace Control.DORREVIK
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + "order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -249,8 +248,8 @@ namespace Control.DORREVIK
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + "order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -259,8 +258,8 @@ namespace Control.DORREVIK
         public DataTable getFileFormatShowTitle()
         {
             string strsql = "select a.*,cfieldName as typeName,cdisplayName as menutitle,ctitle as subtitle,ccustfield as format,nimportLen as datatype, nimportindex as subtype from FileFormat a where bdisplayFlag='Y' and ctype='SHOWTITLE'  order by Ctype,cfieldName,nimportIndex ";
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -278,8 +277,8 @@ namespace Control.DORREVIK
 
             strsql += " order by nseqno";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -344,9 +343,9 @@ namespace Control.DORREVIK
                   + DBAccess.EAI.ClsCommon.GetSqlString(row["ctype"].ToString())
                    + "   and nseqno=" + toSqlNumber(row["nseqno"].ToString());
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
             {
                 strsql = strupdate + strwhere;
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
@@ -388,17 +387,16 @@ namespace Control.DORREVIK
 
 
             strsql = strupdate + strwhere;
-            int tempcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
+            int rowcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
             strsql = strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
             DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
-            return tempcount;
+            return rowcount;
         }
 
 
         public string getFileFormatValue(string typename, string fieldname)
         {
             string strsql = "select cdisplayName,ctitle  from FileFormat where ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
             DataTable dt = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
             if (dt != null && dt.Rows.Count > 0)
@@ -412,13 +410,13 @@ namespace Control.DORREVIK
         public int updateFileFormatValue(string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update FileFormat  set cdisplayName="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
@@ -436,13 +434,13 @@ namespace Control.DORREVIK
         public int updateFileFormatTitle(string tablename, string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  " + tablename + " set ctitle="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
@@ -460,13 +458,13 @@ namespace Control.DORREVIK
         public int updateFileFormatNameTitle(string tablename, string typename, string fieldname, string value)
         {
 
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  " + tablename + " set cdisplayName="
-                + drugvalue + " , ctitle=" + drugvalue + " where  ctype="
+                + sqlvalue + " , ctitle=" + sqlvalue + " where  ctype="
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
@@ -478,9 +476,9 @@ namespace Control.DORREVIK
 
         public int updateFileFormatdisplayFlag(string typename, string fieldname, string value)
         {
-            string drugvalue = value;
-            if (!drugvalue.Equals(""))
-                drugvalue = "N";
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(""))
+                sqlvalue = "N";
 
             string strsql = "update FileFormat  set bdisplayFlag="
                 + DBAccess.EAI.ClsCommon.GetSqlString(value)
@@ -494,21 +492,21 @@ namespace Control.DORREVIK
 
         public int updateFileFormatValueSELECT(string typename, string fieldname, string value)
         {
-            string drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
 
 
             string strsql = "update FileFormat  set cdisplayName="
-                + drugvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
+                + sqlvalue + " where  ctype=" + DBAccess.EAI.ClsCommon.GetSqlString(typename)
                 + " and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname);
 
 
-            int tempcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
-            if (tempcount < 1)
+            int rowcount = DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
+            if (rowcount < 1)
             {
                 strsql = "insert into FileFormat (nseqno,ctype,cfieldName,cdisplayName) values(0,"
                 + DBAccess.EAI.ClsCommon.GetSqlString(typename) + ","
                 + DBAccess.EAI.ClsCommon.GetSqlString(fieldname) + ","
-                + drugvalue + ")";
+                + sqlvalue + ")";
 
 
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
@@ -525,7 +523,7 @@ namespace Control.DORREVIK
                 return ';';
             else if (strtemp.Equals(SEPARATERCOMMA))
                 return ',';
-            else if (strtemp.Equals(SEPARATERAffiliate))
+            else if (strtemp.Equals(SEPARATERSEMICOLON))
                 return ';';
             else if (strtemp.ToUpper().Equals(SEPARATERTAB.ToUpper()))
                 return '\t';
@@ -611,7 +609,6 @@ namespace Control.DORREVIK
         {
             string typeimport = filetype + "DB";
             string SQLCmd = string.Empty;
-            string SQLfield = string.Empty;
             string temp = string.Empty;
             string fieldname, condata, numberflag;
             int i = 0;
@@ -690,7 +687,6 @@ namespace Control.DORREVIK
         {
             string file = FILEGOODS;
             string typeimport = FILEGOODS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -702,13 +698,12 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
             DataTable dtFields = getFileFormat(file);
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cgoodsID'", "cfieldName");
 
 
@@ -744,12 +739,12 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as Batch";
-                temp2 = condata;
+                groupfields = condata;
             }
             else
             {
                 field = "  '' as Batch";
-                temp2 = " '' ";
+                groupfields = " '' ";
             }
 
             r = dtFields.Select("cfieldName='cProductDate'", "cfieldName");
@@ -789,9 +784,7 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
 
@@ -799,7 +792,6 @@ namespace Control.DORREVIK
         {
             string file = FILEBILLS;
             string typeimport = FILEBILLS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -811,13 +803,12 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
             DataTable dtFields = getFileFormat(file);
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cBillNo'", "cfieldName");
 
 
@@ -826,7 +817,7 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as BillNo";
-                temp2 = condata;
+                groupfields = condata;
                 if (bill.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(bill);
             }
@@ -841,10 +832,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as goodsID";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
 
                 if (selfID.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
@@ -860,10 +851,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as barcode";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
                 if (barcode.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(barcode);
             }
@@ -983,16 +974,13 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
         public string getconGOODSSQLCommand(string barcode, string selfID)
         {
             string file = FILEGOODS;
             string typeimport = FILEGOODS + "DB";
-            string temp = string.Empty;
             string field = string.Empty;
 
             string fieldname, condata;
@@ -1004,14 +992,13 @@ namespace Control.DORREVIK
                 return string.Empty;
 
             string condition = getFileFormatValue(typeimport, CONDITION);
-            string temptype = string.Empty;
             if (condition.Length == 0)
                 condition = "1=1";
 
             DataTable dtFields = getFileFormat(file);
 
 
-            string temp2 = string.Empty;
+            string groupfields = string.Empty;
             DataRow[] r = dtFields.Select("cfieldName='cgoodsID'", "cfieldName");
 
 
@@ -1020,7 +1007,7 @@ namespace Control.DORREVIK
                 condata = r[0]["cCustField"].ToString();
 
                 field = condata + " as goodsID";
-                temp2 = condata;
+                groupfields = condata;
                 if (selfID.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(selfID);
             }
@@ -1035,10 +1022,10 @@ namespace Control.DORREVIK
             {
                 condata = r[0]["cCustField"].ToString();
                 field = field + ", " + condata + " as barcode";
-                if (temp2.Length > 0)
-                    temp2 = temp2 + "," + condata;
+                if (groupfields.Length > 0)
+                    groupfields = groupfields + "," + condata;
                 else
-                    temp2 = condata;
+                    groupfields = condata;
                 if (barcode.Length > 0)
                     condition = condition + " and " + condata + " = " + DBAccess.EAI.ClsCommon.GetSqlString(barcode);
             }
@@ -1213,9 +1200,7 @@ namespace Control.DORREVIK
             }
 
 
-            temp = "select " + field + " from " + tablename + " where " + condition + " group by " + temp2 + " order by " + temp2;
-
-            return temp;
+            return "select " + field + " from " + tablename + " where " + condition + " group by " + groupfields + " order by " + groupfields;
 
         }
         public string getGOODSSQLCommand(string barcode, string selfID, string lotNo)
@@ -1386,8 +1371,6 @@ namespace Control.DORREVIK
             string typeimport = FILEEXPORT + "DB";
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
-            string SQLfield = string.Empty;
-            string temp = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
@@ -1518,10 +1501,7 @@ namespace Control.DORREVIK
                 return string.Empty;
 
 
-            temp = "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
-
-
-            return temp;
+            return "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
         }
         
         public string getINSERTSQLCommand2(DataRow valuerow)
@@ -1530,8 +1510,6 @@ namespace Control.DORREVIK
             string typeimport = FILEEXPORT + "DB";
             string SQLCmd = string.Empty;
             string SQLCmd2 = string.Empty;
-            string SQLfield = string.Empty;
-            string temp = string.Empty;
 
             string fieldname, condata, value, numberflag, formatstr;
             int i = 0;
@@ -1605,22 +1583,17 @@ namespace Control.DORREVIK
                 return string.Empty;
 
 
-            temp = "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
-
-
-            return temp;
+            return "insert into " + tablename + "( " + SQLCmd + ") values ( " + SQLCmd2 + ")";
         }
 
         public string getDeleteSQLCommand()
         {
             string typeimport = FILEEXPORT + "DB";
-            string SQLCmd = String.Empty;
             string tablename = getFileFormatValue(typeimport, TABLENAME);
             if (tablename.Length == 0)
                 return string.Empty;
 
-            SQLCmd = "delete from " + tablename;
-            return SQLCmd;
+            return "delete from " + tablename;
         }
         #endregion
 
@@ -1648,8 +1621,8 @@ namespace Control.DORREVIK
            + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and cfieldName=" + DBAccess.EAI.ClsCommon.GetSqlString(fieldname)
            + "order by nimportindex";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql=strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -1671,8 +1644,8 @@ namespace Control.DORREVIK
            + DBAccess.EAI.ClsCommon.GetSqlString(typename) + "and nImportLen=" + DBAccess.EAI.ClsCommon.GetSqlString(type) + "and nImportIndex=" + DBAccess.EAI.ClsCommon.GetSqlString(subtype)
            + " order by nimportindex";
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
                 strsql=strsql.Replace(FILEFORMATNAME, FILEFORMATNAME_EN);
 
             return DBAccess.EAI.ClsGlobal.objTempDataConnect.DataQuery(strsql);
@@ -1705,9 +1678,9 @@ namespace Control.DORREVIK
                   + DBAccess.EAI.ClsCommon.GetSqlString(row["ctype"].ToString())
                    + "   and nseqno=" + toSqlNumber(row["nseqno"].ToString());
 
-            string temp = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
+            string culturename = DBAccess.EAI.ClsGlobal.AppCultureInfo.Name;
 
-            if (temp.Length > 0 && temp.ToLower().IndexOf("zh-cn") < 0)
+            if (culturename.Length > 0 && culturename.ToLower().IndexOf("zh-cn") < 0)
             {
                 strsql = strupdate + strwhere;
                 DBAccess.EAI.ClsGlobal.objTempDataConnect.DataExecute(strsql);
@@ -1736,13 +1709,13 @@ namespace Control.DORREVIK
 
         public int updateFileFormatShowNameTitle( string fieldname,int nimportIndex,string value, string value2, string value3)
         {
-            string drugvalue = value;
-            if (!drugvalue.Equals(" "))
-                drugvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
+            string sqlvalue = value;
+            if (!sqlvalue.Equals(" "))
+                sqlvalue = DBAccess.EAI.ClsCommon.GetSqlString(value);
             else
-                drugvalue = "'" + value + "'";
+                sqlvalue = "'" + value + "'";
             string strsql = "update  FileFormat set cdisplayName="
-                + drugvalue + " , ctitle=" + DBAccess.EAI.ClsCommon.GetSqlString(value2)
+                + sqlvalue + " , ctitle=" + DBAccess.EAI.ClsCommon.GetSqlString(value2)
                 + " , cFormatStr=" + DBAccess.EAI.ClsCommon.GetSqlString(value3)
                 + " where  ctype='SHOWTITLE'  and cfieldName="
                 + DBAccess.EAI.ClsCommon.GetSqlString(fieldname)

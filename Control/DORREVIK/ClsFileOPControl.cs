@@ -97,7 +97,7 @@ namespace Control.DORREVIK
         /// Writes one .xls sheet whose columns follow the configured layout for filetype. Returns
         /// false, after logging, if the old file cannot be removed or if any step fails.
         /// </summary>
-        public bool ExportExcel(string filename, bool hastitle, char speratechar, DataTable dtData,string filetype)
+        public bool ExportExcel(string filename, bool hastitle, char separatorchar, DataTable dtData,string filetype)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace Control.DORREVIK
                     columnindex = drFormats.Length;
                 }
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 string strDigit = objFileFormatControl.getFileFormatValue(filetype + "OUT", ClsFileFormatControl.NUMBERDIGIT);
                 // The digit setting must parse as an integer. Otherwise the exception is caught
                 // below and the export returns false.
@@ -172,16 +172,16 @@ namespace Control.DORREVIK
                         // cell.
                         if (drFormat["bDataFlag"].ToString().Equals("Y"))
                         {
-                            oudata = dr[drFormat["cfieldName"].ToString()].ToString();
+                            outdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             // Any field whose name contains "barcode", in any letter case, is
                             // trimmed by the configured barcode rules.
-                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) oudata = getChangeBarcode(oudata);
+                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) outdata = getChangeBarcode(outdata);
                         }
-                        else oudata = "";
+                        else outdata = "";
                         string bisNumber = drFormat["bisNumber"].ToString();
                         string cFormat = drFormat["cFormatStr"].ToString();
-                        oudata = objFileFormatControl.getEspecialData(oudata, bisNumber, cFormat, nDigit);
-                        row.CreateCell(columnindex).SetCellValue(oudata);
+                        outdata = objFileFormatControl.getEspecialData(outdata, bisNumber, cFormat, nDigit);
+                        row.CreateCell(columnindex).SetCellValue(outdata);
                         row.Cells[columnindex].CellStyle = style;
                         columnindex++;
                     }
@@ -251,7 +251,7 @@ namespace Control.DORREVIK
                 }
 
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 int tr = 0;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -261,8 +261,8 @@ namespace Control.DORREVIK
                     // nine columns. Otherwise the exception is logged and false is returned.
                     for (columnindex = 0; columnindex < 9; columnindex++)
                     {
-                        oudata = dr[columnindex].ToString();
-                        row.CreateCell(columnindex).SetCellValue(oudata);
+                        outdata = dr[columnindex].ToString();
+                        row.CreateCell(columnindex).SetCellValue(outdata);
                         row.Cells[columnindex].CellStyle = style;
                     }
                     tr++;
@@ -334,7 +334,7 @@ namespace Control.DORREVIK
                 }
 
                 //输出数据信息
-                string oudata = string.Empty;
+                string outdata = string.Empty;
                 int tr = 0;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -344,8 +344,8 @@ namespace Control.DORREVIK
                     {
                         if (dgvColumn.Visible)
                         {
-                            oudata = dr[dgvColumn.DataPropertyName].ToString();
-                            row.CreateCell(columnindex).SetCellValue(oudata);
+                            outdata = dr[dgvColumn.DataPropertyName].ToString();
+                            row.CreateCell(columnindex).SetCellValue(outdata);
                             row.Cells[columnindex].CellStyle = style;
                             columnindex++;
                         }
@@ -368,10 +368,10 @@ namespace Control.DORREVIK
             return true;
         }
         /// <summary>
-        /// Writes either delimited text or fixed-width text. Fixed-width is chosen when speratechar
+        /// Writes either delimited text or fixed-width text. Fixed-width is chosen when separatorchar
         /// equals SEPARATERFASTENChar.
         /// </summary>
-        public bool ExportText(string filename, bool hastitle, char speratechar, DataTable dtData, string filetype, EncodingType selectEncodingType)
+        public bool ExportText(string filename, bool hastitle, char separatorchar, DataTable dtData, string filetype, EncodingType selectEncodingType)
         {
             Encoding enc = Encoding.Default;
             switch (selectEncodingType)
@@ -393,8 +393,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
@@ -407,18 +407,18 @@ namespace Control.DORREVIK
                         // In fixed-width mode each title is padded to nexportLen by FillString.
                         // The configured separator goes only between fields, and only when the
                         // separator setting is non-empty.
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(drFormat["ctitle"].ToString(), int.Parse(drFormat["nexportLen"].ToString()));
                         }
                         else
                         {
                             if (nColumnIndex == 1) strValue = drFormat["ctitle"].ToString();
-                            else strValue += speratechar.ToString() + drFormat["ctitle"].ToString();
+                            else strValue += separatorchar.ToString() + drFormat["ctitle"].ToString();
                         }
                     }
                     sw.WriteLine(strValue);
@@ -427,7 +427,7 @@ namespace Control.DORREVIK
                 //导出具体数据
 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.QUOTE);
-                bool vboardFlag = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 // When no quote is configured, a double quote is still used to wrap values that
                 // contain the separator. Ordinary fields are wrapped only when a quote is
@@ -453,7 +453,7 @@ namespace Control.DORREVIK
                             // and is then wrapped in the quote character, so the separator stays
                             // inside one field. For example, a,"b becomes "a,""b". biDouble
                             // records this so the value is not wrapped a second time.
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -462,11 +462,11 @@ namespace Control.DORREVIK
                         }
                         else strOutdata = "";
                         strOutdata =objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             } 
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
@@ -475,19 +475,19 @@ namespace Control.DORREVIK
                             // The remaining fields are quoted only when a quote is configured and
                             // either the number exception is off or the field is not numeric. With
                             // the exception on, numeric fields stay unquoted.
-                            if (!biDouble && Quote.Length > 0 && (!vboardFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1) strValue = strOutdata;
                             else 
                             {
                                 // A carriage-return separator puts each field after the first on
                                 // its own CRLF line instead of adding a bare CR.
-                                if (speratechar.Equals('\r'))
+                                if (separatorchar.Equals('\r'))
                                 {
                                     strValue += "\r\n" + strOutdata;                                   
                                 }
                                 else
                                 {
-                                    strValue += speratechar.ToString() + strOutdata;
+                                    strValue += separatorchar.ToString() + strOutdata;
                                 }
 
                                 
@@ -513,7 +513,7 @@ namespace Control.DORREVIK
         /// Types the records into the focused window as simulated keystrokes instead of writing a
         /// file. Quoting and fixed-width rules match the text export.
         /// </summary>
-        public bool ExportCursor(char speratechar, DataTable dtData, string filetype)
+        public bool ExportCursor(char separatorchar, DataTable dtData, string filetype)
         {
             try
             {
@@ -524,21 +524,21 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
                 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.QUOTE);
-                bool vbFlag =  objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept =  objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
                 string strOutdata = string.Empty;
                 string sKey = string.Empty;
                 bool biDouble = false;
-                sKey += speratechar.ToString();
+                sKey += separatorchar.ToString();
                 strHeadvalue = string.Empty;
                 foreach (DataRow dr in dtData.Rows)
                 {
@@ -553,7 +553,7 @@ namespace Control.DORREVIK
                         {
                             strOutdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) strOutdata = getChangeBarcode(strOutdata);
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -563,17 +563,17 @@ namespace Control.DORREVIK
                         else strOutdata = "";
                         string cFormat = drFormat["cFormatStr"].ToString();
                         strOutdata =objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
                         else
                         {
-                            if (!biDouble && Quote.Length > 0 && (!vbFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1)
                             {
                                 clsKeyBoard.SetCharTokeyboard(strOutdata); 
@@ -585,12 +585,12 @@ namespace Control.DORREVIK
                                 // field after the first.
                                 clsKeyBoard.SetCharTokeyboard(sKey);
                                 clsKeyBoard.SetCharTokeyboard(strOutdata);
-                                strValue += speratechar.ToString() + strOutdata;
+                                strValue += separatorchar.ToString() + strOutdata;
                             }
                         }
                     }
                     // A fixed-width record is only collected field by field above, so it is typed whole here.
-                    if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar) clsKeyBoard.SetCharTokeyboard(strValue);
+                    if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar) clsKeyBoard.SetCharTokeyboard(strValue);
                     // Each record ends with a CRLF keystroke, followed by a 50 ms pause before the
                     // next record is typed.
                     clsKeyBoard.SetCharTokeyboard("\r\n");
@@ -617,7 +617,7 @@ namespace Control.DORREVIK
         /// Builds the records as text with the same quoting and fixed-width rules as the text
         /// export, then places them on the clipboard. Each record ends with CRLF.
         /// </summary>
-        public bool ExportClipBoard(char speratechar, DataTable dtData, string filetype)
+        public bool ExportClipBoard(char separatorchar, DataTable dtData, string filetype)
         {
             try
             {
@@ -628,14 +628,14 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
 
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.QUOTE);
-                bool vbFlag = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
                 string strOutdata = string.Empty;
@@ -654,7 +654,7 @@ namespace Control.DORREVIK
                         {
                             strOutdata = dr[drFormat["cfieldName"].ToString()].ToString();
                             if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) strOutdata = getChangeBarcode(strOutdata);
-                            if (speratechar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(speratechar) >= 0)
+                            if (separatorchar != ClsFileFormatControl.SEPARATERFASTENChar && strOutdata.IndexOf(separatorchar) >= 0)
                             {
                                 if (strOutdata.IndexOf('"') >= 0) strOutdata = strOutdata.Replace("\"", "\"\"");
                                 strOutdata = cQuote + strOutdata + cQuote;
@@ -664,30 +664,30 @@ namespace Control.DORREVIK
                         else strOutdata = "";
                         string cFormat = drFormat["cFormatStr"].ToString();
                         strOutdata = objFileFormatControl.getEspecialData(strOutdata, bisNumber, cFormat, nDigit);
-                        if (speratechar == ClsFileFormatControl.SEPARATERFASTENChar)
+                        if (separatorchar == ClsFileFormatControl.SEPARATERFASTENChar)
                         {
                             if (nColumnIndex > 1)
                             {
-                                if (strFourSeparate.Length > 0) strValue += speratechar1.ToString();
+                                if (strFixedSeparate.Length > 0) strValue += fixedseparatorchar.ToString();
                             }
                             strValue += ClsBitDataControl.FillString(strOutdata, int.Parse(drFormat["nexportLen"].ToString()));
                         }
                         else
                         {
-                            if (!biDouble && Quote.Length > 0 && (!vbFlag || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
+                            if (!biDouble && Quote.Length > 0 && (!bExcept || bisNumber.Equals("N"))) strOutdata = cQuote + strOutdata + cQuote;
                             if (nColumnIndex == 1)
                             {
                                 strValue = strOutdata;
                             }
                             else
                             {
-                                if (speratechar.Equals('\r'))
+                                if (separatorchar.Equals('\r'))
                                 {
                                     strValue += "\r\n" + strOutdata;
                                 }
                                 else
                                 {
-                                    strValue += speratechar.ToString() + strOutdata;
+                                    strValue += separatorchar.ToString() + strOutdata;
                                 }
                               
                             }
@@ -746,20 +746,20 @@ namespace Control.DORREVIK
                     {
                         columnindex++;
                         columnindex++;
-                        string oudata = string.Empty;
+                        string outdata = string.Empty;
                         if (drFormat["bDataFlag"].ToString().Equals("Y"))
                         {
-                            oudata = dr[drFormat["cfieldName"].ToString()].ToString();
-                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) oudata = getChangeBarcode(oudata);
+                            outdata = dr[drFormat["cfieldName"].ToString()].ToString();
+                            if (drFormat["cfieldName"].ToString().ToLower().IndexOf("barcode") >= 0) outdata = getChangeBarcode(outdata);
                         }
-                        else oudata = "";
+                        else outdata = "";
                         string bisNumber = drFormat["bisNumber"].ToString();
                         string cFormat = drFormat["cFormatStr"].ToString();
-                        oudata = objFileFormatControl.getEspecialData(oudata, bisNumber, cFormat, nDigit);
+                        outdata = objFileFormatControl.getEspecialData(outdata, bisNumber, cFormat, nDigit);
                         // cfieldName must be a valid XML element name. Otherwise CreateElement
                         // throws, and the export is logged and returns false.
                         node2 = doc.CreateElement(drFormat["cfieldName"].ToString());
-                        text = doc.CreateTextNode(oudata);
+                        text = doc.CreateTextNode(outdata);
                         node2.AppendChild(text);
                         node1.AppendChild(node2);
                     }
@@ -809,7 +809,7 @@ namespace Control.DORREVIK
                 int rowindex = 0;
                 int i;
                 HSSFRow row = null;
-                string strtitle, barcode, Amount, barAfter, barBefor;
+                string strtitle, barcode, Amount, barAfter, barBefore;
                 int barOne, barTwo, barThree, barLength;
 
                 if (hastitle == true)
@@ -853,11 +853,11 @@ namespace Control.DORREVIK
                     {
                         // Math.Min keeps each Substring inside the barcode, so a short barcode
                         // yields shorter parts instead of throwing.
-                        barBefor = barcode.Substring(columnindex, Math.Min(barOne, barLength - columnindex));
+                        barBefore = barcode.Substring(columnindex, Math.Min(barOne, barLength - columnindex));
                         columnindex = columnindex + barOne;
                     }
-                    else barBefor = string.Empty;
-                    row.CreateCell(0).SetCellValue(barBefor);
+                    else barBefore = string.Empty;
+                    row.CreateCell(0).SetCellValue(barBefore);
                     row.Cells[0].CellStyle = style;
 
                     // Once the offset reaches the barcode's end, the later parts are left empty. A
@@ -923,8 +923,8 @@ namespace Control.DORREVIK
                 int nColumnIndex = 0;
 
                 string strfiletype = filetype + "OUT";
-                string strFourSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
-                char speratechar1 = objFileFormatControl.getSeparator(strFourSeparate);
+                string strFixedSeparate = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.FIXEDSEPARATER);
+                char fixedseparatorchar = objFileFormatControl.getSeparator(strFixedSeparate);
 
                 string strDigit = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.NUMBERDIGIT);
                 int nDigit = int.Parse(strDigit);
@@ -940,10 +940,10 @@ namespace Control.DORREVIK
 
                 // The column definitions must be filled in before the file is created, and the
                 // file must be created before it can be opened for adding records.
-                clsdbf.creatdbf(filename, nColumnIndex, ref clsdbf.dbf);
+                clsdbf.createdbf(filename, nColumnIndex, ref clsdbf.dbf);
                 clsdbf.opendbf(filename);
                 string Quote = objFileFormatControl.getFileFormatValue(strfiletype, ClsFileFormatControl.QUOTE);
-                bool vbFlag = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
+                bool bExcept = objFileFormatControl.getFileFormatValue(strfiletype,ClsFileFormatControl.NUMBEREXCEPT).Equals("Y");
                 string cQuote = Quote;
                 if (cQuote.Length == 0) cQuote = "\"";
                 bool biDouble = false;

@@ -32,16 +32,14 @@ namespace Control.DORREVIK
 		 */
 		public int opendbf(string path,bool openreadonly)
 		{
-			FileStream fifo;
             if(openreadonly)
 			{
-				fifo = new FileStream(path,FileMode.Open,FileAccess.Read);
+				file = new FileStream(path,FileMode.Open,FileAccess.Read);
 			}
 			else
 			{
-				fifo = new FileStream(path,FileMode.Open,FileAccess.ReadWrite);
+				file = new FileStream(path,FileMode.Open,FileAccess.ReadWrite);
 			}
-			file = fifo;
 			
 			file.Seek(0,System.IO.SeekOrigin.Begin);
 			dbstr.DBF3 = (byte)file.ReadByte();
@@ -56,7 +54,7 @@ namespace Control.DORREVIK
 			}
 			int tt;
 			// Record count is stored little-endian in header bytes 4..7; bytes 1, 0, 0, 0 give 1.
-			tt = (int)temp[0]+((int)temp[1])*256+((int)temp[2])*65536+((int)temp[3])*65536*256;
+			tt = temp[0]+temp[1]*256+temp[2]*65536+temp[3]*65536*256;
 			dbstr.reCord = tt;
 			for(i=0;i<4;i++)
 			{
@@ -65,12 +63,12 @@ namespace Control.DORREVIK
 			
 			// Header length and record length follow as two little-endian 16-bit values; LDB is
 			// where the first record starts.
-			tt = (int)temp[0]+((int)temp[1])*256;//LDB
+			tt = temp[0]+temp[1]*256;//LDB
 			dbstr.ldb = (Int16)tt;
 			
-			tt = (int)temp[2]+((int)temp[3])*256;//LRD
+			tt = temp[2]+temp[3]*256;//LRD
 			dbstr.lrd = (Int16)tt;
-			// The record buffer grows to fit a record longer than 1024 bytes, so read_fileds never
+			// The record buffer grows to fit a record longer than 1024 bytes, so read_fields never
 			// reads past it.
 			if(dbstr.lrd > tempdata.Length)
 			{
@@ -79,13 +77,13 @@ namespace Control.DORREVIK
 
 			byte[] tdat = new byte[18];
 			// Byte 0 of each record is the delete flag, so the first field starts at offset 1.
-			int tt1 = 1;
+			int addr = 1;
 			int k = 0;
 			for(i=0;i <MAX_FIELD_NUM;i++)
 			{
 				// Field parsing stops once the summed widths reach the record length, which ends
 				// the loop without looking for the descriptor terminator.
-				if(tt1 >= this.dbstr.lrd)
+				if(addr >= this.dbstr.lrd)
 					break;
 				// Each field descriptor is 32 bytes after the 32-byte header; only its first 18
 				// bytes are used.
@@ -100,15 +98,15 @@ namespace Control.DORREVIK
 				//type 1
 				dbf[i].type = tdat[11];
 				//address 4
-				dbf[i].addr = tt1;
+				dbf[i].addr = addr;
 				//width 1
 				dbf[i].width = tdat[16];
-				tt1 += dbf[i].width;
+				addr += dbf[i].width;
 				//deC
 				dbf[i].deC = tdat[17];
 				k++;
 			}
-			dbstr.fild_num = k;
+			dbstr.field_num = k;
 			return 0;
 		}
 
@@ -175,15 +173,15 @@ namespace Control.DORREVIK
 		public int add_record(int fd_number ,string strvalue)
 		{
 			
-			byte[] byteutf8 = this.useEncoding.GetBytes(strvalue);
+			byte[] valuebytes = this.useEncoding.GetBytes(strvalue);
 
-			int ti = byteutf8.Length;
+			int ti = valuebytes.Length;
 			ti = Math.Min(ti,dbf[fd_number].width);
 
 			int i = 0;
 			for(i=0;i<ti;i++)
 			{
-				file.WriteByte(byteutf8[i]);
+				file.WriteByte(valuebytes[i]);
 			}
 			for(i=ti;i<dbf[fd_number].width;i++)
 			{
@@ -201,21 +199,21 @@ namespace Control.DORREVIK
 			// add_first must run first: it places the file position where the field bytes go.
 			add_first();
 			int i,j;
-			byte[] byteutf8;
+			byte[] valuebytes;
 			int ti;
-			for(i=0;i<dbstr.fild_num;i++)
+			for(i=0;i<dbstr.field_num;i++)
 			{
 				ti = 0;
 				// A null value leaves the field all spaces.
 				if(dbf[i].value != null)
 				{
-					byteutf8 = this.useEncoding.GetBytes(dbf[i].value);
-					ti = byteutf8.Length;
+					valuebytes = this.useEncoding.GetBytes(dbf[i].value);
+					ti = valuebytes.Length;
 					ti = Math.Min(ti,dbf[i].width);
 
 					for(j=0;j<ti;j++)
 					{
-						file.WriteByte(byteutf8[j]);
+						file.WriteByte(valuebytes[j]);
 					}
 				}
 				for(j=ti;j<dbf[i].width;j++)
@@ -232,7 +230,7 @@ namespace Control.DORREVIK
 		public void clear_dbfvalues()
 		{
 			int i;
-			for(i=0;i<this.dbstr.fild_num;i++)
+			for(i=0;i<this.dbstr.field_num;i++)
 			{
 				dbf[i].value = string.Empty;
 			}
@@ -241,29 +239,29 @@ namespace Control.DORREVIK
 		/**
 		 * @description read the name of  columns
 		 * @param $column$        
-		 * @param $fildname$      
+		 * @param $fieldname$      
 		 * @return void
 		 */
-		public void read_fdname(int column,ref string fildname)
+		public void read_fdname(int column,ref string fieldname)
 		{
-			if(column>(dbstr.fild_num-1))
+			if(column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 		}
 
 		/**
 		 * @description read the index of  columns
-		 * @param $fildname$      
+		 * @param $fieldname$      
 		 * @return the column index, -1 if not found
 		 */
-		public int read_fdindex(string fildname)
+		public int read_fdindex(string fieldname)
 		{
 			int i;
-            for(i=0;i<dbstr.fild_num;i++)
+            for(i=0;i<dbstr.field_num;i++)
 			{
-				if(fildname.ToLower().Equals(dbf[i].name.ToLower()))
+				if(fieldname.ToLower().Equals(dbf[i].name.ToLower()))
 				{
 					return i;
 				}
@@ -276,7 +274,7 @@ namespace Control.DORREVIK
 		 * @param $row$           
 		 * @return -1 if the row does not exist, otherwise 0
 		 */
-		public int read_fileds(int row)
+		public int read_fields(int row)
 		{
 			this.clear_dbfvalues();
 			// A negative row passes this test and gives a seek before the data.
@@ -291,7 +289,7 @@ namespace Control.DORREVIK
 
 			int addr = 0;
 			int i = 0;
-			while(i < this.dbstr.fild_num)
+			while(i < this.dbstr.field_num)
 			{
 				try
 				{
@@ -326,13 +324,13 @@ namespace Control.DORREVIK
 		/// Reads the record at the current position, set by seek or a prior read, and moves on by
 		/// one record.
 		/// </summary>
-		public int read_current_fileds()
+		public int read_current_fields()
 		{
 			this.clear_dbfvalues();
 			file.Read(tempdata,0,this.dbstr.lrd);
 			int addr = 0;
 			int i = 0;
-			while(i < this.dbstr.fild_num)
+			while(i < this.dbstr.field_num)
 			{
 				try
 				{
@@ -349,19 +347,19 @@ namespace Control.DORREVIK
 			return 0;
 		}
 
-		public int read_current_fileds(ref byte[] data)
+		public int read_current_fields(ref byte[] data)
 		{
 			file.Read(data,0,this.dbstr.lrd);
 			return 0;
 		}
 
-		public void read_fileds(int row,int column,ref string fildname,ref byte[] data)
+		public void read_fields(int row,int column,ref string fieldname,ref byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 			// addr already counts the delete flag byte, so no +1 is needed here.
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),System.IO.SeekOrigin.Begin);
 			int i;
@@ -371,9 +369,9 @@ namespace Control.DORREVIK
 			}
 		}
 
-		public void read_fileds(int row,int column,ref byte[] data)
+		public void read_fields(int row,int column,ref byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -385,22 +383,22 @@ namespace Control.DORREVIK
 			}
 		}
 
-		public void read_fileds(int row,int column,ref string fildname,ref string value)
+		public void read_fields(int row,int column,ref string fieldname,ref string value)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
-			fildname=dbf[column].name;
+			fieldname=dbf[column].name;
 			byte[] temp=new byte[dbf[column].width+2];
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),System.IO.SeekOrigin.Begin);    
 			file.Read(temp,0,dbf[column].width);
 			value=this.useEncoding.GetString(temp,0,dbf[column].width).Trim();
 		}
 		
-		public void read_fileds(int row,int column,ref string value)
+		public void read_fields(int row,int column,ref string value)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
 				return;
 			}
@@ -409,11 +407,11 @@ namespace Control.DORREVIK
 			file.Read(temp,0,dbf[column].width);
 			value=this.useEncoding.GetString(temp,0,dbf[column].width).Trim();
 		}
-		public int creatdbf(string path,string name,int len,ref DBF[] db)
+		public int createdbf(string path,string name,int len,ref DBF[] db)
 		{
-			return this.creatdbf(path+name,len,ref db);
+			return this.createdbf(path+name,len,ref db);
 		}
-		public int creatdbf(string path,int len,ref DBF[] db)
+		public int createdbf(string path,int len,ref DBF[] db)
 		{
 			try
 			{
@@ -495,15 +493,15 @@ namespace Control.DORREVIK
 			}
 			catch
 			{
-				return (int)0;
+				return 0;
 			}
 		}
 
 		public int modify_fields(int row,int column,byte[] data)
 		{
-			if(row>(dbstr.reCord-1) || column>(dbstr.fild_num-1))
+			if(row>(dbstr.reCord-1) || column>(dbstr.field_num-1))
 			{
-				return (int)0;
+				return 0;
 			}
 			file.Seek(dbstr.ldb+dbstr.lrd*row+dbf[column].addr,System.IO.SeekOrigin.Begin);
 			int i;
@@ -511,29 +509,29 @@ namespace Control.DORREVIK
 			{
 				file.WriteByte(data[i]);
 			}
-			return (int)1;
+			return 1;
 		}
 		/// <summary>
 		/// Field names match without regard to case.
 		/// </summary>
-		public int modify_fields(int row,string fildname,string strvalue)
+		public int modify_fields(int row,string fieldname,string strvalue)
 		{
 			if(row>(dbstr.reCord-1))
 			{
 				return 0;	
 			}
-			int column=read_fdindex(fildname);
+			int column=read_fdindex(fieldname);
 			if(column<0)return 0;
-			byte[] byteutf8 = this.useEncoding.GetBytes(strvalue);
+			byte[] valuebytes = this.useEncoding.GetBytes(strvalue);
 			file.Seek((dbstr.ldb+dbstr.lrd*row+dbf[column].addr),SeekOrigin.Begin);
 			
 			int i = 0;
-			int ti = byteutf8.Length;
+			int ti = valuebytes.Length;
 			ti = Math.Min(ti,dbf[column].width);
 
 			for(i=0;i<ti;i++)
 			{
-				file.WriteByte(byteutf8[i]);
+				file.WriteByte(valuebytes[i]);
 			}
 			for(i=ti;i<dbf[column].width;i++)
 			{
@@ -552,22 +550,22 @@ namespace Control.DORREVIK
 			// no gaps.
 			file.Seek(dbstr.ldb+dbstr.lrd*row+dbf[0].addr,System.IO.SeekOrigin.Begin);
 
-			Byte[] byteutf8;
+			Byte[] valuebytes;
 			int ti;
 			int i,j;
 
-			for(i=0;i<dbstr.fild_num;i++)
+			for(i=0;i<dbstr.field_num;i++)
 			{
 				ti = 0;
 				if(dbf[i].value != null)
 				{
-					byteutf8 = this.useEncoding.GetBytes(dbf[i].value);
-					ti = byteutf8.Length;
+					valuebytes = this.useEncoding.GetBytes(dbf[i].value);
+					ti = valuebytes.Length;
 					ti = Math.Min(ti,dbf[i].width);
 
 					for(j=0;j<ti;j++)
 					{
-						file.WriteByte(byteutf8[j]);
+						file.WriteByte(valuebytes[j]);
 					}
 				}
 				for(j=ti;j<dbf[i].width;j++)
