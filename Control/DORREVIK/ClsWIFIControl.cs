@@ -72,7 +72,7 @@ namespace Control.DORREVIK
                 listener.Close();
                 this.listener = null;
             }
-            CrearData();
+            ClearData();
             return true;
         }
 

@@ -147,7 +147,7 @@ namespace Control.DORREVIK
         /// <summary>
         /// Closes and clears every open stream so no file handle outlives a session.
         /// </summary>
-        protected void CrearData()
+        protected void ClearData()
         {
             for (int i = 0; i < UDPSocketInfos.Length; i++)
             {

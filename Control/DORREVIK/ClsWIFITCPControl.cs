@@ -60,7 +60,7 @@ namespace Control.DORREVIK
                 }
                 ioContextPool.clear();
             }
-            CrearData();
+            ClearData();
         }
 
         private void StartAccept(SocketAsyncEventArgs acceptArgs)
