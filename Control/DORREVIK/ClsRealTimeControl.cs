@@ -185,7 +185,7 @@ namespace Control.DORREVIK
                     offset = 0;
 
                 // The channel byte is at index 3 for USB uploads and at index 2 otherwise.
-                int isOpenRFIDRW = data[2 + offset];
+                int channel = data[2 + offset];
 
 
                 if (isUSBUPLoad)
@@ -289,7 +289,7 @@ namespace Control.DORREVIK
                 // SendData still holds these four bytes.
                 SendData[0] = 0xFD;
                 SendData[1] = ClsComData.HEAD_250;
-                SendData[2] = (byte)isOpenRFIDRW;
+                SendData[2] = (byte)channel;
                 SendData[3] = 0x01;
 
                 // The serial is two bytes, big-endian.
@@ -393,7 +393,7 @@ namespace Control.DORREVIK
                 nType = bchType;
                 qty = douQty;
                 price = douPrice;
-                nChannel = isOpenRFIDRW;
+                nChannel = channel;
                 cOPTime = cDate;
 
             }
