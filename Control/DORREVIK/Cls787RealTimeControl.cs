@@ -543,14 +543,14 @@ namespace Control.DORREVIK
             ref uint nSerial,ref string bill, ref string barcode, ref string selfID)
         {
             int nD2 = 0;//0 USB,1是串口
-            int nPostion = 4;
+            int nPosition = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
                 byte btType;
-                nPostion = 6+nD2;
+                nPosition = 6+nD2;
                 int recordindex = 6 + nD2;
                 barcode = string.Empty;selfID = string.Empty;
                 btType = data[5 + nD2];
@@ -572,13 +572,13 @@ namespace Control.DORREVIK
                     SendData[i] = data[i + nD2];
                 }
                 SendData[3] = data[4 + nD2];
-                recordindex = nPostion;
+                recordindex = nPosition;
                 // The serial is a single byte here, unlike the 2-byte serial in uploads.
                 nSerial = data[recordindex];
                 ++recordindex;
                 btTmp = 0;
                 lbarcodesize=0;lbillnosize=0;lselfidsize = 0;
-                nPostion = 4;
+                nPosition = 4;
                 encoding = Encoding.UTF8;
                 btTmp = data[recordindex];
                 ++recordindex;
@@ -617,7 +617,7 @@ namespace Control.DORREVIK
                 ClsFormInfo.LogError(ex);
                 return -1;
             }
-            return nPostion;
+            return nPosition;
         }
 
         public static int AnalyseQueryData(
@@ -626,14 +626,14 @@ namespace Control.DORREVIK
          ref uint nSerial, ref int recordno, ref string strparam1, ref string strparam2, ref string strparam3, ref string strparam4)
         {
             int nD2 = 0;//0 USB,1是串口
-            int nPostion = 4;
+            int nPosition = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
                 byte btType;
-                nPostion = 6 + nD2;
+                nPosition = 6 + nD2;
                 int recordindex = 6 + nD2;
                 btType = data[5 + nD2];
                 byte btTmp;
@@ -644,12 +644,12 @@ namespace Control.DORREVIK
                     SendData[i] = data[i + nD2];
                 }
                 SendData[3] = data[4 + nD2];
-                recordindex = nPostion;
+                recordindex = nPosition;
                 nSerial = data[recordindex];
                 ++recordindex;
                 btTmp = 0;
                 lparam1size = 0; lparam2size = 0; lparam3size = 0; lparam4size = 0;
-                nPostion = 4;
+                nPosition = 4;
                 encoding = Encoding.UTF8;
                 btTmp = data[recordindex];
                 ++recordindex;
@@ -691,7 +691,7 @@ namespace Control.DORREVIK
                 ClsFormInfo.LogError(ex);
                 return -1;
             }
-            return nPostion;
+            return nPosition;
         }
         #region Constructors
 
