@@ -35,7 +35,7 @@ namespace Control.DORREVIK
                         return 245;
                     int nDataStart = 2;
                     byte nSumBack; byte nCheckSumBack; byte nLowBack;
-                    byte nSum; byte nCheckSum; long nVaule = 0;
+                    byte nSum; byte nCheckSum; long nValue = 0;
                     nSumBack = data[nDataStart + 1];
                     // data[3] holds the offset of the two checksum bytes. Bytes from index 2 up to
                     // just before that offset are summed, and the high and low bytes of the sum
@@ -48,10 +48,10 @@ namespace Control.DORREVIK
                     nLowBack = data[nSumBack+1];
                     for (int i = nDataStart; i < nSumBack; i++)
                     {
-                        nVaule += data[i];
+                        nValue += data[i];
                     }
-                    nSum = (byte)((nVaule % 65536) / 256);
-                    nCheckSum = (byte)((nVaule % 65536) % 256);
+                    nSum = (byte)((nValue % 65536) / 256);
+                    nCheckSum = (byte)((nValue % 65536) % 256);
                     if (nCheckSumBack != nSum || nLowBack != nCheckSum)
                     {
                         return 254;
