@@ -197,7 +197,7 @@ namespace Control.DORREVIK
 
                 int Barcode_length = 0;
                 int BillNo_length = 0;
-                int selfID_lenth = 0;
+                int selfID_length = 0;
                 int Mcode_length = 0;
                 int lot_length = 0;
 
@@ -242,7 +242,7 @@ namespace Control.DORREVIK
                 bch <<= 2;
                 bch >>= 2;
 
-                selfID_lenth = bch;
+                selfID_length = bch;
 
                 i++;
                 bch = data[i];
@@ -323,13 +323,13 @@ namespace Control.DORREVIK
                 else
                     barcode = string.Empty;
 
-                if (selfID_lenth > 0)
+                if (selfID_length > 0)
                 {
-                    selfID = encoding.GetString(data, i, selfID_lenth);
+                    selfID = encoding.GetString(data, i, selfID_length);
 
                     selfID = selfID.Trim();
 
-                    i += selfID_lenth;
+                    i += selfID_length;
                 }
                 else
                     selfID = string.Empty;
@@ -1530,7 +1530,7 @@ namespace Control.DORREVIK
                 int Barcode_length = 0;
                 int lot_length = 0;
 
-                int selfID_lenth = 0;
+                int selfID_length = 0;
 
                 //数据分段处理
                 var encoding = System.Text.Encoding.UTF8;
@@ -1571,7 +1571,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         lot_length = data[j];
@@ -1586,13 +1586,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         if (lot_length > 0)
@@ -1613,7 +1613,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         if (Barcode_length > 0)
@@ -1625,13 +1625,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         break;
@@ -1650,7 +1650,7 @@ namespace Control.DORREVIK
                         ++j;
 
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         if (strtBillNoLen > 0)
@@ -1672,13 +1672,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
                         break;
 
@@ -1743,7 +1743,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         lot_length = data[j];
@@ -1758,13 +1758,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         if (lot_length > 0)
