@@ -171,16 +171,16 @@ namespace Control.DORREVIK
                             Array.Copy(wifivalues, index, arrPort, 2, ChildLength);
                             // 读取数据                        
                             objInfo.nPort = "USB";
-                            bool anaysflag = false;
+                            bool analysed = false;
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
-                                anaysflag = ClsRealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = ClsRealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
                                                                ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                                ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                                                                ref  objInfo.nAmount, ref  objInfo.nPrice,
                                                                ref  objInfo.nOrginType, ref  objInfo.nChannel, ref  objInfo.nSerial
                                                               ,  ref  objInfo.cOPTime, ref  objInfo.cMachineNo, ref  objInfo.nStartFlag, ref  objInfo.nEndFlag);
                             else
-                                anaysflag = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
                                                               ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                               ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                                                               ref  objInfo.nAmount, ref  objInfo.nPrice,
@@ -191,7 +191,7 @@ namespace Control.DORREVIK
                             {                               
                                    objInfo.nChannel = 1;
                             }
-                            if (anaysflag != true)
+                            if (analysed != true)
                             {
                                 if (ClsGlobal.isDevelop)
                                 {

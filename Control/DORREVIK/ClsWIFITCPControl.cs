@@ -252,16 +252,16 @@ namespace Control.DORREVIK
                     index += ChildLength;
                     Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                     objInfo.nPort = "WIFI";
-                    bool anaysflag;
+                    bool analysed;
                     if (is9800)
-                        anaysflag = ClsRealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = ClsRealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                             ref objInfo.nAmount, ref objInfo.nPrice,
                             ref objInfo.nOrginType, ref objInfo.nChannel, ref objInfo.nSerial,
                             ref objInfo.cOPTime, ref objInfo.cMachineNo, ref objInfo.nStartFlag, ref objInfo.nEndFlag);
                     else
-                        anaysflag = Cls787RealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = Cls787RealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                             ref objInfo.nAmount, ref objInfo.nPrice,
@@ -270,7 +270,7 @@ namespace Control.DORREVIK
                     objInfo.dtReceive = DateTime.Now;
                     if (objInfo.nChannel > 99)
                         objInfo.nChannel = 1;
-                    if (!anaysflag)
+                    if (!analysed)
                     {
                         ShowThreadInfo(BRATENO.Properties.Resources.rsErrorLength);
                         continue;
