@@ -167,20 +167,20 @@ namespace Control.DORREVIK
                             if (index + ChildLength > wifivalues.Length)
                                 break;
 
-                            byte[] arrPort = new byte[ChildLength + 2];
-                            Array.Copy(wifivalues, index, arrPort, 2, ChildLength);
+                            byte[] record = new byte[ChildLength + 2];
+                            Array.Copy(wifivalues, index, record, 2, ChildLength);
                             // 读取数据                        
                             objInfo.nPort = "USB";
                             bool analysed = false;
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
-                                analysed = ClsRealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = ClsRealTimeControl.AnalyseData2(record, ChildLength + 2, true, SendData,
                                                                ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                                ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                                                                ref  objInfo.nAmount, ref  objInfo.nPrice,
                                                                ref  objInfo.nOrginType, ref  objInfo.nChannel, ref  objInfo.nSerial
                                                               ,  ref  objInfo.cOPTime, ref  objInfo.cMachineNo, ref  objInfo.nStartFlag, ref  objInfo.nEndFlag);
                             else
-                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(record, ChildLength + 2, true, SendData,
                                                               ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                               ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                                                               ref  objInfo.nAmount, ref  objInfo.nPrice,

@@ -247,21 +247,21 @@ namespace Control.DORREVIK
                     int ChildLength = RecordLength(frame, index, is9800);
                     if (index + ChildLength >= frame.Length)
                         break;
-                    byte[] arrPort = new byte[ChildLength + 2];
-                    Array.Copy(frame, index, arrPort, 2, ChildLength);
+                    byte[] record = new byte[ChildLength + 2];
+                    Array.Copy(frame, index, record, 2, ChildLength);
                     index += ChildLength;
                     Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                     objInfo.nPort = "WIFI";
                     bool analysed;
                     if (is9800)
-                        analysed = ClsRealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = ClsRealTimeControl.AnalyseData2(record, record.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                             ref objInfo.nAmount, ref objInfo.nPrice,
                             ref objInfo.nOrginType, ref objInfo.nChannel, ref objInfo.nSerial,
                             ref objInfo.cOPTime, ref objInfo.cMachineNo, ref objInfo.nStartFlag, ref objInfo.nEndFlag);
                     else
-                        analysed = Cls787RealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = Cls787RealTimeControl.AnalyseData2(record, record.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                             ref objInfo.nAmount, ref objInfo.nPrice,
