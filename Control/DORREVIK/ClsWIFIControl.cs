@@ -133,54 +133,54 @@ namespace Control.DORREVIK
                         int num = wifivalues.Length > 7 ? (int)wifivalues[7] : 0;
                         int index = 8;
                         Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
-                        int ChildLength = 0;
+                        int recordLength = 0;
                         for (int i = 0; i < num; i++)
                         {
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
                             {
                                 if (index + 8 > wifivalues.Length)
                                     break;
-                                ChildLength = 25;
+                                recordLength = 25;
                                 byte btemp;                                
                                 btemp = wifivalues[index + 3];
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 4];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 5];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 6];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 7];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                             }
                             else
-                                ChildLength = 23;
+                                recordLength = 23;
 
-                            if (index + ChildLength > wifivalues.Length)
+                            if (index + recordLength > wifivalues.Length)
                                 break;
 
-                            byte[] record = new byte[ChildLength + 2];
-                            Array.Copy(wifivalues, index, record, 2, ChildLength);
+                            byte[] record = new byte[recordLength + 2];
+                            Array.Copy(wifivalues, index, record, 2, recordLength);
                             // 读取数据                        
                             objInfo.nPort = "USB";
                             bool analysed = false;
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
-                                analysed = ClsRealTimeControl.AnalyseData2(record, ChildLength + 2, true, SendData,
+                                analysed = ClsRealTimeControl.AnalyseData2(record, recordLength + 2, true, SendData,
                                                                ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                                ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                                                                ref  objInfo.nAmount, ref  objInfo.nPrice,
                                                                ref  objInfo.nOrginType, ref  objInfo.nChannel, ref  objInfo.nSerial
                                                               ,  ref  objInfo.cOPTime, ref  objInfo.cMachineNo, ref  objInfo.nStartFlag, ref  objInfo.nEndFlag);
                             else
-                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(record, ChildLength + 2, true, SendData,
+                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(record, recordLength + 2, true, SendData,
                                                               ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                               ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                                                               ref  objInfo.nAmount, ref  objInfo.nPrice,
@@ -200,7 +200,7 @@ namespace Control.DORREVIK
                                 break;
                             }
                             insertdata(objInfo);
-                            index += ChildLength;
+                            index += recordLength;
                         }
                         UDPSocketInfos[nPosid].insertcount += num;
                          this.Freshdata(num, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);

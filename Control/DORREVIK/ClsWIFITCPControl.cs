@@ -244,12 +244,12 @@ namespace Control.DORREVIK
                 int count = 0;
                 for (int i = 0; i < num && index + 11 < frame.Length; i++)
                 {
-                    int ChildLength = RecordLength(frame, index, is9800);
-                    if (index + ChildLength >= frame.Length)
+                    int recordLength = RecordLength(frame, index, is9800);
+                    if (index + recordLength >= frame.Length)
                         break;
-                    byte[] record = new byte[ChildLength + 2];
-                    Array.Copy(frame, index, record, 2, ChildLength);
-                    index += ChildLength;
+                    byte[] record = new byte[recordLength + 2];
+                    Array.Copy(frame, index, record, 2, recordLength);
+                    index += recordLength;
                     Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                     objInfo.nPort = "WIFI";
                     bool analysed;
