@@ -130,11 +130,11 @@ namespace Control.DORREVIK
                             return string.Empty;
                         }
                         UDPSocketInfos[nPosid].nSERIAL = nPackSerial;
-                        int num = wifivalues.Length > 7 ? (int)wifivalues[7] : 0;
+                        int recordCount = wifivalues.Length > 7 ? (int)wifivalues[7] : 0;
                         int index = 8;
                         Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                         int recordLength = 0;
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < recordCount; i++)
                         {
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
                             {
@@ -202,8 +202,8 @@ namespace Control.DORREVIK
                             insertdata(objInfo);
                             index += recordLength;
                         }
-                        UDPSocketInfos[nPosid].insertcount += num;
-                         this.Freshdata(num, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);
+                        UDPSocketInfos[nPosid].insertcount += recordCount;
+                         this.Freshdata(recordCount, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);
                         if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                         {
                             ShowThreadInfo(nPosid.ToString() + "发送回复数据出错");

@@ -239,10 +239,10 @@ namespace Control.DORREVIK
             {
                 UDPSocketInfos[posid].nSERIAL = nPackSerial;
                 bool is9800 = ClsGlobal.defaultSystemNo.Equals("9800") || ClsGlobal.defaultSystemNo.Equals("WIFI");
-                int num = frame[ClsWIFIDataControl.nDataPosition];
+                int recordCount = frame[ClsWIFIDataControl.nDataPosition];
                 int index = ClsWIFIDataControl.nDataPosition + 1;
                 int count = 0;
-                for (int i = 0; i < num && index + 11 < frame.Length; i++)
+                for (int i = 0; i < recordCount && index + 11 < frame.Length; i++)
                 {
                     int recordLength = RecordLength(frame, index, is9800);
                     if (index + recordLength >= frame.Length)
