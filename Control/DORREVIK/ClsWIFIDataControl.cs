@@ -248,21 +248,21 @@ namespace Control.DORREVIK
         {
 
             if (data.Length < 8 || SHTP_STX != data[0]) return SHTP_ERR;
-            int cost = 0;
+            int checksum = 0;
             int i = 0;
             nLength = data[2] * 256 + data[3];
             // The checksum byte sits at nLength+8, and the check also demands at least one more
             // byte after it; shorter buffers are rejected before any indexing past the end.
             if (nLength + 8 >= data.Length) return SHTP_ERR;
 
-            cost = 0;
+            checksum = 0;
             for (i = 0; i < nLength + 8; i++)
             {
-                cost ^= data[i];
+                checksum ^= data[i];
             }
-            if (SHTP_STX == cost)
-                cost = 185;
-            if (cost == data[nLength + 8])
+            if (SHTP_STX == checksum)
+                checksum = 185;
+            if (checksum == data[nLength + 8])
             {
                 // On success the checksum byte is overwritten with 0, which ends the payload for
                 // code that reads it as a zero-terminated string; the caller's buffer is changed.
