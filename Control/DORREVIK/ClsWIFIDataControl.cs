@@ -243,7 +243,7 @@ namespace Control.DORREVIK
         /// <summary>
         /// 验证收到的数据是否有效
         /// </summary>
-        public static byte WIFICheckGetMessage(byte[] data, int nLengt, ref int nLength, ref int nPackSerial,
+        public static byte WIFICheckGetMessage(byte[] data, int count, ref int nLength, ref int nPackSerial,
             ref int endPosid)
         {
 
