@@ -17,7 +17,7 @@ namespace Control.DORREVIK
 
         public const int DATA_BLOCK_SAVELENGTH = 2048;
         public const int SSI_WIFI_UNIT_LENGTH = 1024;
-        public const int SSI_MAX_POSCONUT = 256;
+        public const int SSI_MAX_POSCOUNT = 256;
         public const int nDataPosition = 8;
         public const int SSI_UNIT_SEND_LENGTH = 1000;
 
@@ -267,8 +267,8 @@ namespace Control.DORREVIK
                 // On success the checksum byte is overwritten with 0, which ends the payload for
                 // code that reads it as a zero-terminated string; the caller's buffer is changed.
                 data[nLength + 8] = 0;
-                nPackSerial = data[4] * SSI_MAX_POSCONUT + data[5];
-                endPosid = data[6] * SSI_MAX_POSCONUT + data[7];
+                nPackSerial = data[4] * SSI_MAX_POSCOUNT + data[5];
+                endPosid = data[6] * SSI_MAX_POSCOUNT + data[7];
                 return SHTP_SUCC;
             }
             else
