@@ -24,7 +24,7 @@ namespace Control.DORREVIK
         /// <summary>
         /// Field separator used between values in text records.
         /// </summary>
-        public static char SSI_Separatore = ',';
+        public static char SSI_Separator = ',';
         /// <summary>
         /// 表单文件名配置初始值，可以在PDAServer.exe.config中修改。重名可以重新编译。
         /// </summary>
