@@ -108,7 +108,7 @@ namespace Control.DORREVIK
         public const byte SHTP_DATADOWNGOODS = 0x11;
         public const byte SHTP_DATAPROCEDURE = 0x12;
         public const byte SHTP_DATEOPENICON = 0x13;
-        public const byte SHTP_DATECOLSEICON = 0x14;
+        public const byte SHTP_DATECLOSEICON = 0x14;
 
         public const byte SSI_UP_FLAG = 0x50;
         public const byte SSI_UP_MASTER = 0x51;
