@@ -326,13 +326,13 @@ namespace Control.DORREVIK
                     }
                     ClsJointScanDataControl.update(Aobj);
                     string strInfo = string.Empty;
-                    bool bsucess = false;
+                    bool bsuccess = false;
                     int nret = -1;
                     // Starts as "N" so a record no save marks as successful is never flagged "Y".
                     Aobj.bUseFlag = "N";
                     if (ClsGlobal.isInsertDB)
                     {
-                        // Database mode writes both the holding table and the main table. bsucess
+                        // Database mode writes both the holding table and the main table. bsuccess
                         // ends up as the last result that returned 0 or 2, and any other return
                         // code leaves it unchanged.
                         nret = objOPJointControl.insertScanInfo(Aobj, false);
@@ -340,11 +340,11 @@ namespace Control.DORREVIK
                         {
                             case 0:
                                 strInfo += "保存到临时表 ";
-                                bsucess = true;
+                                bsuccess = true;
                                 break;
                             case 2:
                                 strInfo += "保存到临时表失败　";
-                                bsucess = false;
+                                bsuccess = false;
                                 break;
                         }
 
@@ -353,11 +353,11 @@ namespace Control.DORREVIK
                         {
                             case 0:
                                 strInfo += CommResource.rsSaveDBSuccess;
-                                bsucess = true;
+                                bsuccess = true;
                                 break;
                             case 2:
                                 strInfo += CommResource.rsSaveDBFail;
-                                bsucess = false;
+                                bsuccess = false;
                                 break;
                         }
                     }
@@ -368,15 +368,15 @@ namespace Control.DORREVIK
                         {
                             case 0:
                                 strInfo += "保存到本地 ";
-                                bsucess = true;
+                                bsuccess = true;
                                 break;
                             case 2:
                                 strInfo += "保存到本地失败　";
-                                bsucess = false;
+                                bsuccess = false;
                                 break;
                         }
                     }
-                    if (bsucess)
+                    if (bsuccess)
                     {
                         Aobj.bUseFlag = "Y";
                     }
