@@ -243,9 +243,8 @@ namespace Control.DORREVIK
                 if (listView2.InvokeRequired)
                 {
                     // 它位于threads的调函数.Marshal it to the UI thread.
-                    object o = (object)Aobj;
                     ShowCallback d = new ShowCallback(insertdata);
-                    return (bool)listView2.Invoke(d, new object[] { o });
+                    return (bool)listView2.Invoke(d, new object[] { Aobj });
                 }
                 else
                 {
@@ -388,11 +387,11 @@ namespace Control.DORREVIK
                         strInfo = Resources.rsNoProcess;
 
                     // Develop mode replaces the save status with the receive time and cRemark1 as
-                    // it was before cleaning. dtReceive must be set, or the cast throws.
+                    // it was before cleaning.
                     if (ClsGlobal.isDevelop)
-                        strInfo = ((DateTime)Aobj.dtReceive).ToString(ClsGlobal.dtFormat + ".ffff") + "," + remark1;
+                        strInfo = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + remark1;
                     else
-                        strInfo = ((DateTime)Aobj.dtReceive).ToString(ClsGlobal.dtFormat + ".ffff") + strInfo;
+                        strInfo = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strInfo;
                     int idx = listView2.Items.Count;
                     ListViewItem newItem = null;
                     newItem = new ListViewItem(
