@@ -514,7 +514,7 @@ namespace Control.DORREVIK
 
                 data[i++] = (byte)' ';
                 pos++;
-                data[i++] = (byte)(0x07);
+                data[i++] = 0x07;
 
 
                 pos++;
@@ -535,7 +535,7 @@ namespace Control.DORREVIK
                 // 255.
                 data[good_si] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -551,7 +551,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -651,7 +651,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbarcode.Length > 0)
@@ -666,7 +666,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -697,7 +697,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (pos > 0)
@@ -713,7 +713,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -735,7 +735,7 @@ namespace Control.DORREVIK
                 // unit bytes + 1. A 2-byte spec and a 1-byte unit give 2 + 1 + 1 + 1 = 5.
                 data[unit_i] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -844,7 +844,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -860,7 +860,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -892,7 +892,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (pos > 0)
@@ -908,7 +908,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -930,7 +930,7 @@ namespace Control.DORREVIK
                 // rule as ReturnGoodsInfo2.
                 data[unit_i] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1048,7 +1048,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -1063,7 +1063,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -1095,7 +1095,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1111,7 +1111,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
 
 
@@ -1131,7 +1131,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1148,7 +1148,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1165,7 +1165,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1275,7 +1275,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -1290,7 +1290,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -1322,7 +1322,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (strspec.Length > 0 || strunit.Length > 0)
@@ -1338,7 +1338,7 @@ namespace Control.DORREVIK
 
                 pos = bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -1353,7 +1353,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
                 // The count includes the 0 terminator. A 2-byte spec and a 1-byte unit give 2 + 1
                 // + 1 + 1 = 5.
                 pos++;
@@ -1420,7 +1420,7 @@ namespace Control.DORREVIK
 
             i += bytes.Length;
 
-            data[i++] = (byte)(0x09);
+            data[i++] = 0x09;
 
 
             pos++;
@@ -1438,7 +1438,7 @@ namespace Control.DORREVIK
                 i += bytes.Length;
             }
 
-             data[i++] = (byte)(0x09);
+             data[i++] = 0x09;
 
 
             pos++;
@@ -1522,7 +1522,7 @@ namespace Control.DORREVIK
 
                 j = i;
                 // The query serial is a single byte, unlike the two-byte serial in uploads.
-                nSerial = (ushort)data[j];
+                nSerial = data[j];
 
                 j++;
 
