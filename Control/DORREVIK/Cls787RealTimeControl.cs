@@ -16,7 +16,7 @@ namespace Control.DORREVIK
         {
             if (nBytesCount < 3)
                 return 245;
-            if (data[0] == (byte)1 && (data[2] == 3 || data[2] == 147))
+            if (data[0] == 1 && (data[2] == 3 || data[2] == 147))
             {
                 // Reply code for a one-byte-header frame is the third byte with bit 7 flipped, for
                 // example 3 gives 131 and 147 gives 19. Callers see 245 for any unrecognised frame
@@ -76,22 +76,22 @@ namespace Control.DORREVIK
         {
 
             // Accepts only the 0xFD 0xFC header followed by a status byte of 0xFF or 0 to 4.
-            if (length < 3) return false; return b2[0] == (byte)0xFD && b2[1] == (byte)0xFC && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
+            if (length < 3) return false; return b2[0] == 0xFD && b2[1] == 0xFC && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
         }
         public static void GetOpenCode(byte[] SendData)
         {
             // Same three-byte header that MemoryCompare433MRespond accepts with status 0xFF.
-            SendData[0] = (byte)0xFD;
-            SendData[1] = (byte)0xFC;
-            SendData[2] = (byte)0xFF;
+            SendData[0] = 0xFD;
+            SendData[1] = 0xFC;
+            SendData[2] = 0xFF;
         }
         public static void GetCloseCode(byte[] SendData)
         {
             // Same header with status 0, which is also an accepted value in
             // MemoryCompare433MRespond.
-            SendData[0] = (byte)0xFD;
-            SendData[1] = (byte)0xFC;
-            SendData[2] = (byte)0x00;
+            SendData[0] = 0xFD;
+            SendData[1] = 0xFC;
+            SendData[2] = 0x00;
         }
         public static bool AnalyseData2(byte[] data, int nBytesCount, bool isUSBUPLoad, byte[] SendData,
             ref string barcode, ref string lotno,ref string productDate, ref string expireDate, ref string selfID,
@@ -145,10 +145,10 @@ namespace Control.DORREVIK
                 nIndex++;
                 // The reply is prepared before the fields are decoded. If a later read throws,
                 // SendData already holds this header while the method returns false.
-                SendData[0] = (byte)0xFD;
-                SendData[1] = (byte)0xFA;
+                SendData[0] = 0xFD;
+                SendData[1] = 0xFA;
                 SendData[2] = (byte)channel;
-                SendData[3] = (byte)1;
+                SendData[3] = 1;
                 // The serial is 2 bytes big-endian, for example 0x01 0x02 gives 258.
                 nSerial = (uint)(data[nIndex] * 256 + data[nIndex + 1]);
                 nIndex += 2;
