@@ -28,7 +28,7 @@ namespace Control.DORREVIK
                 return 245;
             switch (data[1])
             {
-                case 0xFA:
+                case ClsComData.HEAD_250:
                     //数据
                     if (nBytesCount < 8 || (1 != data[4] && 2 != data[4] && 3 != data[4] && 4 != data[4]
                         && 17 != data[4] && 18 != data[4] && 19 != data[4] && 20 != data[4] && 2 != data[4]))
@@ -59,7 +59,7 @@ namespace Control.DORREVIK
                     // The acknowledge code is the record type with bit 6 flipped, for example type
                     // 1 gives 65 and type 17 gives 81.
                     byte SendData = 64; SendData ^= data[4]; return SendData;
-                case 0xFC:
+                case ClsComData.HEAD_252:
                     if (MemoryCompare433MRespond(data, nBytesCount))
                     {
                         // For a 0xFD 0xFC status frame the status byte itself is returned (0xFF or
@@ -76,13 +76,13 @@ namespace Control.DORREVIK
         {
 
             // Accepts only the 0xFD 0xFC header followed by a status byte of 0xFF or 0 to 4.
-            if (length < 3) return false; return b2[0] == 0xFD && b2[1] == 0xFC && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
+            if (length < 3) return false; return b2[0] == 0xFD && b2[1] == ClsComData.HEAD_252 && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
         }
         public static void GetOpenCode(byte[] SendData)
         {
             // Same three-byte header that MemoryCompare433MRespond accepts with status 0xFF.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
             SendData[2] = 0xFF;
         }
         public static void GetCloseCode(byte[] SendData)
@@ -90,7 +90,7 @@ namespace Control.DORREVIK
             // Same header with status 0, which is also an accepted value in
             // MemoryCompare433MRespond.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
             SendData[2] = 0x00;
         }
         public static bool AnalyseData2(byte[] data, int nBytesCount, bool isUSBUPLoad, byte[] SendData,
@@ -146,7 +146,7 @@ namespace Control.DORREVIK
                 // The reply is prepared before the fields are decoded. If a later read throws,
                 // SendData already holds this header while the method returns false.
                 SendData[0] = 0xFD;
-                SendData[1] = 0xFA;
+                SendData[1] = ClsComData.HEAD_250;
                 SendData[2] = (byte)channel;
                 SendData[3] = 1;
                 // The serial is 2 bytes big-endian, for example 0x01 0x02 gives 258.

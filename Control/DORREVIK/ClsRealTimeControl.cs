@@ -131,7 +131,7 @@ namespace Control.DORREVIK
         {
             if (length < 3) return false;
 
-            if (b2[0] != 0xFD || b2[1] != 0xFC)
+            if (b2[0] != 0xFD || b2[1] != ClsComData.HEAD_252)
                 return false;
 
             if (b2[2] != 0xFF && b2[2] != 0 && b2[2] != 1 && b2[2] != 2 && b2[2] != 3 && b2[2] != 4)
@@ -149,7 +149,7 @@ namespace Control.DORREVIK
             // Writes only the first three bytes, so SendData must hold at least 3. The bytes are
             // FD FC FF, which is a frame MemoryCompare433MRespond accepts.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
 
             SendData[2] = 0xFF;
         }
@@ -158,7 +158,7 @@ namespace Control.DORREVIK
         {
             // Same frame as GetOpenCode except the last byte is 0x00.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
 
             SendData[2] = 0x00;
         }
