@@ -420,8 +420,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo(byte[] data, int start, string strgoodname, string strspec, string strunit, double stockqty
             , double inprice, double outprice)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -558,10 +556,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -573,8 +570,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo2(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                         , double inprice, double outprice, int lotcount)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -744,10 +739,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -758,8 +752,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo3(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                    , double inprice, double outprice, double outprice2, int lotcount,int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -939,10 +931,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -954,8 +945,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo4(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                   , double inprice, double outprice, double outprice2,string strprodarea,string strRemark, int lotcount, int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称
@@ -1171,10 +1160,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
@@ -1187,8 +1175,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo4Lot(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                   , double inprice, double outprice, double outprice2, string strprodarea, string strRemark, int lotcount, int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -1362,10 +1348,9 @@ namespace Control.DORREVIK
 
 
             }
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
@@ -1378,8 +1363,6 @@ namespace Control.DORREVIK
         /// </summary>
         public static int ReturnLotInfo2(byte[] data, int start, string strLot, string strProductDate, string strExpireDate, double stockqty)
         {
-            int return_length;
-
             int i = start;
 
             int SI;//商品了名称+规格数据个数指针
@@ -1465,10 +1448,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
