@@ -605,25 +605,22 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo(byte[] data, int start, string strgoodname, string strspec,
             string strunit, double stockqty, double inprice, double outprice)
         {
-            int rev = ReturnGoodsInfo_2(data, start, strgoodname, strspec, strunit, stockqty.ToString(),
+            return ReturnGoodsInfo_2(data, start, strgoodname, strspec, strunit, stockqty.ToString(),
                 inprice.ToString(), outprice.ToString());
-            return rev;
         }
 
         public static int ReturnGoodsInfo3(byte[] data, int start,string strbm,string strbarcode, string strgoodname, string strspec,
            string strunit, double stockqty, double inprice, double outprice,double outprice2,int lotcount)
         {
-            int rev = ReturnGoodsInfo_3(data, start,strbm,strbarcode, strgoodname, strspec, strunit, stockqty.ToString(),
+            return ReturnGoodsInfo_3(data, start,strbm,strbarcode, strgoodname, strspec, strunit, stockqty.ToString(),
                 inprice.ToString(), outprice.ToString(), outprice2.ToString(), lotcount);
-            return rev;
         }
 
         public static int ReturnLotInfo2(byte[] data, int start, string strLot, string strProductDate,
             string strExpireDate, double stockqty)
         {
-            int rev = ReturnLotInfo_2(data, start,
+            return ReturnLotInfo_2(data, start,
                 strLot, strProductDate, strExpireDate, stockqty.ToString());
-            return rev;
         }
     }
 }
