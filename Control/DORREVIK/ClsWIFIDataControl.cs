@@ -308,7 +308,7 @@ namespace Control.DORREVIK
             // keeps 70000 % 65536 = 4464, sent as 0x11 then 0x70.
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -348,7 +348,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -400,7 +400,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -494,7 +494,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
