@@ -130,7 +130,7 @@ namespace Control.DORREVIK
                             return string.Empty;
                         }
                         UDPSocketInfos[nPosid].nSERIAL = nPackSerial;
-                        int recordCount = wifivalues.Length > 7 ? (int)wifivalues[7] : 0;
+                        int recordCount = wifivalues.Length > 7 ? wifivalues[7] : 0;
                         int index = 8;
                         Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                         int recordLength = 0;
