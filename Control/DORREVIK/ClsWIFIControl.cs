@@ -113,7 +113,7 @@ namespace Control.DORREVIK
             }
             switch (Command)
             {
-                case 1:                    
+                case ClsWIFIDataControl.SHTP_DATAUPLOAD:                    
                     {
                         if ((nPackSerial == UDPSocketInfos[nPosid].nSERIAL) ||
                             (nPackSerial < UDPSocketInfos[nPosid].nSERIAL) && (UDPSocketInfos[nPosid].nSERIAL - nPackSerial)<200)
@@ -221,7 +221,7 @@ namespace Control.DORREVIK
                     
                     }
                     break;
-                case 2: // 查询指令
+                case ClsWIFIDataControl.SHTP_DATAQUERY: // 查询指令
                 {
                          if ((nPackSerial == UDPSocketInfos[nPosid].nSERIAL )||
                             (nPackSerial < UDPSocketInfos[nPosid].nSERIAL ) && (UDPSocketInfos[nPosid].nSERIAL - nPackSerial)<200)
@@ -269,7 +269,7 @@ namespace Control.DORREVIK
                     }
                     }
                         break;
-                case 96: // 测试指令
+                case ClsWIFIDataControl.SSI_COMM_TEST: // 测试指令
                     {
                         if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                         {
