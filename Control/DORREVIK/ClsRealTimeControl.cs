@@ -1623,9 +1623,9 @@ namespace Control.DORREVIK
                         iDataType = data[j];
                         j++;
 
-                        int strtBillNoLen = 0;
+                        int BillNo_length = 0;
 
-                        strtBillNoLen = data[j];
+                        BillNo_length = data[j];
                         ++j;
 
                         Barcode_length = data[j];
@@ -1635,13 +1635,13 @@ namespace Control.DORREVIK
                         selfID_length = data[j];
                         ++j;
 
-                        if (strtBillNoLen > 0)
+                        if (BillNo_length > 0)
                         {
-                            bill = encoding.GetString(data, j, strtBillNoLen);
+                            bill = encoding.GetString(data, j, BillNo_length);
 
                             bill = bill.Trim();
 
-                            j += strtBillNoLen;
+                            j += BillNo_length;
                         }
 
 
