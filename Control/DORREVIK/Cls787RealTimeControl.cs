@@ -21,8 +21,8 @@ namespace Control.DORREVIK
                 // Reply code for a one-byte-header frame is the third byte with bit 7 flipped, for
                 // example 3 gives 131 and 147 gives 19. Callers see 245 for any unrecognised frame
                 // and 254 only for a checksum mismatch.
-                byte SendData = 128; SendData ^= data[2];
-                return SendData;
+                byte code = 128; code ^= data[2];
+                return code;
             }
             if (0xFD != data[0])
                 return 245;
@@ -58,7 +58,7 @@ namespace Control.DORREVIK
                     }
                     // The acknowledge code is the record type with bit 6 flipped, for example type
                     // 1 gives 65 and type 17 gives 81.
-                    byte SendData = 64; SendData ^= data[4]; return SendData;
+                    byte code = 64; code ^= data[4]; return code;
                 case ClsComData.HEAD_252:
                     if (MemoryCompare433MRespond(data, nBytesCount))
                     {
