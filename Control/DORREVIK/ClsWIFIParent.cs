@@ -68,7 +68,7 @@ namespace Control.DORREVIK
             public byte Command;
             public byte[] wifivalues;
         }
-        protected delegate bool ShowCallback(Entity.STK.ClsScanInfo Aobj);
+        protected delegate bool ShowCallback(Entity.STK.ClsScanInfo objScanInfo);
         protected delegate bool ShowFreshCallback(int count, int totalcount, int nPackSerial);
         protected delegate bool ShowThreadInfoCallback(string info);
 
@@ -236,7 +236,7 @@ namespace Control.DORREVIK
         /// thread through Invoke, so saves happen one at a time. Returns false when the record is
         /// rejected or an exception is shown.
         /// </summary>
-        protected virtual bool insertdata(Entity.STK.ClsScanInfo Aobj)
+        protected virtual bool insertdata(Entity.STK.ClsScanInfo objScanInfo)
         {
             try
             {
@@ -244,16 +244,16 @@ namespace Control.DORREVIK
                 {
                     // 它位于threads的调函数.Marshal it to the UI thread.
                     ShowCallback d = new ShowCallback(insertdata);
-                    return (bool)listView2.Invoke(d, new object[] { Aobj });
+                    return (bool)listView2.Invoke(d, new object[] { objScanInfo });
                 }
                 else
                 {
                     // Only origin types 0 to 10 are accepted; in develop mode the record is logged
                     // and still processed.
-                    if (Aobj.nOrginType < 0 || Aobj.nOrginType > 10)
+                    if (objScanInfo.nOrginType < 0 || objScanInfo.nOrginType > 10)
                     {
                         if (ClsGlobal.isDevelop)
-                            ShowThreadInfo(Resources.rsIncompleteInfo + Aobj.cBarcode);
+                            ShowThreadInfo(Resources.rsIncompleteInfo + objScanInfo.cBarcode);
                         else
                             return false;
                     }
@@ -261,45 +261,45 @@ namespace Control.DORREVIK
                     // characters. Example: "6901234005" with defaultNumber 3 becomes barcode
                     // "6901234" and amount 5. If the suffix does not parse as Int16, the barcode
                     // stays whole and the amount stays 1.
-                    if (Aobj.nAmount == 1 && ClsGlobal.defaultNumber > 0 &&
-                        Aobj.cBarcode.Length > ClsGlobal.defaultNumber)
+                    if (objScanInfo.nAmount == 1 && ClsGlobal.defaultNumber > 0 &&
+                        objScanInfo.cBarcode.Length > ClsGlobal.defaultNumber)
                     {
-                        string barcode = Aobj.cBarcode.Replace("\r", "");
+                        string barcode = objScanInfo.cBarcode.Replace("\r", "");
                         string strbarcode = barcode.Substring(0, barcode.Length - ClsGlobal.defaultNumber);
                         string stramount = barcode.Substring(barcode.Length - ClsGlobal.defaultNumber, ClsGlobal.defaultNumber);
                         try
                         {
-                            Aobj.nAmount = Int16.Parse(stramount);
-                            Aobj.cBarcode = strbarcode;
+                            objScanInfo.nAmount = Int16.Parse(stramount);
+                            objScanInfo.cBarcode = strbarcode;
                         }
                         catch
                         {
-                            Aobj.nAmount = 1;
+                            objScanInfo.nAmount = 1;
                         }
                     }
-                    string remark1 = Aobj.cRemark1;
+                    string remark1 = objScanInfo.cRemark1;
                     // Zero bytes left from fixed-width device fields are removed before saving and
                     // display.
-                    if (Aobj.cBarcode != null) Aobj.cBarcode = Aobj.cBarcode.Replace("\0", "");
-                    if (Aobj.cBatch != null) Aobj.cBatch = Aobj.cBatch.Replace("\0", "");
-                    if (Aobj.cSelfID != null) Aobj.cSelfID = Aobj.cSelfID.Replace("\0", "");
-                    if (Aobj.cProductDate != null) Aobj.cProductDate = Aobj.cProductDate.Replace("\0", "");
-                    if (Aobj.cExpireDate != null) Aobj.cExpireDate = Aobj.cExpireDate.Replace("\0", "");
-                    if (Aobj.cMachineNo != null) Aobj.cMachineNo = Aobj.cMachineNo.Replace("\0", "");
-                    if (Aobj.cBill != null) Aobj.cBill = Aobj.cBill.Replace("\0", "");
+                    if (objScanInfo.cBarcode != null) objScanInfo.cBarcode = objScanInfo.cBarcode.Replace("\0", "");
+                    if (objScanInfo.cBatch != null) objScanInfo.cBatch = objScanInfo.cBatch.Replace("\0", "");
+                    if (objScanInfo.cSelfID != null) objScanInfo.cSelfID = objScanInfo.cSelfID.Replace("\0", "");
+                    if (objScanInfo.cProductDate != null) objScanInfo.cProductDate = objScanInfo.cProductDate.Replace("\0", "");
+                    if (objScanInfo.cExpireDate != null) objScanInfo.cExpireDate = objScanInfo.cExpireDate.Replace("\0", "");
+                    if (objScanInfo.cMachineNo != null) objScanInfo.cMachineNo = objScanInfo.cMachineNo.Replace("\0", "");
+                    if (objScanInfo.cBill != null) objScanInfo.cBill = objScanInfo.cBill.Replace("\0", "");
 
                     // cMachineNo must not be null here. The value is cut to at most 40 bytes in
                     // Encoding.Default.
-                    if (Aobj.cMachineNo.Length > 0)
+                    if (objScanInfo.cMachineNo.Length > 0)
                     {
-                        byte[] b2 = Encoding.Default.GetBytes(Aobj.cMachineNo);
+                        byte[] b2 = Encoding.Default.GetBytes(objScanInfo.cMachineNo);
                         if (b2[0] < 32 || b2[0] > 127)
                         {
-                            Aobj.cMachineNo = string.Empty;
+                            objScanInfo.cMachineNo = string.Empty;
                         }
                         else
                         {
-                            Aobj.cMachineNo = Encoding.Default.GetString(b2, 0, Math.Min(40, b2.Length));
+                            objScanInfo.cMachineNo = Encoding.Default.GetString(b2, 0, Math.Min(40, b2.Length));
                         }
                     }
 
@@ -307,34 +307,34 @@ namespace Control.DORREVIK
                     // 1; 2 and all others stay unchanged.
                     if (ClsGlobal.defaultSystemNo.Equals("WIFI"))
                     {
-                        switch (Aobj.nOrginType)
+                        switch (objScanInfo.nOrginType)
                         {
                             case 0:
-                                Aobj.nOrginType = 3;
+                                objScanInfo.nOrginType = 3;
                                 break;
                             case 1:
-                                Aobj.nOrginType = 0;
+                                objScanInfo.nOrginType = 0;
                                 break;
                             case 2:
-                                Aobj.nOrginType = 2;
+                                objScanInfo.nOrginType = 2;
                                 break;
                             case 3:
-                                Aobj.nOrginType = 1;
+                                objScanInfo.nOrginType = 1;
                                 break;
                         }
                     }
-                    ClsJointScanDataControl.update(Aobj);
+                    ClsJointScanDataControl.update(objScanInfo);
                     string strInfo = string.Empty;
                     bool bsuccess = false;
                     int nret = -1;
                     // Starts as "N" so a record no save marks as successful is never flagged "Y".
-                    Aobj.bUseFlag = "N";
+                    objScanInfo.bUseFlag = "N";
                     if (ClsGlobal.isInsertDB)
                     {
                         // Database mode writes both the holding table and the main table. bsuccess
                         // ends up as the last result that returned 0 or 2, and any other return
                         // code leaves it unchanged.
-                        nret = objOPJointControl.insertScanInfo(Aobj, false);
+                        nret = objOPJointControl.insertScanInfo(objScanInfo, false);
                         switch (nret)
                         {
                             case 0:
@@ -347,7 +347,7 @@ namespace Control.DORREVIK
                                 break;
                         }
 
-                        nret = objOPJointControl.insertDB(Aobj, select_branch_no);
+                        nret = objOPJointControl.insertDB(objScanInfo, select_branch_no);
                         switch (nret)
                         {
                             case 0:
@@ -362,7 +362,7 @@ namespace Control.DORREVIK
                     }
                     else
                     {
-                        nret = objOPJointControl.insertScanInfo(Aobj, true);
+                        nret = objOPJointControl.insertScanInfo(objScanInfo, true);
                         switch (nret)
                         {
                             case 0:
@@ -377,11 +377,11 @@ namespace Control.DORREVIK
                     }
                     if (bsuccess)
                     {
-                        Aobj.bUseFlag = "Y";
+                        objScanInfo.bUseFlag = "Y";
                     }
                     else
                     {
-                        Aobj.bUseFlag = "N";
+                        objScanInfo.bUseFlag = "N";
                     }
                     if (strInfo.Length == 0)
                         strInfo = Resources.rsNoProcess;
@@ -389,20 +389,20 @@ namespace Control.DORREVIK
                     // Develop mode replaces the save status with the receive time and cRemark1 as
                     // it was before cleaning.
                     if (ClsGlobal.isDevelop)
-                        strInfo = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + remark1;
+                        strInfo = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + "," + remark1;
                     else
-                        strInfo = Aobj.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strInfo;
+                        strInfo = objScanInfo.dtReceive.ToString(ClsGlobal.dtFormat + ".ffff") + strInfo;
                     int idx = listView2.Items.Count;
                     ListViewItem newItem = null;
                     newItem = new ListViewItem(
-                        new string[] {idx.ToString(),Aobj.nType , Aobj.cSelfID ,Aobj.cBarcode,Aobj.cBatch,
-                        Aobj.nAmount.ToString(),Aobj.nPrice.ToString(), strInfo,Aobj.cBill,Aobj.nChannel.ToString() });
+                        new string[] {idx.ToString(),objScanInfo.nType , objScanInfo.cSelfID ,objScanInfo.cBarcode,objScanInfo.cBatch,
+                        objScanInfo.nAmount.ToString(),objScanInfo.nPrice.ToString(), strInfo,objScanInfo.cBill,objScanInfo.nChannel.ToString() });
                     listView2.Items.Add(newItem);
 
                     if (ClsGlobal.isDevelop)
                     {
-                        string info = Aobj.nType + ":" + Aobj.cBill + ":" + Aobj.cSelfID + ":" + Aobj.cBarcode + ":"
-                             + Aobj.nAmount.ToString() + ":" + Aobj.nPrice.ToString() + ":" + Aobj.nChannel.ToString()
+                        string info = objScanInfo.nType + ":" + objScanInfo.cBill + ":" + objScanInfo.cSelfID + ":" + objScanInfo.cBarcode + ":"
+                             + objScanInfo.nAmount.ToString() + ":" + objScanInfo.nPrice.ToString() + ":" + objScanInfo.nChannel.ToString()
                              + ":" + strInfo;
                         Boundary.EAI.ClsFormInfo.LogInfo(info);
                     }
