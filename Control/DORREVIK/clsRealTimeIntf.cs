@@ -50,7 +50,7 @@ namespace Control.DORREVIK
         public extern static int AnalyseData_X7(byte[] data, int nBytesCount, int isUSBUPLoad, byte[] sendData, byte[] outData);
 
         public static bool AnalyseDataX7(byte[] data, int nBytesCount, bool isUSBUPLoad,
-            byte[] SendData, Entity.STK.ClsScanInfo Aobj)
+            byte[] SendData, Entity.STK.ClsScanInfo objScanInfo)
         {
             int rev = 0;
             byte[] barc = new byte[256];
@@ -74,73 +74,73 @@ namespace Control.DORREVIK
                     {
                         case 0:
                             {
-                                Aobj.cBarcode = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cBarcode = Aobj.cBarcode.Trim();
+                                objScanInfo.cBarcode = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cBarcode = objScanInfo.cBarcode.Trim();
                             }
                             break;
                         case 1:
                             {
-                                Aobj.cSelfID = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cSelfID = Aobj.cSelfID.Trim();
+                                objScanInfo.cSelfID = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cSelfID = objScanInfo.cSelfID.Trim();
                             }
                             break;
                         case 2:
                             {
-                                Aobj.cBatch = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cBatch = Aobj.cBatch.Trim();
+                                objScanInfo.cBatch = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cBatch = objScanInfo.cBatch.Trim();
                             }
                             break;
                         case 3:
                             {
-                                Aobj.cProductDate = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cProductDate = Aobj.cProductDate.Trim();
+                                objScanInfo.cProductDate = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cProductDate = objScanInfo.cProductDate.Trim();
                             }
                             break;
                         case 4:
                             {
-                                Aobj.cExpireDate = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cExpireDate = Aobj.cExpireDate.Trim();
+                                objScanInfo.cExpireDate = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cExpireDate = objScanInfo.cExpireDate.Trim();
                             }
                             break;
                         case 5:
                             {
-                                Aobj.cBill = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cBill = Aobj.cBill.Trim();
+                                objScanInfo.cBill = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cBill = objScanInfo.cBill.Trim();
                             }
                             break;
                         case 6:
                             {
-                                Aobj.cStock = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cStock = Aobj.cStock.Trim();
+                                objScanInfo.cStock = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cStock = objScanInfo.cStock.Trim();
                             }
                             break;
                         case 7:
                             {
-                                Aobj.cComrade = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cComrade = Aobj.cComrade.Trim();
+                                objScanInfo.cComrade = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cComrade = objScanInfo.cComrade.Trim();
                             }
                             break;
                         case 8:
                             {
-                                Aobj.cMachineNo = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cMachineNo = Aobj.cMachineNo.Trim();
+                                objScanInfo.cMachineNo = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cMachineNo = objScanInfo.cMachineNo.Trim();
                             }
                             break;
                         case 9:
                             {
-                                Aobj.cOperator = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cOperator = Aobj.cOperator.Trim();
+                                objScanInfo.cOperator = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cOperator = objScanInfo.cOperator.Trim();
                             }
                             break;
                         case 10:
                             {
                                 try
                                 {
-                                    Aobj.nAmount = Double.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    objScanInfo.nAmount = Double.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nAmount = 0.0;
+                                    objScanInfo.nAmount = 0.0;
                                 }
                             }
                             break;
@@ -148,11 +148,11 @@ namespace Control.DORREVIK
                             {
                                 try
                                 {
-                                    Aobj.nPrice = Double.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    objScanInfo.nPrice = Double.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nPrice = 0.0;
+                                    objScanInfo.nPrice = 0.0;
                                 }
                             }
                             break;
@@ -160,11 +160,11 @@ namespace Control.DORREVIK
                             {
                                 try
                                 {
-                                    Aobj.nOrginType = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    objScanInfo.nOrginType = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nOrginType = 0;
+                                    objScanInfo.nOrginType = 0;
                                 }
                             }
                             break;
@@ -172,11 +172,11 @@ namespace Control.DORREVIK
                             {
                                 try
                                 {
-                                    Aobj.nChannel = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    objScanInfo.nChannel = Int32.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nChannel = 0;
+                                    objScanInfo.nChannel = 0;
                                 }
                             }
                             break;
@@ -184,24 +184,24 @@ namespace Control.DORREVIK
                             {
                                 try
                                 {
-                                    Aobj.nSerial = UInt32.Parse(unicode.GetString(temp_bytes, 0, count));
+                                    objScanInfo.nSerial = UInt32.Parse(unicode.GetString(temp_bytes, 0, count));
                                 }
                                 catch
                                 {
-                                    Aobj.nSerial = 0;
+                                    objScanInfo.nSerial = 0;
                                 }
                             }
                             break;
                         case 15:
                             {
-                                Aobj.cOPTime = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cOPTime = Aobj.cOPTime.Trim();
+                                objScanInfo.cOPTime = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cOPTime = objScanInfo.cOPTime.Trim();
                             }
                             break;
                         case 16:
                             {
-                                Aobj.cRemark3 = unicode.GetString(temp_bytes, 0, count);
-                                Aobj.cRemark3 = Aobj.cRemark3.Trim();
+                                objScanInfo.cRemark3 = unicode.GetString(temp_bytes, 0, count);
+                                objScanInfo.cRemark3 = objScanInfo.cRemark3.Trim();
                             }
                             break;
                         default:
