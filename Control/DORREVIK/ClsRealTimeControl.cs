@@ -1461,7 +1461,7 @@ namespace Control.DORREVIK
         /// </summary>
         public static int AnalyseQueryData3(byte[] data, int nBytesCount, byte[] SendData,
                                          ref string barcode, ref string lotno, ref string selfID, ref int nType, ref int nDataType
-                                        , ref int nChannel, ref uint nSerial, ref string starttime, ref string endtime,ref string bill, ref int isBlurQery)
+                                        , ref int nChannel, ref uint nSerial, ref string starttime, ref string endtime,ref string bill, ref int isBlurQuery)
         {
             int offset = 0;
 
@@ -1483,13 +1483,13 @@ namespace Control.DORREVIK
                 selfID = string.Empty;
 
                 b = data[5 + offset];
-                isBlurQery = 0;
+                isBlurQuery = 0;
                 // A type byte above 128 marks a fuzzy query, and bit 7 is cleared to get the real
                 // type, so 0x90 becomes 16. Exactly 128 is not treated as fuzzy and is looked up
                 // as 128.
                 if (b > 128)
                 {
-                    isBlurQery = 1;
+                    isBlurQuery = 1;
                     b ^= 128;
                 }
 
