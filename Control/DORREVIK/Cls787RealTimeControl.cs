@@ -309,7 +309,7 @@ namespace Control.DORREVIK
             double stockqty, double inprice, double outprice)
         {
             int nIndex = start;
-            int nPorintGName, nPorintUnit;
+            int nPointGName, nPointUnit;
             byte[] bytetmp; int itmp;
 
             int nSize = 0;
@@ -321,9 +321,9 @@ namespace Control.DORREVIK
             // The length bytes are placeholders that are patched after the bytes are encoded,
             // because character counts and encoded byte counts differ.
             data[nIndex] = (byte)(nSize);
-            nPorintGName = nIndex;
+            nPointGName = nIndex;
             data[++nIndex] = (byte)(strunit.Length);
-            nPorintUnit = nIndex;
+            nPointUnit = nIndex;
 
             // Amounts are sent as hundredths in big-endian order. The bytes are reversed from
             // BitConverter's little-endian output, for example 1.5 becomes 150, sent as 00 00 00
@@ -385,7 +385,7 @@ namespace Control.DORREVIK
                 }
                 nSize += bytetmp.Length;
                 // The stored length includes the trailing zero terminator written next.
-                data[nPorintGName] = (byte)(nSize + 1);
+                data[nPointGName] = (byte)(nSize + 1);
 
                 data[++nIndex] = 0;
             }
@@ -393,7 +393,7 @@ namespace Control.DORREVIK
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strunit);
                 // The unit length also counts its zero terminator.
-                data[nPorintUnit] = (byte)(bytetmp.Length + 1);
+                data[nPointUnit] = (byte)(bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -413,7 +413,7 @@ namespace Control.DORREVIK
             double stockqty, double inprice, double outprice,double outprice2,int lotcount,int lotmanage)
         {
             int nIndex = start;
-            int nPorintBM,nPorintBarcode, nPorintGName, nPorintUnit;
+            int nPointBM,nPointBarcode, nPointGName, nPointUnit;
             byte[] bytetmp; int itmp;
 
             int nSize = 0;
@@ -424,14 +424,14 @@ namespace Control.DORREVIK
             // lotmanage is added to the code length byte, so the value a reader sees is the code
             // length plus one plus lotmanage.
             data[nIndex] = (byte)(lotmanage+strbm.Length);
-            nPorintBM = nIndex;
+            nPointBM = nIndex;
             data[++nIndex] = (byte)(strbarcode.Length);
-            nPorintBarcode = nIndex;
+            nPointBarcode = nIndex;
             data[++nIndex] = (byte)(strgoodname.Length);
-            nPorintGName = nIndex;
+            nPointGName = nIndex;
             nSize = (strspec.Length + strunit.Length);
             data[++nIndex] = (byte)(nSize);
-            nPorintUnit = nIndex;
+            nPointUnit = nIndex;
             data[++nIndex] = (byte)lotcount;
 
             itmp = Convert.ToInt32(inprice * 100);
@@ -465,7 +465,7 @@ namespace Control.DORREVIK
             if (strbarcode.Length > 0)
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strbarcode);
-                data[nPorintBarcode] = (byte)(bytetmp.Length + 1);
+                data[nPointBarcode] = (byte)(bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -476,7 +476,7 @@ namespace Control.DORREVIK
             if (strbm.Length > 0)
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strbm);
-                data[nPorintBM] = (byte)(lotmanage+bytetmp.Length + 1);
+                data[nPointBM] = (byte)(lotmanage+bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -493,7 +493,7 @@ namespace Control.DORREVIK
                     {
                         data[++nIndex] = bytetmp[i];
                     }
-                    data[nPorintGName] =(byte)(nDefaultGoodsNameLen + 1);
+                    data[nPointGName] =(byte)(nDefaultGoodsNameLen + 1);
                 }
                 else
                 {
@@ -501,7 +501,7 @@ namespace Control.DORREVIK
                     {
                         data[++nIndex] = bytetmp[i];
                     }
-                    data[nPorintGName] = (byte)(bytetmp.Length+1);
+                    data[nPointGName] = (byte)(bytetmp.Length+1);
                 }
 
                 data[++nIndex] = 0x00;
@@ -520,13 +520,13 @@ namespace Control.DORREVIK
                 ++nSize;
 
                 bytetmp = System.Text.Encoding.Default.GetBytes(strunit);
-                data[nPorintUnit] = (byte)(bytetmp.Length + 1);
+                data[nPointUnit] = (byte)(bytetmp.Length + 1);
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
                     data[++nIndex] = bytetmp[i];
                 }
                 nSize += bytetmp.Length;
-                data[nPorintUnit] = (byte)(nSize + 1);
+                data[nPointUnit] = (byte)(nSize + 1);
 
                 data[++nIndex] = 0;
             }
