@@ -16,26 +16,26 @@ namespace Control.DORREVIK
         {
             if (nBytesCount < 3)
                 return 245;
-            if (data[0] == (byte)1 && (data[2] == 3 || data[2] == 147))
+            if (data[0] == 1 && (data[2] == 3 || data[2] == 147))
             {
                 // Reply code for a one-byte-header frame is the third byte with bit 7 flipped, for
                 // example 3 gives 131 and 147 gives 19. Callers see 245 for any unrecognised frame
                 // and 254 only for a checksum mismatch.
-                byte SendData = 128; SendData ^= data[2];
-                return SendData;
+                byte code = 128; code ^= data[2];
+                return code;
             }
             if (0xFD != data[0])
                 return 245;
             switch (data[1])
             {
-                case 0xFA:
+                case ClsComData.HEAD_250:
                     //数据
                     if (nBytesCount < 8 || (1 != data[4] && 2 != data[4] && 3 != data[4] && 4 != data[4]
                         && 17 != data[4] && 18 != data[4] && 19 != data[4] && 20 != data[4] && 2 != data[4]))
                         return 245;
                     int nDataStart = 2;
                     byte nSumBack; byte nCheckSumBack; byte nLowBack;
-                    byte nSum; byte nCheckSum; long nVaule = 0;
+                    byte nSum; byte nCheckSum; long nValue = 0;
                     nSumBack = data[nDataStart + 1];
                     // data[3] holds the offset of the two checksum bytes. Bytes from index 2 up to
                     // just before that offset are summed, and the high and low bytes of the sum
@@ -48,18 +48,18 @@ namespace Control.DORREVIK
                     nLowBack = data[nSumBack+1];
                     for (int i = nDataStart; i < nSumBack; i++)
                     {
-                        nVaule += data[i];
+                        nValue += data[i];
                     }
-                    nSum = (byte)((nVaule % 65536) / 256);
-                    nCheckSum = (byte)((nVaule % 65536) % 256);
+                    nSum = (byte)((nValue % 65536) / 256);
+                    nCheckSum = (byte)((nValue % 65536) % 256);
                     if (nCheckSumBack != nSum || nLowBack != nCheckSum)
                     {
                         return 254;
                     }
                     // The acknowledge code is the record type with bit 6 flipped, for example type
                     // 1 gives 65 and type 17 gives 81.
-                    byte SendData = 64; SendData ^= data[4]; return SendData;
-                case 0xFC:
+                    byte code = 64; code ^= data[4]; return code;
+                case ClsComData.HEAD_252:
                     if (MemoryCompare433MRespond(data, nBytesCount))
                     {
                         // For a 0xFD 0xFC status frame the status byte itself is returned (0xFF or
@@ -76,22 +76,22 @@ namespace Control.DORREVIK
         {
 
             // Accepts only the 0xFD 0xFC header followed by a status byte of 0xFF or 0 to 4.
-            if (length < 3) return false; return b2[0] == (byte)0xFD && b2[1] == (byte)0xFC && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
+            if (length < 3) return false; return b2[0] == 0xFD && b2[1] == ClsComData.HEAD_252 && (b2[2] == 0xff || b2[2] ==0 || b2[2] == 1 || b2[2] == 2 || b2[2] == 3 || b2[2] == 0x04);
         }
         public static void GetOpenCode(byte[] SendData)
         {
             // Same three-byte header that MemoryCompare433MRespond accepts with status 0xFF.
-            SendData[0] = (byte)0xFD;
-            SendData[1] = (byte)0xFC;
-            SendData[2] = (byte)0xFF;
+            SendData[0] = 0xFD;
+            SendData[1] = ClsComData.HEAD_252;
+            SendData[2] = 0xFF;
         }
         public static void GetCloseCode(byte[] SendData)
         {
             // Same header with status 0, which is also an accepted value in
             // MemoryCompare433MRespond.
-            SendData[0] = (byte)0xFD;
-            SendData[1] = (byte)0xFC;
-            SendData[2] = (byte)0x00;
+            SendData[0] = 0xFD;
+            SendData[1] = ClsComData.HEAD_252;
+            SendData[2] = 0x00;
         }
         public static bool AnalyseData2(byte[] data, int nBytesCount, bool isUSBUPLoad, byte[] SendData,
             ref string barcode, ref string lotno,ref string productDate, ref string expireDate, ref string selfID,
@@ -145,10 +145,10 @@ namespace Control.DORREVIK
                 nIndex++;
                 // The reply is prepared before the fields are decoded. If a later read throws,
                 // SendData already holds this header while the method returns false.
-                SendData[0] = (byte)0xFD;
-                SendData[1] = (byte)0xFA;
+                SendData[0] = 0xFD;
+                SendData[1] = ClsComData.HEAD_250;
                 SendData[2] = (byte)channel;
-                SendData[3] = (byte)1;
+                SendData[3] = 1;
                 // The serial is 2 bytes big-endian, for example 0x01 0x02 gives 258.
                 nSerial = (uint)(data[nIndex] * 256 + data[nIndex + 1]);
                 nIndex += 2;
@@ -309,7 +309,7 @@ namespace Control.DORREVIK
             double stockqty, double inprice, double outprice)
         {
             int nIndex = start;
-            int nPorintGName, nPorintUnit;
+            int nPointGName, nPointUnit;
             byte[] bytetmp; int itmp;
 
             int nSize = 0;
@@ -321,9 +321,9 @@ namespace Control.DORREVIK
             // The length bytes are placeholders that are patched after the bytes are encoded,
             // because character counts and encoded byte counts differ.
             data[nIndex] = (byte)(nSize);
-            nPorintGName = nIndex;
+            nPointGName = nIndex;
             data[++nIndex] = (byte)(strunit.Length);
-            nPorintUnit = nIndex;
+            nPointUnit = nIndex;
 
             // Amounts are sent as hundredths in big-endian order. The bytes are reversed from
             // BitConverter's little-endian output, for example 1.5 becomes 150, sent as 00 00 00
@@ -385,7 +385,7 @@ namespace Control.DORREVIK
                 }
                 nSize += bytetmp.Length;
                 // The stored length includes the trailing zero terminator written next.
-                data[nPorintGName] = (byte)(nSize + 1);
+                data[nPointGName] = (byte)(nSize + 1);
 
                 data[++nIndex] = 0;
             }
@@ -393,7 +393,7 @@ namespace Control.DORREVIK
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strunit);
                 // The unit length also counts its zero terminator.
-                data[nPorintUnit] = (byte)(bytetmp.Length + 1);
+                data[nPointUnit] = (byte)(bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -413,7 +413,7 @@ namespace Control.DORREVIK
             double stockqty, double inprice, double outprice,double outprice2,int lotcount,int lotmanage)
         {
             int nIndex = start;
-            int nPorintBM,nPorintBarcode, nPorintGName, nPorintUnit;
+            int nPointBM,nPointBarcode, nPointGName, nPointUnit;
             byte[] bytetmp; int itmp;
 
             int nSize = 0;
@@ -424,14 +424,14 @@ namespace Control.DORREVIK
             // lotmanage is added to the code length byte, so the value a reader sees is the code
             // length plus one plus lotmanage.
             data[nIndex] = (byte)(lotmanage+strbm.Length);
-            nPorintBM = nIndex;
+            nPointBM = nIndex;
             data[++nIndex] = (byte)(strbarcode.Length);
-            nPorintBarcode = nIndex;
+            nPointBarcode = nIndex;
             data[++nIndex] = (byte)(strgoodname.Length);
-            nPorintGName = nIndex;
+            nPointGName = nIndex;
             nSize = (strspec.Length + strunit.Length);
             data[++nIndex] = (byte)(nSize);
-            nPorintUnit = nIndex;
+            nPointUnit = nIndex;
             data[++nIndex] = (byte)lotcount;
 
             itmp = Convert.ToInt32(inprice * 100);
@@ -465,7 +465,7 @@ namespace Control.DORREVIK
             if (strbarcode.Length > 0)
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strbarcode);
-                data[nPorintBarcode] = (byte)(bytetmp.Length + 1);
+                data[nPointBarcode] = (byte)(bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -476,7 +476,7 @@ namespace Control.DORREVIK
             if (strbm.Length > 0)
             {
                 bytetmp = System.Text.Encoding.Default.GetBytes(strbm);
-                data[nPorintBM] = (byte)(lotmanage+bytetmp.Length + 1);
+                data[nPointBM] = (byte)(lotmanage+bytetmp.Length + 1);
 
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
@@ -493,7 +493,7 @@ namespace Control.DORREVIK
                     {
                         data[++nIndex] = bytetmp[i];
                     }
-                    data[nPorintGName] =(byte)(nDefaultGoodsNameLen + 1);
+                    data[nPointGName] =(byte)(nDefaultGoodsNameLen + 1);
                 }
                 else
                 {
@@ -501,7 +501,7 @@ namespace Control.DORREVIK
                     {
                         data[++nIndex] = bytetmp[i];
                     }
-                    data[nPorintGName] = (byte)(bytetmp.Length+1);
+                    data[nPointGName] = (byte)(bytetmp.Length+1);
                 }
 
                 data[++nIndex] = 0x00;
@@ -520,13 +520,13 @@ namespace Control.DORREVIK
                 ++nSize;
 
                 bytetmp = System.Text.Encoding.Default.GetBytes(strunit);
-                data[nPorintUnit] = (byte)(bytetmp.Length + 1);
+                data[nPointUnit] = (byte)(bytetmp.Length + 1);
                 for (int i = 0; i < bytetmp.Length; i++)
                 {
                     data[++nIndex] = bytetmp[i];
                 }
                 nSize += bytetmp.Length;
-                data[nPorintUnit] = (byte)(nSize + 1);
+                data[nPointUnit] = (byte)(nSize + 1);
 
                 data[++nIndex] = 0;
             }
@@ -543,14 +543,14 @@ namespace Control.DORREVIK
             ref uint nSerial,ref string bill, ref string barcode, ref string selfID)
         {
             int nD2 = 0;//0 USB,1是串口
-            int nPostion = 4;
+            int nPosition = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
                 byte btType;
-                nPostion = 6+nD2;
+                nPosition = 6+nD2;
                 int recordindex = 6 + nD2;
                 barcode = string.Empty;selfID = string.Empty;
                 btType = data[5 + nD2];
@@ -572,13 +572,13 @@ namespace Control.DORREVIK
                     SendData[i] = data[i + nD2];
                 }
                 SendData[3] = data[4 + nD2];
-                recordindex = nPostion;
+                recordindex = nPosition;
                 // The serial is a single byte here, unlike the 2-byte serial in uploads.
                 nSerial = data[recordindex];
                 ++recordindex;
                 btTmp = 0;
                 lbarcodesize=0;lbillnosize=0;lselfidsize = 0;
-                nPostion = 4;
+                nPosition = 4;
                 encoding = Encoding.UTF8;
                 btTmp = data[recordindex];
                 ++recordindex;
@@ -617,7 +617,7 @@ namespace Control.DORREVIK
                 ClsFormInfo.LogError(ex);
                 return -1;
             }
-            return nPostion;
+            return nPosition;
         }
 
         public static int AnalyseQueryData(
@@ -626,14 +626,14 @@ namespace Control.DORREVIK
          ref uint nSerial, ref int recordno, ref string strparam1, ref string strparam2, ref string strparam3, ref string strparam4)
         {
             int nD2 = 0;//0 USB,1是串口
-            int nPostion = 4;
+            int nPosition = 4;
             try
             {
                 nChannel = data[2 + nD2];   //对应的货柜
                 byte operatortype = data[3 + nD2];
                 nSerial = 0;
                 byte btType;
-                nPostion = 6 + nD2;
+                nPosition = 6 + nD2;
                 int recordindex = 6 + nD2;
                 btType = data[5 + nD2];
                 byte btTmp;
@@ -644,12 +644,12 @@ namespace Control.DORREVIK
                     SendData[i] = data[i + nD2];
                 }
                 SendData[3] = data[4 + nD2];
-                recordindex = nPostion;
+                recordindex = nPosition;
                 nSerial = data[recordindex];
                 ++recordindex;
                 btTmp = 0;
                 lparam1size = 0; lparam2size = 0; lparam3size = 0; lparam4size = 0;
-                nPostion = 4;
+                nPosition = 4;
                 encoding = Encoding.UTF8;
                 btTmp = data[recordindex];
                 ++recordindex;
@@ -691,7 +691,7 @@ namespace Control.DORREVIK
                 ClsFormInfo.LogError(ex);
                 return -1;
             }
-            return nPostion;
+            return nPosition;
         }
         #region Constructors
 

@@ -131,7 +131,7 @@ namespace Control.DORREVIK
         {
             if (length < 3) return false;
 
-            if (b2[0] != 0xFD || b2[1] != 0xFC)
+            if (b2[0] != 0xFD || b2[1] != ClsComData.HEAD_252)
                 return false;
 
             if (b2[2] != 0xFF && b2[2] != 0 && b2[2] != 1 && b2[2] != 2 && b2[2] != 3 && b2[2] != 4)
@@ -149,7 +149,7 @@ namespace Control.DORREVIK
             // Writes only the first three bytes, so SendData must hold at least 3. The bytes are
             // FD FC FF, which is a frame MemoryCompare433MRespond accepts.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
 
             SendData[2] = 0xFF;
         }
@@ -158,7 +158,7 @@ namespace Control.DORREVIK
         {
             // Same frame as GetOpenCode except the last byte is 0x00.
             SendData[0] = 0xFD;
-            SendData[1] = 0xFC;
+            SendData[1] = ClsComData.HEAD_252;
 
             SendData[2] = 0x00;
         }
@@ -185,7 +185,7 @@ namespace Control.DORREVIK
                     offset = 0;
 
                 // The channel byte is at index 3 for USB uploads and at index 2 otherwise.
-                int isOpenRFIDRW = data[2 + offset];
+                int channel = data[2 + offset];
 
 
                 if (isUSBUPLoad)
@@ -197,7 +197,7 @@ namespace Control.DORREVIK
 
                 int Barcode_length = 0;
                 int BillNo_length = 0;
-                int selfID_lenth = 0;
+                int selfID_length = 0;
                 int Mcode_length = 0;
                 int lot_length = 0;
 
@@ -242,7 +242,7 @@ namespace Control.DORREVIK
                 bch <<= 2;
                 bch >>= 2;
 
-                selfID_lenth = bch;
+                selfID_length = bch;
 
                 i++;
                 bch = data[i];
@@ -289,7 +289,7 @@ namespace Control.DORREVIK
                 // SendData still holds these four bytes.
                 SendData[0] = 0xFD;
                 SendData[1] = ClsComData.HEAD_250;
-                SendData[2] = (byte)isOpenRFIDRW;
+                SendData[2] = (byte)channel;
                 SendData[3] = 0x01;
 
                 // The serial is two bytes, big-endian.
@@ -323,13 +323,13 @@ namespace Control.DORREVIK
                 else
                     barcode = string.Empty;
 
-                if (selfID_lenth > 0)
+                if (selfID_length > 0)
                 {
-                    selfID = encoding.GetString(data, i, selfID_lenth);
+                    selfID = encoding.GetString(data, i, selfID_length);
 
                     selfID = selfID.Trim();
 
-                    i += selfID_lenth;
+                    i += selfID_length;
                 }
                 else
                     selfID = string.Empty;
@@ -393,7 +393,7 @@ namespace Control.DORREVIK
                 nType = bchType;
                 qty = douQty;
                 price = douPrice;
-                nChannel = isOpenRFIDRW;
+                nChannel = channel;
                 cOPTime = cDate;
 
             }
@@ -420,8 +420,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo(byte[] data, int start, string strgoodname, string strspec, string strunit, double stockqty
             , double inprice, double outprice)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -514,7 +512,7 @@ namespace Control.DORREVIK
 
                 data[i++] = (byte)' ';
                 pos++;
-                data[i++] = (byte)(0x07);
+                data[i++] = 0x07;
 
 
                 pos++;
@@ -535,7 +533,7 @@ namespace Control.DORREVIK
                 // 255.
                 data[good_si] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -551,17 +549,16 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -573,8 +570,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo2(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                         , double inprice, double outprice, int lotcount)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -651,7 +646,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbarcode.Length > 0)
@@ -666,7 +661,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -697,7 +692,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (pos > 0)
@@ -713,7 +708,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -735,7 +730,7 @@ namespace Control.DORREVIK
                 // unit bytes + 1. A 2-byte spec and a 1-byte unit give 2 + 1 + 1 + 1 = 5.
                 data[unit_i] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -744,10 +739,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -758,8 +752,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo3(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                    , double inprice, double outprice, double outprice2, int lotcount,int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -844,7 +836,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -860,7 +852,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -892,7 +884,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (pos > 0)
@@ -908,7 +900,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -930,7 +922,7 @@ namespace Control.DORREVIK
                 // rule as ReturnGoodsInfo2.
                 data[unit_i] = (byte)(pos + 1);
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -939,10 +931,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
         /// <summary>
@@ -954,8 +945,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo4(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                   , double inprice, double outprice, double outprice2,string strprodarea,string strRemark, int lotcount, int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称
@@ -1048,7 +1037,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -1063,7 +1052,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -1095,7 +1084,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1111,7 +1100,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
 
 
@@ -1131,7 +1120,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1148,7 +1137,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
@@ -1165,16 +1154,15 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
@@ -1187,8 +1175,6 @@ namespace Control.DORREVIK
         public static int ReturnGoodsInfo4Lot(byte[] data, int start, string strbm, string strbarcode, string strgoodname, string strspec, string strunit, double stockqty
                   , double inprice, double outprice, double outprice2, string strprodarea, string strRemark, int lotcount, int lotmanage)
         {
-            int return_length;
-
             int i = start;
 
             int good_si;//商品了名称+规格数据个数指针
@@ -1275,7 +1261,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
             if (strbm.Length > 0)
@@ -1290,7 +1276,7 @@ namespace Control.DORREVIK
                 }
 
                 i += bytes.Length;
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
             }
 
 
@@ -1322,7 +1308,7 @@ namespace Control.DORREVIK
 
                 }
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
 
             }
             if (strspec.Length > 0 || strunit.Length > 0)
@@ -1338,7 +1324,7 @@ namespace Control.DORREVIK
 
                 pos = bytes.Length;
 
-                data[i++] = (byte)(0x09);
+                data[i++] = 0x09;
 
 
                 pos++;
@@ -1353,7 +1339,7 @@ namespace Control.DORREVIK
 
                 i += bytes.Length;
 
-                data[i++] = (byte)0x00;
+                data[i++] = 0x00;
                 // The count includes the 0 terminator. A 2-byte spec and a 1-byte unit give 2 + 1
                 // + 1 + 1 = 5.
                 pos++;
@@ -1362,10 +1348,9 @@ namespace Control.DORREVIK
 
 
             }
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
@@ -1378,8 +1363,6 @@ namespace Control.DORREVIK
         /// </summary>
         public static int ReturnLotInfo2(byte[] data, int start, string strLot, string strProductDate, string strExpireDate, double stockqty)
         {
-            int return_length;
-
             int i = start;
 
             int SI;//商品了名称+规格数据个数指针
@@ -1420,7 +1403,7 @@ namespace Control.DORREVIK
 
             i += bytes.Length;
 
-            data[i++] = (byte)(0x09);
+            data[i++] = 0x09;
 
 
             pos++;
@@ -1438,7 +1421,7 @@ namespace Control.DORREVIK
                 i += bytes.Length;
             }
 
-             data[i++] = (byte)(0x09);
+             data[i++] = 0x09;
 
 
             pos++;
@@ -1465,10 +1448,9 @@ namespace Control.DORREVIK
 
 
 
-            return_length = i;
 
 
-            return return_length;
+            return i;
         }
 
 
@@ -1479,7 +1461,7 @@ namespace Control.DORREVIK
         /// </summary>
         public static int AnalyseQueryData3(byte[] data, int nBytesCount, byte[] SendData,
                                          ref string barcode, ref string lotno, ref string selfID, ref int nType, ref int nDataType
-                                        , ref int nChannel, ref uint nSerial, ref string starttime, ref string endtime,ref string bill, ref int isBlurQery)
+                                        , ref int nChannel, ref uint nSerial, ref string starttime, ref string endtime,ref string bill, ref int isBlurQuery)
         {
             int offset = 0;
 
@@ -1501,13 +1483,13 @@ namespace Control.DORREVIK
                 selfID = string.Empty;
 
                 b = data[5 + offset];
-                isBlurQery = 0;
+                isBlurQuery = 0;
                 // A type byte above 128 marks a fuzzy query, and bit 7 is cleared to get the real
                 // type, so 0x90 becomes 16. Exactly 128 is not treated as fuzzy and is looked up
                 // as 128.
                 if (b > 128)
                 {
-                    isBlurQery = 1;
+                    isBlurQuery = 1;
                     b ^= 128;
                 }
 
@@ -1522,7 +1504,7 @@ namespace Control.DORREVIK
 
                 j = i;
                 // The query serial is a single byte, unlike the two-byte serial in uploads.
-                nSerial = (ushort)data[j];
+                nSerial = data[j];
 
                 j++;
 
@@ -1530,7 +1512,7 @@ namespace Control.DORREVIK
                 int Barcode_length = 0;
                 int lot_length = 0;
 
-                int selfID_lenth = 0;
+                int selfID_length = 0;
 
                 //数据分段处理
                 var encoding = System.Text.Encoding.UTF8;
@@ -1571,7 +1553,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         lot_length = data[j];
@@ -1586,13 +1568,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         if (lot_length > 0)
@@ -1613,7 +1595,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         if (Barcode_length > 0)
@@ -1625,13 +1607,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         break;
@@ -1641,25 +1623,25 @@ namespace Control.DORREVIK
                         iDataType = data[j];
                         j++;
 
-                        int strtBillNoLen = 0;
+                        int BillNo_length = 0;
 
-                        strtBillNoLen = data[j];
+                        BillNo_length = data[j];
                         ++j;
 
                         Barcode_length = data[j];
                         ++j;
 
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
-                        if (strtBillNoLen > 0)
+                        if (BillNo_length > 0)
                         {
-                            bill = encoding.GetString(data, j, strtBillNoLen);
+                            bill = encoding.GetString(data, j, BillNo_length);
 
                             bill = bill.Trim();
 
-                            j += strtBillNoLen;
+                            j += BillNo_length;
                         }
 
 
@@ -1672,13 +1654,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
                         break;
 
@@ -1743,7 +1725,7 @@ namespace Control.DORREVIK
                         Barcode_length = data[j];
                         ++j;
 
-                        selfID_lenth = data[j];
+                        selfID_length = data[j];
                         ++j;
 
                         lot_length = data[j];
@@ -1758,13 +1740,13 @@ namespace Control.DORREVIK
                             j += Barcode_length;
                         }
 
-                        if (selfID_lenth > 0)
+                        if (selfID_length > 0)
                         {
-                            selfID = encoding.GetString(data, j, selfID_lenth);
+                            selfID = encoding.GetString(data, j, selfID_length);
 
                             selfID = selfID.Trim();
 
-                            j += selfID_lenth;
+                            j += selfID_length;
                         }
 
                         if (lot_length > 0)

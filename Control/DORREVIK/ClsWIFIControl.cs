@@ -72,7 +72,7 @@ namespace Control.DORREVIK
                 listener.Close();
                 this.listener = null;
             }
-            CrearData();
+            ClearData();
             return true;
         }
 
@@ -113,7 +113,7 @@ namespace Control.DORREVIK
             }
             switch (Command)
             {
-                case 1:                    
+                case ClsWIFIDataControl.SHTP_DATAUPLOAD:                    
                     {
                         if ((nPackSerial == UDPSocketInfos[nPosid].nSERIAL) ||
                             (nPackSerial < UDPSocketInfos[nPosid].nSERIAL) && (UDPSocketInfos[nPosid].nSERIAL - nPackSerial)<200)
@@ -130,57 +130,57 @@ namespace Control.DORREVIK
                             return string.Empty;
                         }
                         UDPSocketInfos[nPosid].nSERIAL = nPackSerial;
-                        int num = wifivalues.Length > 7 ? (int)wifivalues[7] : 0;
+                        int recordCount = wifivalues.Length > 7 ? wifivalues[7] : 0;
                         int index = 8;
                         Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
-                        int ChildLength = 0;
-                        for (int i = 0; i < num; i++)
+                        int recordLength = 0;
+                        for (int i = 0; i < recordCount; i++)
                         {
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
                             {
                                 if (index + 8 > wifivalues.Length)
                                     break;
-                                ChildLength = 25;
+                                recordLength = 25;
                                 byte btemp;                                
                                 btemp = wifivalues[index + 3];
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 4];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 5];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 6];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                                 btemp = wifivalues[index + 7];
                                 btemp <<= 2;
                                 btemp >>= 2;
-                                ChildLength += btemp;
+                                recordLength += btemp;
                             }
                             else
-                                ChildLength = 23;
+                                recordLength = 23;
 
-                            if (index + ChildLength > wifivalues.Length)
+                            if (index + recordLength > wifivalues.Length)
                                 break;
 
-                            byte[] arrPort = new byte[ChildLength + 2];
-                            Array.Copy(wifivalues, index, arrPort, 2, ChildLength);
+                            byte[] record = new byte[recordLength + 2];
+                            Array.Copy(wifivalues, index, record, 2, recordLength);
                             // 读取数据                        
                             objInfo.nPort = "USB";
-                            bool anaysflag = false;
+                            bool analysed = false;
                             if (ClsGlobal.defaultSystemNo.Equals("9800"))
-                                anaysflag = ClsRealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = ClsRealTimeControl.AnalyseData2(record, recordLength + 2, true, SendData,
                                                                ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                                ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                                                                ref  objInfo.nAmount, ref  objInfo.nPrice,
                                                                ref  objInfo.nOriginType, ref  objInfo.nChannel, ref  objInfo.nSerial
                                                               ,  ref  objInfo.cOPTime, ref  objInfo.cMachineNo, ref  objInfo.nStartFlag, ref  objInfo.nEndFlag);
                             else
-                                anaysflag = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(arrPort, ChildLength + 2, true, SendData,
+                                analysed = Control.DORREVIK.Cls787RealTimeControl.AnalyseData2(record, recordLength + 2, true, SendData,
                                                               ref objInfo.cBarcode, ref objInfo.cBatch, ref   objInfo.cProductDate,
                                                               ref  objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                                                               ref  objInfo.nAmount, ref  objInfo.nPrice,
@@ -191,7 +191,7 @@ namespace Control.DORREVIK
                             {                               
                                    objInfo.nChannel = 1;
                             }
-                            if (anaysflag != true)
+                            if (analysed != true)
                             {
                                 if (ClsGlobal.isDevelop)
                                 {
@@ -200,10 +200,10 @@ namespace Control.DORREVIK
                                 break;
                             }
                             insertdata(objInfo);
-                            index += ChildLength;
+                            index += recordLength;
                         }
-                        UDPSocketInfos[nPosid].insertcount += num;
-                         this.Freshdata(num, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);
+                        UDPSocketInfos[nPosid].insertcount += recordCount;
+                         this.Freshdata(recordCount, UDPSocketInfos[nPosid].insertcount, UDPSocketInfos[nPosid].nSERIAL);
                         if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                         {
                             ShowThreadInfo(nPosid.ToString() + "发送回复数据出错");
@@ -221,7 +221,7 @@ namespace Control.DORREVIK
                     
                     }
                     break;
-                case 2: // 查询指令
+                case ClsWIFIDataControl.SHTP_DATAQUERY: // 查询指令
                 {
                          if ((nPackSerial == UDPSocketInfos[nPosid].nSERIAL )||
                             (nPackSerial < UDPSocketInfos[nPosid].nSERIAL ) && (UDPSocketInfos[nPosid].nSERIAL - nPackSerial)<200)
@@ -269,7 +269,7 @@ namespace Control.DORREVIK
                     }
                     }
                         break;
-                case 96: // 测试指令
+                case ClsWIFIDataControl.SSI_COMM_TEST: // 测试指令
                     {
                         if (ClsWIFIDataControl.WIFIPutMessage(listener, clientIP, clientPort, nPosid, Command, nPackSerial, ref wifivaluestemp, 0) != 0)
                         {

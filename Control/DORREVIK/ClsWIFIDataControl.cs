@@ -17,14 +17,14 @@ namespace Control.DORREVIK
 
         public const int DATA_BLOCK_SAVELENGTH = 2048;
         public const int SSI_WIFI_UNIT_LENGTH = 1024;
-        public const int SSI_MAX_POSCONUT = 256;
+        public const int SSI_MAX_POSCOUNT = 256;
         public const int nDataPosition = 8;
         public const int SSI_UNIT_SEND_LENGTH = 1000;
 
         /// <summary>
         /// Field separator used between values in text records.
         /// </summary>
-        public static char SSI_Separatore = ',';
+        public static char SSI_Separator = ',';
         /// <summary>
         /// 表单文件名配置初始值，可以在PDAServer.exe.config中修改。重名可以重新编译。
         /// </summary>
@@ -108,7 +108,7 @@ namespace Control.DORREVIK
         public const byte SHTP_DATADOWNGOODS = 0x11;
         public const byte SHTP_DATAPROCEDURE = 0x12;
         public const byte SHTP_DATEOPENICON = 0x13;
-        public const byte SHTP_DATECOLSEICON = 0x14;
+        public const byte SHTP_DATECLOSEICON = 0x14;
 
         public const byte SSI_UP_FLAG = 0x50;
         public const byte SSI_UP_MASTER = 0x51;
@@ -243,32 +243,32 @@ namespace Control.DORREVIK
         /// <summary>
         /// 验证收到的数据是否有效
         /// </summary>
-        public static byte WIFICheckGetMessage(byte[] data, int nLengt, ref int nLength, ref int nPackSerial,
+        public static byte WIFICheckGetMessage(byte[] data, int count, ref int nLength, ref int nPackSerial,
             ref int endPosid)
         {
 
             if (data.Length < 8 || SHTP_STX != data[0]) return SHTP_ERR;
-            int cost = 0;
+            int checksum = 0;
             int i = 0;
             nLength = data[2] * 256 + data[3];
             // The checksum byte sits at nLength+8, and the check also demands at least one more
             // byte after it; shorter buffers are rejected before any indexing past the end.
             if (nLength + 8 >= data.Length) return SHTP_ERR;
 
-            cost = 0;
+            checksum = 0;
             for (i = 0; i < nLength + 8; i++)
             {
-                cost ^= data[i];
+                checksum ^= data[i];
             }
-            if (SHTP_STX == cost)
-                cost = 185;
-            if (cost == data[nLength + 8])
+            if (SHTP_STX == checksum)
+                checksum = 185;
+            if (checksum == data[nLength + 8])
             {
                 // On success the checksum byte is overwritten with 0, which ends the payload for
                 // code that reads it as a zero-terminated string; the caller's buffer is changed.
                 data[nLength + 8] = 0;
-                nPackSerial = data[4] * SSI_MAX_POSCONUT + data[5];
-                endPosid = data[6] * SSI_MAX_POSCONUT + data[7];
+                nPackSerial = data[4] * SSI_MAX_POSCOUNT + data[5];
+                endPosid = data[6] * SSI_MAX_POSCOUNT + data[7];
                 return SHTP_SUCC;
             }
             else
@@ -308,7 +308,7 @@ namespace Control.DORREVIK
             // keeps 70000 % 65536 = 4464, sent as 0x11 then 0x70.
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -348,7 +348,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -400,7 +400,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);
@@ -494,7 +494,7 @@ namespace Control.DORREVIK
             long checksum = 0;
             for (int j = 2; j < n; j++)
             {
-                checksum += (int)szSendBuf[j];
+                checksum += szSendBuf[j];
             }
             byte chksum1 = (byte)(checksum % 65536 / 256);
             byte chksum2 = (byte)(checksum % 65536 % 256);

@@ -60,7 +60,7 @@ namespace Control.DORREVIK
                 }
                 ioContextPool.clear();
             }
-            CrearData();
+            ClearData();
         }
 
         private void StartAccept(SocketAsyncEventArgs acceptArgs)
@@ -239,29 +239,29 @@ namespace Control.DORREVIK
             {
                 UDPSocketInfos[posid].nSERIAL = nPackSerial;
                 bool is9800 = ClsGlobal.defaultSystemNo.Equals("9800") || ClsGlobal.defaultSystemNo.Equals("WIFI");
-                int num = frame[ClsWIFIDataControl.nDataPosition];
+                int recordCount = frame[ClsWIFIDataControl.nDataPosition];
                 int index = ClsWIFIDataControl.nDataPosition + 1;
                 int count = 0;
-                for (int i = 0; i < num && index + 11 < frame.Length; i++)
+                for (int i = 0; i < recordCount && index + 11 < frame.Length; i++)
                 {
-                    int ChildLength = RecordLength(frame, index, is9800);
-                    if (index + ChildLength >= frame.Length)
+                    int recordLength = RecordLength(frame, index, is9800);
+                    if (index + recordLength >= frame.Length)
                         break;
-                    byte[] arrPort = new byte[ChildLength + 2];
-                    Array.Copy(frame, index, arrPort, 2, ChildLength);
-                    index += ChildLength;
+                    byte[] record = new byte[recordLength + 2];
+                    Array.Copy(frame, index, record, 2, recordLength);
+                    index += recordLength;
                     Entity.STK.ClsScanInfo objInfo = new Entity.STK.ClsScanInfo();
                     objInfo.nPort = "WIFI";
-                    bool anaysflag;
+                    bool analysed;
                     if (is9800)
-                        anaysflag = ClsRealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = ClsRealTimeControl.AnalyseData2(record, record.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill,
                             ref objInfo.nAmount, ref objInfo.nPrice,
                             ref objInfo.nOriginType, ref objInfo.nChannel, ref objInfo.nSerial,
                             ref objInfo.cOPTime, ref objInfo.cMachineNo, ref objInfo.nStartFlag, ref objInfo.nEndFlag);
                     else
-                        anaysflag = Cls787RealTimeControl.AnalyseData2(arrPort, arrPort.Length, true, SendData,
+                        analysed = Cls787RealTimeControl.AnalyseData2(record, record.Length, true, SendData,
                             ref objInfo.cBarcode, ref objInfo.cBatch, ref objInfo.cProductDate,
                             ref objInfo.cExpireDate, ref objInfo.cSelfID, ref objInfo.cBill, ref objInfo.cStock, ref objInfo.cComrade,
                             ref objInfo.nAmount, ref objInfo.nPrice,
@@ -270,7 +270,7 @@ namespace Control.DORREVIK
                     objInfo.dtReceive = DateTime.Now;
                     if (objInfo.nChannel > 99)
                         objInfo.nChannel = 1;
-                    if (!anaysflag)
+                    if (!analysed)
                     {
                         ShowThreadInfo(BRATENO.Properties.Resources.rsErrorLength);
                         continue;
