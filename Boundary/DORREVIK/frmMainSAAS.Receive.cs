@@ -216,7 +216,7 @@ namespace Boundary.DORREVIK
                     // A record counts as a repeat when both its serial and its operation time
                     // match the last ones seen on that channel. In development mode a repeat is
                     // only reported and then stored like any other record.
-                    if (psLastSerial[psRealTimeData.nChannel].nLaseSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)//防止重复
+                    if (psLastSerial[psRealTimeData.nChannel].nLastSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)//防止重复
                     {
                         if (ClsGlobal.isDevelop)
                         {
@@ -228,7 +228,7 @@ namespace Boundary.DORREVIK
                         }
                     }
                     // The last serial and time are recorded before the parse result is checked.
-                    psLastSerial[psRealTimeData.nChannel].nLaseSerial = (int)psRealTimeData.nSerial;
+                    psLastSerial[psRealTimeData.nChannel].nLastSerial = (int)psRealTimeData.nSerial;
                     psLastSerial[psRealTimeData.nChannel].sOPTime = psRealTimeData.cOPTime;
 
                     if (!bRet)//解析数据失败
@@ -290,7 +290,7 @@ namespace Boundary.DORREVIK
                             // fall through so the code below can advance to the next packet. Every
                             // other type resends the stored reply unchanged and returns without
                             // querying the database again.
-                            if (psLastSerial[nQueryNoChannel].nLaseQuerySerial == (int)nQueryNo)//防止重复
+                            if (psLastSerial[nQueryNoChannel].nLastQuerySerial == (int)nQueryNo)//防止重复
                             {
                                 switch (nBagType)
                                 {
@@ -342,7 +342,7 @@ namespace Boundary.DORREVIK
                                     // A new query number runs the database query once and caches
                                     // the result in QueryDatas. A repeated number pages through
                                     // that cache instead of querying again.
-                                    if (psLastSerial[nQueryNoChannel].nLaseQuerySerial != (int)nQueryNo)//重新查询数据
+                                    if (psLastSerial[nQueryNoChannel].nLastQuerySerial != (int)nQueryNo)//重新查询数据
                                     {
                                         // QueryDatas is allocated lazily, once per channel, at
                                         // 2048 bytes. It is reused by later queries on that
@@ -550,7 +550,7 @@ namespace Boundary.DORREVIK
                             // This is recorded only after the reply has been built and written.
                             // The duplicate check at the top of this branch and the new-or-repeat
                             // test for paged types both compare against it.
-                            psLastSerial[nQueryNoChannel].nLaseQuerySerial = (int)nQueryNo;
+                            psLastSerial[nQueryNoChannel].nLastQuerySerial = (int)nQueryNo;
                         }
                         else//787
                         {
@@ -576,7 +576,7 @@ namespace Boundary.DORREVIK
                             nStreamNo = (byte)cPackageSize;
                             // Same repeat handling as the X7LOT branch: paged types fall through
                             // to paging, and the rest get the stored reply resent unchanged.
-                            if (psLastSerial[nQueryNoChannel].nLaseQuerySerial == (int)nQueryNo)//防止重复
+                            if (psLastSerial[nQueryNoChannel].nLastQuerySerial == (int)nQueryNo)//防止重复
                             {
                                 switch (nBagType)
                                 {
@@ -624,7 +624,7 @@ namespace Boundary.DORREVIK
                                 case BAGTYPE_XDF.RFID_SINGLEDRUG://服务器查询请求
                                     // New query numbers query once and cache the result; repeated
                                     // numbers page through the cache, as in the X7LOT branch.
-                                    if (psLastSerial[nQueryNoChannel].nLaseQuerySerial != (int)nQueryNo)//重新查询数据
+                                    if (psLastSerial[nQueryNoChannel].nLastQuerySerial != (int)nQueryNo)//重新查询数据
                                     {
                                         if (psLastSerial[nQueryNoChannel].QueryDatas == null) psLastSerial[nQueryNoChannel].QueryDatas = new byte[2048];
                                         switch (nBagType)
@@ -796,7 +796,7 @@ namespace Boundary.DORREVIK
                                     #endregion
                                     // Recorded after sending, so the next request with this number
                                     // is treated as a repeat.
-                                    psLastSerial[nQueryNoChannel].nLaseQuerySerial = (int)nQueryNo;
+                                    psLastSerial[nQueryNoChannel].nLastQuerySerial = (int)nQueryNo;
                                     break;
                                 default:
                                     return;
@@ -874,7 +874,7 @@ namespace Boundary.DORREVIK
                         // Same repeat rule as the serial scan record: matching serial and
                         // operation time on the channel. Outside development mode a repeat is
                         // dropped.
-                        if (psLastSerial[psRealTimeData.nChannel].nLaseSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)
+                        if (psLastSerial[psRealTimeData.nChannel].nLastSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)
                         {
                             if (ClsGlobal.isDevelop)
                             {
@@ -885,7 +885,7 @@ namespace Boundary.DORREVIK
                                 return;
                             }
                         }
-                        psLastSerial[psRealTimeData.nChannel].nLaseSerial = (int)psRealTimeData.nSerial;
+                        psLastSerial[psRealTimeData.nChannel].nLastSerial = (int)psRealTimeData.nSerial;
                         psLastSerial[psRealTimeData.nChannel].sOPTime = psRealTimeData.cOPTime;
                         if (!bRet)//解析数据失败
                         {

@@ -13,9 +13,9 @@ namespace Boundary.DORREVIK
 		private struct sLastSerial
 		{
 			public byte cPosID;
-			public int nLaseSerial;
+			public int nLastSerial;
 			public string sOPTime;
-			public int nLaseQuerySerial;
+			public int nLastQuerySerial;
 			public byte[] SendData;
 			public byte[] QueryDatas;
 			public byte packageType;

@@ -398,8 +398,8 @@ namespace Boundary.DORREVIK
                     break;
                 }
                 this.psLastSerial[i].cPosID = (byte)i;
-                psLastSerial[i].nLaseSerial = -1;
-                psLastSerial[i].nLaseQuerySerial = -1;
+                psLastSerial[i].nLastSerial = -1;
+                psLastSerial[i].nLastQuerySerial = -1;
                 psLastSerial[i].returnlen = 0;
                 psLastSerial[i].querylen = 0;
                 psLastSerial[i].packageType = 0xFF;
