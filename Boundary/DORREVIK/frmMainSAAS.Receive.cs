@@ -914,10 +914,10 @@ namespace Boundary.DORREVIK
             threadrunflag = false;
             return true;
         }
-        private bool insertdata(ClsScanInfo Aobj)
+        private bool insertdata(ClsScanInfo objScanInfo)
         {
             ShowCallback callback = new ShowCallback(this.insertdata);
-            return ClsMainTransfer.insertdata(this, callback, Aobj, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
+            return ClsMainTransfer.insertdata(this, callback, objScanInfo, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
         }
         private delegate bool ShowInfoCallback(string msg);
         /// <summary>

@@ -7,7 +7,7 @@ namespace Boundary.DORREVIK
 {
 	public partial class frmMainSAAS : Form
 	{
-		private delegate bool ShowCallback(ClsScanInfo Aobj);
+		private delegate bool ShowCallback(ClsScanInfo objScanInfo);
 		private delegate void textBoxCallback(byte[] data);
 		private delegate void listViewCallback(byte[] data);
 		private struct sLastSerial
