@@ -148,7 +148,7 @@ namespace Boundary.DORREVIK
             int nBagType = (byte)nRet;
             nBagType ^= 0x40;
             bFlag = true;
-            string sHISNO = string.Empty, sRCP_HIS_ID = string.Empty, sHIS_NO = string.Empty, sCH_NAME = string.Empty, sPHAR_ID = string.Empty, sPHAR_NAME = string.Empty;
+            string sBarcode = string.Empty, sLotNo = string.Empty, sSelfID = string.Empty, sStartTime = string.Empty, sEndTime = string.Empty, sBill = string.Empty;
             int cPackageSize = 0;
             switch (nBagType)
             {
@@ -253,8 +253,8 @@ namespace Boundary.DORREVIK
                         bResponse = new byte[4]; //四个应答字节
                         int nDataType = 0;//为1：入格位 2:药品信息
 
-                        // Only "X7LOT" uses the ClsRealTimeControl query parser with prescription
-                        // and pharmacy fields. All other systems use the shorter
+                        // Only "X7LOT" uses the ClsRealTimeControl query parser with lot-number
+                        // and time-range fields. All other systems use the shorter
                         // Cls787RealTimeControl form.
                         if (ClsGlobal.defaultSystemNo.Equals("X7LOT"))
                         {
@@ -264,16 +264,16 @@ namespace Boundary.DORREVIK
                                                                     data,
                                                                     nBytesCount,
                                                                     bResponse,
-                                                                    ref sHISNO,
-                                                                    ref sRCP_HIS_ID,
-                                                                     ref sHIS_NO,
+                                                                    ref sBarcode,
+                                                                    ref sLotNo,
+                                                                     ref sSelfID,
                                                                     ref nBagType,
                                                                     ref cPackageSize,
                                                                     ref nQueryNoChannel,
                                                                     ref nQueryNo,
-                                                                    ref sCH_NAME,
-                                                                    ref sPHAR_ID,
-                                                                    ref sPHAR_NAME,
+                                                                    ref sStartTime,
+                                                                    ref sEndTime,
+                                                                    ref sBill,
                                                                     ref nDataType);
 
                             // Channels above 99 are folded into channel 1 before psLastSerial is
@@ -351,13 +351,13 @@ namespace Boundary.DORREVIK
                                         switch (nBagType)
                                         {
                                             case BAGTYPE_USB.RFID_ELEC:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, nDataType, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, nDataType, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.RFID_BAGREADINF:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconLotsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconLotsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.RFID_SINGLEDRUGREQEST:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sPHAR_NAME, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBill, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.STAU_EXCDATA:
                                                 break;
@@ -527,7 +527,7 @@ namespace Boundary.DORREVIK
                                 case BAGTYPE_USB.STAU_REQUEST_EXCDATA:
                                     // cPackageSize is passed on as a byte, so only its low 8 bits
                                     // reach the query.
-                                    psLastSerial[nQueryNoChannel].returnlen = objDataQueryControl.getTypeRecordChar(psLastSerial[nQueryNoChannel].SendData, nRetCount, (byte)cPackageSize, sHISNO, sCH_NAME, sPHAR_ID, sHIS_NO, sRCP_HIS_ID, !ClsGlobal.isInsertDB);
+                                    psLastSerial[nQueryNoChannel].returnlen = objDataQueryControl.getTypeRecordChar(psLastSerial[nQueryNoChannel].SendData, nRetCount, (byte)cPackageSize, sBarcode, sStartTime, sEndTime, sSelfID, sLotNo, !ClsGlobal.isInsertDB);
                                     break;
                                 default:
                                     return;
@@ -565,9 +565,9 @@ namespace Boundary.DORREVIK
                                                                                     ref cPackageSize,
                                                                                     ref nQueryNoChannel,
                                                                                     ref nQueryNo,
-                                                                                    ref sPHAR_NAME,
-                                                                                    ref sHISNO,
-                                                                                    ref sHIS_NO);
+                                                                                    ref sBill,
+                                                                                    ref sBarcode,
+                                                                                    ref sSelfID);
 
                             if (nQueryNoChannel > 99)
                             {
@@ -631,12 +631,12 @@ namespace Boundary.DORREVIK
                                         {
                                             case BAGTYPE_XDF.RFID_DEFAULT:
                                             case BAGTYPE_XDF.RFID_ELEC:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3X7(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, select_branch_no, 1, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3X7(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, select_branch_no, 1, false);
                                                 break;
                                             case BAGTYPE_XDF.RFID_BAGREADINF:
                                                 break;
                                             case BAGTYPE_XDF.RFID_SINGLEDRUGREQEST:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sPHAR_NAME, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBill, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_XDF.STAU_EXCDATA:
                                                 break;
