@@ -373,12 +373,12 @@ namespace Boundary.DORREVIK
                                         }
                                         #endregion
                                         //包数
-                                        int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                        int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                         if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                         {
-                                            nTemp++;
+                                            nPackCount++;
                                         }
-                                        if (nTemp == 0)
+                                        if (nPackCount == 0)
                                         {
                                             nStreamNo = 0;
                                         }
@@ -387,10 +387,10 @@ namespace Boundary.DORREVIK
                                             // The stream byte for the first packet is the total
                                             // count in the high nibble and index 1 in the low
                                             // nibble. For example, if USBDATALength were 100 and
-                                            // querylen 250, nTemp is 3 and nStreamNo is 0x31. A
+                                            // querylen 250, nPackCount is 3 and nStreamNo is 0x31. A
                                             // total above 15 does not fit in the high nibble, and
                                             // the (byte) cast drops the excess.
-                                            nStreamNo = (byte)(nTemp * 16 + 1);
+                                            nStreamNo = (byte)(nPackCount * 16 + 1);
                                         }
 
 
@@ -401,26 +401,26 @@ namespace Boundary.DORREVIK
                                         // from packet 1, using the count of the cached result.
                                         if (nStreamNo == 0)
                                         {
-                                            int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                            int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                             if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                             {
-                                                nTemp++;
+                                                nPackCount++;
                                             }
-                                            if (nTemp == 0)
+                                            if (nPackCount == 0)
                                             {
                                                 nStreamNo = 0;
                                             }
                                             else
                                             {
-                                                nStreamNo = (byte)(nTemp * 16 + 1);
+                                                nStreamNo = (byte)(nPackCount * 16 + 1);
                                             }
                                         }
                                         else
                                         {
 
                                             byte nHexNo;
-                                            int nTemp;
-                                            int nTemp2;
+                                            int nPackCount;
+                                            int nPackIndex;
 
                                             // The device echoes the stream byte it last received:
                                             // the high nibble is the total packet count and the
@@ -432,14 +432,14 @@ namespace Boundary.DORREVIK
                                             nHexNo = nStreamNo;
                                             nHexNo <<= 4;
                                             nHexNo >>= 4;
-                                            nTemp2 = nHexNo;
+                                            nPackIndex = nHexNo;
                                             nHexNo = nStreamNo;
                                             nHexNo >>= 4;
-                                            nTemp = nHexNo;
-                                            if (nTemp > nTemp2)
+                                            nPackCount = nHexNo;
+                                            if (nPackCount > nPackIndex)
                                             {
-                                                nTemp2++;
-                                                nStreamNo = (byte)(nTemp * 16 + nTemp2);
+                                                nPackIndex++;
+                                                nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
                                                 return; ;
@@ -471,21 +471,21 @@ namespace Boundary.DORREVIK
                                     // The stream byte sent is kept per channel in packageType.
                                     psLastSerial[nQueryNoChannel].packageType = nStreamNo;
                                     {
-                                        byte nNo, nTemp, nTemp2;
+                                        byte nNo, nPackCount, nPackIndex;
                                         nNo = nStreamNo;
                                         nNo <<= 4;
                                         nNo >>= 4;
-                                        nTemp2 = nNo;
+                                        nPackIndex = nNo;
                                         nNo = nStreamNo;
                                         nNo >>= 4;
-                                        nTemp = nNo;
+                                        nPackCount = nNo;
 
 
                                         #region 包型为02,只有前8位
 
                                         // A low nibble of 0 means the query returned no data, so
                                         // only the header goes out.
-                                        if (nTemp2 == 0)
+                                        if (nPackIndex == 0)
                                         {
                                         }
                                         else//包数不等于00
@@ -497,20 +497,20 @@ namespace Boundary.DORREVIK
                                             // remainder. For example, with USBDATALength 100 and
                                             // querylen 250, packet 3 carries 50 bytes from offset
                                             // 200.
-                                            if (psLastSerial[nQueryNoChannel].querylen > nTemp2 * USBDATALength)
+                                            if (psLastSerial[nQueryNoChannel].querylen > nPackIndex * USBDATALength)
                                             {
                                                 nDataCount = USBDATALength;
                                             }
                                             else
                                             {
-                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nTemp2 - 1) * USBDATALength);
+                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nPackIndex - 1) * USBDATALength);
                                             }
                                             // SendData is allocated at 128 bytes above, so the
                                             // header plus one packet of payload must fit in 128
                                             // bytes.
                                             for (int i = 0; i < nDataCount; i++)
                                             {
-                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nTemp2 - 1) * USBDATALength + i];
+                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nPackIndex - 1) * USBDATALength + i];
                                                 psLastSerial[nQueryNoChannel].returnlen = (nRetCount + nDataCount);
                                             }
                                         }
@@ -654,12 +654,12 @@ namespace Boundary.DORREVIK
                                         }
                                         #endregion
                                         //包数
-                                        int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                        int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                         if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                         {
-                                            nTemp++;
+                                            nPackCount++;
                                         }
-                                        if (nTemp == 0)
+                                        if (nPackCount == 0)
                                         {
                                             nStreamNo = 0;
                                         }
@@ -667,7 +667,7 @@ namespace Boundary.DORREVIK
                                         {
                                             // First-packet stream byte: total count in the high
                                             // nibble, index 1 in the low nibble.
-                                            nStreamNo = (byte)(nTemp * 16 + 1);
+                                            nStreamNo = (byte)(nPackCount * 16 + 1);
                                         }
 
 
@@ -676,26 +676,26 @@ namespace Boundary.DORREVIK
                                     {
                                         if (nStreamNo == 0)
                                         {
-                                            int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                            int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                             if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                             {
-                                                nTemp++;
+                                                nPackCount++;
                                             }
-                                            if (nTemp == 0)
+                                            if (nPackCount == 0)
                                             {
                                                 nStreamNo = 0;
                                             }
                                             else
                                             {
-                                                nStreamNo = (byte)(nTemp * 16 + 1);
+                                                nStreamNo = (byte)(nPackCount * 16 + 1);
                                             }
                                         }
                                         else
                                         {
 
                                             byte nHexNo;
-                                            int nTemp;
-                                            int nTemp2;
+                                            int nPackCount;
+                                            int nPackIndex;
 
                                             // Low nibble is the index the device last received,
                                             // high nibble is the total. The next index is sent
@@ -703,14 +703,14 @@ namespace Boundary.DORREVIK
                                             nHexNo = nStreamNo;
                                             nHexNo <<= 4;
                                             nHexNo >>= 4;
-                                            nTemp2 = nHexNo;
+                                            nPackIndex = nHexNo;
                                             nHexNo = nStreamNo;
                                             nHexNo >>= 4;
-                                            nTemp = nHexNo;
-                                            if (nTemp > nTemp2)
+                                            nPackCount = nHexNo;
+                                            if (nPackCount > nPackIndex)
                                             {
-                                                nTemp2++;
-                                                nStreamNo = (byte)(nTemp * 16 + nTemp2);
+                                                nPackIndex++;
+                                                nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
                                                 return; ;
@@ -739,19 +739,19 @@ namespace Boundary.DORREVIK
                                     psLastSerial[nQueryNoChannel].returnlen = nRetCount;
                                     psLastSerial[nQueryNoChannel].packageType = nStreamNo;
                                     {
-                                        byte nNo, nTemp, nTemp2;
+                                        byte nNo, nPackCount, nPackIndex;
                                         nNo = nStreamNo;
                                         nNo <<= 4;
                                         nNo >>= 4;
-                                        nTemp2 = nNo;
+                                        nPackIndex = nNo;
                                         nNo = nStreamNo;
                                         nNo >>= 4;
-                                        nTemp = nNo;
+                                        nPackCount = nNo;
 
 
                                         #region 包型为02,只有前8位
 
-                                        if (nTemp2 == 0)
+                                        if (nPackIndex == 0)
                                         {
                                         }
                                         else//包数不等于00
@@ -760,17 +760,17 @@ namespace Boundary.DORREVIK
                                             // Packet n carries the slice of QueryDatas that starts
                                             // at (n-1)*USBDATALength; the last packet carries only
                                             // the remainder.
-                                            if (psLastSerial[nQueryNoChannel].querylen > nTemp2 * USBDATALength)
+                                            if (psLastSerial[nQueryNoChannel].querylen > nPackIndex * USBDATALength)
                                             {
                                                 nDataCount = USBDATALength;
                                             }
                                             else
                                             {
-                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nTemp2 - 1) * USBDATALength);
+                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nPackIndex - 1) * USBDATALength);
                                             }
                                             for (int i = 0; i < nDataCount; i++)
                                             {
-                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nTemp2 - 1) * USBDATALength + i];
+                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nPackIndex - 1) * USBDATALength + i];
                                                 psLastSerial[nQueryNoChannel].returnlen = (nRetCount + nDataCount);
                                             }
                                         }
