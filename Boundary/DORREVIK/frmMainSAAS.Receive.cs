@@ -109,7 +109,7 @@ namespace Boundary.DORREVIK
                 case 0xFF:
                     ++m_nStartFlag;
                     break;
-                case (byte)0x00:
+                case 0x00:
                     ++m_nEndFlag;
 
                     #region 测试
@@ -123,15 +123,15 @@ namespace Boundary.DORREVIK
                     SetTextBox(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0x03:
+                case 0x03:
                     AlterlistView(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0x04:
+                case 0x04:
                     AlterlistView(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0xFE:
+                case 0xFE:
                     if (ClsGlobal.isDevelop)
                         ShowTestInfo("验证失败");
                     break;
@@ -465,7 +465,7 @@ namespace Boundary.DORREVIK
                                     else
                                         psLastSerial[nQueryNoChannel].SendData[nRetCount] = ((byte)nBagType);
                                     psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nQueryNo;
-                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nStreamNo;
+                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = nStreamNo;
                                     ++nRetCount;
                                     psLastSerial[nQueryNoChannel].returnlen = nRetCount;
                                     // The stream byte sent is kept per channel in packageType.
@@ -734,7 +734,7 @@ namespace Boundary.DORREVIK
                                         psLastSerial[nQueryNoChannel].SendData[nRetCount] = ((byte)nBagType);
 
                                     psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nQueryNo;
-                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nStreamNo;
+                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = nStreamNo;
                                     ++nRetCount;
                                     psLastSerial[nQueryNoChannel].returnlen = nRetCount;
                                     psLastSerial[nQueryNoChannel].packageType = nStreamNo;

@@ -610,7 +610,7 @@ namespace Boundary.DORREVIK
                 return false;
             }
             m_nIdle = 0;
-            byte[] buff = new byte[5] { (byte)253, (byte)252, (byte)0, (byte)0, (byte)1 };
+            byte[] buff = new byte[5] { 253, 252, 0, 0, 1 };
             if (rbnRegister.Checked || sender == null)
             {
                 buff[2] = 3;
@@ -701,7 +701,7 @@ namespace Boundary.DORREVIK
             m_nIdle = 0;
             timer1.Enabled = true;
 
-            byte[] buff = new byte[5] { (byte)253, (byte)252, (byte)1, (byte)0, (byte)2 };
+            byte[] buff = new byte[5] { 253, 252, 1, 0, 2 };
 
             int llSystemNO = System.Convert.ToInt32(txtbSystemNO.Text);
             buff[3] = (byte)((llSystemNO) / 0x100);

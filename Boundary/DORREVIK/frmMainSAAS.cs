@@ -624,7 +624,7 @@ namespace Boundary.DORREVIK
             // The current text is kept before the list is cleared, so the same bill stays selected
             // after a refresh. An empty text, or one no longer in the list, falls back to 全部单号 at
             // index 0.
-            string text = comboBox.Text.ToString().Trim();
+            string text = comboBox.Text.Trim();
             comboBox.Items.Clear();
             comboBox.Items.Add("全部单号");
             if (dataTable != null)
@@ -654,7 +654,7 @@ namespace Boundary.DORREVIK
             // Each entry is code~cname. For example, code "01" and cname "Main" give "01~Main".
             System.Data.DataTable dataTable = objOPJointControl.getSTOCK(!DBAccess.EAI.ClsGlobal.isInsertDB);
             ComboBox comboBox = this.cmbbranchno;
-            string text = comboBox.Text.ToString().Trim();
+            string text = comboBox.Text.Trim();
             comboBox.Items.Clear();
             if (dataTable != null)
             {
@@ -679,7 +679,7 @@ namespace Boundary.DORREVIK
         {
             // The previous port is reselected by name. If that port is gone, IndexOf gives -1 and
             // the box is left with no selection.
-            string text = this.cmbdefaultComPort.Text.ToString().Trim();
+            string text = this.cmbdefaultComPort.Text.Trim();
             this.cmbdefaultComPort.Items.Clear();
             string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
             int i = 0;
