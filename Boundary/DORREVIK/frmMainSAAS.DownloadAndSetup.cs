@@ -812,7 +812,7 @@ namespace Boundary.DORREVIK
                     break;
             }
 
-            var datatype = int.Parse(cmbBillType.SelectedIndex.ToString()) - 1;
+            int datatype = cmbBillType.SelectedIndex - 1;
 
             string sflagnos = string.Empty;
             if (cmbBillNo.SelectedIndex > 0)

@@ -442,7 +442,7 @@ namespace Boundary.DORREVIK
                                                 nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
-                                                return; ;
+                                                return;
                                         }
                                     }
                                     #region 测试
@@ -713,7 +713,7 @@ namespace Boundary.DORREVIK
                                                 nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
-                                                return; ;
+                                                return;
                                         }
                                     }
                                     #region 测试

@@ -405,8 +405,7 @@ namespace Boundary.DORREVIK
                 psLastSerial[i].packageType = 0xFF;
                 psLastSerial[i].recordcount = 0;
                 psLastSerial[i].recordno = -1;
-                int num = i;
-                i = num + 1;
+                i++;
             }
             // Set the resource culture before parameters are loaded and text is filled in below.
             BRATENO.Properties.Resources.Culture = DBAccess.EAI.ClsGlobal.AppCultureInfo;
@@ -683,12 +682,10 @@ namespace Boundary.DORREVIK
             this.cmbdefaultComPort.Items.Clear();
             string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
             int i = 0;
-            int num;
             while (i < portNames.Length)
             {
                 this.cmbdefaultComPort.Items.Add(portNames[i]);
-                num = i;
-                i = num + 1;
+                i++;
             }
             this.cmbdefaultComPort.SelectedIndex = this.cmbdefaultComPort.Items.IndexOf(text);
         }
