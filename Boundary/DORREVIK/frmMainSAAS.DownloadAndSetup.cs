@@ -146,23 +146,23 @@ namespace Boundary.DORREVIK
 
             string sdir = DBAccess.EAI.ClsGlobal.ssFileSendDir;
             string ssfile = sdir + "\\" + sfilename;
-            int iSucess = -1;
+            int iSuccess = -1;
             if (DATA_TYPE == 158)
             {
-                iSucess = objDataQueryControl.get_BillFile(DATA_TYPE, filetype,
+                iSuccess = objDataQueryControl.get_BillFile(DATA_TYPE, filetype,
                     select_branch_no, isLocal, sdir, ssfile);
             }
             else
             {
-                iSucess = objDataQueryControl.get_BaseFile(DATA_TYPE, filetype,
+                iSuccess = objDataQueryControl.get_BaseFile(DATA_TYPE, filetype,
                     select_branch_no, isLocal, sdir, ssfile);
             }
 
-            if (iSucess > 0)
+            if (iSuccess > 0)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsCreateFileSuccess);
             }
-            else if (iSucess == 0)
+            else if (iSuccess == 0)
             {
                 ShowInfo(BRATENO.Properties.CommResource.rsNoData);
                 return;
@@ -658,8 +658,8 @@ namespace Boundary.DORREVIK
             {
                 if (this.listView1.InvokeRequired)
                 {
-                    listViewCallback tbistViewCallback = new listViewCallback(AlterlistView);
-                    this.Invoke(tbistViewCallback, new object[] { data });
+                    listViewCallback lViewCallback = new listViewCallback(AlterlistView);
+                    this.Invoke(lViewCallback, new object[] { data });
                 }
                 else
                 {

@@ -207,7 +207,7 @@ namespace Boundary.DORREVIK
                         else
                         {
                             //GB2312_036A,加入读写文件编码
-                            EncodingType Encodingtyp = EncodingType.GB2312;
+                            EncodingType encodingType = EncodingType.GB2312;
                             if (filetype.Equals(ClsFileFormatControl.FILETYPETXT))
                             {
                                 sfdExport.FilterIndex = 1;
@@ -221,7 +221,7 @@ namespace Boundary.DORREVIK
                                         return;
                                     }
                                     fileName = saveFileDialogWithEncoding.FileName;
-                                    Encodingtyp = saveFileDialogWithEncoding.EncodingType;
+                                    encodingType = saveFileDialogWithEncoding.EncodingType;
                                 }
                                 catch
                                 {
@@ -261,7 +261,7 @@ namespace Boundary.DORREVIK
                             if (filetype.Equals(ClsFileFormatControl.FILETYPECSV))
                             {
                                 sfdExport.FilterIndex = 2;
-                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, Encodingtyp))
+                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, encodingType))
                                 {
                                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                                     return;
@@ -270,7 +270,7 @@ namespace Boundary.DORREVIK
                             if (filetype.Equals(ClsFileFormatControl.FILETYPETXT))
                             {
                                 sfdExport.FilterIndex = 1;
-                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, Encodingtyp))
+                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, encodingType))
                                 {
                                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                                     return;
@@ -620,9 +620,9 @@ namespace Boundary.DORREVIK
                 buff[2] = 4;
             }
 
-            int llChannal = System.Convert.ToInt32(txtbChannal.Text);
-            buff[3] = (byte)((llChannal) / 0x100);
-            buff[4] = (byte)((llChannal) % 0x100);
+            int llChannel = System.Convert.ToInt32(txtbChannal.Text);
+            buff[3] = (byte)((llChannel) / 0x100);
+            buff[4] = (byte)((llChannel) % 0x100);
             if (rbnRegister.Checked || sender == null)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsRegistering);
@@ -646,7 +646,7 @@ namespace Boundary.DORREVIK
             }
             if (m_nStartFlag == 0)
             {
-                if (rbnUnReg.Checked && llChannal == 0)
+                if (rbnUnReg.Checked && llChannel == 0)
                 {
                     System.Threading.Thread.Sleep(200);
                     rbnRegister.Checked = true;
