@@ -623,7 +623,7 @@ namespace Boundary.DORREVIK
             // The current text is kept before the list is cleared, so the same bill stays selected
             // after a refresh. An empty text, or one no longer in the list, falls back to 全部单号 at
             // index 0.
-            string text = comboBox.Text.Trim();
+            string oldText = comboBox.Text.Trim();
             comboBox.Items.Clear();
             comboBox.Items.Add("全部单号");
             if (dataTable != null)
@@ -635,12 +635,12 @@ namespace Boundary.DORREVIK
                     comboBox.Items.Add(value);
                 }
             }
-            if (string.Compare(text, "") == 0)
+            if (string.Compare(oldText, "") == 0)
             {
-                text = "全部单号";
+                oldText = "全部单号";
             }
             // Items are matched by their exact trimmed text.
-            comboBox.SelectedIndex = comboBox.Items.IndexOf(text);
+            comboBox.SelectedIndex = comboBox.Items.IndexOf(oldText);
             if (comboBox.SelectedIndex == -1)
             {
                 comboBox.SelectedIndex = 0;
@@ -653,7 +653,7 @@ namespace Boundary.DORREVIK
             // Each entry is code~cname. For example, code "01" and cname "Main" give "01~Main".
             System.Data.DataTable dataTable = objOPJointControl.getSTOCK(!DBAccess.EAI.ClsGlobal.isInsertDB);
             ComboBox comboBox = this.cmbbranchno;
-            string text = comboBox.Text.Trim();
+            string oldText = comboBox.Text.Trim();
             comboBox.Items.Clear();
             if (dataTable != null)
             {
@@ -668,7 +668,7 @@ namespace Boundary.DORREVIK
             // always succeeds.
             if (comboBox.Items.Count == 0)
                 comboBox.Items.Add("00~总部仓库");
-            comboBox.SelectedIndex = comboBox.Items.IndexOf(text);
+            comboBox.SelectedIndex = comboBox.Items.IndexOf(oldText);
             if (comboBox.SelectedIndex == -1)
             {
                 comboBox.SelectedIndex = 0;
@@ -678,7 +678,7 @@ namespace Boundary.DORREVIK
         {
             // The previous port is reselected by name. If that port is gone, IndexOf gives -1 and
             // the box is left with no selection.
-            string text = this.cmbdefaultComPort.Text.Trim();
+            string oldText = this.cmbdefaultComPort.Text.Trim();
             this.cmbdefaultComPort.Items.Clear();
             string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
             int i = 0;
@@ -687,7 +687,7 @@ namespace Boundary.DORREVIK
                 this.cmbdefaultComPort.Items.Add(portNames[i]);
                 i++;
             }
-            this.cmbdefaultComPort.SelectedIndex = this.cmbdefaultComPort.Items.IndexOf(text);
+            this.cmbdefaultComPort.SelectedIndex = this.cmbdefaultComPort.Items.IndexOf(oldText);
         }
         /// <summary>
         /// isOn true means receiving is running. Start, download and upload are disabled, Stop is
