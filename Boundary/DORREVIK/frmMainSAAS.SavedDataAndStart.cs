@@ -371,7 +371,7 @@ namespace Boundary.DORREVIK
                     ShowInfo(exp.Message);
                     ClsFormInfo.LogError(exp);
                     ClsFormInfo.LogInfo(exp.StackTrace);
-                    if (exp.ErrorCode == 10054)
+                    if (exp.ErrorCode == (int)SocketError.ConnectionReset)
                     {
                         ClsFormInfo.LogInfo("重新打开连接");
                         objWCEFileWIFIControl.closeListener();
