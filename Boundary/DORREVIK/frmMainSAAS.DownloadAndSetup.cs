@@ -814,16 +814,16 @@ namespace Boundary.DORREVIK
 
             int datatype = cmbBillType.SelectedIndex - 1;
 
-            string sflagnos = string.Empty;
+            string billno = string.Empty;
             if (cmbBillNo.SelectedIndex > 0)
-                sflagnos = cmbBillNo.Text;
+                billno = cmbBillNo.Text;
             if (optype == 0)
             {
                 if (DBAccess.EAI.ClsGlobal.isInsertDB)
-                    dtSaveData = objOPJointControl.getSaveDatas(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
+                    dtSaveData = objOPJointControl.getSaveDatas(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
                     false);
                 else
-                    dtSaveData = objOPJointControl.getSaveDatas(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
+                    dtSaveData = objOPJointControl.getSaveDatas(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
                     true);
                 if (dtSaveData != null)
                 {
@@ -844,7 +844,7 @@ namespace Boundary.DORREVIK
             }
             else if (optype == 1)
             {
-                objOPJointControl.DeleteDB(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto,
+                objOPJointControl.DeleteDB(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto,
                     flaguse, -1, !DBAccess.EAI.ClsGlobal.isInsertDB);
             }
 
