@@ -99,7 +99,7 @@ namespace Boundary.DORREVIK
                     System.Threading.Thread.Sleep(100);
                     System.Windows.Forms.Application.DoEvents();
                     ShowInfo("正在下载仓库");
-                    DownloadBaseData(155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, 155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
+                    DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
                     ShowInfo("下载仓库完成");
                 }
                 if (downvender)
@@ -107,7 +107,7 @@ namespace Boundary.DORREVIK
                     System.Threading.Thread.Sleep(20);
                     System.Windows.Forms.Application.DoEvents();
                     ShowInfo("正在下载供应商");
-                    DownloadBaseData(157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, 157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
+                    DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
                     ShowInfo("下载供应商完成");
                 }
 
@@ -116,7 +116,7 @@ namespace Boundary.DORREVIK
                     System.Threading.Thread.Sleep(20);
                     System.Windows.Forms.Application.DoEvents();
                     ShowInfo("正在下载客户");
-                    DownloadBaseData(156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, 156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
+                    DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
                     ShowInfo("下载客户完成");
                 }
                 if (downuser)
@@ -124,7 +124,7 @@ namespace Boundary.DORREVIK
                     System.Threading.Thread.Sleep(20);
                     System.Windows.Forms.Application.DoEvents();
                     ShowInfo("正在下载操作员");
-                    DownloadBaseData(154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, 154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
+                    DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
                     ShowInfo("下载操作员完成");
                 }
                 //单据
@@ -133,7 +133,7 @@ namespace Boundary.DORREVIK
                     System.Threading.Thread.Sleep(20);
                     System.Windows.Forms.Application.DoEvents();
                     ShowInfo("正在下载订单");
-                    DownloadBaseData(158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, 158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
+                    DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
                     ShowInfo("下载订单完成");
                 }
             }
@@ -146,23 +146,23 @@ namespace Boundary.DORREVIK
 
             string sdir = DBAccess.EAI.ClsGlobal.ssFileSendDir;
             string ssfile = sdir + "\\" + sfilename;
-            int iSucess = -1;
-            if (DATA_TYPE == 158)
+            int iSuccess = -1;
+            if (DATA_TYPE == Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL)
             {
-                iSucess = objDataQueryControl.get_BillFile(DATA_TYPE, filetype,
+                iSuccess = objDataQueryControl.get_BillFile(DATA_TYPE, filetype,
                     select_branch_no, isLocal, sdir, ssfile);
             }
             else
             {
-                iSucess = objDataQueryControl.get_BaseFile(DATA_TYPE, filetype,
+                iSuccess = objDataQueryControl.get_BaseFile(DATA_TYPE, filetype,
                     select_branch_no, isLocal, sdir, ssfile);
             }
 
-            if (iSucess > 0)
+            if (iSuccess > 0)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsCreateFileSuccess);
             }
-            else if (iSucess == 0)
+            else if (iSuccess == 0)
             {
                 ShowInfo(BRATENO.Properties.CommResource.rsNoData);
                 return;
@@ -658,8 +658,8 @@ namespace Boundary.DORREVIK
             {
                 if (this.listView1.InvokeRequired)
                 {
-                    listViewCallback tbistViewCallback = new listViewCallback(AlterlistView);
-                    this.Invoke(tbistViewCallback, new object[] { data });
+                    listViewCallback lViewCallback = new listViewCallback(AlterlistView);
+                    this.Invoke(lViewCallback, new object[] { data });
                 }
                 else
                 {
@@ -812,18 +812,18 @@ namespace Boundary.DORREVIK
                     break;
             }
 
-            var datatype = int.Parse(cmbBillType.SelectedIndex.ToString()) - 1;
+            int datatype = cmbBillType.SelectedIndex - 1;
 
-            string sflagnos = string.Empty;
+            string billno = string.Empty;
             if (cmbBillNo.SelectedIndex > 0)
-                sflagnos = cmbBillNo.Text;
+                billno = cmbBillNo.Text;
             if (optype == 0)
             {
                 if (DBAccess.EAI.ClsGlobal.isInsertDB)
-                    dtSaveData = objOPJointControl.getSaveDatas(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
+                    dtSaveData = objOPJointControl.getSaveDatas(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
                     false);
                 else
-                    dtSaveData = objOPJointControl.getSaveDatas(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
+                    dtSaveData = objOPJointControl.getSaveDatas(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto, flaguse, -1,
                     true);
                 if (dtSaveData != null)
                 {
@@ -844,7 +844,7 @@ namespace Boundary.DORREVIK
             }
             else if (optype == 1)
             {
-                objOPJointControl.DeleteDB(datatype, sflagnos, txtbSaveCode.Text.Trim(), dtffrom, dtfto,
+                objOPJointControl.DeleteDB(datatype, billno, txtbSaveCode.Text.Trim(), dtffrom, dtfto,
                     flaguse, -1, !DBAccess.EAI.ClsGlobal.isInsertDB);
             }
 

@@ -109,7 +109,7 @@ namespace Boundary.DORREVIK
                 case 0xFF:
                     ++m_nStartFlag;
                     break;
-                case (byte)0x00:
+                case 0x00:
                     ++m_nEndFlag;
 
                     #region 测试
@@ -123,15 +123,15 @@ namespace Boundary.DORREVIK
                     SetTextBox(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0x03:
+                case 0x03:
                     AlterlistView(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0x04:
+                case 0x04:
                     AlterlistView(data);
                     ++m_nStartFlag;
                     break;
-                case (byte)0xFE:
+                case 0xFE:
                     if (ClsGlobal.isDevelop)
                         ShowTestInfo("验证失败");
                     break;
@@ -148,7 +148,7 @@ namespace Boundary.DORREVIK
             int nBagType = (byte)nRet;
             nBagType ^= 0x40;
             bFlag = true;
-            string sHISNO = string.Empty, sRCP_HIS_ID = string.Empty, sHIS_NO = string.Empty, sCH_NAME = string.Empty, sPHAR_ID = string.Empty, sPHAR_NAME = string.Empty;
+            string sBarcode = string.Empty, sLotNo = string.Empty, sSelfID = string.Empty, sStartTime = string.Empty, sEndTime = string.Empty, sBill = string.Empty;
             int cPackageSize = 0;
             switch (nBagType)
             {
@@ -216,7 +216,7 @@ namespace Boundary.DORREVIK
                     // A record counts as a repeat when both its serial and its operation time
                     // match the last ones seen on that channel. In development mode a repeat is
                     // only reported and then stored like any other record.
-                    if (psLastSerial[psRealTimeData.nChannel].nLaseSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)//防止重复
+                    if (psLastSerial[psRealTimeData.nChannel].nLastSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)//防止重复
                     {
                         if (ClsGlobal.isDevelop)
                         {
@@ -228,7 +228,7 @@ namespace Boundary.DORREVIK
                         }
                     }
                     // The last serial and time are recorded before the parse result is checked.
-                    psLastSerial[psRealTimeData.nChannel].nLaseSerial = (int)psRealTimeData.nSerial;
+                    psLastSerial[psRealTimeData.nChannel].nLastSerial = (int)psRealTimeData.nSerial;
                     psLastSerial[psRealTimeData.nChannel].sOPTime = psRealTimeData.cOPTime;
 
                     if (!bRet)//解析数据失败
@@ -253,8 +253,8 @@ namespace Boundary.DORREVIK
                         bResponse = new byte[4]; //四个应答字节
                         int nDataType = 0;//为1：入格位 2:药品信息
 
-                        // Only "X7LOT" uses the ClsRealTimeControl query parser with prescription
-                        // and pharmacy fields. All other systems use the shorter
+                        // Only "X7LOT" uses the ClsRealTimeControl query parser with lot-number
+                        // and time-range fields. All other systems use the shorter
                         // Cls787RealTimeControl form.
                         if (ClsGlobal.defaultSystemNo.Equals("X7LOT"))
                         {
@@ -264,16 +264,16 @@ namespace Boundary.DORREVIK
                                                                     data,
                                                                     nBytesCount,
                                                                     bResponse,
-                                                                    ref sHISNO,
-                                                                    ref sRCP_HIS_ID,
-                                                                     ref sHIS_NO,
+                                                                    ref sBarcode,
+                                                                    ref sLotNo,
+                                                                     ref sSelfID,
                                                                     ref nBagType,
                                                                     ref cPackageSize,
                                                                     ref nQueryNoChannel,
                                                                     ref nQueryNo,
-                                                                    ref sCH_NAME,
-                                                                    ref sPHAR_ID,
-                                                                    ref sPHAR_NAME,
+                                                                    ref sStartTime,
+                                                                    ref sEndTime,
+                                                                    ref sBill,
                                                                     ref nDataType);
 
                             // Channels above 99 are folded into channel 1 before psLastSerial is
@@ -290,7 +290,7 @@ namespace Boundary.DORREVIK
                             // fall through so the code below can advance to the next packet. Every
                             // other type resends the stored reply unchanged and returns without
                             // querying the database again.
-                            if (psLastSerial[nQueryNoChannel].nLaseQuerySerial == (int)nQueryNo)//防止重复
+                            if (psLastSerial[nQueryNoChannel].nLastQuerySerial == (int)nQueryNo)//防止重复
                             {
                                 switch (nBagType)
                                 {
@@ -342,7 +342,7 @@ namespace Boundary.DORREVIK
                                     // A new query number runs the database query once and caches
                                     // the result in QueryDatas. A repeated number pages through
                                     // that cache instead of querying again.
-                                    if (psLastSerial[nQueryNoChannel].nLaseQuerySerial != (int)nQueryNo)//重新查询数据
+                                    if (psLastSerial[nQueryNoChannel].nLastQuerySerial != (int)nQueryNo)//重新查询数据
                                     {
                                         // QueryDatas is allocated lazily, once per channel, at
                                         // 2048 bytes. It is reused by later queries on that
@@ -351,13 +351,13 @@ namespace Boundary.DORREVIK
                                         switch (nBagType)
                                         {
                                             case BAGTYPE_USB.RFID_ELEC:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, nDataType, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, nDataType, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.RFID_BAGREADINF:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconLotsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconLotsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.RFID_SINGLEDRUGREQEST:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sPHAR_NAME, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBill, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_USB.STAU_EXCDATA:
                                                 break;
@@ -373,12 +373,12 @@ namespace Boundary.DORREVIK
                                         }
                                         #endregion
                                         //包数
-                                        int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                        int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                         if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                         {
-                                            nTemp++;
+                                            nPackCount++;
                                         }
-                                        if (nTemp == 0)
+                                        if (nPackCount == 0)
                                         {
                                             nStreamNo = 0;
                                         }
@@ -387,10 +387,10 @@ namespace Boundary.DORREVIK
                                             // The stream byte for the first packet is the total
                                             // count in the high nibble and index 1 in the low
                                             // nibble. For example, if USBDATALength were 100 and
-                                            // querylen 250, nTemp is 3 and nStreamNo is 0x31. A
+                                            // querylen 250, nPackCount is 3 and nStreamNo is 0x31. A
                                             // total above 15 does not fit in the high nibble, and
                                             // the (byte) cast drops the excess.
-                                            nStreamNo = (byte)(nTemp * 16 + 1);
+                                            nStreamNo = (byte)(nPackCount * 16 + 1);
                                         }
 
 
@@ -401,26 +401,26 @@ namespace Boundary.DORREVIK
                                         // from packet 1, using the count of the cached result.
                                         if (nStreamNo == 0)
                                         {
-                                            int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                            int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                             if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                             {
-                                                nTemp++;
+                                                nPackCount++;
                                             }
-                                            if (nTemp == 0)
+                                            if (nPackCount == 0)
                                             {
                                                 nStreamNo = 0;
                                             }
                                             else
                                             {
-                                                nStreamNo = (byte)(nTemp * 16 + 1);
+                                                nStreamNo = (byte)(nPackCount * 16 + 1);
                                             }
                                         }
                                         else
                                         {
 
                                             byte nHexNo;
-                                            int nTemp;
-                                            int nTemp2;
+                                            int nPackCount;
+                                            int nPackIndex;
 
                                             // The device echoes the stream byte it last received:
                                             // the high nibble is the total packet count and the
@@ -432,17 +432,17 @@ namespace Boundary.DORREVIK
                                             nHexNo = nStreamNo;
                                             nHexNo <<= 4;
                                             nHexNo >>= 4;
-                                            nTemp2 = nHexNo;
+                                            nPackIndex = nHexNo;
                                             nHexNo = nStreamNo;
                                             nHexNo >>= 4;
-                                            nTemp = nHexNo;
-                                            if (nTemp > nTemp2)
+                                            nPackCount = nHexNo;
+                                            if (nPackCount > nPackIndex)
                                             {
-                                                nTemp2++;
-                                                nStreamNo = (byte)(nTemp * 16 + nTemp2);
+                                                nPackIndex++;
+                                                nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
-                                                return; ;
+                                                return;
                                         }
                                     }
                                     #region 测试
@@ -465,27 +465,27 @@ namespace Boundary.DORREVIK
                                     else
                                         psLastSerial[nQueryNoChannel].SendData[nRetCount] = ((byte)nBagType);
                                     psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nQueryNo;
-                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nStreamNo;
+                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = nStreamNo;
                                     ++nRetCount;
                                     psLastSerial[nQueryNoChannel].returnlen = nRetCount;
                                     // The stream byte sent is kept per channel in packageType.
                                     psLastSerial[nQueryNoChannel].packageType = nStreamNo;
                                     {
-                                        byte nNo, nTemp, nTemp2;
+                                        byte nNo, nPackCount, nPackIndex;
                                         nNo = nStreamNo;
                                         nNo <<= 4;
                                         nNo >>= 4;
-                                        nTemp2 = nNo;
+                                        nPackIndex = nNo;
                                         nNo = nStreamNo;
                                         nNo >>= 4;
-                                        nTemp = nNo;
+                                        nPackCount = nNo;
 
 
                                         #region 包型为02,只有前8位
 
                                         // A low nibble of 0 means the query returned no data, so
                                         // only the header goes out.
-                                        if (nTemp2 == 0)
+                                        if (nPackIndex == 0)
                                         {
                                         }
                                         else//包数不等于00
@@ -497,20 +497,20 @@ namespace Boundary.DORREVIK
                                             // remainder. For example, with USBDATALength 100 and
                                             // querylen 250, packet 3 carries 50 bytes from offset
                                             // 200.
-                                            if (psLastSerial[nQueryNoChannel].querylen > nTemp2 * USBDATALength)
+                                            if (psLastSerial[nQueryNoChannel].querylen > nPackIndex * USBDATALength)
                                             {
                                                 nDataCount = USBDATALength;
                                             }
                                             else
                                             {
-                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nTemp2 - 1) * USBDATALength);
+                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nPackIndex - 1) * USBDATALength);
                                             }
                                             // SendData is allocated at 128 bytes above, so the
                                             // header plus one packet of payload must fit in 128
                                             // bytes.
                                             for (int i = 0; i < nDataCount; i++)
                                             {
-                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nTemp2 - 1) * USBDATALength + i];
+                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nPackIndex - 1) * USBDATALength + i];
                                                 psLastSerial[nQueryNoChannel].returnlen = (nRetCount + nDataCount);
                                             }
                                         }
@@ -527,7 +527,7 @@ namespace Boundary.DORREVIK
                                 case BAGTYPE_USB.STAU_REQUEST_EXCDATA:
                                     // cPackageSize is passed on as a byte, so only its low 8 bits
                                     // reach the query.
-                                    psLastSerial[nQueryNoChannel].returnlen = objDataQueryControl.getTypeRecordChar(psLastSerial[nQueryNoChannel].SendData, nRetCount, (byte)cPackageSize, sHISNO, sCH_NAME, sPHAR_ID, sHIS_NO, sRCP_HIS_ID, !ClsGlobal.isInsertDB);
+                                    psLastSerial[nQueryNoChannel].returnlen = objDataQueryControl.getTypeRecordChar(psLastSerial[nQueryNoChannel].SendData, nRetCount, (byte)cPackageSize, sBarcode, sStartTime, sEndTime, sSelfID, sLotNo, !ClsGlobal.isInsertDB);
                                     break;
                                 default:
                                     return;
@@ -550,7 +550,7 @@ namespace Boundary.DORREVIK
                             // This is recorded only after the reply has been built and written.
                             // The duplicate check at the top of this branch and the new-or-repeat
                             // test for paged types both compare against it.
-                            psLastSerial[nQueryNoChannel].nLaseQuerySerial = (int)nQueryNo;
+                            psLastSerial[nQueryNoChannel].nLastQuerySerial = (int)nQueryNo;
                         }
                         else//787
                         {
@@ -565,9 +565,9 @@ namespace Boundary.DORREVIK
                                                                                     ref cPackageSize,
                                                                                     ref nQueryNoChannel,
                                                                                     ref nQueryNo,
-                                                                                    ref sPHAR_NAME,
-                                                                                    ref sHISNO,
-                                                                                    ref sHIS_NO);
+                                                                                    ref sBill,
+                                                                                    ref sBarcode,
+                                                                                    ref sSelfID);
 
                             if (nQueryNoChannel > 99)
                             {
@@ -576,7 +576,7 @@ namespace Boundary.DORREVIK
                             nStreamNo = (byte)cPackageSize;
                             // Same repeat handling as the X7LOT branch: paged types fall through
                             // to paging, and the rest get the stored reply resent unchanged.
-                            if (psLastSerial[nQueryNoChannel].nLaseQuerySerial == (int)nQueryNo)//防止重复
+                            if (psLastSerial[nQueryNoChannel].nLastQuerySerial == (int)nQueryNo)//防止重复
                             {
                                 switch (nBagType)
                                 {
@@ -624,19 +624,19 @@ namespace Boundary.DORREVIK
                                 case BAGTYPE_XDF.RFID_SINGLEDRUG://服务器查询请求
                                     // New query numbers query once and cache the result; repeated
                                     // numbers page through the cache, as in the X7LOT branch.
-                                    if (psLastSerial[nQueryNoChannel].nLaseQuerySerial != (int)nQueryNo)//重新查询数据
+                                    if (psLastSerial[nQueryNoChannel].nLastQuerySerial != (int)nQueryNo)//重新查询数据
                                     {
                                         if (psLastSerial[nQueryNoChannel].QueryDatas == null) psLastSerial[nQueryNoChannel].QueryDatas = new byte[2048];
                                         switch (nBagType)
                                         {
                                             case BAGTYPE_XDF.RFID_DEFAULT:
                                             case BAGTYPE_XDF.RFID_ELEC:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3X7(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sHISNO, sHIS_NO, select_branch_no, 1, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconGoodsChar3X7(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBarcode, sSelfID, select_branch_no, 1, false);
                                                 break;
                                             case BAGTYPE_XDF.RFID_BAGREADINF:
                                                 break;
                                             case BAGTYPE_XDF.RFID_SINGLEDRUGREQEST:
-                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sPHAR_NAME, sHISNO, sHIS_NO, select_branch_no, false);
+                                                psLastSerial[nQueryNoChannel].querylen = objDataQueryControl.getconBillsChar(!ClsGlobal.isInsertDB, psLastSerial[nQueryNoChannel].QueryDatas, 0, sBill, sBarcode, sSelfID, select_branch_no, false);
                                                 break;
                                             case BAGTYPE_XDF.STAU_EXCDATA:
                                                 break;
@@ -654,12 +654,12 @@ namespace Boundary.DORREVIK
                                         }
                                         #endregion
                                         //包数
-                                        int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                        int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                         if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                         {
-                                            nTemp++;
+                                            nPackCount++;
                                         }
-                                        if (nTemp == 0)
+                                        if (nPackCount == 0)
                                         {
                                             nStreamNo = 0;
                                         }
@@ -667,7 +667,7 @@ namespace Boundary.DORREVIK
                                         {
                                             // First-packet stream byte: total count in the high
                                             // nibble, index 1 in the low nibble.
-                                            nStreamNo = (byte)(nTemp * 16 + 1);
+                                            nStreamNo = (byte)(nPackCount * 16 + 1);
                                         }
 
 
@@ -676,26 +676,26 @@ namespace Boundary.DORREVIK
                                     {
                                         if (nStreamNo == 0)
                                         {
-                                            int nTemp = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
+                                            int nPackCount = psLastSerial[nQueryNoChannel].querylen / USBDATALength;
                                             if (psLastSerial[nQueryNoChannel].querylen % USBDATALength > 0)
                                             {
-                                                nTemp++;
+                                                nPackCount++;
                                             }
-                                            if (nTemp == 0)
+                                            if (nPackCount == 0)
                                             {
                                                 nStreamNo = 0;
                                             }
                                             else
                                             {
-                                                nStreamNo = (byte)(nTemp * 16 + 1);
+                                                nStreamNo = (byte)(nPackCount * 16 + 1);
                                             }
                                         }
                                         else
                                         {
 
                                             byte nHexNo;
-                                            int nTemp;
-                                            int nTemp2;
+                                            int nPackCount;
+                                            int nPackIndex;
 
                                             // Low nibble is the index the device last received,
                                             // high nibble is the total. The next index is sent
@@ -703,17 +703,17 @@ namespace Boundary.DORREVIK
                                             nHexNo = nStreamNo;
                                             nHexNo <<= 4;
                                             nHexNo >>= 4;
-                                            nTemp2 = nHexNo;
+                                            nPackIndex = nHexNo;
                                             nHexNo = nStreamNo;
                                             nHexNo >>= 4;
-                                            nTemp = nHexNo;
-                                            if (nTemp > nTemp2)
+                                            nPackCount = nHexNo;
+                                            if (nPackCount > nPackIndex)
                                             {
-                                                nTemp2++;
-                                                nStreamNo = (byte)(nTemp * 16 + nTemp2);
+                                                nPackIndex++;
+                                                nStreamNo = (byte)(nPackCount * 16 + nPackIndex);
                                             }
                                             else
-                                                return; ;
+                                                return;
                                         }
                                     }
                                     #region 测试
@@ -734,24 +734,24 @@ namespace Boundary.DORREVIK
                                         psLastSerial[nQueryNoChannel].SendData[nRetCount] = ((byte)nBagType);
 
                                     psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nQueryNo;
-                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = (byte)nStreamNo;
+                                    psLastSerial[nQueryNoChannel].SendData[++nRetCount] = nStreamNo;
                                     ++nRetCount;
                                     psLastSerial[nQueryNoChannel].returnlen = nRetCount;
                                     psLastSerial[nQueryNoChannel].packageType = nStreamNo;
                                     {
-                                        byte nNo, nTemp, nTemp2;
+                                        byte nNo, nPackCount, nPackIndex;
                                         nNo = nStreamNo;
                                         nNo <<= 4;
                                         nNo >>= 4;
-                                        nTemp2 = nNo;
+                                        nPackIndex = nNo;
                                         nNo = nStreamNo;
                                         nNo >>= 4;
-                                        nTemp = nNo;
+                                        nPackCount = nNo;
 
 
                                         #region 包型为02,只有前8位
 
-                                        if (nTemp2 == 0)
+                                        if (nPackIndex == 0)
                                         {
                                         }
                                         else//包数不等于00
@@ -760,17 +760,17 @@ namespace Boundary.DORREVIK
                                             // Packet n carries the slice of QueryDatas that starts
                                             // at (n-1)*USBDATALength; the last packet carries only
                                             // the remainder.
-                                            if (psLastSerial[nQueryNoChannel].querylen > nTemp2 * USBDATALength)
+                                            if (psLastSerial[nQueryNoChannel].querylen > nPackIndex * USBDATALength)
                                             {
                                                 nDataCount = USBDATALength;
                                             }
                                             else
                                             {
-                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nTemp2 - 1) * USBDATALength);
+                                                nDataCount = (psLastSerial[nQueryNoChannel].querylen - (nPackIndex - 1) * USBDATALength);
                                             }
                                             for (int i = 0; i < nDataCount; i++)
                                             {
-                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nTemp2 - 1) * USBDATALength + i];
+                                                psLastSerial[nQueryNoChannel].SendData[nRetCount + i] = psLastSerial[nQueryNoChannel].QueryDatas[(nPackIndex - 1) * USBDATALength + i];
                                                 psLastSerial[nQueryNoChannel].returnlen = (nRetCount + nDataCount);
                                             }
                                         }
@@ -796,7 +796,7 @@ namespace Boundary.DORREVIK
                                     #endregion
                                     // Recorded after sending, so the next request with this number
                                     // is treated as a repeat.
-                                    psLastSerial[nQueryNoChannel].nLaseQuerySerial = (int)nQueryNo;
+                                    psLastSerial[nQueryNoChannel].nLastQuerySerial = (int)nQueryNo;
                                     break;
                                 default:
                                     return;
@@ -874,7 +874,7 @@ namespace Boundary.DORREVIK
                         // Same repeat rule as the serial scan record: matching serial and
                         // operation time on the channel. Outside development mode a repeat is
                         // dropped.
-                        if (psLastSerial[psRealTimeData.nChannel].nLaseSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)
+                        if (psLastSerial[psRealTimeData.nChannel].nLastSerial == (int)psRealTimeData.nSerial && psLastSerial[psRealTimeData.nChannel].sOPTime == psRealTimeData.cOPTime)
                         {
                             if (ClsGlobal.isDevelop)
                             {
@@ -885,7 +885,7 @@ namespace Boundary.DORREVIK
                                 return;
                             }
                         }
-                        psLastSerial[psRealTimeData.nChannel].nLaseSerial = (int)psRealTimeData.nSerial;
+                        psLastSerial[psRealTimeData.nChannel].nLastSerial = (int)psRealTimeData.nSerial;
                         psLastSerial[psRealTimeData.nChannel].sOPTime = psRealTimeData.cOPTime;
                         if (!bRet)//解析数据失败
                         {
@@ -914,10 +914,10 @@ namespace Boundary.DORREVIK
             threadrunflag = false;
             return true;
         }
-        private bool insertdata(ClsScanInfo Aobj)
+        private bool insertdata(ClsScanInfo objScanInfo)
         {
             ShowCallback callback = new ShowCallback(this.insertdata);
-            return ClsMainTransfer.insertdata(this, callback, Aobj, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
+            return ClsMainTransfer.insertdata(this, callback, objScanInfo, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
         }
         private delegate bool ShowInfoCallback(string msg);
         /// <summary>

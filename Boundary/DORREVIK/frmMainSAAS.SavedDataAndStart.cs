@@ -207,7 +207,7 @@ namespace Boundary.DORREVIK
                         else
                         {
                             //GB2312_036A,加入读写文件编码
-                            EncodingType Encodingtyp = EncodingType.GB2312;
+                            EncodingType encodingType = EncodingType.GB2312;
                             if (filetype.Equals(ClsFileFormatControl.FILETYPETXT))
                             {
                                 sfdExport.FilterIndex = 1;
@@ -221,7 +221,7 @@ namespace Boundary.DORREVIK
                                         return;
                                     }
                                     fileName = saveFileDialogWithEncoding.FileName;
-                                    Encodingtyp = saveFileDialogWithEncoding.EncodingType;
+                                    encodingType = saveFileDialogWithEncoding.EncodingType;
                                 }
                                 catch
                                 {
@@ -261,7 +261,7 @@ namespace Boundary.DORREVIK
                             if (filetype.Equals(ClsFileFormatControl.FILETYPECSV))
                             {
                                 sfdExport.FilterIndex = 2;
-                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, Encodingtyp))
+                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, encodingType))
                                 {
                                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                                     return;
@@ -270,7 +270,7 @@ namespace Boundary.DORREVIK
                             if (filetype.Equals(ClsFileFormatControl.FILETYPETXT))
                             {
                                 sfdExport.FilterIndex = 1;
-                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, Encodingtyp))
+                                if (!fop.ExportText(fileName, title, sep, dtSaveData, strrule, encodingType))
                                 {
                                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                                     return;
@@ -371,7 +371,7 @@ namespace Boundary.DORREVIK
                     ShowInfo(exp.Message);
                     ClsFormInfo.LogError(exp);
                     ClsFormInfo.LogInfo(exp.StackTrace);
-                    if (exp.ErrorCode == 10054)
+                    if (exp.ErrorCode == (int)SocketError.ConnectionReset)
                     {
                         ClsFormInfo.LogInfo("重新打开连接");
                         objWCEFileWIFIControl.closeListener();
@@ -610,7 +610,7 @@ namespace Boundary.DORREVIK
                 return false;
             }
             m_nIdle = 0;
-            byte[] buff = new byte[5] { (byte)253, (byte)252, (byte)0, (byte)0, (byte)1 };
+            byte[] buff = new byte[5] { 253, 252, 0, 0, 1 };
             if (rbnRegister.Checked || sender == null)
             {
                 buff[2] = 3;
@@ -620,9 +620,9 @@ namespace Boundary.DORREVIK
                 buff[2] = 4;
             }
 
-            int llChannal = System.Convert.ToInt32(txtbChannal.Text);
-            buff[3] = (byte)((llChannal) / 0x100);
-            buff[4] = (byte)((llChannal) % 0x100);
+            int llChannel = System.Convert.ToInt32(txtbChannal.Text);
+            buff[3] = (byte)((llChannel) / 0x100);
+            buff[4] = (byte)((llChannel) % 0x100);
             if (rbnRegister.Checked || sender == null)
             {
                 ShowInfo(BRATENO.Properties.Resources.rsRegistering);
@@ -646,7 +646,7 @@ namespace Boundary.DORREVIK
             }
             if (m_nStartFlag == 0)
             {
-                if (rbnUnReg.Checked && llChannal == 0)
+                if (rbnUnReg.Checked && llChannel == 0)
                 {
                     System.Threading.Thread.Sleep(200);
                     rbnRegister.Checked = true;
@@ -701,7 +701,7 @@ namespace Boundary.DORREVIK
             m_nIdle = 0;
             timer1.Enabled = true;
 
-            byte[] buff = new byte[5] { (byte)253, (byte)252, (byte)1, (byte)0, (byte)2 };
+            byte[] buff = new byte[5] { 253, 252, 1, 0, 2 };
 
             int llSystemNO = System.Convert.ToInt32(txtbSystemNO.Text);
             buff[3] = (byte)((llSystemNO) / 0x100);

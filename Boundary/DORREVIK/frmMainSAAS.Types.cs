@@ -7,15 +7,15 @@ namespace Boundary.DORREVIK
 {
 	public partial class frmMainSAAS : Form
 	{
-		private delegate bool ShowCallback(ClsScanInfo Aobj);
+		private delegate bool ShowCallback(ClsScanInfo objScanInfo);
 		private delegate void textBoxCallback(byte[] data);
 		private delegate void listViewCallback(byte[] data);
 		private struct sLastSerial
 		{
 			public byte cPosID;
-			public int nLaseSerial;
+			public int nLastSerial;
 			public string sOPTime;
-			public int nLaseQuerySerial;
+			public int nLastQuerySerial;
 			public byte[] SendData;
 			public byte[] QueryDatas;
 			public byte packageType;
