@@ -304,7 +304,7 @@ namespace Boundary.DORREVIK
                     }
                     objResult.dtReceive = DateTime.Now;
 
-                    if (psLastSerial[objResult.nChannel].nLaseSerial == (int)objResult.nSerial
+                    if (psLastSerial[objResult.nChannel].nLastSerial == (int)objResult.nSerial
                         && psLastSerial[objResult.nChannel].sOPTime == objResult.cOPTime)
                     {
                         if (ClsGlobal.isDevelop)
@@ -316,7 +316,7 @@ namespace Boundary.DORREVIK
                             break;
                         }
                     }
-                    psLastSerial[objResult.nChannel].nLaseSerial = (int)objResult.nSerial;
+                    psLastSerial[objResult.nChannel].nLastSerial = (int)objResult.nSerial;
                     psLastSerial[objResult.nChannel].sOPTime = objResult.cOPTime;
                     if (!isAnalyseData)
                     {
@@ -345,7 +345,7 @@ namespace Boundary.DORREVIK
                             nChannel = 1;
                         }
                         nPacketType = (byte)tranType;
-                        if (psLastSerial[nChannel].nLaseQuerySerial == (int)nSerial
+                        if (psLastSerial[nChannel].nLastQuerySerial == (int)nSerial
                             && datatype != 17 && datatype != 18 && datatype != 19 && datatype != 20 && datatype != 24)//序列号未变，重发上次数据
                         {
                             if (ClsGlobal.isDevelop)
@@ -375,7 +375,7 @@ namespace Boundary.DORREVIK
                             case 19:
                             case 20:
                             case 24:
-                                if (psLastSerial[nChannel].nLaseQuerySerial != (int)nSerial)
+                                if (psLastSerial[nChannel].nLastQuerySerial != (int)nSerial)
                                 {
                                     if (psLastSerial[nChannel].QueryDatas == null) psLastSerial[nChannel].QueryDatas = new byte[2048];
                                     switch (datatype)
@@ -525,7 +525,7 @@ namespace Boundary.DORREVIK
                         {
                             ShowTestInfo("发送数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
                         }
-                        psLastSerial[nChannel].nLaseQuerySerial = (int)nSerial;
+                        psLastSerial[nChannel].nLastQuerySerial = (int)nSerial;
                     }
                     else
                     {
@@ -535,7 +535,7 @@ namespace Boundary.DORREVIK
                             nChannel = 1;
                         }
                         nPacketType = (byte)tranType;
-                        if (psLastSerial[nChannel].nLaseQuerySerial == (int)nSerial
+                        if (psLastSerial[nChannel].nLastQuerySerial == (int)nSerial
                             && datatype != 17 && datatype != 18 && datatype != 19 && datatype != 20 && datatype != 0 && datatype != 41)//序列号未变，重发上次数据
                         {
                             if (ClsGlobal.isDevelop)
@@ -566,7 +566,7 @@ namespace Boundary.DORREVIK
                             case 19:
                             case 20:
                             case 41:
-                                if (psLastSerial[nChannel].nLaseQuerySerial != (int)nSerial)
+                                if (psLastSerial[nChannel].nLastQuerySerial != (int)nSerial)
                                 {
                                     if (psLastSerial[nChannel].QueryDatas == null) psLastSerial[nChannel].QueryDatas = new byte[2048];
                                     switch (datatype)
@@ -707,7 +707,7 @@ namespace Boundary.DORREVIK
                         {
                             ShowTestInfo("发送数据:" + psLastSerial[nChannel].returnlen + ";" + ClsBitDataControl.GetAsciiString(psLastSerial[nChannel].SendData, psLastSerial[nChannel].returnlen));
                         }
-                        psLastSerial[nChannel].nLaseQuerySerial = (int)nSerial;
+                        psLastSerial[nChannel].nLastQuerySerial = (int)nSerial;
                     }
                     break;
                 case 3://customer confirm package
@@ -763,7 +763,7 @@ namespace Boundary.DORREVIK
                     {
                         objResult.nChannel = 1;
                     }
-                    if (psLastSerial[objResult.nChannel].nLaseSerial == (int)objResult.nSerial
+                    if (psLastSerial[objResult.nChannel].nLastSerial == (int)objResult.nSerial
                         && psLastSerial[objResult.nChannel].sOPTime == objResult.cOPTime)
                     {
                         if (ClsGlobal.isDevelop)
@@ -775,7 +775,7 @@ namespace Boundary.DORREVIK
                             return;
                         }
                     }
-                    psLastSerial[objResult.nChannel].nLaseSerial = (int)objResult.nSerial;
+                    psLastSerial[objResult.nChannel].nLastSerial = (int)objResult.nSerial;
                     psLastSerial[objResult.nChannel].sOPTime = objResult.cOPTime;
                     if (!isAnalyseData)
                     {

@@ -48,9 +48,9 @@ namespace Boundary.DORREVIK
             public byte cPosID;
             /// <summary>
             /// Serial number of the last operation from this device, kept apart from
-            /// nLaseQuerySerial, which tracks the last query.
+            /// nLastQuerySerial, which tracks the last query.
             /// </summary>
-            public int nLaseSerial;
+            public int nLastSerial;
             /// <summary>
             /// Operation time is stored as a string, so any comparison or ordering on it depends on
             /// the text format it is written in.
@@ -59,7 +59,7 @@ namespace Boundary.DORREVIK
             /// <summary>
             /// 最后一次的查询序号
             /// </summary>
-            public int nLaseQuerySerial;
+            public int nLastQuerySerial;
             /// <summary>
             /// 所发送的信息数据包
             /// </summary>

@@ -450,8 +450,8 @@ namespace Boundary.DORREVIK
             for (byte i = 0; i < 100; i++)
             {
                 psLastSerial[i].cPosID = i;
-                psLastSerial[i].nLaseSerial = -1;
-                psLastSerial[i].nLaseQuerySerial = -1;
+                psLastSerial[i].nLastSerial = -1;
+                psLastSerial[i].nLastQuerySerial = -1;
                 psLastSerial[i].returnlen = 0;
                 psLastSerial[i].querylen = 0;
                 psLastSerial[i].packageType = 0xFF;
