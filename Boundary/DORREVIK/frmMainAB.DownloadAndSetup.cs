@@ -327,7 +327,7 @@ namespace Boundary.DORREVIK
         private void button4_Click(object sender, EventArgs e)
         {
 
-            downloadprogramnadlib(0);
+            downloadprogramandlib(0);
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace Boundary.DORREVIK
         {
             DownloadGoods(true, true, true);
         }
-        private void downloadprogramnadlib(int type)
+        private void downloadprogramandlib(int type)
         {
             ClsMainTransfer.downloadprogramnadlib(ofdProgram, hasConnected, ShowInfo, type);
         }
