@@ -679,10 +679,10 @@ namespace Boundary.DORREVIK
                     ShowInfo(BRATENO.Properties.Resources.rsOpenPortSuccess);
                     // A null sender, used for internal restarts, switches the UI to running mode
                     // only on the first run.
-                    if (sender != null || isFistRun)
+                    if (sender != null || isFirstRun)
                     {
                         setStateMode(true);
-                        isFistRun = false;
+                        isFirstRun = false;
                     }
                     // Sets timerReset to one hour (3,600,000 ms).
                     timerReset.Interval = 3600000;

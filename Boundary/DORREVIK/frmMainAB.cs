@@ -59,7 +59,7 @@ namespace Boundary.DORREVIK
         private int errorinsertcount = 0;
         private bool closesystemnoquestion = false;
 
-        private bool isFistRun = true;
+        private bool isFirstRun = true;
 
         Thread threadListen = null;
 
