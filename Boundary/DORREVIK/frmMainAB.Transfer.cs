@@ -19,10 +19,10 @@ namespace Boundary.DORREVIK
 {
     public partial class frmMainAB : System.Windows.Forms.Form
     {
-        private bool insertdata(Entity.STK.ClsScanInfo Aobj)
+        private bool insertdata(Entity.STK.ClsScanInfo objScanInfo)
         {
             ShowCallback callback = new ShowCallback(this.insertdata);
-            return ClsMainTransfer.insertdata(this, callback, Aobj, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
+            return ClsMainTransfer.insertdata(this, callback, objScanInfo, isTest, ref insertcount, ref errorinsertcount, ref savecount, select_branch_no, objOPJointControl, listView2, ShowInfo, ShowTestInfo, CloseonError);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Boundary.DORREVIK
         /// <summary>
         /// 显示数据
         /// </summary>
-        private delegate bool ShowCallback(ClsScanInfo Aobj);
+        private delegate bool ShowCallback(ClsScanInfo objScanInfo);
         /// <summary>
         /// 显示错误数据
         /// </summary>
