@@ -246,7 +246,7 @@ namespace Boundary.DORREVIK
             if (isdeal) return;
             int datatype = 0;
             int tranType = 0;
-            byte bPack = (byte)bStationVal;
+            byte bPack = bStationVal;
             bPack = (byte)(bPack ^ 0x40);
             isdeal = true;
             int nLength = 0;
@@ -727,7 +727,7 @@ namespace Boundary.DORREVIK
                     break;
             }
             if (isdeal) return;
-            bPack = (byte)bStationVal;
+            bPack = bStationVal;
             bPack = (byte)(bPack ^ 0x80);
             isdeal = true;
             switch (bPack)
