@@ -530,7 +530,7 @@ namespace Boundary.DORREVIK
                         
                         // Packet types 0xFE and 0xF5 are treated as failed checks, and the packet
                         // is dropped.
-                        if (iPackType == 0xFE || iPackType == 0xF5)
+                        if (iPackType == ClsWIFIDataControl.DATA_ERRFORMAT || iPackType == ClsWIFIDataControl.DATA_NG)
                         {
                         if (ClsGlobal.isDevelop) ShowTestInfo("验证失败");
                             continue;
