@@ -716,7 +716,7 @@ namespace Boundary.DORREVIK
             dt = objOPJointControl.getBillNos(cmbBillType.SelectedIndex-1, !ClsGlobal.isInsertDB);
             ComboBox c0 = cmbBillNo;
             // The current text is kept so the same bill number stays selected after the refill.
-            string oldIndex = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.ToString().Trim(); ;
             c0.Items.Clear();
             // The "all bill numbers" entry is always item 0 and is the fallback selection.
             c0.Items.Add("全部单号");
@@ -730,10 +730,10 @@ namespace Boundary.DORREVIK
                 }
             }
             // An empty previous text selects the "all bill numbers" entry.
-            if (string.Compare(oldIndex, "") == 0) oldIndex = "全部单号";
+            if (string.Compare(oldText, "") == 0) oldText = "全部单号";
             // IndexOf gives -1 when the old number is no longer in the list, e.g. after switching
             // bill type. The selection then falls back to item 0.
-            c0.SelectedIndex = c0.Items.IndexOf(oldIndex);
+            c0.SelectedIndex = c0.Items.IndexOf(oldText);
             if (c0.SelectedIndex == -1) c0.SelectedIndex = 0;
         }
 
@@ -742,7 +742,7 @@ namespace Boundary.DORREVIK
             DataTable dt;
             dt = objOPJointControl.getChannels(cmbBillType.SelectedIndex-1, !ClsGlobal.isInsertDB);
             ComboBox c0 = cmbChannel;
-            string oldIndex = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.ToString().Trim(); ;
             c0.Items.Clear();
             // The empty first item lets the channel be left blank.
             c0.Items.Add("");
@@ -757,7 +757,7 @@ namespace Boundary.DORREVIK
             }
             // Restored by text rather than by index, so no fallback to a default item is applied
             // here.
-            c0.Text = oldIndex;
+            c0.Text = oldText;
         }
 
         private void FillSTOCK()
@@ -765,7 +765,7 @@ namespace Boundary.DORREVIK
             DataTable dt;
             dt = objOPJointControl.getSTOCK(!ClsGlobal.isInsertDB);
             ComboBox c0 = cmbbranchno;
-            string oldIndex = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.ToString().Trim(); ;
             c0.Items.Clear();
             if (dt != null)
             {
@@ -781,7 +781,7 @@ namespace Boundary.DORREVIK
             // This fallback entry keeps SelectedIndex 0 below valid when no stock rows were
             // returned.
             if (c0.Items.Count == 0) c0.Items.Add("00~总部仓库");
-            c0.SelectedIndex = c0.Items.IndexOf(oldIndex);
+            c0.SelectedIndex = c0.Items.IndexOf(oldText);
             // IndexOf gives -1 when the previous warehouse is missing from the new list, so the
             // first entry is selected instead.
             if (c0.SelectedIndex == -1) c0.SelectedIndex = 0;
