@@ -19,7 +19,7 @@ namespace Boundary.DORREVIK
         #region 串口通讯
         private void FillComPort()//加载端口号
         {
-            string sPort = cmbdefaultComPort.Text.ToString().Trim();
+            string sPort = cmbdefaultComPort.Text.Trim();
             cmbdefaultComPort.Items.Clear();
 
             // Get an array of strings that represent the serial port names, then

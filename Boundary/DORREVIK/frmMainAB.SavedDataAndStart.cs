@@ -42,7 +42,7 @@ namespace Boundary.DORREVIK
 
             }
             int channel = -1;
-            string strchannel = cmbChannel.Text.ToString().Trim();
+            string strchannel = cmbChannel.Text.Trim();
             string IsUse = "";
             int datatype;
             string billno;

@@ -716,7 +716,7 @@ namespace Boundary.DORREVIK
             dt = objOPJointControl.getBillNos(cmbBillType.SelectedIndex-1, !ClsGlobal.isInsertDB);
             ComboBox c0 = cmbBillNo;
             // The current text is kept so the same bill number stays selected after the refill.
-            string oldText = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.Trim();
             c0.Items.Clear();
             // The "all bill numbers" entry is always item 0 and is the fallback selection.
             c0.Items.Add("全部单号");
@@ -742,7 +742,7 @@ namespace Boundary.DORREVIK
             DataTable dt;
             dt = objOPJointControl.getChannels(cmbBillType.SelectedIndex-1, !ClsGlobal.isInsertDB);
             ComboBox c0 = cmbChannel;
-            string oldText = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.Trim();
             c0.Items.Clear();
             // The empty first item lets the channel be left blank.
             c0.Items.Add("");
@@ -765,7 +765,7 @@ namespace Boundary.DORREVIK
             DataTable dt;
             dt = objOPJointControl.getSTOCK(!ClsGlobal.isInsertDB);
             ComboBox c0 = cmbbranchno;
-            string oldText = c0.Text.ToString().Trim(); ;
+            string oldText = c0.Text.Trim();
             c0.Items.Clear();
             if (dt != null)
             {
