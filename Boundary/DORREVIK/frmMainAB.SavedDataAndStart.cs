@@ -81,8 +81,7 @@ namespace Boundary.DORREVIK
             // index 0 gives -1 (no type filter) and index 3 gives stored type 2. The row loop
             // below applies the reverse shift.
             datatype = cmbBillType.SelectedIndex;
-            int tempint=datatype;
-            datatype = tempint - 1;
+            datatype--;
             billno = string.Empty;
             // Index 0 of the bill combo means no bill filter, so the text is used only for indexes
             // above 0.
@@ -104,8 +103,7 @@ namespace Boundary.DORREVIK
                     foreach (DataRow dr in dtSaveData.Rows)
                     {
                         intdatatype = int.Parse(dr["Datatype"].ToString());
-                        tempint = intdatatype;
-                        intdatatype = tempint + 1;
+                        intdatatype++;
                         // The combo's first entry is the "all types" choice, so a stored type n
                         // sits at combo index n + 1; with an unknown stored type the index is out
                         // of range and the lookup throws.
