@@ -949,8 +949,7 @@ namespace Boundary.DORREVIK
                             {
                                 if (txtbChannal.Text == listView1.Items[j].SubItems[1].Text)
                                 {
-                                    ListViewItem item = new ListViewItem();
-                                    item = listView1.Items[j];
+                                    ListViewItem item = listView1.Items[j];
                                     listView1.Items.Remove(item);
 
                                     for (int k = j; k < listView1.Items.Count; k++)
