@@ -485,9 +485,9 @@ namespace Boundary.DORREVIK
             string channel = string.Empty;
             Encoding aEncode = Encoding.UTF8;
             byte[] recvbuf;
-            int getrecivedatacount = 0;
-            int signalint = 0;
-            int batteryint = 0;
+            int nDataLength = 0;
+            int nPackSerial = 0;
+            int endPosid = 0;
             Thread.Sleep(100);
             while (true)
             {
@@ -514,12 +514,12 @@ namespace Boundary.DORREVIK
 
                         int iPackType = 0;
                         // System number "9800" uses the WIFI packet format, which also reports the
-                        // received count, signal and battery. Every other system uses the 787
+                        // data length, packet serial and end position id. Every other system uses the 787
                         // format, and those three values keep whatever they last held.
                         if (ClsGlobal.defaultSystemNo.Equals("9800"))
                         {
-                            iPackType = Control.DORREVIK.ClsWIFIRealTimeControl.CheckWIFIData(recvbuf, recvbuf.Length, ref getrecivedatacount,
-                                ref signalint, ref batteryint);
+                            iPackType = Control.DORREVIK.ClsWIFIRealTimeControl.CheckWIFIData(recvbuf, recvbuf.Length, ref nDataLength,
+                                ref nPackSerial, ref endPosid);
                         }
                         else
                         {
@@ -534,8 +534,8 @@ namespace Boundary.DORREVIK
                             continue;
                         }
                         objWCEFileWIFIControl.WIFIMonitor(ClsGlobal.defaultSocketPort, recvbuf, (byte)iPackType,
-                            ep.Address.ToString(), ep.Port, getrecivedatacount, signalint,
-                        batteryint);
+                            ep.Address.ToString(), ep.Port, nDataLength, nPackSerial,
+                        endPosid);
                     }
                 }
                 catch (SocketException er0)
