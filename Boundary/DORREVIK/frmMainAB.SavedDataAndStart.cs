@@ -1054,7 +1054,7 @@ namespace Boundary.DORREVIK
 
         private void cmbDBname_DropDown(object sender, EventArgs e)
         {
-            string oldselext= cmbDBname.Text;
+            string oldText= cmbDBname.Text;
             cmbDBname.Items.Clear();
             string con = getDBcon(false);
             System.Data.OleDb.OleDbConnection myconn = null;
@@ -1076,7 +1076,7 @@ namespace Boundary.DORREVIK
                 {
                     cmbDBname.Items.Add(dr["name"].ToString());
                 }
-                cmbDBname.Text = oldselext;
+                cmbDBname.Text = oldText;
                 myconn.Close();
             }
             catch (Exception er)
