@@ -544,19 +544,19 @@ namespace Boundary.DORREVIK
                 Control.DORREVIK.ClsParameterControl.isAutoRunOnStart = ckbisAutoRunOnStart.Checked;
 
                 // When the port text is not a number, 2137 is used and written back into the box.
-                int p = 2137;
+                int port = 2137;
                 txtbPort.Text = txtbPort.Text.Trim();
                 try
                 {
-                    p = int.Parse(txtbPort.Text.Trim());
+                    port = int.Parse(txtbPort.Text.Trim());
                 }
                 catch
                 {
-                    p = 2137;
-                    txtbPort.Text = p.ToString();
+                    port = 2137;
+                    txtbPort.Text = port.ToString();
                 }
                 Control.DORREVIK.ClsParameterControl.defaultSocketIP = cmbIP.Text.Trim();
-                Control.DORREVIK.ClsParameterControl.defaultSocketPort = p;
+                Control.DORREVIK.ClsParameterControl.defaultSocketPort = port;
 
 
 
