@@ -241,13 +241,13 @@ namespace Boundary.DORREVIK
 
             // The device answers the command before the file goes over. Here -2 is treated as "no
             // data" and 0 as ready; any other answer stops this type without sending the file.
-            int ints = Control.DORREVIK.clsDownLoadIntf.DownloadCMD(file, CMD_TYPE);
+            int response = Control.DORREVIK.clsDownLoadIntf.DownloadCMD(file, CMD_TYPE);
 
-            if (ints == (-2))
+            if (response == (-2))
             {
                 ShowInfo(BRATENO.Properties.CommResource.rsNoData);
             }
-            else if (ints == 0)
+            else if (response == 0)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(500);
