@@ -344,7 +344,7 @@ namespace Boundary.DORREVIK
                 return;
             }
             // Only the first selected row is used, and its second column holds the channel number.
-            string strvalue1 = listView1.SelectedItems[0].SubItems[1].Text;
+            string channelNo = listView1.SelectedItems[0].SubItems[1].Text;
             this.txtbSystemNO.Text = this.txtbSystemNO.Text.Trim();
             // Only the exact text "0" is refused; empty text is sent as it is.
             if (this.txtbSystemNO.Text.Equals("0"))
@@ -352,7 +352,7 @@ namespace Boundary.DORREVIK
                 ShowInfo("接收器号不能为0，请点设置接收器号进行查询");
                 return;
             }
-            string strvalue = "10;" + this.txtbSystemNO.Text + ";" + strvalue1;
+            string strvalue = "10;" + this.txtbSystemNO.Text + ";" + channelNo;
             DownloadsetupData(strvalue);
         }
         protected override void Dispose(bool disposing)
