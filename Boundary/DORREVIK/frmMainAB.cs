@@ -365,11 +365,11 @@ namespace Boundary.DORREVIK
             else
             {
                 // The 9800 model hides start and stop and gets no wireless label.
-                btnStart.Visible = ClsGlobal.defaultSystemNo.Equals("9800") == true ? false : true;
-                btnStop.Visible = ClsGlobal.defaultSystemNo.Equals("9800") == true ? false : true;
+                btnStart.Visible = !ClsGlobal.defaultSystemNo.Equals("9800");
+                btnStop.Visible = !ClsGlobal.defaultSystemNo.Equals("9800");
 
                 ClsGlobal.COMMUType = "433M";
-                lblwireless.Text = ClsGlobal.defaultSystemNo.Equals("9800") == true ? string.Empty : "无线传输";
+                lblwireless.Text = ClsGlobal.defaultSystemNo.Equals("9800") ? string.Empty : "无线传输";
             }
 
             // Read before the items change so it can be checked against the new item count below.
