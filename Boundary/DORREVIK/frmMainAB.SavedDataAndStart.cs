@@ -458,8 +458,8 @@ namespace Boundary.DORREVIK
                     return;
                 }
                 string strFileName = saveFileDialog1.FileName;
-                bool bErrorFlag = objJointFileOPControl.ExportText(strFileName, dtSaveData);
-                if (!bErrorFlag)
+                bool bExported = objJointFileOPControl.ExportText(strFileName, dtSaveData);
+                if (!bExported)
                 {
                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                     return;
