@@ -138,7 +138,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(100);
                         Application.DoEvents();
                         ShowInfo("正在下载仓库");
-                        DownloadBaseData(155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, 155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
                         ShowInfo("下载仓库完成");
                     }
 
@@ -147,7 +147,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载供应商");
-                        DownloadBaseData(157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, 157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
                         ShowInfo("下载供应商完成");
                     }
 
@@ -156,7 +156,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载客户");
-                        DownloadBaseData(156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, 156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
                         ShowInfo("下载客户完成");
                     }
 
@@ -165,7 +165,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载操作员");
-                        DownloadBaseData(154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, 154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
                         ShowInfo("下载操作员完成");
                     }
 
@@ -174,7 +174,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载订单");
-                        DownloadBaseData(158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, 158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
                         ShowInfo("下载订单完成");
                     }
                 }
@@ -203,7 +203,7 @@ namespace Boundary.DORREVIK
             // Type 158 (orders) is built by the bill query and every other type by the base-data
             // query. A new order-like type sent through here would use the base-data path unless
             // it is added to this test.
-            if (DATA_TYPE == 158)
+            if (DATA_TYPE == Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL)
             {
                 resultint = objDataQueryControl.get_BillFile(DATA_TYPE, filetype, select_branch_no, isLocal, dir, file);
             }
