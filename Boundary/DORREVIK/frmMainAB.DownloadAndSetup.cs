@@ -94,15 +94,15 @@ namespace Boundary.DORREVIK
                 // Closing the dialog without [确定] cancels the download.
                 if (!DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("9800") && !DBAccess.EAI.ClsGlobal.defaultSystemNo.Equals("WIFI"))
                 {
-                    FrmDownloadSelect selectForm = new FrmDownloadSelect();
-                    if (selectForm.ShowDialog() != DialogResult.OK) return;
+                    FrmDownloadSelect columForm = new FrmDownloadSelect();
+                    if (columForm.ShowDialog() != DialogResult.OK) return;
 
-                    isDownGoods = selectForm.ckbGoods.Checked;
-                    isDownBills = selectForm.ckbBills.Checked;
-                    isDownSupplier = selectForm.ckbVender.Checked;
-                    isDownCustomer = selectForm.ckbCustomer.Checked;
-                    isDownStock = selectForm.ckbStock.Checked;
-                    isDownUser = selectForm.ckbUser.Checked;
+                    isDownGoods = columForm.ckbGoods.Checked;
+                    isDownBills = columForm.ckbBills.Checked;
+                    isDownSupplier = columForm.ckbVender.Checked;
+                    isDownCustomer = columForm.ckbCustomer.Checked;
+                    isDownStock = columForm.ckbStock.Checked;
+                    isDownUser = columForm.ckbUser.Checked;
                 }
 
 
@@ -113,8 +113,8 @@ namespace Boundary.DORREVIK
                 // so any effect has to come through state the dialog sets itself.
                 if ((DBAccess.EAI.ClsGlobal.defaultCustomer.Equals("ABCF1") && DBAccess.EAI.ClsGlobal.isInsertDB) && isDownBills)
                 {
-                    FrmDownloadABSelect selectForm = new FrmDownloadABSelect();
-                    selectForm.ShowDialog();
+                    FrmDownloadABSelect columForm = new FrmDownloadABSelect();
+                    columForm.ShowDialog();
                 }
 
                 if (isDownGoods)
@@ -286,8 +286,8 @@ namespace Boundary.DORREVIK
                 if (DBAccess.EAI.ClsGlobal.defaultCustomer.Equals("ABCF1") && DBAccess.EAI.ClsGlobal.isInsertDB &&
                     selecttype.Equals(Control.DORREVIK.ClsFileFormatControl.FILEBILLS))
                 {
-                    FrmDownloadABSelect selectForm = new FrmDownloadABSelect();
-                    selectForm.ShowDialog();
+                    FrmDownloadABSelect columForm = new FrmDownloadABSelect();
+                    columForm.ShowDialog();
                 }
 
 
