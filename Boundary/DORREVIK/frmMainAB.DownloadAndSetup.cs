@@ -138,7 +138,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(100);
                         Application.DoEvents();
                         ShowInfo("正在下载仓库");
-                        DownloadBaseData(155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, 155, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNSTORAGE, Control.DORREVIK.ClsFileFormatControl.FILESTOCK + ".DLF");
                         ShowInfo("下载仓库完成");
                     }
 
@@ -147,7 +147,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载供应商");
-                        DownloadBaseData(157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, 157, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNVENDER, Control.DORREVIK.ClsFileFormatControl.FILEVENDOR + ".DLF");
                         ShowInfo("下载供应商完成");
                     }
 
@@ -156,7 +156,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载客户");
-                        DownloadBaseData(156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, 156, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNCUSTOMER, Control.DORREVIK.ClsFileFormatControl.FILECUSTOMER + ".DLF");
                         ShowInfo("下载客户完成");
                     }
 
@@ -165,7 +165,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载操作员");
-                        DownloadBaseData(154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, 154, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNUSER, Control.DORREVIK.ClsFileFormatControl.FILEUSERS + ".DLF");
                         ShowInfo("下载操作员完成");
                     }
 
@@ -174,7 +174,7 @@ namespace Boundary.DORREVIK
                         System.Threading.Thread.Sleep(20);
                         Application.DoEvents();
                         ShowInfo("正在下载订单");
-                        DownloadBaseData(158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, 158, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
+                        DownloadBaseData(Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS, !DBAccess.EAI.ClsGlobal.isInsertDB, Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL, Control.DORREVIK.ClsFileFormatControl.FILEBILLS + ".DLF");
                         ShowInfo("下载订单完成");
                     }
                 }
@@ -203,7 +203,7 @@ namespace Boundary.DORREVIK
             // Type 158 (orders) is built by the bill query and every other type by the base-data
             // query. A new order-like type sent through here would use the base-data path unless
             // it is added to this test.
-            if (DATA_TYPE == 158)
+            if (DATA_TYPE == Control.DORREVIK.ClsWIFIDataControl.SHTP_DOWNBILL)
             {
                 resultint = objDataQueryControl.get_BillFile(DATA_TYPE, filetype, select_branch_no, isLocal, dir, file);
             }
@@ -241,13 +241,13 @@ namespace Boundary.DORREVIK
 
             // The device answers the command before the file goes over. Here -2 is treated as "no
             // data" and 0 as ready; any other answer stops this type without sending the file.
-            int ints = Control.DORREVIK.clsDownLoadIntf.DownloadCMD(file, CMD_TYPE);
+            int response = Control.DORREVIK.clsDownLoadIntf.DownloadCMD(file, CMD_TYPE);
 
-            if (ints == (-2))
+            if (response == (-2))
             {
                 ShowInfo(BRATENO.Properties.CommResource.rsNoData);
             }
-            else if (ints == 0)
+            else if (response == 0)
             {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(500);
@@ -327,7 +327,7 @@ namespace Boundary.DORREVIK
         private void button4_Click(object sender, EventArgs e)
         {
 
-            downloadprogramnadlib(0);
+            downloadprogramandlib(0);
         }
 
         /// <summary>
@@ -544,19 +544,19 @@ namespace Boundary.DORREVIK
                 Control.DORREVIK.ClsParameterControl.isAutoRunOnStart = ckbisAutoRunOnStart.Checked;
 
                 // When the port text is not a number, 2137 is used and written back into the box.
-                int p = 2137;
+                int port = 2137;
                 txtbPort.Text = txtbPort.Text.Trim();
                 try
                 {
-                    p = int.Parse(txtbPort.Text.Trim());
+                    port = int.Parse(txtbPort.Text.Trim());
                 }
                 catch
                 {
-                    p = 2137;
-                    txtbPort.Text = p.ToString();
+                    port = 2137;
+                    txtbPort.Text = port.ToString();
                 }
                 Control.DORREVIK.ClsParameterControl.defaultSocketIP = cmbIP.Text.Trim();
-                Control.DORREVIK.ClsParameterControl.defaultSocketPort = p;
+                Control.DORREVIK.ClsParameterControl.defaultSocketPort = port;
 
 
 
@@ -949,8 +949,7 @@ namespace Boundary.DORREVIK
                             {
                                 if (txtbChannal.Text == listView1.Items[j].SubItems[1].Text)
                                 {
-                                    ListViewItem item = new ListViewItem();
-                                    item = listView1.Items[j];
+                                    ListViewItem item = listView1.Items[j];
                                     listView1.Items.Remove(item);
 
                                     for (int k = j; k < listView1.Items.Count; k++)

@@ -42,7 +42,7 @@ namespace Boundary.DORREVIK
 
             }
             int channel = -1;
-            string strchannel = cmbChannel.Text.ToString().Trim();
+            string strchannel = cmbChannel.Text.Trim();
             string IsUse = "";
             int datatype;
             string billno;
@@ -81,8 +81,7 @@ namespace Boundary.DORREVIK
             // index 0 gives -1 (no type filter) and index 3 gives stored type 2. The row loop
             // below applies the reverse shift.
             datatype = cmbBillType.SelectedIndex;
-            int tempint=datatype;
-            datatype = tempint - 1;
+            datatype--;
             billno = string.Empty;
             // Index 0 of the bill combo means no bill filter, so the text is used only for indexes
             // above 0.
@@ -104,8 +103,7 @@ namespace Boundary.DORREVIK
                     foreach (DataRow dr in dtSaveData.Rows)
                     {
                         intdatatype = int.Parse(dr["Datatype"].ToString());
-                        tempint = intdatatype;
-                        intdatatype = tempint + 1;
+                        intdatatype++;
                         // The combo's first entry is the "all types" choice, so a stored type n
                         // sits at combo index n + 1; with an unknown stored type the index is out
                         // of range and the lookup throws.
@@ -460,8 +458,8 @@ namespace Boundary.DORREVIK
                     return;
                 }
                 string strFileName = saveFileDialog1.FileName;
-                bool bErrorFlag = objJointFileOPControl.ExportText(strFileName, dtSaveData);
-                if (!bErrorFlag)
+                bool bExported = objJointFileOPControl.ExportText(strFileName, dtSaveData);
+                if (!bExported)
                 {
                     ClsFormInfo.ShowError(this, BRATENO.Properties.CommResource.rsExportFail);
                     return;
@@ -487,9 +485,9 @@ namespace Boundary.DORREVIK
             string channel = string.Empty;
             Encoding aEncode = Encoding.UTF8;
             byte[] recvbuf;
-            int getrecivedatacount = 0;
-            int signalint = 0;
-            int batteryint = 0;
+            int nDataLength = 0;
+            int nPackSerial = 0;
+            int endPosid = 0;
             Thread.Sleep(100);
             while (true)
             {
@@ -516,12 +514,12 @@ namespace Boundary.DORREVIK
 
                         int iPackType = 0;
                         // System number "9800" uses the WIFI packet format, which also reports the
-                        // received count, signal and battery. Every other system uses the 787
+                        // data length, packet serial and end position id. Every other system uses the 787
                         // format, and those three values keep whatever they last held.
                         if (ClsGlobal.defaultSystemNo.Equals("9800"))
                         {
-                            iPackType = Control.DORREVIK.ClsWIFIRealTimeControl.CheckWIFIData(recvbuf, recvbuf.Length, ref getrecivedatacount,
-                                ref signalint, ref batteryint);
+                            iPackType = Control.DORREVIK.ClsWIFIRealTimeControl.CheckWIFIData(recvbuf, recvbuf.Length, ref nDataLength,
+                                ref nPackSerial, ref endPosid);
                         }
                         else
                         {
@@ -530,14 +528,14 @@ namespace Boundary.DORREVIK
                         
                         // Packet types 0xFE and 0xF5 are treated as failed checks, and the packet
                         // is dropped.
-                        if (iPackType == 0xFE || iPackType == 0xF5)
+                        if (iPackType == ClsWIFIDataControl.DATA_ERRFORMAT || iPackType == ClsWIFIDataControl.DATA_NG)
                         {
                         if (ClsGlobal.isDevelop) ShowTestInfo("验证失败");
                             continue;
                         }
                         objWCEFileWIFIControl.WIFIMonitor(ClsGlobal.defaultSocketPort, recvbuf, (byte)iPackType,
-                            ep.Address.ToString(), ep.Port, getrecivedatacount, signalint,
-                        batteryint);
+                            ep.Address.ToString(), ep.Port, nDataLength, nPackSerial,
+                        endPosid);
                     }
                 }
                 catch (SocketException er0)
@@ -679,10 +677,10 @@ namespace Boundary.DORREVIK
                     ShowInfo(BRATENO.Properties.Resources.rsOpenPortSuccess);
                     // A null sender, used for internal restarts, switches the UI to running mode
                     // only on the first run.
-                    if (sender != null || isFistRun)
+                    if (sender != null || isFirstRun)
                     {
                         setStateMode(true);
-                        isFistRun = false;
+                        isFirstRun = false;
                     }
                     // Sets timerReset to one hour (3,600,000 ms).
                     timerReset.Interval = 3600000;
@@ -1056,7 +1054,7 @@ namespace Boundary.DORREVIK
 
         private void cmbDBname_DropDown(object sender, EventArgs e)
         {
-            string oldselext= cmbDBname.Text;
+            string oldText= cmbDBname.Text;
             cmbDBname.Items.Clear();
             string con = getDBcon(false);
             System.Data.OleDb.OleDbConnection myconn = null;
@@ -1078,7 +1076,7 @@ namespace Boundary.DORREVIK
                 {
                     cmbDBname.Items.Add(dr["name"].ToString());
                 }
-                cmbDBname.Text = oldselext;
+                cmbDBname.Text = oldText;
                 myconn.Close();
             }
             catch (Exception er)
