@@ -9,7 +9,7 @@ namespace Boundary.DORREVIK
     static class Program
     {
         /// <summary>
-        /// 着를竟땐듐。
+        /// 应用程序的主入口点。
         /// </summary>
         [STAThread]
         static void Main()

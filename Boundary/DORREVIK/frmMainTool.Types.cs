@@ -26,8 +26,7 @@ namespace Boundary.DORREVIK
         private delegate void listViewCallback(byte[] data);
         private delegate void textBoxCallback(byte[] data);
         /// <summary>
-        /// Per-device state kept between exchanges with a scanning device; the names follow the
-        /// device protocol and are used as they stand.
+        /// Per-device state kept between exchanges with a scanning device.
         /// </summary>
         private struct sLastSerial
         {

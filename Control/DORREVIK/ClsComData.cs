@@ -10,7 +10,7 @@ namespace Control.DORREVIK
         /// </summary>
         public const byte HEAD_250 = 0xFA;
         /// <summary>
-        /// 接收器应答帧头 FD FC
+        /// 接收器命令与应答帧头 FD FC
         /// </summary>
         public const byte HEAD_252 = 0xFC;
         /// <summary>

@@ -168,17 +168,16 @@ namespace Control.DORREVIK
                 return false;
             try
             {
-                // 检查是否必须实施Invole.
+                // 检查是否必须用 Invoke.
                 if (listView2.InvokeRequired)
                 {
-                    // 它являетсяthreads的调函数.Marshal it to the UI thread.
+                    // 在其他线程上调用，交给 UI 线程.
                     ShowThreadInfoCallback d = new ShowThreadInfoCallback(ShowThreadInfo);
                     listView2.Invoke(d, new object[] { info });
                 }
                 else
                 {
-                    // 它являетсяthreads的调函数.
-                    // чтобы gui是从UI更新.
+                    // 已在 UI 线程上，直接更新界面.
                     int idx = listView2.Items.Count;
                     ListViewItem newItem = new ListViewItem(
                           new string[] { idx.ToString(), string.Empty, string.Empty, info, string.Empty, string.Empty, string.Empty, DateTime.Now.ToString("HH:mm:ss.ffff") });
@@ -203,17 +202,16 @@ namespace Control.DORREVIK
         {
             try
             {
-                // 检查是否必须实施Invole.
+                // 检查是否必须用 Invoke.
                 if (listView2.InvokeRequired)
                 {
-                    // 它являетсяthreads的调函数.Marshal it to the UI thread.
+                    // 在其他线程上调用，交给 UI 线程.
                     ShowFreshCallback d = new ShowFreshCallback(Freshdata);
                     listView2.Invoke(d, new object[] { count, totalcount, nPackSerial });
                 }
                 else
                 {
-                    // 它являетсяthreads的调函数.
-                    // чтобы gui是从UI更新.
+                    // 已在 UI 线程上，直接更新界面.
                     int idx = listView2.Items.Count;
                     ListViewItem newItem = null;
                     newItem = new ListViewItem(
